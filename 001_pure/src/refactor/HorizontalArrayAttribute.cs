@@ -1,0 +1,23 @@
+/*
+ * Unity PropertyAttribute that carries a read-only label for a field or property. The
+ * parameterless form passes an empty label.
+ */
+using UnityEngine;
+
+namespace pure.refactor
+{
+    [System.AttributeUsage(System.AttributeTargets.Field | System.AttributeTargets.Property)]
+    public class HorizontalArrayAttribute : PropertyAttribute
+    {
+        public HorizontalArrayAttribute() : this(string.Empty)
+        {
+        }
+
+        public HorizontalArrayAttribute(string l)
+        {
+            label = l;
+        }
+
+        public string label { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace pure.refactor
+{
+    public enum IndexType
+    {
+        Int,
+        String
+    }
+}

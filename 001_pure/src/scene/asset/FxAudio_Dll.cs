@@ -1,0 +1,37 @@
+using UnityEngine;
+
+namespace pure.scene.asset
+{
+	/// <summary>
+	///     播放音乐/音效的预制物
+	/// </summary>
+	public abstract class FxAudio_Dll : MonoBehaviour
+	{
+		public AudioSource audioSource;
+		public float delay;
+		private bool _playing;
+
+		/// <summary>
+		///     播放出效
+		/// </summary>
+		public void Play()
+		{
+			if (audioSource && audioSource.clip)
+			{
+				// Play takes its delay in samples at the clip's rate, e.g. 0.5 s at 44100 Hz gives
+				// 22050 samples.
+				var time = (ulong) (delay * audioSource.clip.frequency);
+				audioSource.Play(time);
+				_playing = true;
+			}
+		}
+
+		protected void OnDisable()
+		{
+			// Only stops a source that this component started.
+			if (_playing && audioSource) audioSource.Stop();
+
+			_playing = false;
+		}
+	}
+}

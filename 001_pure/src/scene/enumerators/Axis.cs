@@ -1,0 +1,9 @@
+namespace pure.scene.enumerators
+{
+    public enum Axis
+    {
+        X,
+        Y,
+        Z
+    }
+}

@@ -1,0 +1,76 @@
+using pure.database.stateMachine;
+using pure.database.tree;
+using pure.refactor.serialize.exts;
+using pure.utils.memory;
+using System;
+using System.Collections.Generic;
+using CompNone = pure.database.tree.CompNone;
+
+namespace pure.stateMachine.machine
+{
+    /// <summary>
+    /// Input is two child blocks: a string table read to its end, then the controller data, which
+    /// each controller's ReadByte reads with that table.
+    /// </summary>
+    public static class CpxDecoder
+    {
+        public static Dictionary<string, CpxController> DecodeGroup(byte[] bytes)
+        {
+            var r = new Dictionary<string, CpxController>();
+            // The string table lives in a recycled list scoped to this using block.
+            using (var recycle = default(RecycleListVO<string>))
+            {
+                var stringpool = recycle.list;
+                refactor.serialize.IByteReader reader = new refactor.serialize.ByteReader(bytes);
+                var subReader = reader.ReadChild();
+                while (subReader.byteAvailable > 0)
+                {
+                    stringpool.Add(subReader.ReadString());
+                }
+                var provider = reader.ReadChild();
+                while (provider.byteAvailable > 0)
+                {
+                    var spd = provider.ReadChild();
+                    var mc = new CpxController();
+                    try
+                    {
+                        mc.ReadByte(spd, stringpool);
+                    }
+                    catch (Exception e)
+                    {
+                        // Wraps the error with the controller's id as far as it was read.
+                        throw new Exception(string.Format("{0} parse error", mc.id), e);
+                    }
+
+                    // A duplicate id rejects the whole group.
+                    if (r.ContainsKey(mc.id))
+                    {
+                        throw new Exception(string.Format("{0} is conflict", mc.id));
+                    }
+
+                    r.Add(mc.id, mc);
+                }
+            }
+            return r;
+        }
+
+        public static CpxController DecodeSingle(byte[] bytes)
+        {
+            using (var recycle = default(RecycleListVO<string>))
+            {
+                var stringpool = recycle.list;
+                refactor.serialize.IByteReader reader = new refactor.serialize.ByteReader(bytes);
+                var subReader = reader.ReadChild();
+                while (subReader.byteAvailable > 0)
+                {
+                    stringpool.Add(subReader.ReadString());
+                }
+                // Here the second block is one controller, not a list of child blocks.
+                var provider = reader.ReadChild();
+                var mc = new CpxController();
+                mc.ReadByte(provider, stringpool);
+                return mc;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace pure.ui {
+    public interface IPreInstantiatable {
+        GameObject[] GetInstantiatePrefabs();
+    }
+}

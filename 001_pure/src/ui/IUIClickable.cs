@@ -1,0 +1,12 @@
+using pure.utils.events;
+
+namespace pure.ui
+{
+    public interface IUIClickable : IEventDispatcher<string>, ILuaEvent
+    {
+        /// <summary>
+        /// manual invoke a event
+        /// </summary>
+        void ManualInvoke();
+    }
+}

@@ -1,0 +1,7 @@
+namespace pure.ui
+{
+    public interface IUIRebuildElement
+    {
+        void OnRebuild();
+    }
+}

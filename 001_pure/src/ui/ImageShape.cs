@@ -1,0 +1,10 @@
+namespace pure.ui
+{
+    public enum ImageShape
+    {
+        Rect,
+        Round,
+        RoundRect,
+        Surround
+    }
+}

@@ -1,0 +1,10 @@
+using XLua;
+
+namespace pure.ui
+{
+    [LuaCallCSharp] [LuaNameSpace] [GCOptimize]
+    public enum MovieEvent {
+        Loop,
+        Complete
+    }
+}

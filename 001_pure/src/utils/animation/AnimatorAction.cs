@@ -1,0 +1,13 @@
+namespace pure.utils.animation {
+    public enum AnimatorActionType
+    {
+        Play,
+        Set
+    }
+    public enum AnimatorTarget
+    {
+        Self,
+        Target,
+        CurrentTarget
+    }
+}

@@ -1,0 +1,7 @@
+namespace pure.utils.animation {
+    public enum AnimatorPart
+    {
+        Body,
+        Bone
+    }
+}

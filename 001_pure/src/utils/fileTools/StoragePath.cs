@@ -1,0 +1,6 @@
+namespace pure.utils.fileTools {
+    public enum StoragePath {
+        Persist,
+        Stream
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace pure.utils.memory {
+    public interface IPrefabSource {
+        GameObject prefab { get; }
+    }
+}

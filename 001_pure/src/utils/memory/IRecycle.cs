@@ -1,0 +1,7 @@
+namespace pure.utils.memory
+{
+    public interface IRecycle
+    {
+        void Reset();
+    }
+}

@@ -1,0 +1,6 @@
+namespace pure.utils.memory {
+    public enum LifeMode {
+        LongLife,
+        SceneLife
+    }
+}

@@ -1,0 +1,5 @@
+namespace pure.utils.task {
+    public interface IThreadTask {
+        void Call();
+    }
+}

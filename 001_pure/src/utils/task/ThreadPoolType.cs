@@ -1,0 +1,8 @@
+namespace pure.utils.task
+{
+    public enum ThreadPoolType
+    {
+        Queue,
+        Array
+    }
+}

@@ -1,0 +1,12 @@
+using pure.lua;
+using XLua;
+
+namespace pure.utils.tween
+{
+    [LuaCallCSharp][LuaNameSpace]
+    public enum EasePathType
+    {
+        LINE,
+        CATMULLROM
+    }
+}

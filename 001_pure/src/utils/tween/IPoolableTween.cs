@@ -1,0 +1,7 @@
+namespace pure.utils.tween
+{
+    public interface IPoolableTween
+    {
+        void Release();
+    }
+}

@@ -1,0 +1,9 @@
+namespace pure.utils.tween
+{
+    public interface ITweenUpdatable
+    {
+        void Update();
+
+        TweenState state { get; }
+    }
+}

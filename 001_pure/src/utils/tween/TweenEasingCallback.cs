@@ -1,0 +1,3 @@
+namespace pure.utils.tween {
+    public delegate float TweenEasingCallback(float time);
+}

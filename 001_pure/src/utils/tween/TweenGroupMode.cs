@@ -1,0 +1,10 @@
+using XLua;
+
+namespace pure.utils.tween
+{
+    [GCOptimize][LuaCallCSharp]
+    public enum TweenGroupMode {
+        Sequential,
+        Concurrent
+    }
+}

@@ -1,0 +1,10 @@
+using pure.lua;
+using XLua;
+
+namespace pure.utils.tween {
+    [LuaCallCSharp][LuaNameSpace]
+    public enum TweenTargetMode {
+        From,
+        To
+    }
+}

@@ -1,0 +1,18 @@
+using game.ui;
+using mono.sound;
+using pure.collections;
+using pure.ui;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using XLua;
+
+namespace dl.UI
+{
+    /// <summary>
+    ///     表情文本
+    /// </summary>
+    public class EmojiText
+    {
+    }
+}

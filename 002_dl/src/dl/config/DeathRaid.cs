@@ -1,0 +1,14 @@
+using Ext;
+using game.manager;
+using game.mono;
+using game.regulation;
+using UnityEngine;
+
+namespace dl.config
+{
+    /// <summary>
+    /// Component with no members of its own.
+    /// </summary>
+    public sealed class DeathRaid : MonoBehaviour{
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using LitJson;
+using Ext;
+using game.manager;
+
+namespace dl.config
+{
+    /// <summary>
+    /// Component with no members of its own.
+    /// </summary>
+    public sealed class FlyLandmark : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace dl.config
+{
+    /// <summary>
+    /// Component with no members of its own.
+    /// </summary>
+    public sealed class SideEntrance : MonoBehaviour{}
+}

@@ -1,0 +1,13 @@
+using game.mono.animator;
+using pure.lua;
+
+namespace mono.animator
+{
+    /// <summary>
+    /// A sealed wrapper that adds nothing, so all behaviour is inherited from AnimStateBlock_Dll.
+    /// </summary>
+    public sealed class AnimState_Block : AnimStateBlock_Dll
+    {
+        
+    }
+}

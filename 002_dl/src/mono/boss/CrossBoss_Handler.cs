@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace mono.boss
+{
+    /// <summary>
+    /// An empty MonoBehaviour, so attaching it adds no behaviour beyond the component lifecycle.
+    /// </summary>
+    public class CrossBoss_Handler:MonoBehaviour
+    {
+        
+    }
+}

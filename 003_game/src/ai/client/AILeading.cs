@@ -1,0 +1,11 @@
+namespace game.ai.client
+{
+    /// <summary>
+    /// Which side leads an entity's AI: server or client.
+    /// </summary>
+    public enum AILeading
+    {
+        ByServer,
+        ByClient,
+    }
+}

@@ -1,0 +1,12 @@
+namespace game.ai.entity
+{
+    /// <summary>
+    /// Sealed model entity whose initialization hook adds nothing.
+    /// </summary>
+    public sealed class CharacterEntity : ModelEntity
+    {
+        public override void OnInitialized()
+        {
+        }
+    }
+}

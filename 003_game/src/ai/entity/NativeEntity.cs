@@ -1,0 +1,12 @@
+namespace game.ai.entity
+{
+    /// <summary>
+    /// Model entity whose initialization hook adds nothing.
+    /// </summary>
+    public class NativeEntity : ModelEntity
+    {
+        public override void OnInitialized()
+        {
+        }
+    }
+}

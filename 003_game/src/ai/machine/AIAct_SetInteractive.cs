@@ -1,0 +1,32 @@
+/*
+ * Writes the configured interactive flag onto the character at start and succeeds on the first
+ * update.
+ */
+using pure.behavior;
+using pure.database.tree;
+using pure.stateMachine.machine;
+using game.ai.entity;
+
+namespace game.ai.machine
+{
+    public class AIAct_SetInteractive : CpxAction
+    {
+        public bool interactive;
+
+        protected override void OnStart(CpxInput input, CpxOutput output)
+        {
+            var model = input.GetEntity<IModelEntity>();
+            var ctx = GetContext<RpxZero>(input);
+
+            // Written once and kept after the action ends; nothing here restores the earlier
+            // value.
+            model.interactive = interactive;
+            ctx.status = CompStatus.Inviald;
+        }
+
+        protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
+        {
+            return BehaviorStatus.Success;
+        }
+    }
+}

@@ -1,0 +1,39 @@
+/*
+ * Places the host at its birth point with MoveTo when its data is an Aux_Npc, and leaves other
+ * hosts where they are. Status is set to Success in OnStart regardless, so OnUpdate returns
+ * Success on its first call.
+ */
+using game.ai.entity;
+using pure.behavior;
+using pure.database.tree;
+using pure.physic;
+using pure.physic.agent;
+using pure.stateMachine;
+using pure.utils.debug;
+
+namespace game.ai.scenetree
+{
+	public sealed class SceneNpc_MoveToBirthPlace : SceneActBase
+	{
+		protected override void OnStart(SceneInput input, SceneOutput output)
+		{
+			DefaultContext context = GetContext<DefaultContext>(input);
+			Aux_Npc aux_Npc = input.host.data as Aux_Npc;
+			if (aux_Npc != null)
+			{
+				input.host.MoveTo(aux_Npc.birthPoint);
+			}
+
+			context.status = CompStatus.Success;
+		}
+
+		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
+		{
+			if (GetContext<DefaultContext>(input).status != CompStatus.Success)
+			{
+				return BehaviorStatus.Running;
+			}
+			return BehaviorStatus.Success;
+		}
+	}
+}

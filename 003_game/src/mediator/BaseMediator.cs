@@ -1,0 +1,17 @@
+using game.manager;
+using game.stateMachine;
+using pure.stateMachine;
+using pure.utils.debug;
+using XLua;
+
+namespace game.mediator
+{
+    /// <summary>
+    /// Exposed to Lua scripts through xLua; checkable is always true.
+    /// </summary>
+    [LuaCallCSharp]
+    public class BaseMediator: GameMediator
+    {
+        public override bool checkable => true;
+    }
+}

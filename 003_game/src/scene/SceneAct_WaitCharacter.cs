@@ -1,0 +1,35 @@
+#region
+
+using game.manager;
+using pure.stateMachine.core;
+using pure.stateMachine.machine;
+using pure.behavior;
+using pure.database.tree;
+
+#endregion
+
+namespace game.scene
+{
+	public class SceneAct_WaitCharacter : CpxAction
+	{
+		protected override void OnStart(CpxInput input, CpxOutput output)
+		{
+			input.GetEntity<SceneEntity>()!.Print("SceneAct_WaitCharacter OnStart");
+			// Succeeds in the same start if the follow target already exists. Otherwise it polls
+			// every update until it does.
+			GetContext<RpxZero>(input).status = finish ? CompStatus.SUCCESS : CompStatus.RUNNING;
+		}
+
+		protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
+		{
+			var ctx = GetContext<RpxZero>(input);
+			if (ctx.status == CompStatus.RUNNING)
+			{
+				ctx.status = finish ? CompStatus.SUCCESS : CompStatus.RUNNING;
+			}
+			return ctx.status.Get();
+		}
+
+		private static bool finish => SceneCenter.followTarget != null;
+	}
+}

@@ -1,0 +1,10 @@
+namespace game.ui
+{
+	public interface IImageData
+	{
+		/// <summary>
+		/// Lets a data object supply the image string to display.
+		/// </summary>
+		string GetImage();
+	}
+}

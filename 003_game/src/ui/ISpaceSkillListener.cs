@@ -1,0 +1,13 @@
+using XLua;
+
+namespace game.ui
+{
+	/// <summary>
+	/// A script table may implement this, so onComplete can run Lua code.
+	/// </summary>
+	[CSharpCallLua]
+	public interface ISpaceSkillListener
+	{
+		void onComplete();
+	}
+}
