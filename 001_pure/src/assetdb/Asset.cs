@@ -93,7 +93,7 @@ namespace pure.assetdb
         {
             switch (storage)
             {
-                case AssetStorge.Bundled:
+                case AssetStorge.Stream:
 
                     return FileTools.streamAssetAssetsPath;
 

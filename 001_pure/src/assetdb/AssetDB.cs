@@ -6,10 +6,8 @@ using JetBrains.Annotations;
 using pure.lua;
 using pure.net;
 using pure.utils.fileTools;
-using pure.utils.refactor;
 using pure.utils.task;
 using pure.utils.mathTools;
-using pure.utils.refactor.algorithm;
 
 namespace pure.assetdb
 {

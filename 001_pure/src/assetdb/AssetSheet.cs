@@ -107,6 +107,19 @@ namespace pure.assetdb
             return default(T);
         }
 
+        public T SelectOne<T>(Func<T, bool> match) where T : class
+        {
+            foreach (var a in _map.Values)
+            {
+                if (a is T t && match(t))
+                {
+                    return t;
+                }
+            }
+
+            return default(T);
+        }
+
         /// <summary>
         /// Only assets implementing IReleasableAsset are touched; the threshold is passed on to
         /// each.

@@ -186,7 +186,7 @@ namespace pure.assetdb
             var root = GetRootDirectory(storge);
             using (CppBufferGuard buffer = new CppBufferGuard())
             {
-                if (storge == AssetStorge.Streaming)
+                if (storge == AssetStorge.Stream)
                 {
 		            CppFileTools.ReadAssetBlock(root, _packfile, info, ref buffer.result);
                 }

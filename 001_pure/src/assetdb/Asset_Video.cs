@@ -65,7 +65,7 @@ namespace pure.assetdb
 			if (!string.IsNullOrEmpty(_playuri)) return _playuri;
 			var r = pure.utils.fileTools.FileTools.streamAssetAssetsPath;
 			var p = pure.utils.fileTools.FileTools.persistentCachePath;
-			if (storge != AssetStorge.Streaming)
+			if (storge != AssetStorge.Stream)
 			{
 				_playuri = string.Format("{0}/{1}.{2}", p, file, hashCode);
 				return _playuri;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using pure.ui;
-using pure.utils.ui;
 using UnityEngine;
 
 namespace pure.assetdb

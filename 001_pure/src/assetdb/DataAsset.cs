@@ -71,7 +71,7 @@ namespace pure.assetdb
         {
             var mode = readMode;
 
-            if (storge == AssetStorge.Bundled)
+            if (storge == AssetStorge.Stream)
                 return CppFileTools.ReadAsset(root, filePath, mode, out ba);
 
             if (storge == AssetStorge.Persist)

@@ -49,7 +49,7 @@ namespace pure.native
             method = (string)_form["method"];
             _call = call;
             // A callback makes this a Lua form; without one it is Cs.
-            formType = _call != null ? NativeFormType.Lua : NativeFormType.Cs;
+            formType = _call != null ? NativeFormType.Get : NativeFormType.Call;
         }
 
         public override void Send()

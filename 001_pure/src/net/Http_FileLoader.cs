@@ -92,7 +92,7 @@ namespace pure.net
 
         public void Load()
         {
-            if (_policy == LoadThreadPolicy.MultiThread)
+            if (_policy == LoadThreadPolicy.Pooling)
             {
                 ThreadSystem.Run(begin);
             }

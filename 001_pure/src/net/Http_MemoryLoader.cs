@@ -129,7 +129,7 @@ namespace pure.net
 
         private void post(WebRequest http)
         {
-            if (_request.method == Method.GET)
+            if (_request.method == HttpMethod.Get)
             {
                 http.Method = "GET";
                 return;

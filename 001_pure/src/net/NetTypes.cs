@@ -25,6 +25,10 @@ namespace pure.net
         long byteTotal { get; }
     }
 
+    public interface IRemoteFile : ILoadRunner
+    {
+    }
+
     public interface IRemoteFileLoader
     {
         void Load();
@@ -61,18 +65,6 @@ namespace pure.net
     public interface IStorageServiceConfig
     {
         IStorageService GetService();
-    }
-
-    public enum LoadMode
-    {
-        LoadRemote = 0,
-        LoadCache = 1,
-    }
-
-    public enum LoadResult
-    {
-        OK = 0,
-        Error = 1,
     }
 
     public enum LoadThreadPolicy

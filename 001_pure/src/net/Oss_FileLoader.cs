@@ -105,7 +105,7 @@ namespace pure.net
         /// </summary>
         public void Load()
         {
-            if(_policy == LoadThreadPolicy.Persist)
+            if(_policy == LoadThreadPolicy.Pooling)
                 ThreadSystem.Run(begin);
             else
                 ThreadSystem.RunClean(begin);

@@ -26,7 +26,7 @@ namespace pure.net
         public Web_MemoryCacheLoader(Request req)
         {
             _req = req;
-            byteTotal = req.totalValue;
+            byteTotal = (long)req.totalValue;
             // When no size is given, 10000 is used only to scale progress. For example, 0.3
             // reports 3000.
             if (byteTotal <= 0)

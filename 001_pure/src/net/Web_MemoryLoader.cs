@@ -32,7 +32,7 @@ namespace pure.net
         public Web_MemoryLoader(Request req)
         {
             _req = req;
-            byteTotal = req.totalValue;
+            byteTotal = (long)req.totalValue;
             if (byteTotal <= 0)
             {
                 byteTotal = 10000;
@@ -75,7 +75,7 @@ namespace pure.net
             // The ?t= time stamp makes each URL unique so caches along the way cannot serve a
             // stale copy.
             string uri = string.Format("{0}?t={1}", _req.url, SystemTime.GetTimeStamp());
-            if (_req.method == Method.GET)
+            if (_req.method == HttpMethod.Get)
             {
                 return UnityWebRequest.Get(uri);
             }

@@ -75,6 +75,7 @@ namespace pure.physic
     [Flags]
     public enum PhysicMode
     {
+        None = 0,
         UseGravity = 1,
         UseGeometry = 2,
         UseCollide = 4,

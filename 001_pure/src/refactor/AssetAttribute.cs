@@ -22,6 +22,10 @@ namespace pure.refactor
         {
         }
 
+        public AssetAttribute(Type t) : this(t, string.Empty, string.Empty)
+        {
+        }
+
         public AssetAttribute(Type t, string @extension) : this(t, @extension, string.Empty)
         {
 

@@ -1,5 +1,4 @@
 using System;
-using pure.unity3d;
 
 namespace pure.ticker
 {

@@ -1,3 +1,4 @@
+using pure.lua;
 using XLua;
 
 namespace pure.ui

@@ -1,4 +1,3 @@
-using pure.localization.ui;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -8,7 +8,6 @@ using pure.behavior;
 using pure.database.tree;
 using System;
 using pure.stateMachine.machine;
-using pure.stateMachine.machine.compo;
 using pure.utils.debug;
 
 namespace pure.stateMachine.builtin

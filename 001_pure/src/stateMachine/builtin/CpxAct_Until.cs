@@ -9,7 +9,6 @@ using System;
 using pure.behavior;
 using pure.database.tree;
 using pure.stateMachine.machine;
-using pure.stateMachine.machine.compo;
 using pure.utils.debug;
 
 namespace pure.stateMachine.builtin

@@ -3,11 +3,11 @@ using UnityEngine;
 
 namespace pure.stateMachine.core
 {
-    public class EntityTicker : pure.ticker.UpdateList<core.IComplexEntity, double>
+    public class EntityTicker : pure.ticker.UpdateList<IComplexEntity, double>
     {
         public bool pause { get; set; }
 
-        protected override void OnExecute(System.Collections.Generic.IList<core.IComplexEntity> queue, double now)
+        protected override void OnExecute(System.Collections.Generic.IList<IComplexEntity> queue, double now)
         {
             for (int i = 0, len = queue.Count; i < len; i++)
             {

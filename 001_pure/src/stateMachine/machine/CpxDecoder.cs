@@ -1,10 +1,7 @@
-using pure.database.stateMachine;
 using pure.database.tree;
-using pure.refactor.serialize.exts;
 using pure.utils.memory;
 using System;
 using System.Collections.Generic;
-using CompNone = pure.database.tree.CompNone;
 
 namespace pure.stateMachine.machine
 {

@@ -1,4 +1,3 @@
-using pure.utils.pools;
 using System.Diagnostics;
 using XLua;
 
@@ -18,7 +17,7 @@ namespace pure.stateMachine.machine
 
         public long useInstanceID { get; set; }
 
-        public core.IComplexEntity entity { get; private set; }
+        public IComplexEntity entity { get; private set; }
 
         /// <summary>
         /// -1 when no entity is bound.
@@ -48,7 +47,7 @@ namespace pure.stateMachine.machine
             }
         }
 
-        internal virtual RpxCore Set(core.IComplexEntity e, RpxMachine m, RpxController c)
+        internal virtual RpxCore Set(IComplexEntity e, RpxMachine m, RpxController c)
         {
             this.entity = e;
             this.machine = m;

@@ -1,7 +1,5 @@
 using pure.behavior;
-using pure.database.stateMachine;
 using pure.database.tree;
-using pure.utils.pools;
 
 namespace pure.stateMachine.machine
 {
@@ -12,7 +10,7 @@ namespace pure.stateMachine.machine
     {
         internal ILuaAction action;
 
-        public core.IEntity entity { get; internal set; }
+        public IEntity entity { get; internal set; }
 
         public object cpx;
 

@@ -1,6 +1,5 @@
 using System;
 using pure.behavior;
-using pure.database.stateMachine;
 using pure.database.tree;
 
 namespace pure.stateMachine.machine

@@ -1,5 +1,4 @@
 using pure.behavior;
-using pure.database.stateMachine;
 using pure.database.tree;
 using pure.ticker;
 using System;

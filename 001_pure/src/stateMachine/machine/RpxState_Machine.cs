@@ -1,4 +1,3 @@
-using pure.database.stateMachine;
 using pure.database.tree;
 using pure.ticker;
 

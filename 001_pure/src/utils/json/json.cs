@@ -236,7 +236,7 @@ namespace pure.utils.json
 
 		public override bool Equals(object a)
 		{
-			if (base.Equals(obj))
+			if (base.Equals(a))
 				return true;
 			string s = a as string;
 			if (s != null)

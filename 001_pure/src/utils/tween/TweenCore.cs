@@ -232,7 +232,7 @@ namespace pure.utils.tween
         public virtual TweenCore Stop()
         {
             // A tween that was never played fires no stop event.
-            if (state != TweenState.INIT)
+            if (state != TweenState.STOPPED)
             {
                 RemoveFromManager();
 
@@ -444,7 +444,7 @@ namespace pure.utils.tween
 
         public virtual IEnumerator WaitForCompletion()
         {
-            if (state != TweenState.INIT)
+            if (state != TweenState.STOPPED)
             {
                 yield return false;
             }

@@ -119,7 +119,7 @@ namespace pure.utils.tween
             if (rect && rect != null)
             {
                 var v2 = rect.anchoredPosition;
-                if (mode == TweenTargetMode.Start)
+                if (mode == TweenTargetMode.To)
                 {
                     tween.SetStartValue(v2).SetEndValue(this.vector);
                 }
@@ -135,7 +135,7 @@ namespace pure.utils.tween
             {
                 var origin = useLocal ? transform.localPosition : transform.position;
 
-                if (mode == TweenTargetMode.Start)
+                if (mode == TweenTargetMode.To)
                 {
                     tween.SetStartValue(origin).SetEndValue(this.vector);
                 }
@@ -245,7 +245,7 @@ namespace pure.utils.tween
 
             var origin = transform.localScale;
 
-            if (mode == TweenTargetMode.Start)
+            if (mode == TweenTargetMode.To)
             {
                 tween.SetStartValue(origin).SetEndValue(this.vector);
             }
@@ -313,7 +313,7 @@ namespace pure.utils.tween
 
             var origin = useLocal ? transform.localEulerAngles : transform.eulerAngles;
 
-            if (mode == TweenTargetMode.Start)
+            if (mode == TweenTargetMode.To)
             {
                 tween.SetStartValue(origin).SetEndValue(this.vector);
             }
@@ -396,7 +396,7 @@ namespace pure.utils.tween
 
             var tween = TweenLite<float>.Obtain();
 
-            if (mode == TweenTargetMode.Start)
+            if (mode == TweenTargetMode.To)
             {
                 tween.SetStartValue(canvasGroup.alpha).SetEndValue(this.value);
             }

@@ -10,6 +10,7 @@ namespace pure.utils.tween {
     [LuaCallCSharp, GCOptimize][LuaNameSpace]
     [Flags]
     public enum TweenParamater {
+        None = 0,
         X  = 1,
         Y  = 2,
         Z  = 4,

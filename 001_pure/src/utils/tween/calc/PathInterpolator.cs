@@ -131,7 +131,7 @@ namespace pure.utils.tween.calc
     {
       // With two waypoints or fewer there are no neighbours to bend around, so straight lengths
       // are used.
-      if (pathType == EasePathType.STRAIGHTLINE || _waypoints.Count <= 2)
+      if (pathType == EasePathType.LINE || _waypoints.Count <= 2)
         calc_straightline();
       else
         calc_curvse();

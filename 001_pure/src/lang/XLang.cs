@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using pure.refactor.serialize;
+
+namespace pure.lang
+{
+    // A language table holds three string maps in a row: words, sprite paths and audio paths, each
+    // written as a count followed by key/value string pairs.
+    public static class XLang
+    {
+        private static string s_lang;
+        private static readonly Dictionary<string, string> s_words = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> s_sprites = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> s_audios = new Dictionary<string, string>();
+
+        public static void Parse(string lang, byte[] bytes)
+        {
+            s_lang = lang;
+            using (var reader = new ByteReader(bytes))
+            {
+                read_map(reader, s_words);
+                read_map(reader, s_sprites);
+                read_map(reader, s_audios);
+            }
+        }
+
+        private static void read_map(IByteReader reader, Dictionary<string, string> map)
+        {
+            map.Clear();
+            for (int i = reader.ReadInt(); i > 0; --i)
+            {
+                var key = reader.ReadString();
+                map[key] = reader.ReadString();
+            }
+        }
+
+        public static bool FindSprite(string id, out string url)
+        {
+            return s_sprites.TryGetValue(id, out url);
+        }
+
+        public static bool FindAudio(string id, out string url)
+        {
+            return s_audios.TryGetValue(id, out url);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace pure.stateMachine.core
+{
+    public sealed class StateMachine
+    {
+    }
+}

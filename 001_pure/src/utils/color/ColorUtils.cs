@@ -1,0 +1,21 @@
+using System.Globalization;
+using UnityEngine;
+
+namespace pure.utils.color
+{
+    public static class ColorUtils
+    {
+        /// <summary>
+        /// "#RRGGBB" or "#RRGGBBAA" (the # is optional); anything else gives black.
+        /// </summary>
+        public static Color Html2Color(this string html)
+        {
+            var hex = html == null ? string.Empty : html.TrimStart('#');
+            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, null, out var v))
+                return Color.black;
+            if (hex.Length == 6)
+                v = v << 8 | 0xff;
+            return new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+        }
+    }
+}

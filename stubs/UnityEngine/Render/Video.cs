@@ -1,0 +1,45 @@
+// Stand-in for the Unity engine: UnityEngine.Video (VideoPlayer records its state, decodes nothing)
+namespace UnityEngine.Video
+{
+    public enum VideoSource
+    {
+        VideoClip = 0,
+        Url = 1
+    }
+
+    public class VideoClip : Object
+    {
+    }
+
+    public class VideoPlayer : Behaviour
+    {
+        public delegate void EventHandler(VideoPlayer source);
+
+        public event EventHandler loopPointReached;
+
+        public VideoSource source { get; set; }
+        public string url { get; set; }
+        public bool isLooping { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public bool isPrepared { get; private set; }
+        public bool isPlaying { get; private set; }
+        public Texture texture { get; private set; }
+
+        public void Prepare()
+        {
+            isPrepared = true;
+        }
+
+        public void Play()
+        {
+            isPrepared = true;
+            isPlaying = true;
+        }
+
+        public void Stop()
+        {
+            isPlaying = false;
+            isPrepared = false;
+        }
+    }
+}

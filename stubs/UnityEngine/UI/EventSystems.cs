@@ -1,0 +1,93 @@
+// Stand-in for the Unity engine: UnityEngine.EventSystems (UIBehaviour, EventSystem with a graphic raycast, event data, handler interfaces)
+using System.Collections.Generic;
+using UnityEngine.UI;
+
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+        protected virtual void OnDidApplyAnimationProperties() { }
+
+        public virtual bool IsActive()
+        {
+            return isActiveAndEnabled;
+        }
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            var hits = new List<KeyValuePair<List<int>, GameObject>>();
+            foreach (var g in Graphic.s_Active)
+            {
+                if (!g.raycastTarget || !g.IsActive() || !RectTransformUtility.ScreenPointToLocalPointInRectangle(g.rectTransform, eventData.position, eventData.pressEventCamera, out var p) || !g.rectTransform.rect.Contains(p))
+                    continue;
+                var filters = g.GetComponents<ICanvasRaycastFilter>();
+                if (System.Array.TrueForAll(filters, f => f.IsRaycastLocationValid(eventData.position, eventData.pressEventCamera)))
+                    hits.Add(new KeyValuePair<List<int>, GameObject>(Path(g.transform), g.gameObject));
+            }
+            hits.Sort((a, b) => Compare(b.Key, a.Key));
+            foreach (var h in hits)
+                raycastResults.Add(new RaycastResult { gameObject = h.Value });
+        }
+
+        static List<int> Path(Transform t)
+        {
+            var path = new List<int>();
+            for (; t != null; t = t.parent)
+                path.Insert(0, t.GetSiblingIndex());
+            return path;
+        }
+
+        static int Compare(List<int> a, List<int> b)
+        {
+            for (int i = 0; i < a.Count && i < b.Count; i++)
+                if (a[i] != b[i])
+                    return a[i].CompareTo(b[i]);
+            return a.Count.CompareTo(b.Count);
+        }
+    }
+
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem)
+        {
+        }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton
+        {
+            Left = 0,
+            Right = 1,
+            Middle = 2
+        }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
+        {
+        }
+
+        public InputButton button { get; set; }
+        public Vector2 position { get; set; }
+        public Camera pressEventCamera { get; set; }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+    }
+
+    public interface IEventSystemHandler { }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+}

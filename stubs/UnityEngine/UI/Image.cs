@@ -1,0 +1,77 @@
+// Stand-in for the Unity engine: Image, RawImage and ILayoutElement
+namespace UnityEngine.UI
+{
+    public interface ILayoutElement
+    {
+        float minWidth { get; }
+        float preferredWidth { get; }
+        float flexibleWidth { get; }
+        float minHeight { get; }
+        float preferredHeight { get; }
+        float flexibleHeight { get; }
+        int layoutPriority { get; }
+        void CalculateLayoutInputHorizontal();
+        void CalculateLayoutInputVertical();
+    }
+
+    public class Image : MaskableGraphic
+    {
+        static Material s_ETC1DefaultUI;
+        [SerializeField] Sprite m_Sprite;
+        Sprite m_OverrideSprite;
+
+        public static Material defaultETC1GraphicMaterial
+        {
+            get { return s_ETC1DefaultUI ? s_ETC1DefaultUI : (s_ETC1DefaultUI = new Material(Shader.Find("UI/DefaultETC1"))); }
+        }
+
+        public Sprite sprite
+        {
+            get { return m_Sprite; }
+            set
+            {
+                if (m_Sprite == value)
+                    return;
+                m_Sprite = value;
+                SetAllDirty();
+            }
+        }
+
+        public Sprite overrideSprite
+        {
+            get { return m_OverrideSprite ? m_OverrideSprite : m_Sprite; }
+            set
+            {
+                m_OverrideSprite = value;
+                SetAllDirty();
+            }
+        }
+
+        public override Texture mainTexture
+        {
+            get { return overrideSprite ? overrideSprite.texture : s_WhiteTexture; }
+        }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        [SerializeField] Texture m_Texture;
+
+        public Texture texture
+        {
+            get { return m_Texture; }
+            set
+            {
+                if (m_Texture == value)
+                    return;
+                m_Texture = value;
+                SetMaterialDirty();
+            }
+        }
+
+        public override Texture mainTexture
+        {
+            get { return m_Texture ? m_Texture : s_WhiteTexture; }
+        }
+    }
+}
