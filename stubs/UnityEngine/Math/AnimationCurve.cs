@@ -21,7 +21,6 @@ namespace UnityEngine
         private Keyframe[] m_Keys;
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-        public AnimationCurve() { m_Keys = new Keyframe[0]; }
 
         public Keyframe[] keys
         {

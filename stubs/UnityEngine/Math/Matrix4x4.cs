@@ -4,18 +4,12 @@ using System;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Matrix4x4 : IEquatable<Matrix4x4>
+    public struct Matrix4x4
     {
         public float m00, m10, m20, m30;
         public float m01, m11, m21, m31;
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
-
-        public float this[int row, int column]
-        {
-            get { return this[row + column * 4]; }
-            set { this[row + column * 4] = value; }
-        }
 
         public float this[int index]
         {
@@ -44,15 +38,6 @@ namespace UnityEngine
         }
 
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
-
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
-        {
-            Matrix4x4 r = new Matrix4x4();
-            for (int i = 0; i < 4; i++)
-                for (int j = 0; j < 4; j++)
-                    r[i, j] = a[i, 0] * b[0, j] + a[i, 1] * b[1, j] + a[i, 2] * b[2, j] + a[i, 3] * b[3, j];
-            return r;
-        }
 
         public Vector3 MultiplyPoint(Vector3 p)
         {
@@ -120,20 +105,6 @@ namespace UnityEngine
             r.m33 = (m.m20 * s3 - m.m21 * s1 + m.m22 * s0) * d;
             return r;
         }
-
-        public static bool operator ==(Matrix4x4 a, Matrix4x4 b) { return a.Equals(b); }
-        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) { return !a.Equals(b); }
-
-        public bool Equals(Matrix4x4 o)
-        {
-            for (int i = 0; i < 16; i++)
-                if (!this[i].Equals(o[i])) return false;
-            return true;
-        }
-
-        public override bool Equals(object other) { return other is Matrix4x4 m && Equals(m); }
-        public override int GetHashCode() { return HashCode.Combine(m00, m11, m22, m33, m03, m13, m23); }
-
 
         public override string ToString()
         {

@@ -25,7 +25,5 @@ namespace UnityEngine
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
 
         public void Set3Points(Vector3 a, Vector3 b, Vector3 c) { this = new Plane(a, b, c); }
-
-        public override string ToString() { return $"(normal:{m_Normal}, distance:{m_Distance:F2})"; }
     }
 }

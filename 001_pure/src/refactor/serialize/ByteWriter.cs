@@ -17,25 +17,25 @@ namespace pure.refactor.serialize
             if (_buffer.Length < size) Array.Resize(ref _buffer, size);
         }
 
-        private int grow(int n)
+        private Span<byte> span(int n)
         {
             if (_length + n > _buffer.Length) Array.Resize(ref _buffer, Math.Max(_buffer.Length * 2, _length + n));
-            int p = _length;
+            var s = new Span<byte>(_buffer, _length, n);
             _length += n;
-            return p;
+            return s;
         }
 
-        public void WriteByte(byte v) { _buffer[grow(1)] = v; }
+        public void WriteByte(byte v) { span(1)[0] = v; }
 
-        public void WriteInt(int v) { BitConverter.TryWriteBytes(new Span<byte>(_buffer, grow(4), 4), v); }
+        public void WriteInt(int v) { BitConverter.TryWriteBytes(span(4), v); }
 
-        public void WriteUint(uint v) { BitConverter.TryWriteBytes(new Span<byte>(_buffer, grow(4), 4), v); }
+        public void WriteUint(uint v) { BitConverter.TryWriteBytes(span(4), v); }
 
-        public void WriteFloat(float v) { BitConverter.TryWriteBytes(new Span<byte>(_buffer, grow(4), 4), v); }
+        public void WriteFloat(float v) { BitConverter.TryWriteBytes(span(4), v); }
 
-        public void WriteLong(long v) { BitConverter.TryWriteBytes(new Span<byte>(_buffer, grow(8), 8), v); }
+        public void WriteLong(long v) { BitConverter.TryWriteBytes(span(8), v); }
 
-        private void write_bytes(byte[] b, int offset, int count) { Buffer.BlockCopy(b, offset, _buffer, grow(count), count); }
+        private void write_bytes(byte[] b, int offset, int count) { new ReadOnlySpan<byte>(b, offset, count).CopyTo(span(count)); }
 
         public void WriteString(string s)
         {
