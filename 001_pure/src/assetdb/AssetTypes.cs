@@ -80,6 +80,7 @@ namespace pure.assetdb
         Machine = 2,
         Property = 4,
         Lua = 8,
+        All = Tree | Machine | Property | Lua,
     }
 
     [XLua.BlackList]

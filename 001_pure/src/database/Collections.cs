@@ -11,13 +11,49 @@ namespace pure.database
     /// <summary>
     /// An array list whose AddRange takes another SimpleList without an enumerator.
     /// </summary>
-    public class SimpleList<T>
+    public class SimpleList<T> : IList<T>
     {
         private T[] _items = new T[8];
 
         public int Count { get; private set; }
 
-        public T this[int index] { get { return _items[index]; } }
+        public T this[int index] { get { return _items[index]; } set { _items[index] = value; } }
+
+        public bool IsReadOnly { get { return false; } }
+
+        public int IndexOf(T item) { return Array.IndexOf(_items, item, 0, Count); }
+
+        public bool Contains(T item) { return IndexOf(item) >= 0; }
+
+        public void CopyTo(T[] array, int index) { Array.Copy(_items, 0, array, index, Count); }
+
+        public void Insert(int index, T item)
+        {
+            Add(item);
+            Array.Copy(_items, index, _items, index + 1, Count - 1 - index);
+            _items[index] = item;
+        }
+
+        public void RemoveAt(int index)
+        {
+            Array.Copy(_items, index + 1, _items, index, --Count - index);
+            _items[Count] = default;
+        }
+
+        public bool Remove(T item)
+        {
+            var i = IndexOf(item);
+            if (i < 0) return false;
+            RemoveAt(i);
+            return true;
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            for (var i = 0; i < Count; i++) yield return _items[i];
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
         public void Add(T item)
         {
@@ -56,6 +92,16 @@ namespace pure.database.kv
         private readonly List<V> _values = new List<V>();
         private readonly Dictionary<K, int> _index = new Dictionary<K, int>();
 
+        public HashMap()
+        {
+        }
+
+        public HashMap(int capacity)
+        {
+            _keys.Capacity = capacity;
+            _values.Capacity = capacity;
+        }
+
         public int Count { get { return _keys.Count; } }
 
         public V this[K key]
@@ -87,6 +133,47 @@ namespace pure.database.kv
         {
             key = _keys[i];
             value = _values[i];
+        }
+
+        public void Add(K key, V value)
+        {
+            _index.Add(key, _keys.Count);
+            _keys.Add(key);
+            _values.Add(value);
+        }
+
+        public bool Remove(K key)
+        {
+            int i;
+            if (!_index.TryGetValue(key, out i)) return false;
+            remove_at(i);
+            return true;
+        }
+
+        public int RemoveAll(Predicate<V> match)
+        {
+            var n = 0;
+            for (var i = _keys.Count - 1; i >= 0; i--)
+            {
+                if (!match(_values[i])) continue;
+                remove_at(i);
+                n++;
+            }
+            return n;
+        }
+
+        public void Copy(HashMap<K, V> rhs)
+        {
+            Clear();
+            for (var i = 0; i < rhs.Count; i++) Add(rhs._keys[i], rhs._values[i]);
+        }
+
+        private void remove_at(int i)
+        {
+            _index.Remove(_keys[i]);
+            _keys.RemoveAt(i);
+            _values.RemoveAt(i);
+            for (var j = i; j < _keys.Count; j++) _index[_keys[j]] = j;
         }
 
         public void Clear()

@@ -1,3 +1,4 @@
+using pure.ticker;
 using UnityEngine;
 
 namespace pure.database
@@ -9,5 +10,18 @@ namespace pure.database
         public float maxSpeed = 300f;
         public float bulletSmooth = 0.06f;
         public float bulletMaxSpeed = 300f;
+        public ProtoVerion_Dll protoVer;
+
+        public void Init()
+        {
+            GameTicker.config = this;
+        }
+    }
+
+    public abstract class ProtoVerion_Dll : ScriptableObject
+    {
+        public void Init()
+        {
+        }
     }
 }

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using pure.lua;
 using pure.refactor.serialize;
+using UnityEngine;
+using XLua;
 
 namespace pure.lang
 {
@@ -30,6 +33,53 @@ namespace pure.lang
             {
                 var key = reader.ReadString();
                 map[key] = reader.ReadString();
+            }
+        }
+
+        private const string ROOT = "Assets/Res/Lang/";
+        private static string s_setting = "zh_cn";
+
+        public static void Init()
+        {
+            s_lang = GetLangSetting();
+        }
+
+        public static string GetLangSetting()
+        {
+            return s_setting;
+        }
+
+        public static string GetUIFile(string lang)
+        {
+            return $"{ROOT}{lang}/data.bytes";
+        }
+
+        public static string GetSenstivieFile(string lang)
+        {
+            return $"{ROOT}{lang}/sensitive.bytes";
+        }
+
+        public static void CallLang(LuaEnv env)
+        {
+            if (env == null) return;
+            env.Require<LuaTable>("xlang").Get<LuaFunction>("init").Action(s_lang);
+        }
+
+        public static string GetWord(string id)
+        {
+            return id != null && s_words.TryGetValue(id, out var word) ? word : id;
+        }
+
+        public static string GetWord(int id)
+        {
+            return GetWord(id.ToString());
+        }
+
+        public static void RestoreUI(Transform root)
+        {
+            foreach (var e in root.GetComponentsInChildren<ILangElement>(true))
+            {
+                if (e.multiLang) e.Restore(GetWord(e.langKey));
             }
         }
 

@@ -272,6 +272,12 @@ namespace pure.lua
             return try_require<T>(key);
         }
 
+        public static T Require<T>(this LuaEnv env, string key, string chunk = "chunk")
+        {
+            if (key.EndsWith(EXT)) key = GetLuaKey(key);
+            return env.DoString<T>($"return require('{key}')", chunk);
+        }
+
         /// <summary>
         /// False whenever try_require gives null, including before Init.
         /// </summary>
@@ -356,15 +362,15 @@ namespace pure.lua
         /// </summary>
         private static List<LuaFunction> s_bridges = new List<LuaFunction>();
 
-        public static void GetBridge(this LuaTable tb, string name, out LuaFunction fun)
+        public static void GetBridge(this LuaTable tb, string name, ref LuaFunction fun)
         {
-            GetBridge(tb, name, out fun, s_bridges);
+            GetBridge(tb, name, ref fun, s_bridges);
         }
 
         /// <summary>
         /// Records the function only when the lookup succeeds.
         /// </summary>
-        public static void GetBridge(this LuaTable tb, string name, out LuaFunction fun, ICollection<LuaFunction> to)
+        public static void GetBridge(this LuaTable tb, string name, ref LuaFunction fun, ICollection<LuaFunction> to)
         {
             if (tb.TryGet(name, out fun))
             {

@@ -41,6 +41,17 @@ namespace pure.net
             return req;
         }
 
+        public void LoadAsset(Req_AssetFile req, Action<Req_AssetFile, LoadResult> callback)
+        {
+            req.AddListener(callback);
+            Load(req);
+        }
+
+        public void ClearRequest()
+        {
+            _waiting.Clear();
+        }
+
         public void Start()
         {
             while (!_running.Full() && !_waiting.Empty())

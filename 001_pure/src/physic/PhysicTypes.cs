@@ -70,6 +70,7 @@ namespace pure.physic
         ReachMax = 2,
         OpenEmpty = 4,
         Failure = 8,
+        SomethingWrong = ReachMax | OpenEmpty | Failure,
     }
 
     [Flags]

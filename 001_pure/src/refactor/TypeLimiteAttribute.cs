@@ -27,7 +27,7 @@ namespace pure.refactor
         /// <summary>
         /// The array is stored as passed, not copied.
         /// </summary>
-        public TypeLimiteAttribute(Type type, Type[] limteTypes) :this(type, limteTypes, string.Empty)
+        public TypeLimiteAttribute(Type type, params Type[] limteTypes) :this(type, limteTypes, string.Empty)
         {
             
         }

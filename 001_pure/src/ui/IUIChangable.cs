@@ -5,4 +5,8 @@ namespace pure.ui
     public interface IUIChangable : IEventDispatcher<string>, ILuaEvent
     {
     }
+
+    public interface IUIChangable<out T> : IEventDispatcher<string, T>, ILuaEvent
+    {
+    }
 }

@@ -9,4 +9,8 @@ namespace pure.ui
         /// </summary>
         void ManualInvoke();
     }
+
+    public interface IUIClickable<out T> : IEventDispatcher<string, T>, ILuaEvent
+    {
+    }
 }

@@ -5,6 +5,7 @@ namespace pure.ui
         Rect,
         Round,
         RoundRect,
-        Surround
+        Surround,
+        NineGrid
     }
 }

@@ -1,12 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using game.mono.model;
 using game.manager;
 using pure.stateMachine;
 using pure.utils.task;
 using UnityEngine;
-using game.mono.entity;
 using pure.assetdb;
 using pure.utils;
 using pure.utils.animation;
@@ -21,7 +19,7 @@ namespace game.asset
     /// </summary>
     public static class AnimatorManager
     {
-        public static AssetLoadMethod loadMethod = AssetLoadMethod.Async;
+        public static AssetLoadMethod loadMethod = AssetLoadMethod.Load;
         /// <summary>
         /// Seconds of unscaled time between idle scans of one controller.
         /// </summary>
@@ -296,7 +294,7 @@ namespace game.asset
                 }
                 // Normal uses the stepped coroutine, advanced from OnTick. Any other method reads
                 // through Read and sets the clip within this call.
-                if (loadMethod == AssetLoadMethod.Normal)
+                if (loadMethod == AssetLoadMethod.Read)
                 {
                     load();
                 }
@@ -319,7 +317,7 @@ namespace game.asset
                 }
                 // If Read gives no clip, clip stays null yet _done is set, so the task reports
                 // done with an error.
-                var task = _asset.Read(AssetLife.VISIT);
+                var task = _asset.Read(AssetLife.RemoveImmediatorly);
                 setup_clip(task.asset);
                 _done = true;
             }
@@ -335,7 +333,7 @@ namespace game.asset
                 {
                     yield break;
                 }
-                var task = _asset.Load(AssetLife.VISIT);
+                var task = _asset.Load(AssetLife.RemoveImmediatorly);
                 // progress is only updated while the load is still running.
                 while (!((ICoTask)task).isDone)
                 {

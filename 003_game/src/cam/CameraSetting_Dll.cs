@@ -3,7 +3,6 @@ using game.manager;
 using game.physic;
 using game.ui;
 using pure.ticker;
-using pure.utils.mathTools.calculate;
 using pure.utils.mathTools;
 using System;
 using System.Collections.Generic;

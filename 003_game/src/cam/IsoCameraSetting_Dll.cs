@@ -3,7 +3,6 @@ using game.ai.entity;
 using game.manager;
 using game.physic;
 using game.ui;
-using pure.orx;
 using pure.refactor;
 using pure.scene.enumerators;
 using pure.utils.mathTools;
@@ -123,7 +122,7 @@ namespace game.cam
             move_camera_to(Vector3.zero, true);
 
             // Only a PLAYER camera registers itself as the scene's main camera and controller.
-            if (data.type == CameraType.PLAYER)
+            if (data.type == CameraType.SCENE)
             {
                 SceneCenter.mainCamera = _camera;
                 SceneCenter.camCtrl = this;
@@ -273,7 +272,7 @@ namespace game.cam
             var mat = _camera.projectionMatrix;
             // A NaN projection, or all four corners at zero, leaves no usable view, so the move is
             // skipped.
-            if (VectorMath.IsNaN(ref mat))
+            if (VectorMath.IsNaN(mat))
             {
                 return false;
             }

@@ -1,9 +1,6 @@
 using game.ai;
 using game.ai.entity;
-using game.debug.DebugUI;
 using game.entry;
-using game.sprite;
-using game.ui.widget;
 using pure.database;
 using pure.lua;
 using pure.refactor;

@@ -114,8 +114,8 @@ namespace game.entry
                 this.asset.Destroy();
                 this.asset = null;
             }
-            pure.utils.memory.GameObjectPool.ClearPool(pure.utils.memory.LifeMode.Scene);
-            pure.utils.memory.GameObjectPool.ClearPool(pure.utils.memory.LifeMode.Level);
+            pure.utils.memory.GameObjectPool.ClearPool(pure.utils.memory.LifeMode.SceneLife);
+            pure.utils.memory.GameObjectPool.ClearPool(pure.utils.memory.LifeMode.LongLife);
         }
 
         private IEnumerator run_task(IEnumerable<GameTask> tasks)

@@ -46,7 +46,7 @@ namespace game.entry
             // and its unit is read here only after the worker sets ok.
             foreach (AssetType i in AssetFactory.fileAssetTables)
             {
-                if (i == AssetType.AssetBundleText)
+                if (i == AssetType.UnityAsset)
                 {
                     continue;
                 }
@@ -144,10 +144,10 @@ namespace game.entry
                 if (fileOk)
                 {
                     // 复制
-                    next.storge = AssetStorge.Cache;
+                    next.storge = AssetStorge.Persist;
                     cache.rotates.Add(next);
                 }
-                else if (next.storge != AssetStorge.Builtin)
+                else if (next.storge != AssetStorge.Stream)
                 {
                     cache.loads.Add(next);
                 }
@@ -183,13 +183,13 @@ namespace game.entry
                     return false;
                 }
                 // 目录切换内置目录
-                if (current.storage == StoragePath.Update && r.storge == AssetStorge.Cache)
+                if (current.storage == StoragePath.Persist && r.storge == AssetStorge.Persist)
                 {
                     return false;
                 }
                 if (fileOk)
                 {
-                    r.storge = AssetStorge.Cache;
+                    r.storge = AssetStorge.Persist;
                 }
                 else
                 {

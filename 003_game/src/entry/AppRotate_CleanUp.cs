@@ -31,8 +31,8 @@ namespace game.entry
             ui.LogManager.ClearPool();
 
             // remove & clear
-            pure.utils.memory.GameObjectPool.ClearPool(pure.utils.memory.LifeMode.Scene);
-            pure.utils.memory.GameObjectPool.ClearPool(pure.utils.memory.LifeMode.Level);
+            pure.utils.memory.GameObjectPool.ClearPool(pure.utils.memory.LifeMode.SceneLife);
+            pure.utils.memory.GameObjectPool.ClearPool(pure.utils.memory.LifeMode.LongLife);
             ShaderCollection.Clear();
 
             // 注销prefab

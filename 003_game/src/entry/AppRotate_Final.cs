@@ -24,7 +24,7 @@ namespace game.entry
         {
             GameHotConst.current = ctx.to;
             ctx.to.Write();
-            ctx.nextDB.SetStorage(StoragePath.Window).SetVersion(ctx.to).Write();
+            ctx.nextDB.SetStorage(StoragePath.Persist).SetVersion(ctx.to).Write();
             AssetDB.SetInstance(ctx.nextDB);
         }
     }

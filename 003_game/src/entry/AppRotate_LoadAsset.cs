@@ -55,7 +55,7 @@ namespace game.entry
         {
             var req = new Req_File(asset);
             var loader = req.DirectLoader();
-            loader.SetThreadPolicy(LoadThreadPolicy.Fast);
+            loader.SetThreadPolicy(LoadThreadPolicy.NonePooling);
             loader.RetryCount(3);
             // Received bytes are added on every call, and the file is counted once when done.
             loader.SetProgress((len, done) =>
@@ -72,7 +72,7 @@ namespace game.entry
                     GlobalLogger.Error(asset.filePath + " load fail, " + loader.errmsg);
                     return;
                 }
-                asset.storge = AssetStorge.Cache;
+                asset.storge = AssetStorge.Persist;
             });
             loader.Load();
         }

@@ -24,7 +24,7 @@ namespace game.entry
             {
                 url = RemoteAssetSite.ResourceRoot + "/" + ver_relate,
                 fileSize = 1000,
-                mode = LoadMode.JustReq
+                mode = LoadMode.Load
             };
             // When a remote storage is configured, the request carries the target version and
             // object name.

@@ -67,7 +67,7 @@ namespace game.entry {
                         _sizeTotal += fa.fileSize;
                         // Any storage other than NONE counts as already loaded. Only NONE entries
                         // are queued.
-                        if(fa.storge != AssetStorge.NONE) {
+                        if(fa.storge != AssetStorge.Remote) {
                             _cntLoaded++;
                             _sizeLoaded += fa.fileSize;
                         }
@@ -94,7 +94,7 @@ namespace game.entry {
         void on_asset_load(Req_AssetFile req,LoadResult st) {
             // Cancelled requests are not counted and stay in _download, so a later Start retries
             // them.
-            if(st == LoadResult.Cancel) return;
+            if(st == LoadResult.Error) return;
             _cntLoaded++;
             _sizeLoaded += req.fileSize;
             _download.Remove(req.asset);

@@ -36,12 +36,12 @@ namespace game.entry
                 _watcher = new Stopwatch();
                 _watcher.Start();
                 var msg = stringfy(" Start ", true);
-                if ((policy & EntryLogPolicy.LoginTask) != 0)
+                if ((policy & EntryLogPolicy.QueueStep) != 0)
                 {
                     Log(msg);
                 }
 
-                if ((policy & EntryLogPolicy.Print) != 0)
+                if ((policy & EntryLogPolicy.QueueFull) != 0)
                 {
                     s_fullinfo.AppendLine(msg);
                 }
@@ -60,12 +60,12 @@ namespace game.entry
                 _watcher.Stop();
                 var str = $" Stop, Cost :{_watcher.ElapsedMilliseconds}";
                 str = stringfy(str, false);
-                if ((policy & EntryLogPolicy.LoginTask) != 0)
+                if ((policy & EntryLogPolicy.QueueStep) != 0)
                 {
                     Log(str);
                 }
 
-                if ((policy & EntryLogPolicy.Print) != 0)
+                if ((policy & EntryLogPolicy.QueueFull) != 0)
                 {
                     s_fullinfo.AppendLine(str);
                 }
@@ -98,7 +98,7 @@ namespace game.entry
                     h_builder.AppendLine(message);
                 }
 
-                if (!start && (policy & EntryLogPolicy.Cache) != 0)
+                if (!start && (policy & EntryLogPolicy.SampleMemroy) != 0)
                 {
                     MemProfile.SampleMemory(h_builder);
                 }
@@ -109,7 +109,7 @@ namespace game.entry
         public static void Log(string msg,UnityEngine.Object context = null)
         {
             //print
-            if ((policy & EntryLogPolicy.Unity) == 0) return;
+            if ((policy & EntryLogPolicy.OutputLog) == 0) return;
             Debug.Log(msg,context);
         }
 
@@ -125,7 +125,7 @@ namespace game.entry
         /// Push and Pop do nothing unless LoginTask or Print is on.
         /// </summary>
         private const EntryLogPolicy s_queue_log =
-            EntryLogPolicy.LoginTask | EntryLogPolicy.Print;
+            EntryLogPolicy.QueueStep | EntryLogPolicy.QueueFull;
 
 
         private static int s_count = 0;
@@ -161,7 +161,7 @@ namespace game.entry
 
         private static void write_log(string str)
         {
-            if ((policy & EntryLogPolicy.Files) == 0)
+            if ((policy & EntryLogPolicy.OutputFile) == 0)
             {
                 return;
             }
@@ -177,7 +177,7 @@ namespace game.entry
         {
             if (s_count != 0) return;
             
-            if ((policy & EntryLogPolicy.Print) != 0)
+            if ((policy & EntryLogPolicy.QueueFull) != 0)
             {
                 //write log
                 var str = s_fullinfo.ToString();

@@ -1,6 +1,5 @@
 using System.Collections;
 using pure.assetdb;
-using pure.data;
 using pure.lang;
 using pure.stateMachine;
 using pure.stateMachine.core;
@@ -67,9 +66,9 @@ namespace game.entry
         /// </summary>
         internal IEnumerator Read(string name)
         {
-            _asset = AssetDB.instance.SelectOne<Asset_Prefab>(AssetType.GameObject, name);
+            _asset = AssetDB.instance.SelectOne<Asset_Prefab>(AssetType.Prefab, name);
             if (_asset == null) yield break;
-            var task = AssetUtils.Read<GameObject>(name, AssetLife.Preload);
+            var task = AssetUtils.Read<GameObject>(name, AssetLife.SceneLife);
             while (!task.isDone)
             {
                 yield return null;

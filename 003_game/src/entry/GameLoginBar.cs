@@ -1,5 +1,4 @@
 using pure.assetdb;
-using pure.data;
 using pure.lua;
 using pure.net;
 using pure.utils.memory;

@@ -1,5 +1,4 @@
 using pure.assetdb;
-using pure.data;
 using pure.lua;
 using pure.utils.debug;
 using pure.utils.json;

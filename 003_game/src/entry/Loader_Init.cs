@@ -2,17 +2,12 @@ using UnityEngine;
 using System.Collections;
 using pure.net;
 using pure.native;
-using pure.net.http;
 using System;
-using pure.net.hotfix;
 using pure.utils.memory;
 using pure.assetdb;
-using pure.utils.thread;
 using pure.utils.task;
 using pure.lang;
-using pure.net.ws;
 using System.Collections.Generic;
-using pure.utils.data;
 using ui = game.ui;
 using pure.utils.debug;
 using XLua;
@@ -23,9 +18,7 @@ using game.ui;
 using game.mediator.setting;
 using pure.database.tree;
 using pure.lua;
-using game.mediator.setting.xLua;
 using pure.cpp;
-using pure.locales;
 
 namespace game.entry {
 	class LoginNode_InitLua : GameLoginTask {
@@ -54,12 +47,12 @@ namespace game.entry {
         internal string file = "shader/shaders.ab";
         protected override IEnumerator Run() {
             var ab = AssetDB.instance
-                .SelectOne<Asset_Bundle>(AssetType.PACKEDFILE,file);
+                .SelectOne<Asset_Bundle>(AssetType.Bundle,file);
             // The shader bundle is pinned so later unloads keep it.
             ab.keepForever = true;
             ab.Use();
             if(!ab.available) {
-                ab.Load(immediate: true);
+                ab.Load(startImmediatorly: true);
                 while(!ab.available) {
                     yield return null;
                 }
@@ -132,7 +125,7 @@ namespace game.entry {
     class LoginNode_InitConfigDataApp : GameTask {
         protected override IEnumerator Run() {
             var file = entity.args.configData;
-            var loader = AssetUtils.Load<ScriptableObject>(file,AssetLife.LoginScene);
+            var loader = AssetUtils.Load<ScriptableObject>(file,AssetLife.SceneLife);
             while(!loader.isDone) {
                 yield return null;
             }
@@ -224,13 +217,13 @@ namespace game.entry {
         }
         static Asset_Lang get_asset(ref string lang) {
             string file = Asset_Lang.FileToID(XLang.GetUIFile(lang));
-            var a = AssetDB.instance.SelectOne<Asset_Lang>(AssetType.LANG,file);
+            var a = AssetDB.instance.SelectOne<Asset_Lang>(AssetType.Lang,file);
             if(a != null) return a; 
             // When no UI file exists for the chosen language, zh_cn is used. A null result means
             // even the fallback is absent.
             lang = "zh_cn";
             file = Asset_Lang.FileToID(XLang.GetUIFile(lang));
-            return AssetDB.instance.SelectOne<Asset_Lang>(AssetType.LANG,file);
+            return AssetDB.instance.SelectOne<Asset_Lang>(AssetType.Lang,file);
 
         }
         static void init_lualang() {
@@ -241,11 +234,11 @@ namespace game.entry {
     class LoginNode_InitLangWeb : GameTask {
         static Asset_Lang get_asset(ref string lang) {
             string file = Asset_Lang.FileToID(XLang.GetUIFile(lang));
-            var a = AssetDB.instance.SelectOne<Asset_Lang>(AssetType.LANG,file);
+            var a = AssetDB.instance.SelectOne<Asset_Lang>(AssetType.Lang,file);
             if(a != null) return a; 
             lang = "zh_cn";
             file = Asset_Lang.FileToID(XLang.GetUIFile(lang));
-            return AssetDB.instance.SelectOne<Asset_Lang>(AssetType.LANG,file);
+            return AssetDB.instance.SelectOne<Asset_Lang>(AssetType.Lang,file);
 
         }
 
@@ -282,7 +275,7 @@ namespace game.entry {
 
         void start() {
             HashSet<Asset_Machine> assets = new HashSet<Asset_Machine>();
-            foreach(var a in AssetDB.instance.Sheet(AssetType.MACHINE)) {
+            foreach(var a in AssetDB.instance.Sheet(AssetType.Machine)) {
                 var m = a as Asset_Machine;
                 if(m == null) continue;
                 // Machines whose file name contains "login", in any case, are skipped. The set
@@ -310,7 +303,7 @@ namespace game.entry {
     class LoginNode_InitMachineWeb : GameTask {
         protected override IEnumerator Run() {
             HashSet<Asset_Machine> assets = new HashSet<Asset_Machine>();
-            foreach(var a in AssetDB.instance.Sheet(AssetType.MACHINE)) {
+            foreach(var a in AssetDB.instance.Sheet(AssetType.Machine)) {
                 var m = a as Asset_Machine;
                 if(m == null) continue;
                 if(m.file.ToLower().Contains("login")) continue;
@@ -339,7 +332,7 @@ namespace game.entry {
         Asset_Tree _asset;
         protected override IEnumerator Run() {
             string fileid = Asset_Tree.FileToID(FILE);
-            _asset = AssetDB.instance.SelectOne<Asset_Tree>(AssetType.TREE,fileid);
+            _asset = AssetDB.instance.SelectOne<Asset_Tree>(AssetType.Tree,fileid);
             // Without the panel tree, the login cannot build its panels, so this is a hard error.
             if(_asset == null) {
                 errmsg = "panel tree "+fileid + " lost";
@@ -381,7 +374,7 @@ namespace game.entry {
         Asset_Tree _asset;
         protected override IEnumerator Run() {
             string fileid = Asset_Tree.FileToID(FILE);
-            _asset = AssetDB.instance.SelectOne<Asset_Tree>(AssetType.TREE,fileid);
+            _asset = AssetDB.instance.SelectOne<Asset_Tree>(AssetType.Tree,fileid);
             if(_asset == null) {
                 errmsg = "panel tree "+fileid + " lost";
                 error = true;
@@ -425,7 +418,7 @@ namespace game.entry {
             string lang = XLang.GetLangSetting();
             if(lang.ToLower().Contains("zh")) lang = "zh_cn";
             string file = Asset_Lang.FileToID(XLang.GetSenstivieFile(lang));
-            var a = AssetDB.instance.SelectOne<Asset_Lang>(AssetType.LANG,file);
+            var a = AssetDB.instance.SelectOne<Asset_Lang>(AssetType.Lang,file);
             // Without a filter file the task ends quietly and isDone stays unset.
             if(a == null) yield break;
 
@@ -452,7 +445,7 @@ namespace game.entry {
     #region InitTree
     class LoginNode_InitTreeWeb : GameTask {
         protected override IEnumerator Run() {
-            var trees = AssetDB.instance.Sheet(AssetType.TREE).ToArray<Asset_Tree>();
+            var trees = AssetDB.instance.Sheet(AssetType.Tree).ToArray<Asset_Tree>();
             for(int i = 0 ; i < trees.Length ; i++) {
                 var tree = trees[i];
                 // Trees stored in packed files are skipped here.
@@ -475,7 +468,7 @@ namespace game.entry {
         }
 
         void start() {
-            var trees = AssetDB.instance.Sheet(AssetType.TREE).ToArray<Asset_Tree>();
+            var trees = AssetDB.instance.Sheet(AssetType.Tree).ToArray<Asset_Tree>();
             for(int i = 0 ; i < trees.Length ; i++) {
                 var tree = trees[i];
                 if(tree.isPackedFile)continue;

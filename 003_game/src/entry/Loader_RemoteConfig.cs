@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using pure.net;
-using pure.net.hotfix;
 using pure.assetdb;
 using pure.utils.json;
 
@@ -15,7 +14,7 @@ namespace game.entry {
         static Req_Json load_config(string url) {
             var req = new Req_Json {
                 url = url,
-                method = HttpMethod.GET
+                method = HttpMethod.Get
             };
             var store = req.storage = RemoteAssetSite.GetStorage();
 

@@ -2,8 +2,6 @@ using pure.assetdb;
 using pure.native;
 using pure.utils.task;
 using System.Collections;
-using pure.assetdb.entry;
-using pure.assetdb.manager;
 using pure.ui;
 using UnityEngine;
 using pure.lang;
@@ -59,7 +57,7 @@ namespace game.entry
 
             PrefabLoader l = new PrefabLoader();
             EntryMonitor.Log("loading args.prefab" + args.entrance);
-            yield return l.Read(args.entrance, AssetLife.CONST);
+            yield return l.Read(args.entrance, AssetLife.KeepForever);
             if (!l.prefab )
             {
                 Debug.LogWarning(args.entrance + " load fail");
@@ -72,7 +70,7 @@ namespace game.entry
             // keeps its local transform instead of its world position.
             Object.DontDestroyOnLoad(go);
             go.transform.SetParent(args.root.transform, false);
-            go.SetActive();
+            go.SetActive(true);
             entity.entrance = go;
 
             EntryMonitor.Log($"create new entrance {go} done", go);

@@ -5,7 +5,6 @@ using pure.lang;
 using pure.lua;
 using pure.net;
 using pure.refactor.serialize;
-using pure.utils.data;
 using pure.utils.memory;
 using System;
 using System.Collections;
@@ -84,8 +83,8 @@ namespace game.entry {
                 this.asset = null;
             }
             // Pools are cleared after the bar is destroyed so its pooled objects are released too.
-            GameObjectPool.ClearPool(pure.utils.memory.LifeMode.Instance);
-            GameObjectPool.ClearPool(pure.utils.memory.LifeMode.Static);
+            GameObjectPool.ClearPool(pure.utils.memory.LifeMode.SceneLife);
+            GameObjectPool.ClearPool(pure.utils.memory.LifeMode.LongLife);
             
             
         }
@@ -128,8 +127,8 @@ namespace game.entry {
             AssetUtils.ResetAddressBook();
             PanelManager.Clear();
             game.ui.LogManager.ClearPool();
-            GameObjectPool.ClearPool(pure.utils.memory.LifeMode.Instance);
-            GameObjectPool.ClearPool(pure.utils.memory.LifeMode.Static);
+            GameObjectPool.ClearPool(pure.utils.memory.LifeMode.SceneLife);
+            GameObjectPool.ClearPool(pure.utils.memory.LifeMode.LongLife);
             ShaderCollection.Clear();
             AssetDB.instance.DestoryAssets();
             {
@@ -190,7 +189,7 @@ namespace game.entry {
             var req = new Req_Bytes() {
                 url = RemoteAssetSite.ResourceRoot +"/"+df,
                 fileSize = 1000,
-                mode = LoadMode.FromCacheOrServer
+                mode = LoadMode.LoadCache
             };
             var store = req.storage = RemoteAssetSite.GetStorage();
             if(store != null) {

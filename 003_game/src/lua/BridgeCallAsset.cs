@@ -6,7 +6,6 @@ namespace game.lua {
     using pure.assetdb;
     using pure.lua;
     using pure.utils.mathTools;
-    using game.tables.core;
     using XLua;
 
     [LuaNameSpace]

@@ -2,35 +2,26 @@ using System;
 using pure.lua;
 using XLua;
 using pure.assetdb;
-using pure.ai.host;
-using pure.ai.states;
 using game.mono.ai;
 using game.mono.data;
 using game.mono.mono;
 using game.ai.entity;
 using game.ai.machine;
-using game.ai.machine.proxy;
 using game.ai.machine.vo;
 using game.ai.scenetree;
-using game.ai.utils;
 using game.physic;
 using UnityEngine;
 using game.manager;
 using game.mono.data.npc;
 using game.ui;
-using pure.ai.host.action.roleConstrol;
 using pure.stateMachine;
 using pure.stateMachine.machine;
 using pure.utils;
 using pure.utils.animation;
 using pure.utils.debug;
 using pure.utils.mathTools;
-using pure.assets;
-using pure.physic_engine.space;
 using game.ai.auxliliary;
 using game.ai.client;
-using game.ai.entity.sub;
-using game.ai.teamlogic;
 using pure.utils.memory;
 
 namespace game.lua
@@ -296,7 +287,7 @@ namespace game.lua
                 var life = target.GetAttach<Aux_NpcLife>();
                 if (life == null)
                 {
-                    target.Attach(new Aux_NpcLife());
+                    target.Attach(new Aux_NpcLife(0));
                     return;
                 }
 
@@ -427,7 +418,7 @@ namespace game.lua
         {
             var target = id_to_entity(entityId);
             if (target == null) return;
-            var info = new AttackVO(source);
+            var info = new AttackVO(source, true, AttackVoInfoType.FullInfo);
             // A source that AttackVO marks as an error is dropped without queueing or triggering
             // anything.
             if (info.error) return;
@@ -446,7 +437,7 @@ namespace game.lua
         {
             var target = id_to_entity(entityId);
             if (target == null) return;
-            var info = new AttackVO(source);
+            var info = new AttackVO(source, true, AttackVoInfoType.FullInfo);
             if (info.error) return;
             target.Attach(new Aux_SkillChangeBody(info));
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using pure.data;
 using pure.lua;
 using pure.ticker;
 using pure.utils.debug;

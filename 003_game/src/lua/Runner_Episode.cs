@@ -46,7 +46,7 @@ namespace game.lua
         }
         internal void Start()
         {
-            CoroutineTask.StartCoroutine(process(), LifeMode.AfterAttach);
+            CoroutineTask.StartCoroutine(process(), LifeMode.SceneLife);
         }
 
         IEnumerator process()
@@ -54,7 +54,7 @@ namespace game.lua
             string path = null;
             // If the address cannot be resolved, the lock is dropped and the coroutine ends before
             // subscribing to scene clears.
-            if (!AssetUtils.AddressToPath<GameObject>(_file, ref path))
+            if (!AssetUtils.AddressToPath<GameObject>(_file, out path))
             {
                 SceneManager.RemoveLocker(this);
                 pure.utils.debug.GlobalLogger.Error($"{_file} lost");

@@ -1,4 +1,3 @@
-using pure.data;
 using pure.lua;
 using pure.ticker;
 using pure.utils.debug;
@@ -8,7 +7,6 @@ using game.ai.scenetree;
 using game.manager;
 using game.mono.data;
 using game.mono.data.npc;
-using game.mono.data.skill;
 using game.mono.mono;
 using XLua;
 

@@ -24,13 +24,10 @@ namespace game.manager {
 	using game.ai.entity;
 	using game.ai.firefx;
 	using game.ai.personality.message;
-	using game.mono.animat;
 	using game.mono.data;
-	using game.mono.gking;
 	using game.mono.mono;
 	using game.physic;
 	using game.scene;
-	using game.sql.proto;
 	using UnityEngine;
 	using XLua;
 
@@ -202,13 +199,13 @@ namespace game.manager {
 				if (s_undermouse == value) return;
 				
 				if (s_undermouse != null) {
-					s_undermouse.mouseEvent(TouchEventType.Terminal);
+					s_undermouse.mouseEvent.Invoke(TouchEventType.Out);
 				}
 
 				s_undermouse = value;
 
 				if (s_undermouse != null) {
-					s_undermouse.mouseEvent(TouchEventType.Begin);
+					s_undermouse.mouseEvent.Invoke(TouchEventType.Over);
 				}
 			}
 		}
@@ -363,7 +360,7 @@ namespace game.manager {
 			ICollection<CollideWall> to_walls) {
 			if (m.isDisposed || m.navLayer != sc.layer) return;
 
-			if (m.physicStatus == PhysicStatus.None) return;
+			if (m.physicStatus == pure.physic.PhysicStatus.None) return;
 
 			if (m.rvo == null) return;
 

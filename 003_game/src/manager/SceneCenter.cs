@@ -12,6 +12,7 @@ namespace game.manager {
 	using game.ai.machine;
 	using game.ai.runner;
 	using game.cam;
+	using game.mono.data;
 	using game.mono.mono;
 	using game.physic;
 	using game.scene;
@@ -78,7 +79,7 @@ namespace game.manager {
 			}
 
 			// 特殊模式时 禁止动文提示!
-			if (SceneManager.specialMode != SpecialMode.None) {
+			if (SceneManager.specialMode != SceneSpecialMode.None) {
 				return true;
 			}
 

@@ -9,8 +9,6 @@ namespace game.manager
 	using pure.lua;
 	using pure.ui;
 	using pure.utils.task;
-	using game.physic.ray;
-	using game.tables.core;
 	using UnityEngine;
 	using XLua;
 
@@ -19,7 +17,7 @@ namespace game.manager
 	public static class SoundManager {
 		[LuaNameSpace]
 		public static void PlaySound(string snd) {
-			var src = UIManager.uiAudioSource;
+			var src = game.mediator.CanvasManager.uiAudioSource;
 			if (!src || !src.isActiveAndEnabled) return;
 
 			CoroutineTask.StartCoroutine(do_playsound(snd));
@@ -34,7 +32,7 @@ namespace game.manager
 			
 			if (!AssetUtils.Contains<AudioClip>(path)) yield break;
 
-			var src = UIManager.uiAudioSource;
+			var src = game.mediator.CanvasManager.uiAudioSource;
 			if (!src || !src.isActiveAndEnabled) yield break;
 			
 			var task = AssetUtils.Load<AudioClip>(path);

@@ -5,7 +5,6 @@
  */
 namespace game.manager {
 	using pure;
-	using game.mono.command;
 	using game.ui;
 	using pure.lua;
 	using pure.ticker;

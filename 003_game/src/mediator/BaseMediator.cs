@@ -1,5 +1,4 @@
 using game.manager;
-using game.stateMachine;
 using pure.stateMachine;
 using pure.utils.debug;
 using XLua;

@@ -2,9 +2,7 @@ using game.manager;
 using game.ui;
 using pure.ui;
 using pure.utils.debug;
-using pure.utils.pool;
 using UnityEngine;
-using pure.res;
 
 namespace game.mediator {
     /// <summary>

@@ -4,7 +4,6 @@ using game.ui;
 using pure.database;
 using pure.ui;
 using pure.utils.memory;
-using screen.Scripts.game.utils;
 using System.Collections.Generic;
 using UnityEngine;
 

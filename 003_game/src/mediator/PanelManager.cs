@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using game.greenScript;
 using game.mediator.enums;
 using game.mediator.setting;
 using game.scene;
@@ -217,7 +216,7 @@ namespace game.mediator
           {
             mediator.Hide();
           }
-          if(mediator.setting.lifeMode>pure.assetdb.AssetLife.LosableAfterTransfer) continue;
+          if(mediator.setting.lifeMode>pure.assetdb.AssetLife.SceneLife) continue;
           mediator.Dispose();
         }
       }

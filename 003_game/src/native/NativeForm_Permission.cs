@@ -18,7 +18,7 @@ namespace game.native
             _permission = permission;
             _call = call;
             // The form type follows whether a callback was given.
-            _formType = _call == null ? NativeFormType.no_callback : NativeFormType.with_callback;
+            _formType = _call == null ? NativeFormType.Call : NativeFormType.Get;
         }
 
         public override void Send()

@@ -6,7 +6,7 @@ namespace game.native
 {
     public class NativeForm_Start : NativeForm
     {
-        public override NativeFormType formType => NativeFormType.with_callback;
+        public override NativeFormType formType => NativeFormType.Get;
         public override string method => "requestStart";
         public override void Send()
         {

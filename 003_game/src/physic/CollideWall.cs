@@ -162,7 +162,7 @@ namespace game.physic
                 // zero speed.
                 dst.id = e.componentId;
                 dst.triangle = -1;
-                dst.mode = (short)PhysicMode.Static;
+                dst.mode = (short)PhysicMode.None;
                 dst.maxSpeed = 0;
             }
 

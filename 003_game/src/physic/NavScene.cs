@@ -7,7 +7,6 @@ using pure.refactor.serialize;
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using pure.desktop;
 using System.Threading;
 
 namespace game.physic
@@ -167,7 +166,7 @@ namespace game.physic
             if (_ptr == IntPtr.Zero)
             {
                 path = null;
-                return PathFoundResult.Error;
+                return PathFoundResult.Failure;
             }
             using (var lk = new Locker(this))
             {
@@ -628,7 +627,7 @@ namespace game.physic
                     var result = (pure.physic.NavError)pure.physic.NavDll.nav_find_path_buffer(ptr, ctx, bptr, ref cap, ptr_ex, cnt);
                     switch (result)
                     {
-                        case pure.physic.NavError.SUCCESS:
+                        case pure.physic.NavError.OK:
                             // Layout: an int path count, then one block per path with jumpId,
                             // type, srcLayer, dstLayer, a point count and that many points.
                             var stream = new UnSafeByteReaderStruct(bptr, 0, cap);
@@ -653,16 +652,16 @@ namespace game.physic
                                 path[i] = cpp_path;
                             }
                             return PathFoundResult.Success;
-                        case pure.physic.NavError.BUFFER_OVERLOAD:
+                        case pure.physic.NavError.ERR_INSUFFICENT_BUFFER:
                             size *= 2;
                             continue;
                         default:
-                            return PathFoundResult.Error;
+                            return PathFoundResult.Failure;
                     }
                 }
             }
 
-            return PathFoundResult.Error;
+            return PathFoundResult.Failure;
         }
 
         static unsafe pure.physic.NavCppJumPath parse_jump(byte* buffer, int len)

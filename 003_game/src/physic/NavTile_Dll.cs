@@ -1,6 +1,5 @@
 using game.ai.entity;
 using game.manager;
-using pure.desktop;
 using pure.physic;
 using pure.utils;
 using pure.utils.debug;

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using game.ai.entity;
 using game.ai.firefx;
-using game.ai.god;
 using game.manager;
 using pure;
-using pure.anim.splitter;
-using pure.asset;
 using pure.physic;
 using pure.refactor.serialize;
 using pure.utils;
@@ -221,7 +218,7 @@ namespace game.physic
                 if (_ptr == IntPtr.Zero)
                 {
                     path = null;
-                    return PathFoundResult.failed_on_pathfind;
+                    return PathFoundResult.Failure;
                 }
 
                 if (@dynamic)

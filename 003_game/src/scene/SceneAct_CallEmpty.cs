@@ -14,7 +14,7 @@ namespace game.scene
             var scene = input.GetEntity<SceneEntity>();
             scene.Print("SceneAct_CallEmpty OnStart");
             scene.Invoke(SceneEventType.Empty);
-            GetContext<RpxZero>(input).status = CompStatus.Success;
+            GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
         }
 
         protected override pure.behavior.BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

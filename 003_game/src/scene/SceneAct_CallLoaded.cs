@@ -24,12 +24,12 @@ namespace game.scene
 			scene.Print("SceneAct_CallLoaded OnStart");
 			SceneManager.CallSceneLoaded();
 			scene.Invoke(SceneEventType.Loaded);
-			GetContext<RpxZero>(input).status = CompStatus.SUCCESS;
+			GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override pure.behavior.BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
 		{
-			return pure.behavior.BehaviorStatus.RUNNING;
+			return pure.behavior.BehaviorStatus.Running;
 		}
 	}
 }

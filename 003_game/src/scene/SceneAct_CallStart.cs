@@ -21,12 +21,12 @@ namespace game.scene
 			LuaManager.levelLoaded?.Action();
 			SceneManager.CallSceneStart();
 			BridgeNotify.NotifyStart();
-			GetContext<RpxZero>(input).status = CompStatus.SUCCESS;
+			GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override pure.behavior.BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
 		{
-			return pure.behavior.BehaviorStatus.RUNNING;
+			return pure.behavior.BehaviorStatus.Running;
 		}
 	}
 }

@@ -18,12 +18,12 @@ namespace game.scene
 			EntityManager.DisposeAllEntities();
 			GameTicker.mainThreadSceneLife.Clear();
 			input.GetEntity<SceneEntity>()!.Print("SceneAct_ClearEntity OnStart");
-			GetContext<RpxZero>(input).status = CompStatus.SUCCESS;
+			GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override pure.behavior.BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
 		{
-			return pure.behavior.BehaviorStatus.RUNNING;
+			return pure.behavior.BehaviorStatus.Running;
 		}
 	}
 }

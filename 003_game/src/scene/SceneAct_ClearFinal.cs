@@ -17,12 +17,12 @@ namespace game.scene
 			// Only marks this entity for disposal and succeeds at once. The teardown itself is not
 			// done here.
 			scene.MarkWillDispose();
-			GetContext<RpxZero>(input).status = CompStatus.SUCCESS;
+			GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override pure.behavior.BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
 		{
-			return pure.behavior.BehaviorStatus.RUNNING;
+			return pure.behavior.BehaviorStatus.Running;
 		}
 	}
 }

@@ -25,13 +25,13 @@ namespace game.scene
             // while assets are still arriving.
             while (Asset.loadingCount > 0)
                 yield return null;
-            GameObjectPool.ClearPool(LifeMode.LifeTime);
+            GameObjectPool.ClearPool(LifeMode.SceneLife);
             
             GameObjectPool.PurgePool(LifeMode.SceneLife);
             
             GameObjectUtils.DestroySceneLifeObject();
             RuntimeObject.Destory();
-            pure.utils.task.CoroutineTask.StopCoroutine(LifeMode.LifeTime);
+            pure.utils.task.CoroutineTask.StopCoroutine(LifeMode.SceneLife);
 
             // Saving and the Lua levelLoaded callback come last, after every pool and scene object
             // is gone. The callback may be null.

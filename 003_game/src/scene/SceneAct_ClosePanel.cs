@@ -52,7 +52,7 @@ namespace game.scene
             var opt = GetContext<Context>(input);
             // delay uses the same time units as input.now.
             opt.duetime = input.now + delay;
-            opt.status = CompStatus.Running;
+            opt.status = CompStatus.RUNING;
             LuaTable self = null;
             LuaFunction call = null;
             if (get_callback(out self, out call))
@@ -68,7 +68,7 @@ namespace game.scene
             // the start time.
             if (input.now > opt.duetime)
             {
-                opt.status = CompStatus.Success;
+                opt.status = CompStatus.COMPLETE;
             }
             return opt.status.Get();
         }

@@ -35,14 +35,14 @@ namespace game.scene
 			// immediately.
 			if (ctx.prev == null)
 			{
-				ctx.status = CompStatus.SUCCESS;
+				ctx.status = CompStatus.COMPLETE;
 			}
 			else
 			{
 				// Disposal runs in the previous scene's own state machine, started by its trigger.
 				// This step only polls isDisposed.
 				ctx.prev.runtimeController.GetParam().SetTrigger(SceneMachineType.TRIGGER_DISPOSE);
-				ctx.status = CompStatus.RUNNING;
+				ctx.status = CompStatus.RUNING;
 			}
 		}
 
@@ -51,7 +51,7 @@ namespace game.scene
 			var ctx = GetContext<Context>(input);
 			if (ctx.prev is { isDisposed: true })
 			{
-				ctx.status = CompStatus.SUCCESS;
+				ctx.status = CompStatus.COMPLETE;
 			}
 			return ctx.status.Get();
 		}

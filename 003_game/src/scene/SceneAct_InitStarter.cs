@@ -106,7 +106,7 @@ namespace game.scene
 						// Clamped to 1..3 copies. For example, poolSize 0 gives 1 and poolSize 8
 						// gives 3.
 						var size = Mathf.Max(1, Mathf.Min(3, starter.poolSize));
-						GameObjectPool.PreInstantiate(go, LifeMode.Once, size);
+						GameObjectPool.PreInstantiate(go, LifeMode.SceneLife, size);
 					}
 					else
 					{

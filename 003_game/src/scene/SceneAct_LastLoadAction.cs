@@ -28,15 +28,15 @@ namespace game.scene
 			var ctx = GetContext<Context>(input);
 			// The scene is marked running as soon as this step starts, not after the delay.
 			scene.runing = true;
-			ctx.status = CompStatus.SUCCESS;
+			ctx.status = CompStatus.COMPLETE;
 			ctx.time = input.now;
-			ctx.status = CompStatus.RUNNING;
+			ctx.status = CompStatus.RUNING;
 		}
 
 		protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
 		{
 			var ctx = GetContext<Context>(input);
-			if (ctx.status == CompStatus.RUNNING)
+			if (ctx.status == CompStatus.RUNING)
 			{
 				// Once duration seconds have passed since start, applies this step's async upload
 				// buffer size and time slice.

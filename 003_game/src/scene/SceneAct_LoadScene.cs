@@ -28,7 +28,7 @@ namespace game.scene
 			var ctx = GetContext<Context>(input);
 			var scene = input.GetEntity<SceneEntity>()!;
 			scene.Print("SceneAct_LoadScene OnStart");
-			ctx.status = CompStatus.RUNNING;
+			ctx.status = CompStatus.RUNING;
 			// Loading starts here. OnUpdate only pushes slot totals to the bar and polls isDone.
 			ctx.loader = get_loader(scene);
 		}
@@ -36,12 +36,12 @@ namespace game.scene
 		protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
 		{
 			var ctx = GetContext<Context>(input);
-			if (ctx.status == CompStatus.RUNNING)
+			if (ctx.status == CompStatus.RUNING)
 			{
 				input.GetEntity<SceneEntity>()!.loadData.Update();
 				if (ctx.loader!.isDone)
 				{
-					ctx.status = CompStatus.SUCCESS;
+					ctx.status = CompStatus.COMPLETE;
 				}
 			}
 			return ctx.status.Get();
@@ -81,7 +81,7 @@ namespace game.scene
 			}
 
 			asset = pure.assetdb.AssetDB.instance
-				.SelectOne<pure.assetdb.Asset_Scene>(pure.assetdb.AssetType.SCENE, file!);
+				.SelectOne<pure.assetdb.Asset_Scene>(pure.assetdb.AssetType.Scene, file!);
 		}
 	}
 }

@@ -70,19 +70,19 @@ namespace game.scene
             var opt = GetContext<Context>(input);
             // Created here but not advanced until OnUpdate.
             opt.process = open_panel(scene);
-            opt.status = CompStatus.Running;
+            opt.status = CompStatus.RUNING;
 
         }
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
             Context opt = GetContext<Context>(input);
-            if (opt.status == CompStatus.Running && opt.process != null)
+            if (opt.status == CompStatus.RUNING && opt.process != null)
             {
                 // Once finished, the process is dropped and later updates keep returning Success.
                 if (!opt.process.MoveNext())
                 {
                     opt.process = null;
-                    opt.status = CompStatus.Success;
+                    opt.status = CompStatus.COMPLETE;
                 }
             }
             return opt.status.Get();

@@ -27,7 +27,7 @@ namespace game.scene
                 // Polls each frame and purges only when no asset load is pending.
                 if (Asset.loadingCount == 0)
                 {
-                    AssetDB.FreeMemory(AssetLife.LifeTimeMax);
+                    AssetDB.FreeMemory(AssetLife.SceneLife);
                     SceneResidualBundles.Clear();
                     // Lua collects first so that C# objects it referenced can be reclaimed by the
                     // GC.Collect that follows.

@@ -46,7 +46,7 @@ namespace game.scene
 			// registered.
 			if (ctx.panel == null)
 			{
-				ctx.status = CompStatus.SUCCESS;
+				ctx.status = CompStatus.COMPLETE;
 				return;
 			}
 			var data = scene.loadData!;
@@ -56,7 +56,7 @@ namespace game.scene
 				data.AddSlot(value);
 			}
 			data.transitionPanel = ctx.panel;
-			ctx.status = CompStatus.RUNNING;
+			ctx.status = CompStatus.RUNING;
 			ctx.process = process(ctx, input.GetEntity<SceneEntity>()!);
 		}
 
@@ -92,12 +92,12 @@ namespace game.scene
 		protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
 		{
 			var ctx = GetContext<Context>(input);
-			if (ctx.status == CompStatus.RUNNING && ctx.process != null)
+			if (ctx.status == CompStatus.RUNING && ctx.process != null)
 			{
 				if (!ctx.process.MoveNext())
 				{
 					ctx.process = null;
-					ctx.status = CompStatus.SUCCESS;
+					ctx.status = CompStatus.COMPLETE;
 				}
 			}
 			return ctx.status.Get();

@@ -51,11 +51,11 @@ namespace game.scene
 
 		private static AsyncOperation? get_unloader(string? file)
 		{
-			var scene = SceneManager.GetSceneByPath(file);
+			var scene = UnityEngine.SceneManagement.SceneManager.GetSceneByPath(file);
 			AsyncOperation? o = null;
 			if (scene.isLoaded)
 			{
-				o = SceneManager.UnloadSceneAsync(scene);
+				o = UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(scene);
 			}
 			return o;
 		}

@@ -13,12 +13,12 @@ namespace game.scene
 		{
 			// Logs and succeeds at once. It does no other work.
 			input.GetEntity<SceneEntity>()!.Print("SceneAct_UnlockSound OnStart");
-			GetContext<RpxZero>(input).status = CompStatus.SUCCESS;
+			GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override pure.behavior.BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
 		{
-			return pure.behavior.BehaviorStatus.RUNNING;
+			return pure.behavior.BehaviorStatus.Running;
 		}
 	}
 }

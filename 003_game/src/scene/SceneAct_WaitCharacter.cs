@@ -17,15 +17,15 @@ namespace game.scene
 			input.GetEntity<SceneEntity>()!.Print("SceneAct_WaitCharacter OnStart");
 			// Succeeds in the same start if the follow target already exists. Otherwise it polls
 			// every update until it does.
-			GetContext<RpxZero>(input).status = finish ? CompStatus.SUCCESS : CompStatus.RUNNING;
+			GetContext<RpxZero>(input).status = finish ? CompStatus.COMPLETE : CompStatus.RUNING;
 		}
 
 		protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
 		{
 			var ctx = GetContext<RpxZero>(input);
-			if (ctx.status == CompStatus.RUNNING)
+			if (ctx.status == CompStatus.RUNING)
 			{
-				ctx.status = finish ? CompStatus.SUCCESS : CompStatus.RUNNING;
+				ctx.status = finish ? CompStatus.COMPLETE : CompStatus.RUNING;
 			}
 			return ctx.status.Get();
 		}

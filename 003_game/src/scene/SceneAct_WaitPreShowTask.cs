@@ -17,15 +17,15 @@ namespace game.scene
 		protected override void OnStart(CpxInput input, CpxOutput output)
 		{
 			input.GetEntity<SceneEntity>()!.Print("SceneAct_WaitPreShowTask OnStart");
-			GetContext<RpxZero>(input).status = check_mode() ? CompStatus.SUCCESS : CompStatus.RUNNING;
+			GetContext<RpxZero>(input).status = check_mode() ? CompStatus.COMPLETE : CompStatus.RUNING;
 		}
 
 		protected override pure.behavior.BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
 		{
 			var ctx = GetContext<RpxZero>(input)!;
-			if (ctx.status == CompStatus.RUNNING)
+			if (ctx.status == CompStatus.RUNING)
 			{
-				ctx.status = check_mode() ? CompStatus.SUCCESS : CompStatus.RUNNING;
+				ctx.status = check_mode() ? CompStatus.COMPLETE : CompStatus.RUNING;
 			}
 			return ctx.status.Get();
 		}

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using game.assetdb;
 using game.mono.mono;
 using pure.assetdb;
 using pure.database.tree;
-using pure.database.tree.tag;
 using pure.lua;
 using pure.stateMachine.core;
 using pure.ticker;

@@ -1,5 +1,4 @@
 using System;
-using game.ui.serverevent;
 using XLua;
 
 namespace game.scene

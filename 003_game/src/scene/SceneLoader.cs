@@ -108,7 +108,7 @@ namespace game.scene
 			// Bundle data for both scenes is collected into the entity's set before it is locked
 			// and loaded.
 			bundles.Lock();
-			AssetLoadLog.Log(entity.name, bundles, AssetLogPolicy.BY_SCENE);
+			AssetLoadLog.Log(entity.name, bundles, AssetLogPolicy.PrintSceneTransfer);
 			var loader = bundles.Load();
 			while (!loader.isDone)
 			{
@@ -124,14 +124,14 @@ namespace game.scene
 			if (extra != null)
 			{
 				// The extra scene finishes loading before the main scene starts.
-				var async = SceneManager.LoadSceneAsync(extra.file, loadMode);
+				var async = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(extra.file, loadMode);
 				while (!async.isDone)
 				{
 					extraSlot.progress = async.progress;
 					yield return null;
 				}
 			}
-			var async1 = SceneManager.LoadSceneAsync(scene!.file, loadMode);
+			var async1 = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(scene!.file, loadMode);
 			while (!async1.isDone)
 			{
 				sceneSlot.progress = async1.progress;

@@ -6,7 +6,6 @@ using UnityEngine.SceneManagement;
 using game.ai.machine;
 using game.manager;
 using game.ui;
-using game.ui.serverevent;
 using pure.assetdb;
 using pure.behavior;
 using pure.lua;

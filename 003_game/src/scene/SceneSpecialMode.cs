@@ -13,9 +13,11 @@ namespace game.scene
 	[LuaNameSpace]
 	public enum SceneSpecialMode
 	{
+		None = 0,
 		Plot = 1,
 		Episode = 2,
 		IOLock = 4,
-		PlotPrefix = 8
+		PlotPrefix = 8,
+		AroundX = 16
 	}
 }

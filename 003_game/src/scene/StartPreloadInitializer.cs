@@ -68,7 +68,7 @@ namespace game.scene
                     // Missing entries are still counted, so progress can still reach 1.
                     process_count++;
                     if (list[i])
-                        GameObjectPool.PreInstantiate(list[i], LifeMode.LifeTime, size);
+                        GameObjectPool.PreInstantiate(list[i], LifeMode.SceneLife, size);
                     else
                         GlobalLogger.Error(string.Format("{0} pooling list lost at {1}", starter.name, i));
                     if (progress_check++ > step)

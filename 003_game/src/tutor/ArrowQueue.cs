@@ -83,7 +83,7 @@ namespace game.tutor{
 			{
 				var ar = _list[i];
 				ar.Update(now);
-				if(ar.status == FocusArrow.Status.Running || ar.status == FocusArrow.Status.Invalid || ar.status == FocusArrow.Status.Wait)
+				if(ar.status == FocusArrow.Status.Running || ar.status == FocusArrow.Status.Loading || ar.status == FocusArrow.Status.Wait)
 				{
 					return;
 				}

@@ -8,6 +8,7 @@ using pure.utils.debug;
 using pure.utils.memory;
 using pure.utils.mathTools;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace game.tutor
@@ -353,7 +354,7 @@ namespace game.tutor
         private IEnumerator load_instant()
         {
             var loader = new PrefabLoader();
-            var e = loader.Read(_prefab, AssetLife.forever);
+            var e = loader.Read(_prefab, AssetLife.KeepForever);
             while (e.MoveNext())
             {
                 yield return null;

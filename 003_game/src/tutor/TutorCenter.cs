@@ -5,7 +5,6 @@ using game.manager;
 using pure.lua;
 using pure.ticker;
 using pure.utils.events;
-using pure.utils.pools;
 using XLua;
 
 namespace game.tutor

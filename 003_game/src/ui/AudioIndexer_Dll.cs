@@ -1,5 +1,4 @@
 using pure.ui;
-using pure.ui.xlua;
 using pure.utils.debug;
 using UnityEngine;
 

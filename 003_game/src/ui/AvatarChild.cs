@@ -54,7 +54,7 @@ namespace game.ui
         {
             if (!child) return;
             // With no base bone, or in BoneFollowSelf mode, the part stays at its parent's origin.
-            if (string.IsNullOrEmpty(info.baseBone) || info.mode == BoneBundleMode.BoneFollowSelf)
+            if (string.IsNullOrEmpty(info.baseBone) || info.mode == BoneBundleMode.None)
             {
                 child.localPosition = Vector3.zero;
                 return;

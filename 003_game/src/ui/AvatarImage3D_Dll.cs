@@ -3,7 +3,6 @@ using game.ai.entity;
 using pure.database;
 using pure.lang;
 using pure.ui;
-using pure.utils.collection;
 using pure.utils.memory;
 using pure.utils.task;
 using UnityEngine;
@@ -64,7 +63,7 @@ namespace game.ui
             // Slots set before this enter are marked again, so the newly built children receive
             // them on the next render.
             if (_slots != null)
-                this._invalid.Add(InvalidateType.SLOT);
+                this._invalid.Add(InvalidateType.Data);
             this.rotate = 0;
         }
 
@@ -243,12 +242,12 @@ namespace game.ui
         public void ChangeRenderer(RenderSlot[] slots)
         {
             this._slots = slots;
-            this._invalid.Add(InvalidateType.SLOT);
+            this._invalid.Add(InvalidateType.Data);
         }
 
         private void draw_data()
         {
-            if (!_invalid.Contains(InvalidateType.SLOT)) return;
+            if (!_invalid.Contains(InvalidateType.Data)) return;
             // The whole cache is cleared before drawing, so an empty slot list also uses up the
             // flag.
             this._invalid.Clear();

@@ -100,11 +100,11 @@ namespace game.ui
             remove_model();
             PrefabLoader l = new PrefabLoader();
             // instantLoad picks Read instead of Load; both are stepped below until they finish.
-            IEnumerator p = instantLoad ? l.Read(_main.prefab, AssetLife.image) : l.Load(_main.prefab, AssetLife.image);
+            IEnumerator p = instantLoad ? l.Read(_main.prefab, AssetLife.SceneLife) : l.Load(_main.prefab, AssetLife.SceneLife);
             while (p.MoveNext()) { yield return null; }
             // On a failed load nothing is shown and Invoke is not called.
             if (!l.prefab) { yield break; }
-            _model = GameObjectPool.Get(l.prefab, LifeMode.Auto);
+            _model = GameObjectPool.Get(l.prefab, LifeMode.SceneLife);
             _animator = _model.GetComponentInChildren<Animator>();
             if (_animator)
             {
@@ -207,7 +207,7 @@ namespace game.ui
             {
                 _main = val;
                 _prefab = null;
-                _invalidate.Add(InvalidateType.reload);
+                _invalidate.Add(InvalidateType.Prefab);
             }
         }
 
@@ -223,7 +223,7 @@ namespace game.ui
                 if (_auxilary.TryGetValue(slot.bone, out v))
                 {
                     _auxilary.Remove(slot.bone);
-                    _invalidate.Add(InvalidateType.variant);
+                    _invalidate.Add(InvalidateType.Style);
                 }
                 return;
             }
@@ -240,7 +240,7 @@ namespace game.ui
                 aux.slot = slot;
                 aux.prefab = null;
                 aux.avatar = null;
-                _invalidate.Add(InvalidateType.variant);
+                _invalidate.Add(InvalidateType.Style);
             }
         }
         /// <summary>
@@ -264,7 +264,7 @@ namespace game.ui
 
         internal override void Enter()
         {
-            _invalidate.Add(InvalidateType.all);
+            _invalidate.Add(InvalidateType.All);
         }
 
         internal override void Exit()
@@ -279,7 +279,7 @@ namespace game.ui
                 _combine.Dispose();
                 _combine = null;
             }
-            _invalidate.Add(InvalidateType.all);
+            _invalidate.Add(InvalidateType.All);
         }
 
         internal override void Render()
@@ -289,7 +289,7 @@ namespace game.ui
                 _process = null;
             }
             // Any pending variant or reload starts a new build and drops the one in progress.
-            if (_invalidate.Contains(InvalidateType.variant) || _invalidate.Contains(InvalidateType.reload))
+            if (_invalidate.Contains(InvalidateType.Style) || _invalidate.Contains(InvalidateType.Prefab))
             {
                 _process = buildprocess();
             }
@@ -318,14 +318,14 @@ namespace game.ui
 
             IEnumerator p = null;
 
-            if (cache.Contains(InvalidateType.reload))
+            if (cache.Contains(InvalidateType.Prefab))
             {
                 remove_model();
                 // _prefab survives a reload unless the main slot changed, so the asset is only
                 // loaded again after change_main.
                 if (!_prefab)
                 {
-                    p = instantLoad ? loader.Read(_main.prefab, AssetLife.image) : loader.Load(_main.prefab, AssetLife.image);
+                    p = instantLoad ? loader.Read(_main.prefab, AssetLife.SceneLife) : loader.Load(_main.prefab, AssetLife.SceneLife);
                     while (p.MoveNext()) { yield return null; }
                     if (!loader.prefab) { yield break; }
                     _prefab = loader.prefab;
@@ -365,7 +365,7 @@ namespace game.ui
                 IEnumerable<AvatarPart> a = _auxilary.Values.Where(aux => !aux.prefab);
                 foreach (AvatarPart aux in a)
                 {
-                    p = instantLoad ? loader.Read(aux.slot.prefab, AssetLife.image) : loader.Load(aux.slot.prefab, AssetLife.image);
+                    p = instantLoad ? loader.Read(aux.slot.prefab, AssetLife.SceneLife) : loader.Load(aux.slot.prefab, AssetLife.SceneLife);
                     while (p.MoveNext()) { yield return null; }
                     if (!loader.prefab) { yield break; }
                     aux.prefab = loader.prefab;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using pure.database;
 using pure.ui;
-using pure.ui.xlua;
 using pure.utils.debug;
 using pure.utils.events;
 using pure.utils.memory;
@@ -95,7 +94,7 @@ namespace game.ui
                 if (_selection != null)
                 {
                     _selection.SetSelectionIndex(dataProvider, value);
-                    Invalidate(InvalidateType.SELECT_STATUS);
+                    Invalidate(InvalidateType.Select);
                 }
             }
         }
@@ -109,7 +108,7 @@ namespace game.ui
                 if (_selection != null && selectedData != value)
                 {
                     _selection.selectedData = value;
-                    Invalidate(InvalidateType.SELECT_STATUS);
+                    Invalidate(InvalidateType.Select);
                 }
             }
         }
@@ -176,7 +175,7 @@ namespace game.ui
         protected void SetDataList(IList<object> providers)
         {
             _dataProvider.SetData(providers);
-            Invalidate(InvalidateType.DATA);
+            Invalidate(InvalidateType.Data);
         }
 
         protected void UpdateSelection()

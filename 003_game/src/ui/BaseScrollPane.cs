@@ -36,7 +36,7 @@ namespace game.ui
                 if (_border != value)
                 {
                     _border = value;
-                    Invalidate(pure.utils.task.InvalidateType.LAYOUT);
+                    Invalidate(pure.utils.task.InvalidateType.Size);
                 }
             }
         }
@@ -55,7 +55,7 @@ namespace game.ui
 
         protected override void OnDimensionChange()
         {
-            Invalidate(pure.utils.task.InvalidateType.CHILDREN);
+            Invalidate(pure.utils.task.InvalidateType.Scroll);
         }
 
         protected virtual void OnScrollChanged(Vector2 scroll)
@@ -66,7 +66,7 @@ namespace game.ui
                 // The preset keeps y flipped, so 0 means top. For example, a normalized y of 0.8
                 // is stored as 0.2.
                 scrollPreset = new Vector2(scroll.x, 1 - scroll.y);
-                Invalidate(pure.utils.task.InvalidateType.CHILDREN);
+                Invalidate(pure.utils.task.InvalidateType.Scroll);
             }
         }
 
@@ -182,7 +182,7 @@ namespace game.ui
                 pre.y = val;
             }
             this.scrollPreset = pre;
-            this.Invalidate(pure.utils.task.InvalidateType.TEXT);
+            this.Invalidate(pure.utils.task.InvalidateType.ScrollPreset);
         }
 
         protected override void OnDisable()

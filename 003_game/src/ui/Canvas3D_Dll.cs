@@ -357,7 +357,7 @@ namespace game.ui
             if (!_space)
             {
                 var loader = new PrefabLoader();
-                var loading = instantLoad ? loader.Read(envAsset, AssetLife.InScene) : loader.Load(envAsset, AssetLife.InScene);
+                var loading = instantLoad ? loader.Read(envAsset, AssetLife.SceneLife) : loader.Load(envAsset, AssetLife.SceneLife);
                 // Yields once per loader step, and each step is driven by one Render call.
                 while (loading.MoveNext())
                     yield return null;

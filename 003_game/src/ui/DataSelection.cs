@@ -147,7 +147,7 @@ namespace game.ui
 					_selection.Clear();
 					if (comp != null)
 					{
-						comp.Invalidate(pure.utils.task.InvalidateType.DATA);
+						comp.Invalidate(pure.utils.task.InvalidateType.Data);
 					}
 				}
 				return;
@@ -159,7 +159,7 @@ namespace game.ui
 				_selection.RemoveRange(1, _selection.Count - 1);
 				if (comp != null)
 				{
-					comp.Invalidate(pure.utils.task.InvalidateType.DATA);
+					comp.Invalidate(pure.utils.task.InvalidateType.Data);
 				}
 				return;
 			}

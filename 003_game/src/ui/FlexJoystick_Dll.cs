@@ -353,7 +353,7 @@ public abstract class FlexJoystick_Dll : UIBehaviour, IPointerDownHandler, IPoin
             var op = new OperationVO
             {
                 world = cam.CalcPosition(target, ctx),
-                io = IOAction.GetHeld,
+                io = IOAction.Hold,
                 opcode = OperationCode.Move,
                 opsource = OperationSource.UI,
             };

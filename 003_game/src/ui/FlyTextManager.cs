@@ -2,20 +2,15 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using game.ai.entity;
-using game.ai.settings;
 using game.manager;
 using game.mediator;
 using game.mono.data;
 using game.physic;
 using game.ui;
-using pure.utils.pkmgr;
 using pure.utils.debug;
 using XLua;
-using configTable;
 using pure.assetdb;
 using pure.database;
-using pure.effects;
-using pure.exts;
 using pure.lua;
 using pure.stateMachine;
 using pure.ticker;
@@ -23,7 +18,6 @@ using pure.ui;
 using pure.utils;
 using pure.utils.mathTools;
 using pure.utils.memory;
-using pure.exceptions;
 using Object = UnityEngine.Object;
 
 namespace game.ui
@@ -479,7 +473,7 @@ namespace game.ui
         private System.Collections.IEnumerator load_unit(Unit unit)
         {
             var loader = new PrefabLoader();
-            for (var iter = loader.Load(unit.skin, AssetLife.Level); iter.MoveNext();) {
+            for (var iter = loader.Load(unit.skin, AssetLife.SceneLife); iter.MoveNext();) {
                 yield return null;
             }
 

@@ -1,7 +1,5 @@
 using pure.utils.debug;
-using pure.utils.extend;
 using pure.utils.task;
-using pure.utils.unity;
 using System;
 using UnityEngine;
 

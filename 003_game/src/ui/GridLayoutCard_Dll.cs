@@ -1,12 +1,10 @@
 using pure.ui;
 using pure.utils.tween;
 using pure.utils.debug;
-using pure.utils.unity;
 using System;
 using System.Collections.Generic;
 using pure.utils.memory;
 using pure.utils.task;
-using pure.utils.extend;
 
 using UnityEngine;
 using UnityEngine.EventSystems;

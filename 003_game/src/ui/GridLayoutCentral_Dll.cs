@@ -1,8 +1,6 @@
 using pure.utils.memory;
 using pure.utils.debug;
-using pure.utils.extend;
 using pure.utils.task;
-using pure.utils.unity;
 using pure.utils.tween;
 
 using UnityEngine;

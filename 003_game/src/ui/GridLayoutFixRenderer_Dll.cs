@@ -1,7 +1,6 @@
 using pure.ui;
 using System;
 using pure.utils.memory;
-using pure.utils.extend;
 
 using UnityEngine;
 

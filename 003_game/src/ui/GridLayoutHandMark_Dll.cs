@@ -1,8 +1,5 @@
 using pure.utils.memory;
 using pure.utils.debug;
-using pure.utils.name_rule;
-using pure.utils.extend;
-using pure.utils.unity;
 
 using System;
 using System.Collections.Generic;

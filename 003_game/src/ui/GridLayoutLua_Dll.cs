@@ -1,9 +1,5 @@
-using pure.xlua;
-using pure.utils.unity;
 using pure.utils.debug;
 using pure.utils.memory;
-using pure.utils.name_rule;
-using pure.utils.extend;
 using pure.utils.task;
 using pure.ui;
 using System;

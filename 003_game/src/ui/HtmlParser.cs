@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using game.ui.richText;
 using pure.ui;
-using pure.ui.richText;
-using pure.ui.richText.text;
 
 namespace game.ui
 {

@@ -4,7 +4,6 @@ using game.ai.entity;
 using pure.ticker;
 using game.manager;
 using UnityEngine;
-using pure.exts;
 using pure.utils;
 using pure.database;
 using pure.utils.debug;

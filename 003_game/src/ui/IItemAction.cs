@@ -1,4 +1,4 @@
-using CellFade_Dll;
+using static game.ui.CellFade_Dll;
 using pure.ui;
 
 namespace game.ui

@@ -29,13 +29,13 @@ namespace game.ui
         {
             get { return _iconId; }
             // Only a real change queues a reload; setting the same id does nothing.
-            set { if (_iconId != value) { _iconId = value; _invalid.Add(InvalidateType.reqreload); } }
+            set { if (_iconId != value) { _iconId = value; _invalid.Add(InvalidateType.Prefab); } }
         }
 
         public int variant
         {
             get { return _variant; }
-            set { if (_variant != value) { _variant = value; _invalid.Add(InvalidateType.reqreload); } }
+            set { if (_variant != value) { _variant = value; _invalid.Add(InvalidateType.Prefab); } }
         }
 
         public Icon3DSetting_Dll setting { get; private set; }
@@ -94,7 +94,7 @@ namespace game.ui
             // An empty id loads nothing; a canvas is needed before anything is queued.
             if (!string.IsNullOrEmpty(_iconId))
             {
-                _invalid.Add(InvalidateType.reqreload);
+                _invalid.Add(InvalidateType.Prefab);
             }
         }
 
@@ -105,10 +105,10 @@ namespace game.ui
             remove_target();
             if (string.IsNullOrEmpty(_iconId)) { yield break; }
             PrefabLoader l = new PrefabLoader();
-            IEnumerator p = instantLoad ? l.Read(_iconId, AssetLife.image) : l.Load(_iconId, AssetLife.image);
+            IEnumerator p = instantLoad ? l.Read(_iconId, AssetLife.SceneLife) : l.Load(_iconId, AssetLife.SceneLife);
             while (p.MoveNext()) { yield return null; }
             if (!l.prefab) { GlobalLogger.Error("load icon3d " + _iconId + " fail"); yield break; }
-            _go = GameObjectPool.Get(l.prefab, LifeMode.Auto);
+            _go = GameObjectPool.Get(l.prefab, LifeMode.SceneLife);
             setting = _go.GetComponent<Icon3DSetting_Dll>();
             Setlayer(_go);
             GameObjectUtils.SetActive(_go, true);
@@ -207,7 +207,7 @@ namespace game.ui
         {
             if (!canvas) { return; }
             // A reload clears every pending flag and replaces any load still running.
-            if (_invalid.Contains(InvalidateType.reqreload))
+            if (_invalid.Contains(InvalidateType.Prefab))
             {
                 _invalid.Clear();
                 _process = load();

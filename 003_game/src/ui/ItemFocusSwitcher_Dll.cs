@@ -1,5 +1,4 @@
 using pure.utils.memory;
-using pure.utils.extend;
 
 using UnityEngine;
 using UnityEngine.EventSystems;

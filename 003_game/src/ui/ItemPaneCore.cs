@@ -104,7 +104,7 @@ namespace game.ui
                 if (_selection != null)
                 {
                     _selection.SetSelectionIndex( dataProvider,value);
-                    Invalidate(InvalidateType.SelectionChange);
+                    Invalidate(InvalidateType.Select);
 
                 }
             }
@@ -120,7 +120,7 @@ namespace game.ui
                 if ((_selection != null)&&_selection.selectedData!=value)
                 {
                     _selection.selectedData = value;
-                    Invalidate(InvalidateType.SelectionChange);
+                    Invalidate(InvalidateType.Select);
                 }
             }
         }

@@ -101,14 +101,14 @@ namespace game.ui
             else
             {
                 ClearSelection();
-                Invalidate(InvalidateType.SelectionChange);
+                Invalidate(InvalidateType.Select);
                 InvokeSelectionChangeEvent();
             }
             
             // Runs after SetDataList so GetDataIndex sees the new data. Items whose data left the
             // list are destroyed; the rest are marked dirty for repositioning.
             clear_item_list();
-            Invalidate(InvalidateType.ItemList);
+            Invalidate(InvalidateType.Data);
         }
 
 
@@ -140,27 +140,27 @@ namespace game.ui
             if (IsInvalidate(InvalidateType.Style))
             {
                 DrawStyle();
-                Invalidate(InvalidateType.Layout,false);
-                Invalidate(InvalidateType.SelectionChange,false);
-                Invalidate(InvalidateType.ItemList,false);
+                Invalidate(InvalidateType.Size,false);
+                Invalidate(InvalidateType.Select,false);
+                Invalidate(InvalidateType.Data,false);
                 Invalidate(InvalidateType.Render,false);
             }
            
 
-            if (IsInvalidate(InvalidateType.Layout))
+            if (IsInvalidate(InvalidateType.Size))
             {
                 DrawLayout();
-                Invalidate(InvalidateType.LayoutPosition,false);
-                Invalidate(InvalidateType.ItemList,false);
+                Invalidate(InvalidateType.Position,false);
+                Invalidate(InvalidateType.Data,false);
                 Invalidate(InvalidateType.Render,false);
             }
 
 
-            if (IsInvalidate(InvalidateType.ItemList))
+            if (IsInvalidate(InvalidateType.Data))
             {
                 _layout.SetDirty();
                 render_datas();
-                Invalidate(InvalidateType.LayoutPosition,false);
+                Invalidate(InvalidateType.Position,false);
                 Invalidate(InvalidateType.Render,false);
             }
             
@@ -168,7 +168,7 @@ namespace game.ui
             
             // Visible items are attached and hidden ones detached without being destroyed, so
             // scrolling back reuses the cached item.
-            if (IsInvalidate(InvalidateType.LayoutPosition))
+            if (IsInvalidate(InvalidateType.Position))
             {
                 update_render_status();
                 Invalidate(InvalidateType.Render,false);
@@ -176,7 +176,7 @@ namespace game.ui
 
          
             
-            if (IsInvalidate(InvalidateType.SelectionChange))
+            if (IsInvalidate(InvalidateType.Select))
             {
                 UpdateSelection();
                 Invalidate(InvalidateType.Render,false);
@@ -196,7 +196,7 @@ namespace game.ui
             // The selection event fires only when ResetSelection reports a change.
             if ( selection != null&&selection.ResetSelection((dataProvider)))
             {
-                Invalidate(InvalidateType.SelectionChange);
+                Invalidate(InvalidateType.Select);
                 InvokeSelectionChangeEvent();
             }
         }
@@ -363,7 +363,7 @@ namespace game.ui
             {
                 if (selection != null && selection.OnItemClick(item))
                 {
-                    Invalidate(InvalidateType.SelectionChange);
+                    Invalidate(InvalidateType.Select);
                     InvokeSelectionChangeEvent();
                     
 
@@ -442,7 +442,7 @@ namespace game.ui
             }
 
             renderHash.Clear();
-            Invalidate(InvalidateType.ItemList);
+            Invalidate(InvalidateType.Data);
         }
 
         

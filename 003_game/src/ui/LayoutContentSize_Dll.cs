@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using pure.ui;
-using pure.utils.@class;
 using pure.utils.memory;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DG.Tweening;
 using game.mono.data;
 using game.ui;
 using pure.assetdb;
@@ -7,7 +6,6 @@ using pure.lua;
 using pure.utils.atlaspack;
 using pure.utils.debug;
 using UnityEngine;
-using UnityEngine.Experimental.Rendering;
 using UnityEngine.UI;
 using XLua;
 

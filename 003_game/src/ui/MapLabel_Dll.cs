@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using pure.ui;
-using pure.ui.xlua;
 using pure.utils.events;
 using UnityEngine;
 using UnityEngine.EventSystems;

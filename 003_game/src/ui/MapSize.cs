@@ -8,6 +8,7 @@ namespace game.ui
 	[Flags]
 	public enum MapSize
 	{
+		Unknown = 0,
 		Big = 1,
 		Small = 2
 	}

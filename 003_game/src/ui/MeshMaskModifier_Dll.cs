@@ -4,7 +4,6 @@ using pure.ui;
 using pure.scene;
 using pure.utils.memory;
 using pure.utils.polygen;
-using pure.utils.polygen.polyline;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

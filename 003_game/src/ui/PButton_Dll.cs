@@ -42,7 +42,7 @@ namespace game.ui
             }
 
             play_sound(eventData);
-            click.Invoke(ButtonStatus.Down);
+            click.Invoke(ButtonStatus.Press);
         }
 
         public override void OnPointerUp(PointerEventData eventData)
@@ -54,7 +54,7 @@ namespace game.ui
                 return;
             }
 
-            click.Invoke(ButtonStatus.Up);
+            click.Invoke(ButtonStatus.Release);
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
@@ -84,7 +84,7 @@ namespace game.ui
             if (eventData.button != PointerEventData.InputButton.Left)
                 return;
 
-            UIManager.PlaySound(sound);
+            game.mediator.CanvasManager.PlaySound(sound);
         }
     }
 }

@@ -1,6 +1,5 @@
 namespace game.ui
 {
-    using pure.reactive;
     using UnityEngine;
     using UnityEngine.Events;
     using UnityEngine.EventSystems;

@@ -113,7 +113,7 @@ namespace game.ui {
         return;
       }
 
-      UIManager.PlaySound(sound);
+      game.mediator.CanvasManager.PlaySound(sound);
     }
 
     public void RemoveAllListeners() {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using pure.utils.extends;
 using UnityEngine;
 using pure.utils.memory;
 

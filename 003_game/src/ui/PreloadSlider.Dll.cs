@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using pure.ui;
 using XLua;
-using pure.cacher;
 using pure.database;
 using pure.utils.events;
 

@@ -9,7 +9,6 @@ using pure.utils.debug;
 using pure.utils.events;
 using pure.utils.memory;
 using UnityEngine;
-using UnityEngine.Android;
 using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -110,7 +109,7 @@ namespace game.ui
             _image.enabled = true;
 
             PrefabLoader ldr = new PrefabLoader();
-            IEnumerator loading = ldr.Load(path, AssetLife.Abs);
+            IEnumerator loading = ldr.Load(path, AssetLife.KeepForever);
             // The loader is stepped manually, one step per frame.
             while (loading.MoveNext()) {
                 yield return null;

@@ -140,7 +140,7 @@ namespace game.ui
 
             if (!_space)
             {
-                var go = GameObjectPool.Get(enviorment, LifeMode.None);
+                var go = GameObjectPool.Get(enviorment, LifeMode.LongLife);
                 // Unlike RTSpaceCore, this requires GameObjectUtils.longLiveObject to exist.
                 go.transform.SetParent(GameObjectUtils.longLiveObject.transform, false);
                 go.name = "__RT_SPACE__" + enviorment.name;

@@ -260,7 +260,7 @@ namespace game.ui
                     break;
                 }
 
-                case ImageShape.Ellipse:
+                case ImageShape.Round:
                 {
                     // With numEdge 20 each step is 18 degrees, and the loop adds 21 vertices, so
                     // the last one lands on the first at angle 2π.

@@ -1,5 +1,4 @@
 using pure.lua;
-using UnityEngine.Scripting;
 using XLua;
 
 namespace game.ui

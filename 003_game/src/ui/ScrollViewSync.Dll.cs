@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Assertions;
-using UnityEngine.Scripting;
 using UnityEngine.UI;
 using XLua;
 using pure;
@@ -8,7 +7,7 @@ using pure.utils;
 using pure.utils.debug;
 using pure.utils.mathTools;
 using pure.utils.memory;
-using pure.exts;
+using pure.ui;
 
 namespace game.ui
 {

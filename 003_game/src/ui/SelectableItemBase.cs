@@ -325,7 +325,7 @@ namespace game.ui
                         HandleClick();
             _eventListener.Invoke(new ListEvent()
             {
-                action = ListEventType.ITEM_CLICK,
+                action = ListAction.CLICK,
                 column = column,
                 row = row,
                 index = index,
@@ -383,7 +383,7 @@ namespace game.ui
             // On Begin the payload gets this cell's data and the cell itself, and the status moves
             // to Drag. After that, plain Drag updates never reach the action, only Begin and the
             // other statuses do.
-            if (dropper.status == DragStatus.Begin)
+            if (dropper.status == DragStatus.Start)
             {
                 dropper.data = data;
                 dropper.item = this;
@@ -391,9 +391,9 @@ namespace game.ui
                 {
                     _action.OnDrag(this, n, dropper);
                 }
-                dropper.status=DragStatus.Drag;
+                dropper.status=DragStatus.Dragging;
             }
-            else if(dropper.status!=DragStatus.Drag)
+            else if(dropper.status!=DragStatus.Dragging)
             {
                 if (_action != null)
                 {
@@ -510,7 +510,7 @@ namespace game.ui
             
             // Returns any old renderer and unhooks its triggers before a new one is taken.
             ClearRenderer();
-            var g = GameObjectPool.Get(template, LifeMode.Remove);
+            var g = GameObjectPool.Get(template, LifeMode.SceneLife);
             renderer = g.GetComponent<RectTransform>();
             if (!renderer) return;
             _pname = renderer.name;

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using XLua;
-using LT = game.ai.machine.vo.LocationType;
 
 namespace game.ui
 {

@@ -6,7 +6,6 @@ using pure.utils.mathTools;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using XLua;
-using LT = game.ai.machine.vo.LocationType;
 
 namespace game.ui
 {

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using XLua;
-using LT = game.ai.machine.vo.LocationType;
 
 namespace game.ui
 {
@@ -211,7 +210,7 @@ namespace game.ui
             }
 
             var vo = new OperationVO
-                {opcode = code, io = IOAction.Right, world = pos, slot = slot};
+                {opcode = code, io = IOAction.Click, world = pos, slot = slot};
             en.operation.Set(code, vo);
         }
     }

@@ -5,7 +5,6 @@ using pure.utils.mathTools;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using XLua;
-using LT = game.ai.machine.vo.LocationType;
 
 
 namespace game.ui
@@ -50,7 +49,7 @@ namespace game.ui
             en.operation.Set(OperationCode.Fire, new OperationVO
             {
                 opcode = OperationCode.Fire,
-                io = IOAction.Right,
+                io = IOAction.Click,
                 world = pos,
                 slot = slot,
                 slotSet = slotSet

@@ -25,7 +25,7 @@ namespace game.ui
         {
             var loader = new PrefabLoader();
             // Both paths are drained the same way; instantLoad only picks Read over Load.
-            var it = instantLoad ? loader.Read(asset, AssetLife.LevelData) : loader.Load(asset, AssetLife.LevelData);
+            var it = instantLoad ? loader.Read(asset, AssetLife.SceneLife) : loader.Load(asset, AssetLife.SceneLife);
             while (it.MoveNext()) yield return null;
 
             if (!loader.prefab)
@@ -52,8 +52,8 @@ namespace game.ui
         public void OnExit()
         {
             if (_inst) GameObjectUtils.DestroyImmediate(_inst);
-            var asset = AssetDB.instance.SelectOne<Asset_Prefab>(AssetType.Render, this.asset);
-            asset?.ReleaseAsset(AssetLife.LevelData);
+            var asset = AssetDB.instance.SelectOne<Asset_Prefab>(AssetType.Prefab, this.asset);
+            asset?.ReleaseAsset(AssetLife.SceneLife);
             _inst = null;
             Resources.UnloadUnusedAssets();
         }

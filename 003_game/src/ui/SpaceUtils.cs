@@ -1,5 +1,4 @@
 using pure.ui;
-using pure.utils.extends;
 using pure.utils.mathTools;
 using UnityEngine;
 

@@ -9,7 +9,6 @@ using UnityEngine.Sprites;
 using System.Collections;
 using System.Collections.Generic;
 using ColorUtils = pure.utils.color.ColorUtils;
-using EncodingUtils = pure.utils.encoding.EncodingUtils;
 
 using AsLogger = pure.utils.debug.GlobalLogger;
 

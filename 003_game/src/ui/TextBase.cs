@@ -1,9 +1,7 @@
 using System;
-using configTable;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using UnityEngine.UI;
-using pure.io;
 using pure.ui;
 using pure.utils;
 using pure.utils.mathTools;

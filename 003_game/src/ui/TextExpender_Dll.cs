@@ -1,7 +1,6 @@
 namespace game.ui
 {
     using System.Collections;
-    using pure.reactive;
     using UnityEngine;
     using UnityEngine.UI;
     using UnityEngine.EventSystems;

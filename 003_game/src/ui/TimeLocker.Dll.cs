@@ -7,7 +7,6 @@ using pure.utils.mathTools;
 using pure.utils.memory;
 using pure.ticker;
 using pure.utils.debug;
-using pure.exts;
 using Object = UnityEngine.Object;
 
 namespace game.ui

@@ -41,7 +41,7 @@ namespace game.ui {
 			set {
 				if (_labelImage != value) {
 					_labelImage = value;
-					base.Invalidate(InvalidateType.SETDATA);
+					base.Invalidate(InvalidateType.Data);
 				}
 			}
 		}
@@ -87,7 +87,7 @@ namespace game.ui {
 				// A redraw is scheduled only on an actual change.
 				if (_text != value) {
 					_text = value;
-					base.Invalidate(InvalidateType.SETDATA);
+					base.Invalidate(InvalidateType.Data);
 				}
 			}
 		}
@@ -99,16 +99,16 @@ namespace game.ui {
 		/// newly found field gets styled before the data is written.
 		/// </summary>
 		protected override void Draw() {
-			if (base.IsInvalidate(InvalidateType.SETSTYLE)) {
+			if (base.IsInvalidate(InvalidateType.Style)) {
 				DrawStyle();
-				base.Invalidate(InvalidateType.TEXTSTYLE, false);
+				base.Invalidate(InvalidateType.TextStyle, false);
 			}
 
-			if (base.IsInvalidate(InvalidateType.TEXTSTYLE)) {
+			if (base.IsInvalidate(InvalidateType.TextStyle)) {
 				draw_textstyle();
 			}
 
-			if (base.IsInvalidate(InvalidateType.SETDATA)) {
+			if (base.IsInvalidate(InvalidateType.Data)) {
 				draw_data();
 			}
 		}

@@ -49,7 +49,7 @@ namespace game.ui
                 if (!_value.Equals(value))
                 {
                     _value = value;
-                    Invalidate(InvalidateType.TextInvalidate);
+                    Invalidate(InvalidateType.Data);
                 }
             }
         }
@@ -62,7 +62,7 @@ namespace game.ui
                 if (_direction != value)
                 {
                     _direction = value;
-                    Invalidate(InvalidateType.RendererStyle);
+                    Invalidate(InvalidateType.Render);
                 }
             }
         }
@@ -77,7 +77,7 @@ namespace game.ui
                 if (!_tweenDuration.Equals(value))
                 {
                     _tweenDuration = value;
-                    Invalidate(InvalidateType.RendererStyle);
+                    Invalidate(InvalidateType.Render);
                 }
             }
         }
@@ -99,27 +99,27 @@ namespace game.ui
 
         protected override void Draw()
         {
-            if (IsInvalidate(InvalidateType.DisplayObjectStyle))
+            if (IsInvalidate(InvalidateType.Style))
             {
                 DrawStyle();
 
                 // The bar was just looked up again, so value, text and settings are pushed to it
                 // in this same pass.
-                Invalidate(InvalidateType.TextInvalidate, false);
-                Invalidate(InvalidateType.RendererStyle, false);
+                Invalidate(InvalidateType.Data, false);
+                Invalidate(InvalidateType.Render, false);
             }
 
-            if (IsInvalidate(InvalidateType.RendererStyle))
+            if (IsInvalidate(InvalidateType.Render))
             {
                 draw_setting();
             }
 
-            if (IsInvalidate(InvalidateType.TextStyleInvalidate))
+            if (IsInvalidate(InvalidateType.TextStyle))
             {
                 draw_textstyle();
             }
 
-            if (IsInvalidate(InvalidateType.TextInvalidate))
+            if (IsInvalidate(InvalidateType.Data))
             {
                 draw_data();
             }
@@ -183,7 +183,7 @@ namespace game.ui
             // The current value is not rounded again here. Rounding applies from the next value
             // set.
             wholeNumber = val;
-            Invalidate(InvalidateType.RendererStyle);
+            Invalidate(InvalidateType.Render);
         }
 
         bool IValueField<bool>.GetValue()
@@ -196,7 +196,7 @@ namespace game.ui
             if (_text != val)
             {
                 _text = val;
-                Invalidate(InvalidateType.TextInvalidate);
+                Invalidate(InvalidateType.Data);
             }
         }
 
@@ -214,7 +214,7 @@ namespace game.ui
             // The stored value is not clamped to the new range until the next value is set.
             minValue = min;
             maxValue = max;
-            Invalidate(InvalidateType.RendererStyle);
+            Invalidate(InvalidateType.Render);
         }
 
         void IRangeField<float>.GetRange(out float min, out float max)

@@ -58,7 +58,7 @@ namespace game.ui
                     _labelImage = value;
                     // draw_text writes both the text and the image label, so an image change uses
                     // the text flag.
-                    Invalidate(InvalidateType.TextInvalidate);
+                    Invalidate(InvalidateType.Data);
                 }
             }
         }
@@ -76,7 +76,7 @@ namespace game.ui
                 if (_text != value)
                 {
                     _text = value;
-                    Invalidate(InvalidateType.TextInvalidate);
+                    Invalidate(InvalidateType.Data);
                 }
             }
         }
@@ -85,20 +85,20 @@ namespace game.ui
 
         protected override void Draw()
         {
-            if (IsInvalidate(InvalidateType.DisplayObjectStyle))
+            if (IsInvalidate(InvalidateType.Style))
             {
                 DrawStyle();
 
                 // The label children are looked up in draw_textstyle, so a rebuild must run it.
-                Invalidate(InvalidateType.TextStyleInvalidate, false);
+                Invalidate(InvalidateType.TextStyle, false);
             }
 
-            if (IsInvalidate(InvalidateType.TextStyleInvalidate))
+            if (IsInvalidate(InvalidateType.TextStyle))
             {
                 draw_textstyle();
             }
 
-            if (IsInvalidate(InvalidateType.TextInvalidate))
+            if (IsInvalidate(InvalidateType.Data))
             {
                 draw_text();
             }
@@ -152,7 +152,7 @@ namespace game.ui
                 {
                     // When the image is not the label, it stays visible only if its source is
                     // None.
-                    _image.enabled = _image.source == LangImage_Dll.Source.None;
+                    _image.enabled = _image.source == LangImage_Dll.Source.Static;
                     _image = null;
                 }
             }

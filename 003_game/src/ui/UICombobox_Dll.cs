@@ -38,7 +38,7 @@ namespace game.ui
                 if (_datas != value)
                 {
                     _datas = value;
-                    Invalidate(InvalidateType.TextInvalidate);
+                    Invalidate(InvalidateType.Data);
                 }
             }
         }
@@ -51,7 +51,7 @@ namespace game.ui
                 if (_rowCount != value)
                 {
                     _rowCount = value;
-                    Invalidate(InvalidateType.LayoutInvalidate);
+                    Invalidate(InvalidateType.Size);
                 }
             }
         }
@@ -59,27 +59,27 @@ namespace game.ui
 
         protected override void Draw()
         {
-            if (IsInvalidate(InvalidateType.DisplayObjectStyle))
+            if (IsInvalidate(InvalidateType.Style))
             {
                 DrawStyle();
                 // The drop-down was just looked up again, so layout, options and text style are
                 // all redrawn.
-                Invalidate(InvalidateType.LayoutInvalidate, false);
-                Invalidate(InvalidateType.TextStyleInvalidate, false);
-                Invalidate(InvalidateType.TextInvalidate, false);
+                Invalidate(InvalidateType.Size, false);
+                Invalidate(InvalidateType.TextStyle, false);
+                Invalidate(InvalidateType.Data, false);
             }
 
-            if (IsInvalidate(InvalidateType.LayoutInvalidate))
+            if (IsInvalidate(InvalidateType.Size))
             {
                 DrawLayout();
             }
 
-            if (IsInvalidate(InvalidateType.TextInvalidate))
+            if (IsInvalidate(InvalidateType.Data))
             {
                 DrawData();
             }
 
-            if (IsInvalidate(InvalidateType.TextStyleInvalidate))
+            if (IsInvalidate(InvalidateType.TextStyle))
             {
                 DrawTextStyle();
             }

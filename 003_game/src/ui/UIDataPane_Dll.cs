@@ -4,13 +4,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using pure.chimera;
 using pure.database;
 using pure.lang;
 using pure.refactor;
 using pure.ui;
 using pure.utils;
-using pure.utils.condition;
 using pure.utils.debug;
 using pure.utils.events;
 using pure.utils.memory;
@@ -141,12 +139,12 @@ namespace game.ui
             // selection and notifies.
             if (dataProvider.Count > 0) {
                 if (selection != null && selection.ResetSelection(dataProvider)) {
-                    Invalidate(InvalidateType.Selection);
+                    Invalidate(InvalidateType.Select);
                     InvokeSelectionChangeEvent();
                 }
             } else {
                 ClearSelection();
-                Invalidate(InvalidateType.Selection);
+                Invalidate(InvalidateType.Select);
                 InvokeSelectionChangeEvent();
             }
 
@@ -154,7 +152,7 @@ namespace game.ui
             // list, then DataPrepared triggers the re-render.
             _layout.SetDirty();
             clear_item_list();
-            Invalidate(InvalidateType.DataPrepared);
+            Invalidate(InvalidateType.Data);
         }
 
         /// <summary>
@@ -186,46 +184,46 @@ namespace game.ui
 
             if (IsInvalidate(InvalidateType.Style)) {
                 DrawStyle();
-                Invalidate(InvalidateType.Layout, false);
-                Invalidate(InvalidateType.Selection, false);
-                Invalidate(InvalidateType.DataPrepared, false);
-                Invalidate(InvalidateType.Completed, false);
+                Invalidate(InvalidateType.Size, false);
+                Invalidate(InvalidateType.Select, false);
+                Invalidate(InvalidateType.Data, false);
+                Invalidate(InvalidateType.State, false);
                 
                 _layout.SetDirty();
             }
 
-            if (IsInvalidate(InvalidateType.Layout)) {
+            if (IsInvalidate(InvalidateType.Size)) {
                 DrawLayout();
-                Invalidate(InvalidateType.ScrollArea, false);
-                Invalidate(InvalidateType.DataPrepared, false);
-                Invalidate(InvalidateType.Completed, false);
+                Invalidate(InvalidateType.Scroll, false);
+                Invalidate(InvalidateType.Data, false);
+                Invalidate(InvalidateType.State, false);
             }
 
-            if (IsInvalidate(InvalidateType.DataPrepared)) {
+            if (IsInvalidate(InvalidateType.Data)) {
                 // The content size is set before items are rendered, so the scroll bounds match
                 // the new data.
                 update_content_size();
                 render_data_list();
-                Invalidate(InvalidateType.ScrollArea, false);
-                Invalidate(InvalidateType.Completed, false);
+                Invalidate(InvalidateType.Scroll, false);
+                Invalidate(InvalidateType.State, false);
             }
 
-            if (IsInvalidate(InvalidateType.Selection)) {
+            if (IsInvalidate(InvalidateType.Select)) {
                 UpdateSelection();
             }
 
             if (IsInvalidate(InvalidateType.ScrollPreset)) {
                 DrawScrollPreset();
-                Invalidate(InvalidateType.ScrollArea, false);
-                Invalidate(InvalidateType.Completed, false);
+                Invalidate(InvalidateType.Scroll, false);
+                Invalidate(InvalidateType.State, false);
             }
 
-            if (IsInvalidate(InvalidateType.ScrollArea)) {
+            if (IsInvalidate(InvalidateType.Scroll)) {
                 draw_scroll();
-                Invalidate(InvalidateType.Completed, false);
+                Invalidate(InvalidateType.State, false);
             }
 
-            if(IsInvalidate(InvalidateType.Completed)) {
+            if(IsInvalidate(InvalidateType.State)) {
                 // OnRender fires only in a pass where Completed was flagged.
                 OnRender?.Invoke();
             }
@@ -392,7 +390,7 @@ namespace game.ui
         {
             // Only left clicks are handled; other actions are ignored.
             switch (evt.action) {
-                case ListEvent.Action.LEFT_CLICK: {
+                case ListAction.CLICK: {
                     on_item_click(evt);
                     break;
                 }
@@ -409,7 +407,7 @@ namespace game.ui
             // either way.
             if (g.data != null) {
                 if (selection != null && selection.OnItemClick(g)) {
-                    Invalidate(InvalidateType.Selection);
+                    Invalidate(InvalidateType.Select);
                     InvokeSelectionChangeEvent();
                 }
             }
@@ -479,7 +477,7 @@ namespace game.ui
             }
             
             renderHash.Clear();
-            Invalidate(InvalidateType.DataPrepared);
+            Invalidate(InvalidateType.Data);
         }
 
         void IDataPane.InvokeListEvent(ListEvent evt)

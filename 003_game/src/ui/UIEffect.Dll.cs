@@ -1,5 +1,4 @@
 using UnityEngine;
-using pure.exts;
 using pure.refactor;
 using pure.ticker;
 using pure.ui;

@@ -49,7 +49,7 @@ namespace game.ui
                 if (_text != value)
                 {
                     _text = value;
-                    Invalidate(InvalidateType.TextInvalidate);
+                    Invalidate(InvalidateType.Data);
                 }
             }
         }
@@ -63,21 +63,21 @@ namespace game.ui
 
         protected override void Draw()
         {
-            if (IsInvalidate(InvalidateType.DisplayObjectStyle))
+            if (IsInvalidate(InvalidateType.Style))
             {
                 DrawStyle();
 
                 // The text list has just been rebuilt, so every new child gets the style in this
                 // pass.
-                Invalidate(InvalidateType.TextStyleInvalidate, false);
+                Invalidate(InvalidateType.TextStyle, false);
             }
 
-            if (IsInvalidate(InvalidateType.TextStyleInvalidate))
+            if (IsInvalidate(InvalidateType.TextStyle))
             {
                 DrawTextStyle();
             }
 
-            if (IsInvalidate(InvalidateType.TextInvalidate))
+            if (IsInvalidate(InvalidateType.Data))
             {
                 DrawText();
             }

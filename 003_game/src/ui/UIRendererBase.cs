@@ -110,7 +110,7 @@ namespace game.ui {
 
 				IUIElement k = null;
 
-				switch ((UIEventType)type) {
+				switch (type) {
 					case UIEventType.Click: {
 							if (tryget<IUIClickable>(child, out k)) {
 								return k;
@@ -127,14 +127,14 @@ namespace game.ui {
 							return k;
 						}
 						break;
-					case UIEventType.SubmitList: {
+					case UIEventType.ListClick: {
 							if (tryget<IDataList>(child, out k)) {
 								return k;
 							}
 						} break;
 					// Tried in this order and the first match wins, so an element implementing
 					// several of these is returned as the non-generic IUIChangable.
-					case UIEventType.Change: {
+					case UIEventType.Changed: {
 							if (tryget<IUIChangable>(child, out k)) {
 								return k;
 							}
@@ -832,7 +832,7 @@ namespace game.ui {
         /// </summary>
         static IUIElement internal_add_listener(Transform o, int eventType, LuaFunction call, bool includeChild) {
 			IUIElement item;
-			switch ((UIEventType)eventType) {
+			switch (eventType) {
 				case UIEventType.Click: {
 						if (internal_add_lualistener<IUIClickable>(o, call, includeChild, out item)) {
 							return item;
@@ -843,7 +843,7 @@ namespace game.ui {
 						}
 					}
 					break;
-				case UIEventType.Change: {
+				case UIEventType.Changed: {
 						if (internal_add_lualistener<IUIChangable<int>>(o, call, includeChild, out item)) {
 							return item;
 						}
@@ -867,12 +867,12 @@ namespace game.ui {
 						return item;
 					}
 					break;
-				case UIEventType.SubmitList:
+				case UIEventType.ListClick:
 					if (internal_add_lualistener<IDataList>(o, call, includeChild, out item)) {
 						return item;
 					}
 					break;
-				case UIEventType.Completed:
+				case UIEventType.Complete:
 					if (internal_add_lualistener<IUIComplete>(o, call, includeChild, out item)) {
 						return item;
 					}
@@ -889,7 +889,7 @@ namespace game.ui {
 		static IUIElement internal_remove_listener(Transform o, int eventType, LuaFunction call, bool includeChild) {
 			IUIElement item;
 
-			switch ((UIEventType)eventType) {
+			switch (eventType) {
 				case UIEventType.Click: {
 						if (internal_remove_lualistener<IUIClickable>(o, call, includeChild, out item)) {
 							return item;
@@ -900,7 +900,7 @@ namespace game.ui {
 						}
 					}
 					break;
-				case UIEventType.Change: {
+				case UIEventType.Changed: {
 						if (internal_remove_lualistener<IUIChangable<int>>(o, call, includeChild, out item)) {
 							return item;
 						}
@@ -924,12 +924,12 @@ namespace game.ui {
 						return item;
 					}
 					break;
-				case UIEventType.SubmitList:
+				case UIEventType.ListClick:
 					if (internal_remove_lualistener<IDataList>(o, call, includeChild, out item)) {
 						return item;
 					}
 					break;
-				case UIEventType.Completed:
+				case UIEventType.Complete:
 					if (internal_remove_lualistener<IUIComplete>(o, call, includeChild, out item)) {
 						return item;
 					}

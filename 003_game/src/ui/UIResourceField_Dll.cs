@@ -43,7 +43,7 @@ namespace game.ui
                 if (_resourceType != value)
                 {
                     _resourceType = value;
-                    Invalidate(InvalidateType.RendererStyle);
+                    Invalidate(InvalidateType.Render);
                 }
             }
         }
@@ -62,7 +62,7 @@ namespace game.ui
                     // the device locale. Setting value overwrites text, but setting text never
                     // changes value.
                     _text = _value.ToString(CultureInfo.InvariantCulture);
-                    Invalidate(InvalidateType.TextInvalidate);
+                    Invalidate(InvalidateType.Data);
                 }
             }
         }
@@ -75,7 +75,7 @@ namespace game.ui
                 if (_text != value)
                 {
                     _text = value;
-                    Invalidate(InvalidateType.TextInvalidate);
+                    Invalidate(InvalidateType.Data);
                 }
             }
         }
@@ -92,7 +92,7 @@ namespace game.ui
                     // has nothing to redraw.
                     if (!_useResourceColor)
                     {
-                        Invalidate(InvalidateType.RendererStyle);
+                        Invalidate(InvalidateType.Render);
                     }
                 }
             }
@@ -106,7 +106,7 @@ namespace game.ui
                 if (_useResourceColor != value)
                 {
                     _useResourceColor = value;
-                    Invalidate(InvalidateType.RendererStyle);
+                    Invalidate(InvalidateType.Render);
                 }
             }
         }
@@ -125,27 +125,27 @@ namespace game.ui
         {
             // DrawStyle looks up the child icon and text field again, so it re-marks renderer and
             // text, and the new children get their sprite, colour and text in this same pass.
-            if (IsInvalidate(InvalidateType.DisplayObjectStyle))
+            if (IsInvalidate(InvalidateType.Style))
             {
                 DrawStyle();
-                Invalidate(InvalidateType.TextInvalidate, false);
-                Invalidate(InvalidateType.RendererStyle, false);
+                Invalidate(InvalidateType.Data, false);
+                Invalidate(InvalidateType.Render, false);
             }
 
-            if (IsInvalidate(InvalidateType.RendererStyle))
+            if (IsInvalidate(InvalidateType.Render))
             {
                 draw_renderer_style();
                 // Text is redrawn after the colour is applied, so the text field is written with
                 // its final colour.
-                Invalidate(InvalidateType.TextInvalidate, false);
+                Invalidate(InvalidateType.Data, false);
             }
 
-            if (IsInvalidate(InvalidateType.TextStyleInvalidate))
+            if (IsInvalidate(InvalidateType.TextStyle))
             {
                 DrawTextStyle();
             }
 
-            if (IsInvalidate(InvalidateType.TextInvalidate))
+            if (IsInvalidate(InvalidateType.Data))
             {
                 draw_data();
             }

@@ -20,7 +20,7 @@ namespace game.ui
                 if (_text != value)
                 {
                     _text = value;
-                    Invalidate(pure.utils.task.InvalidateType.Content);
+                    Invalidate(pure.utils.task.InvalidateType.Data);
                 }
             }
         }
@@ -41,19 +41,19 @@ namespace game.ui
         /// </summary>
         protected override void Draw()
         {
-            if (IsInvalidate(pure.utils.task.InvalidateType.Display))
+            if (IsInvalidate(pure.utils.task.InvalidateType.Style))
             {
                 DrawStyle();
-                Invalidate(pure.utils.task.InvalidateType.Format, false);
+                Invalidate(pure.utils.task.InvalidateType.TextStyle, false);
             }
 
-            if (IsInvalidate(pure.utils.task.InvalidateType.Format))
+            if (IsInvalidate(pure.utils.task.InvalidateType.TextStyle))
             {
                 DrawTextFormat();
-                Invalidate(pure.utils.task.InvalidateType.Content, false);
+                Invalidate(pure.utils.task.InvalidateType.Data, false);
             }
 
-            if (IsInvalidate(pure.utils.task.InvalidateType.Content))
+            if (IsInvalidate(pure.utils.task.InvalidateType.Data))
             {
                 DrawData();
             }

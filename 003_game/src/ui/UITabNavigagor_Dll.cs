@@ -79,7 +79,7 @@ namespace game.ui
                 if (!_interval.Equals(value))
                 {
                     _interval = value;
-                    Invalidate(InvalidateType.Layout);
+                    Invalidate(InvalidateType.Size);
                 }
             }
         }
@@ -98,7 +98,7 @@ namespace game.ui
                 if (_align != value)
                 {
                     _align = value;
-                    Invalidate(InvalidateType.Layout);
+                    Invalidate(InvalidateType.Size);
                 }
             }
         }
@@ -118,7 +118,7 @@ namespace game.ui
                 if (_marginH != value)
                 {
                     _marginH = value;
-                    Invalidate(InvalidateType.Layout);
+                    Invalidate(InvalidateType.Size);
                 }
             }
         }
@@ -190,7 +190,7 @@ namespace game.ui
                 if (!_unselectMargin.Equals(value))
                 {
                     _unselectMargin = value;
-                    Invalidate(InvalidateType.Layout);
+                    Invalidate(InvalidateType.Size);
                 }
             }
         }
@@ -317,13 +317,13 @@ namespace game.ui
             // the blocks below fill in those tabs during this same pass.
             if (IsInvalidate(InvalidateType.Style))
             {
-                Invalidate(InvalidateType.Layout, false);
-                Invalidate(InvalidateType.Text, false);
+                Invalidate(InvalidateType.Size, false);
+                Invalidate(InvalidateType.TextStyle, false);
                 Invalidate(InvalidateType.Data, false);
                 Invalidate(InvalidateType.Color, false);
                 DrawStyle();
             }
-            if (IsInvalidate(InvalidateType.Text))
+            if (IsInvalidate(InvalidateType.TextStyle))
             {
                 draw_textstyle();
             }
@@ -332,16 +332,16 @@ namespace game.ui
                 draw_data();
                 // Changing visibility or content alters what layout must place, so layout is
                 // flagged again.
-                Invalidate(InvalidateType.Layout, false);
+                Invalidate(InvalidateType.Size, false);
             }
             if (IsInvalidate(InvalidateType.Color))
             {
                 draw_selection();
                 // The selection decides which tab escapes the unselected margin in update_margin,
                 // hence the layout flag.
-                Invalidate(InvalidateType.Layout, false);
+                Invalidate(InvalidateType.Size, false);
             }
-            if (IsInvalidate(InvalidateType.Layout))
+            if (IsInvalidate(InvalidateType.Size))
             {
                 draw_layout();
             }

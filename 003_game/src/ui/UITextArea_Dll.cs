@@ -52,7 +52,7 @@ namespace game.ui
             set {
                 if (_text != value) {
                     _text = value;
-                    Invalidate(InvalidateType.DataPrepared);
+                    Invalidate(InvalidateType.Data);
                 }
             }
         }
@@ -75,24 +75,24 @@ namespace game.ui
         {
             if (IsInvalidate(InvalidateType.Style)) {
                 DrawStyle();
-                Invalidate(InvalidateType.DataPrepared, false);
+                Invalidate(InvalidateType.Data, false);
                 Invalidate(InvalidateType.TextStyle, false);
-                Invalidate(InvalidateType.Layout, false);
+                Invalidate(InvalidateType.Size, false);
             }
 
             if (IsInvalidate(InvalidateType.TextStyle)) {
                 draw_textstyle();
-                Invalidate(InvalidateType.DataPrepared, false);
+                Invalidate(InvalidateType.Data, false);
             }
 
-            if (IsInvalidate(InvalidateType.DataPrepared)) {
+            if (IsInvalidate(InvalidateType.Data)) {
                 DrawData();
-                Invalidate(InvalidateType.ScrollArea, false);
+                Invalidate(InvalidateType.Scroll, false);
             }
 
-            if (IsInvalidate(InvalidateType.Layout)) {
+            if (IsInvalidate(InvalidateType.Size)) {
                 DrawLayout();
-                Invalidate(InvalidateType.ScrollArea, false);
+                Invalidate(InvalidateType.Scroll, false);
             }
         }
 

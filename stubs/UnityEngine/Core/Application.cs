@@ -35,6 +35,11 @@ namespace UnityEngine
 
         public static int targetFrameRate { get; set; } = 60;
 
+        public static void OpenURL(string url)
+        {
+            Debug.Log("OpenURL: " + url);
+        }
+
         public static void Quit()
         {
             EngineLoop.Quit();

@@ -48,6 +48,13 @@ namespace UnityEngine
             return req;
         }
 
+        public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object
+        {
+            var req = new AssetBundleRequest { allAssets = new Object[0] };
+            req.Complete();
+            return req;
+        }
+
         public void Unload(bool unloadAllLoadedObjects)
         {
             s_loaded.Remove(this);
@@ -64,5 +71,6 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; internal set; }
+        public Object[] allAssets { get; internal set; }
     }
 }

@@ -19,6 +19,12 @@ namespace UnityEngine
             get { return m_gameObject.transform; }
         }
 
+        public string tag
+        {
+            get { return m_gameObject.tag; }
+            set { m_gameObject.tag = value; }
+        }
+
         public override string name
         {
             get { return m_gameObject.name; }
@@ -33,6 +39,26 @@ namespace UnityEngine
         public T[] GetComponents<T>()
         {
             return m_gameObject.GetComponents<T>();
+        }
+
+        public Component GetComponent(Type type)
+        {
+            return m_gameObject.GetComponent(type);
+        }
+
+        public void GetComponents<T>(List<T> results)
+        {
+            m_gameObject.GetComponents(results);
+        }
+
+        public void GetComponentsInChildren<T>(List<T> results)
+        {
+            m_gameObject.GetComponentsInChildren(false, results);
+        }
+
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+        {
+            m_gameObject.GetComponentsInChildren(includeInactive, results);
         }
 
         public T GetComponentInChildren<T>()
@@ -118,6 +144,27 @@ namespace UnityEngine
             EngineLoop.AddCoroutine(co);
             co.Step(EngineLoop.Phase.Start);
             return co;
+        }
+
+        public Coroutine StartCoroutine(string methodName)
+        {
+            var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            if (m == null)
+            {
+                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+                return null;
+            }
+            var co = StartCoroutine((IEnumerator)m.Invoke(this, null));
+            if (co != null)
+                co.m_name = methodName;
+            return co;
+        }
+
+        public void StopCoroutine(string methodName)
+        {
+            foreach (var co in m_coroutines.ToArray())
+                if (co.m_name == methodName)
+                    co.Stop();
         }
 
         public void StopCoroutine(Coroutine routine)

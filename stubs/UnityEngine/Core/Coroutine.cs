@@ -17,6 +17,7 @@ namespace UnityEngine
         int m_resumeFrame;
         float m_resumeTime;
         internal bool m_done;
+        internal string m_name;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {

@@ -31,6 +31,11 @@ namespace UnityEngine
             Write(LogType.Log, message?.ToString() ?? "Null", "");
         }
 
+        public static void Log(object message, Object context)
+        {
+            Log(message);
+        }
+
         public static void LogWarning(object message)
         {
             Write(LogType.Warning, message?.ToString() ?? "Null", "");

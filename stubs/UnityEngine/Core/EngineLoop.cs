@@ -26,7 +26,8 @@ namespace UnityEngine
             LateUpdate,
             OnDisable,
             OnDestroy,
-            OnApplicationQuit
+            OnApplicationQuit,
+            OnRectTransformDimensionsChange
         }
 
         static readonly List<GameObject> s_objects = new List<GameObject>();
@@ -206,6 +207,13 @@ namespace UnityEngine
             Call(m, want ? Msg.OnEnable : Msg.OnDisable);
             if (!want && !m.m_gameObject.m_activeInHierarchy)
                 m.StopAllCoroutines();
+        }
+
+        internal static void DimensionsChanged(GameObject go)
+        {
+            foreach (var c in go.m_components.ToArray())
+                if (c is MonoBehaviour m && m.m_enableCalled)
+                    Call(m, Msg.OnRectTransformDimensionsChange);
         }
 
         internal static void Retire(Component c)

@@ -49,6 +49,8 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
+        public SceneManagement.Scene scene { get; internal set; }
+
         public string tag { get; set; } = "Untagged";
 
         public bool activeSelf
@@ -167,7 +169,7 @@ namespace UnityEngine
             return default;
         }
 
-        internal Component GetComponent(Type type)
+        public Component GetComponent(Type type)
         {
             foreach (var c in m_components)
                 if (type.IsInstanceOfType(c))
@@ -182,6 +184,31 @@ namespace UnityEngine
                 if (c is T t)
                     list.Add(t);
             return list.ToArray();
+        }
+
+        public void GetComponents<T>(List<T> results)
+        {
+            results.Clear();
+            results.AddRange(GetComponents<T>());
+        }
+
+        public void GetComponentsInChildren<T>(List<T> results)
+        {
+            GetComponentsInChildren(false, results);
+        }
+
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+        {
+            results.Clear();
+            Collect(results, includeInactive, false);
+        }
+
+        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
+        {
+            results.Clear();
+            for (var t = m_transform; t != null; t = t.parent)
+                if (includeInactive || t.gameObject.m_activeInHierarchy)
+                    results.AddRange(t.gameObject.GetComponents<T>());
         }
 
         public T GetComponentInChildren<T>()

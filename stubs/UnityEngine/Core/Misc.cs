@@ -6,7 +6,21 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        Alpha0 = 48
+        Escape = 27,
+        Alpha0 = 48,
+        Alpha1 = 49,
+        Alpha2 = 50,
+        Alpha3 = 51,
+        Alpha4 = 52,
+        Alpha5 = 53,
+        Alpha6 = 54,
+        Alpha7 = 55,
+        Alpha8 = 56,
+        Alpha9 = 57,
+        A = 97,
+        D = 100,
+        S = 115,
+        W = 119
     }
 
     public enum TouchPhase
@@ -25,6 +39,26 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
+        public static float batteryLevel
+        {
+            get { return -1f; }
+        }
+
+        public static string deviceModel
+        {
+            get { return Environment.MachineName; }
+        }
+
+        public static bool supportsInstancing
+        {
+            get { return true; }
+        }
+
+        public static bool SupportsRenderTextureFormat(RenderTextureFormat format)
+        {
+            return true;
+        }
+
         public static CopyTextureSupport copyTextureSupport
         {
             get { return CopyTextureSupport.None; }
@@ -33,9 +67,20 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; } = 1280;
+        public static int width { get; private set; } = 1280;
 
-        public static int height { get; } = 720;
+        public static int height { get; private set; } = 720;
+
+        public static Resolution currentResolution
+        {
+            get { return new Resolution { width = width, height = height }; }
+        }
+
+        public static void SetResolution(int w, int h, bool fullscreen)
+        {
+            width = w;
+            height = h;
+        }
     }
 }
 
@@ -58,6 +103,57 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name;
+        internal string m_Path;
+
+        public static bool operator ==(Scene a, Scene b) { return a.m_Path == b.m_Path && a.name == b.name; }
+        public static bool operator !=(Scene a, Scene b) { return !(a == b); }
+        public override bool Equals(object other) { return other is Scene s && this == s; }
+        public override int GetHashCode() { return (m_Path ?? name ?? "").GetHashCode(); }
+
+        public bool isLoaded
+        {
+            get { return m_Path != null && SceneManager.s_Loaded.Contains(m_Path); }
+        }
+    }
+
+    public enum LoadSceneMode
+    {
+        Single = 0,
+        Additive = 1
+    }
+
+    public static class SceneManager
+    {
+        internal static readonly List<string> s_Loaded = new List<string>();
+
+        static Scene Make(string path)
+        {
+            return new Scene { name = System.IO.Path.GetFileNameWithoutExtension(path), m_Path = path };
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            if (mode == LoadSceneMode.Single)
+                s_Loaded.Clear();
+            if (!s_Loaded.Contains(sceneName))
+                s_Loaded.Add(sceneName);
+            var op = new AsyncOperation();
+            op.Complete();
+            return op;
+        }
+
+        public static Scene GetSceneByPath(string scenePath)
+        {
+            return Make(scenePath);
+        }
+
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            s_Loaded.Remove(scene.m_Path);
+            var op = new AsyncOperation();
+            op.Complete();
+            return op;
+        }
     }
 }
 

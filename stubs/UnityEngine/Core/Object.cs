@@ -76,10 +76,10 @@ namespace UnityEngine
             Destroy(obj, 0f);
         }
 
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj, float delay)
         {
             if (!IsNull(obj))
-                EngineLoop.ScheduleDestroy(obj, t);
+                EngineLoop.ScheduleDestroy(obj, delay);
         }
 
         public static void DestroyImmediate(Object obj)
@@ -196,6 +196,11 @@ namespace UnityEngine
     public enum HideFlags
     {
         None = 0,
+        HideInHierarchy = 1,
+        NotEditable = 8,
+        DontSaveInEditor = 4,
+        DontSaveInBuild = 16,
+        DontSave = 52,
         HideAndDontSave = 61
     }
 }

@@ -178,6 +178,43 @@ namespace UnityEngine
             get { return rotation * new Vector3(0, 1, 0); }
         }
 
+        public Vector3 right
+        {
+            get { return rotation * new Vector3(1, 0, 0); }
+        }
+
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                var m = Matrix4x4.TRS(m_localPosition, m_localRotation, m_localScale);
+                return m_parent == null ? m : m_parent.localToWorldMatrix * m;
+            }
+        }
+
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get { return localToWorldMatrix.inverse; }
+        }
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
+        public void LookAt(Transform target)
+        {
+            LookAt(target.position);
+        }
+
+        public void LookAt(Vector3 worldPosition)
+        {
+            var dir = worldPosition - position;
+            if (dir != Vector3.zero)
+                rotation = Quaternion.LookRotation(dir, Vector3.up);
+        }
+
         public Vector3 TransformPoint(Vector3 p)
         {
             var v = m_localPosition + m_localRotation * Vector3.Scale(m_localScale, p);

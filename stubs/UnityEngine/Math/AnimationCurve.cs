@@ -22,6 +22,11 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
+        public int length
+        {
+            get { return m_Keys.Length; }
+        }
+
         public Keyframe[] keys
         {
             get { return (Keyframe[])m_Keys.Clone(); }

@@ -16,6 +16,29 @@ namespace UnityEngine
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Abs(float f) { return Math.Abs(f); }
         public static float Min(float a, float b) { return a < b ? a : b; }
+        public static int Min(int a, int b) { return a < b ? a : b; }
+
+        public static float Min(params float[] values)
+        {
+            if (values.Length == 0)
+                return 0f;
+            float m = values[0];
+            foreach (var v in values)
+                m = v < m ? v : m;
+            return m;
+        }
+
+        public static float Max(params float[] values)
+        {
+            if (values.Length == 0)
+                return 0f;
+            float m = values[0];
+            foreach (var v in values)
+                m = v > m ? v : m;
+            return m;
+        }
+
+        public static int Max(int a, int b) { return a > b ? a : b; }
         public static float Max(float a, float b) { return a > b ? a : b; }
         public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
         public static float Floor(float f) { return (float)Math.Floor(f); }
@@ -41,6 +64,31 @@ namespace UnityEngine
 
         public static float Clamp01(float value) { return value < 0f ? 0f : value > 1f ? 1f : value; }
         public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
+        public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
+        public static float InverseLerp(float a, float b, float value) { return a != b ? Clamp01((value - a) / (b - a)) : 0f; }
+        public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360f); return d > 180f ? d - 360f : d; }
+        public static float LerpAngle(float a, float b, float t) { return a + DeltaAngle(a, b) * Clamp01(t); }
+        public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
+        public static float Ceil(float f) { return (float)Math.Ceiling(f); }
+        public static float Log10(float f) { return (float)Math.Log10(f); }
+
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+        {
+            smoothTime = Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime, x = omega * deltaTime;
+            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            float maxChange = maxSpeed * smoothTime;
+            float change = Clamp(current - target, -maxChange, maxChange);
+            float temp = (currentVelocity + omega * change) * deltaTime;
+            currentVelocity = (currentVelocity - omega * temp) * exp;
+            float output = current - change + (change + temp) * exp;
+            if (target - current > 0f == output > target)
+            {
+                output = target;
+                currentVelocity = (output - target) / deltaTime;
+            }
+            return output;
+        }
 
         public static float MoveTowards(float current, float target, float maxDelta)
         {

@@ -77,6 +77,39 @@ namespace UnityEngine
 
         public Matrix4x4 inverse => Inverse(this);
 
+        public static Matrix4x4 Scale(Vector3 v) { return new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f }; }
+
+        public Vector3 MultiplyVector(Vector3 v)
+        {
+            return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
+        }
+
+        public static bool operator ==(Matrix4x4 a, Matrix4x4 b)
+        {
+            for (int i = 0; i < 16; i++)
+                if (a[i] != b[i])
+                    return false;
+            return true;
+        }
+
+        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) { return !(a == b); }
+        public override bool Equals(object other) { return other is Matrix4x4 m && this == m; }
+        public override int GetHashCode() { return m00.GetHashCode() ^ (m11.GetHashCode() << 2) ^ (m22.GetHashCode() >> 2) ^ (m33.GetHashCode() >> 1); }
+
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+        {
+            var r = new Matrix4x4();
+            for (int i = 0; i < 4; i++)
+                for (int j = 0; j < 4; j++)
+                {
+                    float s = 0f;
+                    for (int k = 0; k < 4; k++)
+                        s += a[i + k * 4] * b[k + j * 4];
+                    r[i + j * 4] = s;
+                }
+            return r;
+        }
+
         public static Matrix4x4 Inverse(Matrix4x4 m)
         {
             float s0 = m.m00 * m.m11 - m.m10 * m.m01, s1 = m.m00 * m.m12 - m.m10 * m.m02, s2 = m.m00 * m.m13 - m.m10 * m.m03;

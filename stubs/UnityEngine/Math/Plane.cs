@@ -15,6 +15,12 @@ namespace UnityEngine
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
         }
 
+        public Plane(Vector3 inNormal, float d)
+        {
+            m_Normal = Vector3.Normalize(inNormal);
+            m_Distance = d;
+        }
+
         public Plane(Vector3 a, Vector3 b, Vector3 c)
         {
             m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
@@ -25,5 +31,17 @@ namespace UnityEngine
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
 
         public void Set3Points(Vector3 a, Vector3 b, Vector3 c) { this = new Plane(a, b, c); }
+
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float vdot = Vector3.Dot(ray.direction, m_Normal), ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+            if (Mathf.Approximately(vdot, 0f))
+            {
+                enter = 0f;
+                return false;
+            }
+            enter = ndot / vdot;
+            return enter > 0f;
+        }
     }
 }

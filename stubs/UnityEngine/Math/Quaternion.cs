@@ -127,7 +127,9 @@ namespace UnityEngine
             return FromBasis(right, Vector3.Cross(forward, right), forward);
         }
 
+        public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
         public void SetLookRotation(Vector3 view) { this = LookRotation(view, Vector3.up); }
+        public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
 
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {

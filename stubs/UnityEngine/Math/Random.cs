@@ -22,5 +22,12 @@ namespace UnityEngine
         }
 
         public static float value => (Next() & 0x7FFFFFu) / 8388607f;
+
+        public static float Range(float minInclusive, float maxInclusive) { return minInclusive + (maxInclusive - minInclusive) * value; }
+
+        public static int Range(int minInclusive, int maxExclusive)
+        {
+            return minInclusive < maxExclusive ? minInclusive + (int)(Next() % (uint)(maxExclusive - minInclusive)) : minInclusive;
+        }
     }
 }

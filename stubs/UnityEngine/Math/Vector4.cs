@@ -13,6 +13,20 @@ namespace UnityEngine
         public float w;
 
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        public Vector4(float x, float y) { this.x = x; this.y = y; z = 0f; w = 0f; }
+
+        public float this[int index]
+        {
+            get { return index == 0 ? x : index == 1 ? y : index == 2 ? z : index == 3 ? w : throw new IndexOutOfRangeException("Invalid Vector4 index!"); }
+            set
+            {
+                if (index == 0) x = value;
+                else if (index == 1) y = value;
+                else if (index == 2) z = value;
+                else if (index == 3) w = value;
+                else throw new IndexOutOfRangeException("Invalid Vector4 index!");
+            }
+        }
 
         public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
 

@@ -8,7 +8,9 @@ namespace UnityEngine
     {
         Default = 0,
         Once = 1,
-        Loop = 2
+        Clamp = 1,
+        Loop = 2,
+        ClampForever = 8
     }
 
     public enum PlayMode
@@ -20,6 +22,7 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public bool legacy { get; set; }
+        public WrapMode wrapMode { get; set; }
         public float length { get; set; }
     }
 
@@ -120,9 +123,18 @@ namespace UnityEngine
             return Play(PlayMode.StopSameLayer);
         }
 
+        public bool Play(string animation)
+        {
+            return Play(m_States.Find(s => s.name == animation));
+        }
+
         public bool Play(PlayMode mode)
         {
-            var state = m_Clip ? Find(m_Clip) : null;
+            return Play(m_Clip ? Find(m_Clip) : null);
+        }
+
+        bool Play(AnimationState state)
+        {
             if (state == null)
                 return false;
             foreach (var s in m_States)

@@ -30,6 +30,7 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
+        public AnimatorCullingMode cullingMode { get; set; }
 
         public AnimatorControllerParameter[] parameters
         {
@@ -60,6 +61,10 @@ namespace UnityEngine
             return m_Values.TryGetValue(id, out var v) ? v : 0f;
         }
 
+        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public bool GetBool(int id) { return Get(id) != 0f; }
         public void SetBool(int id, bool value) { Set(id, AnimatorControllerParameterType.Bool, value ? 1f : 0f); }
         public int GetInteger(int id) { return (int)Get(id); }

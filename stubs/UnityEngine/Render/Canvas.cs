@@ -13,7 +13,40 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
+        public delegate void WillRenderCanvases();
+
+        public static event WillRenderCanvases willRenderCanvases;
+
+        internal static void SendWillRenderCanvases()
+        {
+            willRenderCanvases?.Invoke();
+        }
+
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+
+        public bool isRootCanvas
+        {
+            get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; }
+        }
+
+        public Canvas rootCanvas
+        {
+            get
+            {
+                var c = this;
+                for (var t = transform.parent; t != null; t = t.parent)
+                {
+                    var p = t.GetComponent<Canvas>();
+                    if (p)
+                        c = p;
+                }
+                return c;
+            }
+        }
+
         public float referencePixelsPerUnit { get; set; } = 100f;
+        public float scaleFactor { get; set; } = 1f;
         public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
     }
 
@@ -29,6 +62,14 @@ namespace UnityEngine
         public Texture texture { get; private set; }
         public Texture alphaTexture { get; private set; }
 
+        Color m_Color = Color.white;
+
+        public bool cull { get; set; }
+
+        public Color GetColor() { return m_Color; }
+        public void SetColor(Color color) { m_Color = color; }
+        public float GetAlpha() { return m_Color.a; }
+        public void SetAlpha(float alpha) { m_Color.a = alpha; }
         public void SetMesh(Mesh mesh) { this.mesh = mesh; }
         public void SetMaterial(Material material, int index) { this.material = material; }
         public void SetTexture(Texture texture) { this.texture = texture; }
@@ -47,6 +88,11 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var p) && rect.rect.Contains(p);
+        }
+
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
             localPoint = Vector2.zero;

@@ -3,7 +3,27 @@ namespace UnityEngine
 {
     public static class Graphics
     {
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+        }
+
+        public static void Blit(Texture source, RenderTexture dest, Material mat)
+        {
+        }
+
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass)
+        {
+        }
+
+        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count, MaterialPropertyBlock properties, Rendering.ShadowCastingMode castShadows)
+        {
+        }
+
+        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count, MaterialPropertyBlock properties, Rendering.ShadowCastingMode castShadows, bool receiveShadows)
+        {
+        }
+
+        public static void ExecuteCommandBuffer(Rendering.CommandBuffer buffer)
         {
         }
 
@@ -21,6 +41,8 @@ namespace UnityEngine
     public static class GL
     {
         public const int QUADS = 7;
+
+        public static bool invertCulling { get; set; }
 
         public static Matrix4x4 GetGPUProjectionMatrix(Matrix4x4 proj, bool renderIntoTexture)
         {

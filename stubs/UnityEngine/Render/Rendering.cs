@@ -15,6 +15,7 @@ namespace UnityEngine.Rendering
     public enum CompareFunction
     {
         Equal = 3,
+        LessEqual = 4,
         NotEqual = 6
     }
 

@@ -9,6 +9,7 @@ namespace UnityEngine
         public Rect textureRect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
+        public Vector4 border { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
@@ -26,6 +27,14 @@ namespace UnityEngine.Sprites
             var t = sprite.texture;
             var r = sprite.textureRect;
             return new Vector4(r.x / t.width, r.y / t.height, r.xMax / t.width, r.yMax / t.height);
+        }
+
+        public static Vector4 GetInnerUV(Sprite sprite)
+        {
+            var t = sprite.texture;
+            var r = sprite.textureRect;
+            var b = sprite.border;
+            return new Vector4((r.x + b.x) / t.width, (r.y + b.y) / t.height, (r.xMax - b.z) / t.width, (r.yMax - b.w) / t.height);
         }
 
         public static Vector4 GetPadding(Sprite sprite)

@@ -8,6 +8,26 @@ namespace UnityEngine
         ARGB32 = 5
     }
 
+    public enum FilterMode
+    {
+        Point = 0,
+        Bilinear = 1,
+        Trilinear = 2
+    }
+
+    public enum RenderTextureReadWrite
+    {
+        Default = 0,
+        Linear = 1,
+        sRGB = 2
+    }
+
+    public enum RenderTextureMemoryless
+    {
+        None = 0,
+        Color = 1
+    }
+
     public enum TextureWrapMode
     {
         Repeat = 0,
@@ -19,6 +39,7 @@ namespace UnityEngine
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public TextureWrapMode wrapMode { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
     public class Texture2D : Texture
@@ -58,13 +79,53 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth)
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.ARGB32)
+        {
+        }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width;
             this.height = height;
+            this.depth = depth;
+            this.format = format;
+        }
+
+        public int depth { get; set; }
+        public RenderTextureFormat format { get; set; }
+        public int antiAliasing { get; set; } = 1;
+        public bool autoGenerateMips { get; set; } = true;
+        public bool useMipMap { get; set; }
+
+        public static RenderTexture GetTemporary(int width, int height)
+        {
+            return GetTemporary(width, height, 0, RenderTextureFormat.ARGB32);
+        }
+
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
+        {
+            return GetTemporary(width, height, depthBuffer, RenderTextureFormat.ARGB32);
+        }
+
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
+        {
+            return new RenderTexture(width, height, depthBuffer, format) { name = "TempBuffer" };
+        }
+
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing, RenderTextureMemoryless memorylessMode)
+        {
+            var rt = GetTemporary(width, height, depthBuffer, format);
+            rt.antiAliasing = antiAliasing;
+            return rt;
         }
 
         public static void ReleaseTemporary(RenderTexture temp)
+        {
+            if (temp)
+                DestroyImmediate(temp);
+        }
+
+        public void DiscardContents(bool discardColor, bool discardDepth)
         {
         }
     }

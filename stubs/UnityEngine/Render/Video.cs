@@ -9,6 +9,7 @@ namespace UnityEngine.Video
 
     public class VideoClip : Object
     {
+        public double length { get; internal set; }
     }
 
     public class VideoPlayer : Behaviour
@@ -24,6 +25,13 @@ namespace UnityEngine.Video
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
         public Texture texture { get; private set; }
+        public VideoClip clip { get; set; }
+        public double time { get; set; }
+
+        public double length
+        {
+            get { return clip ? clip.length : 0.0; }
+        }
 
         public void Prepare()
         {

@@ -13,14 +13,52 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDestroy() { }
         protected virtual void OnDidApplyAnimationProperties() { }
 
+        protected virtual void OnRectTransformDimensionsChange() { }
+
         public virtual bool IsActive()
         {
             return isActiveAndEnabled;
+        }
+
+        public bool IsDestroyed()
+        {
+            return this == null;
         }
     }
 
     public class EventSystem : UIBehaviour
     {
+        static readonly List<EventSystem> s_Systems = new List<EventSystem>();
+
+        public static EventSystem current
+        {
+            get { return s_Systems.Count > 0 ? s_Systems[s_Systems.Count - 1] : null; }
+        }
+
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            currentSelectedGameObject = selected;
+        }
+
+        public bool IsPointerOverGameObject()
+        {
+            return false;
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            s_Systems.Add(this);
+        }
+
+        protected override void OnDisable()
+        {
+            s_Systems.Remove(this);
+            base.OnDisable();
+        }
+
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
@@ -77,6 +115,7 @@ namespace UnityEngine.EventSystems
 
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
         public Camera pressEventCamera { get; set; }
     }
 
@@ -90,4 +129,11 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IInitializePotentialDragHandler : IEventSystemHandler { void OnInitializePotentialDrag(PointerEventData eventData); }
+    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+    public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
 }

@@ -6,6 +6,9 @@ namespace UnityEngine.UI
 {
     public enum CanvasUpdate
     {
+        Prelayout = 0,
+        Layout = 1,
+        PostLayout = 2,
         PreRender = 3
     }
 
@@ -100,8 +103,29 @@ namespace UnityEngine.UI
             get { return s_WhiteTexture; }
         }
 
+        UnityEngine.Events.UnityAction m_OnDirtyLayoutCallback;
+        UnityEngine.Events.UnityAction m_OnDirtyVertsCallback;
+
+        public void RegisterDirtyLayoutCallback(UnityEngine.Events.UnityAction action) { m_OnDirtyLayoutCallback += action; }
+        public void UnregisterDirtyLayoutCallback(UnityEngine.Events.UnityAction action) { m_OnDirtyLayoutCallback -= action; }
+        public void RegisterDirtyVerticesCallback(UnityEngine.Events.UnityAction action) { m_OnDirtyVertsCallback += action; }
+        public void UnregisterDirtyVerticesCallback(UnityEngine.Events.UnityAction action) { m_OnDirtyVertsCallback -= action; }
+
+        public virtual void SetLayoutDirty()
+        {
+            if (rectTransform != null)
+                LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
+            m_OnDirtyLayoutCallback?.Invoke();
+        }
+
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
+        {
+            canvasRenderer.SetAlpha(alpha);
+        }
+
         public virtual void SetAllDirty()
         {
+            SetLayoutDirty();
             SetVerticesDirty();
             SetMaterialDirty();
         }
@@ -110,6 +134,7 @@ namespace UnityEngine.UI
         {
             m_VertsDirty = true;
             CanvasUpdateRegistry.RegisterGraphic(this);
+            m_OnDirtyVertsCallback?.Invoke();
         }
 
         public virtual void SetMaterialDirty()
@@ -161,6 +186,11 @@ namespace UnityEngine.UI
             vh.AddTriangle(2, 3, 0);
         }
 
+        public Vector2 PixelAdjustPoint(Vector2 point)
+        {
+            return point;
+        }
+
         public Rect GetPixelAdjustedRect()
         {
             return rectTransform.rect;
@@ -183,12 +213,25 @@ namespace UnityEngine.UI
     public class CanvasUpdateRegistry
     {
         static readonly List<Graphic> s_Dirty = new List<Graphic>();
+        static readonly List<RectTransform> s_Layouts = new List<RectTransform>();
         static Updater s_Updater;
+
+        internal static void RegisterLayout(RectTransform rect)
+        {
+            if (rect != null && !s_Layouts.Contains(rect))
+                s_Layouts.Add(rect);
+            EnsureUpdater();
+        }
 
         internal static void RegisterGraphic(Graphic graphic)
         {
             if (!s_Dirty.Contains(graphic))
                 s_Dirty.Add(graphic);
+            EnsureUpdater();
+        }
+
+        static void EnsureUpdater()
+        {
             if (s_Updater)
                 return;
             var go = new GameObject("CanvasUpdateRegistry") { hideFlags = HideFlags.HideAndDontSave };
@@ -196,8 +239,22 @@ namespace UnityEngine.UI
             s_Updater = go.AddComponent<Updater>();
         }
 
+        static bool s_RebuildingLayout;
+
+        public static bool IsRebuildingLayout()
+        {
+            return s_RebuildingLayout;
+        }
+
         public static void PerformUpdate()
         {
+            Canvas.SendWillRenderCanvases();
+            s_RebuildingLayout = true;
+            var layouts = s_Layouts.ToArray();
+            s_Layouts.Clear();
+            foreach (var r in layouts)
+                LayoutRebuilder.ForceRebuildLayoutImmediate(r);
+            s_RebuildingLayout = false;
             var dirty = s_Dirty.ToArray();
             s_Dirty.Clear();
             foreach (var g in dirty)

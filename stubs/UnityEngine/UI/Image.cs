@@ -16,6 +16,37 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
+        public enum Type
+        {
+            Simple = 0,
+            Sliced = 1,
+            Tiled = 2,
+            Filled = 3
+        }
+
+        [SerializeField] Type m_Type;
+        [SerializeField] float m_FillAmount = 1f;
+
+        public Type type
+        {
+            get { return m_Type; }
+            set
+            {
+                m_Type = value;
+                SetVerticesDirty();
+            }
+        }
+
+        public float fillAmount
+        {
+            get { return m_FillAmount; }
+            set
+            {
+                m_FillAmount = Mathf.Clamp01(value);
+                SetVerticesDirty();
+            }
+        }
+
         static Material s_ETC1DefaultUI;
         [SerializeField] Sprite m_Sprite;
         Sprite m_OverrideSprite;

@@ -24,6 +24,12 @@ namespace UnityEngine.UI
 
         protected SelectionState currentSelectionState { get; private set; }
 
+        public virtual void Select()
+        {
+            if (EventSystem.current)
+                EventSystem.current.SetSelectedGameObject(gameObject);
+        }
+
         public virtual bool IsInteractable()
         {
             return m_Interactable;
@@ -39,6 +45,16 @@ namespace UnityEngine.UI
         {
             if (eventData.button == PointerEventData.InputButton.Left)
                 DoStateTransition(IsInteractable() ? SelectionState.Normal : SelectionState.Disabled, false);
+        }
+
+        public virtual void OnPointerEnter(PointerEventData eventData)
+        {
+            DoStateTransition(IsInteractable() ? SelectionState.Highlighted : SelectionState.Disabled, false);
+        }
+
+        public virtual void OnPointerExit(PointerEventData eventData)
+        {
+            DoStateTransition(IsInteractable() ? SelectionState.Normal : SelectionState.Disabled, false);
         }
 
         protected virtual void DoStateTransition(SelectionState state, bool instant)

@@ -11,6 +11,8 @@ namespace pure.database.tree
         // Pre-order position in the loaded tree; the slot of this node in a BtWorkData.
         internal int treeIndex;
 
+        public int hierarchyId => treeIndex;
+
         internal abstract void AddNode(TreeCore child);
     }
 

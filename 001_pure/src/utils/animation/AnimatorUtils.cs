@@ -13,7 +13,7 @@ namespace pure.utils.animation {
         /// Skips silently when the animator is missing, inactive or disabled, or when the hash is
         /// 0.
         /// </summary>
-        public static void SetParameter(Animator animator, int hash, AnimatorControllerParameterType type, float value) {
+        public static void SetParameter(this Animator animator, int hash, AnimatorControllerParameterType type, float value) {
             if (!animator || !animator.isActiveAndEnabled)
             {
                 return;

@@ -8,7 +8,8 @@ namespace pure.utils.atlaspack
         Pack,
         XFisrt,
         YFirst,
-        InputOrder
+        InputOrder,
+        Area
     }
     
 

@@ -488,6 +488,14 @@ namespace pure.utils.atlaspack {
             return false;
         }
 
+        /// <summary>
+        /// Orders the first size entries before packing; Area puts the largest first.
+        /// </summary>
+        public static void Sort(TextureArea[] images, int size, RectPackMethod method) {
+            if (method != RectPackMethod.Area) return;
+            Array.Sort(images, 0, size, Comparer<TextureArea>.Create((a, b) => (b.width * b.height).CompareTo(a.width * a.height)));
+        }
+
         public void Dispose() {
         }
 

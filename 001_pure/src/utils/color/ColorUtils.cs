@@ -17,5 +17,17 @@ namespace pure.utils.color
                 v = v << 8 | 0xff;
             return new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
         }
+
+        public static Color IntToColor(int value)
+        {
+            var v = (uint)value;
+            return new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+        }
+
+        public static int ColorToInt(Color color)
+        {
+            Color32 c = color;
+            return c.r << 24 | c.g << 16 | c.b << 8 | c.a;
+        }
     }
 }

@@ -4,7 +4,8 @@ namespace pure.utils.enumeration
     {
         Host,
         Self,
-        Target
+        Target,
+        Hero
     }
     
     public enum ValueMethod {

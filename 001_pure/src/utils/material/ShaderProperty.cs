@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using pure.utils.mathTools;
 using UnityEngine;
 
 namespace pure.utils.material
@@ -8,5 +10,29 @@ namespace pure.utils.material
         public static readonly int AlphaTex = Shader.PropertyToID("_AlphaTex");
         public static readonly int Source = Shader.PropertyToID("_SrcBlend");
         public static readonly int Dest = Shader.PropertyToID("_DstBlend");
+        public static readonly int Color = Shader.PropertyToID("_Color");
+        public static readonly int MouseColor = Shader.PropertyToID("_MouseColor");
+        public static readonly int BuffColor = Shader.PropertyToID("_BuffColor");
+        public static readonly int ForceColor = Shader.PropertyToID("_ForceColor");
+        public static readonly int KForceColorOn = Shader.PropertyToID("_FORCECOLOR_ON");
+        public static readonly int KDissolveOn = Shader.PropertyToID("_DISSOLVE_ON");
+        public static readonly int RenderQueue = Shader.PropertyToID("_RenderQueue");
+
+        // Properties the server may set by the hash of their name (GUID.GetHashCode).
+        private static readonly Dictionary<int, int> s_hashes = new Dictionary<int, int>();
+        public static readonly int DissolveThreshold = Register("_DissolveThreshold");
+        public static readonly int KEY_VISIBLE = GUID.GetHashCode("_Visible");
+
+        public static int Register(string name)
+        {
+            var id = Shader.PropertyToID(name);
+            s_hashes[GUID.GetHashCode(name)] = id;
+            return id;
+        }
+
+        public static int HashToProperty(int hash)
+        {
+            return s_hashes.TryGetValue(hash, out var id) ? id : -1;
+        }
     }
 }

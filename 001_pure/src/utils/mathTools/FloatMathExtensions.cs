@@ -1,8 +1,35 @@
+using System;
+using pure.utils.enumeration;
+
 namespace pure.utils.mathTools
 {
     public static class FloatMathExtensions
     {
-        public static float Sqr(float v)
+        public static bool Compare(this float a, float b, ValueCompareType type)
+        {
+            return Compare((double)a, b, type);
+        }
+
+        public static bool Compare(this double a, double b, ValueCompareType type)
+        {
+            switch (type)
+            {
+                case ValueCompareType.Less: return a < b;
+                case ValueCompareType.LessEqual: return a <= b;
+                case ValueCompareType.Equal: return a == b;
+                case ValueCompareType.GreatEqual: return a >= b;
+                case ValueCompareType.Great: return a > b;
+                case ValueCompareType.NotEqual: return a != b;
+                default: throw new ArgumentOutOfRangeException(nameof(type));
+            }
+        }
+
+        public static bool Compare(this int a, int b, ValueCompareType type)
+        {
+            return Compare((double)a, b, type);
+        }
+
+        public static float Sqr(this float v)
         {
             return v * v;
         }

@@ -11,6 +11,8 @@ namespace pure.utils.mathTools
 
         public static long GenerateInt64() { return Interlocked.Increment(ref s_id); }
 
+        public static long GenerateLong64ByIntanceId(int instanceId) { return (1L << 32) | (uint) instanceId; }
+
         public static int GetHashCode(string str)
         {
             uint h = 2166136261;

@@ -23,6 +23,12 @@ namespace pure.utils.mathTools
 
         public bool Empty() { return _high == 0 && _low == 0; }
 
+        public int m2 { get { return (int)(_low >> 32); } }
+
+        public int m3 { get { return (int)_low; } }
+
+        public long ToLong() { return (long)(_high ^ _low); }
+
         public static explicit operator HashCode(byte[] md5)
         {
             ulong h = 0, l = 0;

@@ -55,5 +55,93 @@ namespace pure.utils.mathTools
             var t = sqr > 0 ? Mathf.Clamp01(Dot(p - a, ab) / sqr) : 0;
             return (a + ab * t - p).sqrMagnitude;
         }
+
+        public static Vector3 ToVec3(this Vector2 v)
+        {
+            return new Vector3(v.x, 0, v.y);
+        }
+
+        public static Vector3 Rotate(this Vector3 v, float angle)
+        {
+            return Quaternion.Euler(0, angle, 0) * v;
+        }
+
+        public static Vector3 RotateTo(Vector3 v, Vector3 dir)
+        {
+            return Rotate(v, dir.CalcOrientation());
+        }
+
+        public static Vector3 IntDegree(this Vector3 v, int count)
+        {
+            var step = 360f / count;
+            var a = Mathf.Round(Mathf.Atan2(v.x, v.z) * Mathf.Rad2Deg / step) * step * Mathf.Deg2Rad;
+            var len = new Vector2(v.x, v.z).magnitude;
+            return new Vector3(Mathf.Sin(a) * len, v.y, Mathf.Cos(a) * len);
+        }
+
+        public static float CalcOrientation(this Vector3 v)
+        {
+            return CalcOrientV2(v.ToVec2());
+        }
+
+        public static float CalcOrientV2(this Vector2 v)
+        {
+            var a = (float) Math.Acos(v.y / v.magnitude) * Mathf.Rad2Deg;
+            return v.x < 0 ? 360 - a : a;
+        }
+
+        public static float LimitAngle(float angle, float support, float offset)
+        {
+            return Mathf.Round((angle - offset) / support) * support + offset;
+        }
+
+        public static bool IsNaN(Vector3 v)
+        {
+            return float.IsNaN(v.x) || float.IsNaN(v.y) || float.IsNaN(v.z);
+        }
+
+        public static bool IsNaN(this Matrix4x4 m)
+        {
+            for (var i = 0; i < 16; i++)
+                if (float.IsNaN(m[i])) return true;
+            return false;
+        }
+
+        public static string ToStringF(this Vector3 v)
+        {
+            return $"({v.x:F3}, {v.y:F3}, {v.z:F3})";
+        }
+
+        public static float DistanceToSegment(Vector2 p, Vector2 a, Vector2 b)
+        {
+            return Mathf.Sqrt(SqrDistanceToSegment(p, a, b));
+        }
+
+        public static float DistanceToSegment(Vector3 p, Vector3 a, Vector3 b)
+        {
+            return (NearestToSegment(p, a, b) - p).magnitude;
+        }
+
+        public static Vector3 NearestToSegment(Vector3 p, Vector3 a, Vector3 b)
+        {
+            var ab = b - a;
+            var sqr = ab.sqrMagnitude;
+            var t = sqr > 0 ? Mathf.Clamp01(Vector3.Dot(p - a, ab) / sqr) : 0;
+            return a + ab * t;
+        }
+
+        private static readonly Plane[] s_planes = new Plane[6];
+
+        public static bool InCamera(this Camera cam, Bounds bounds)
+        {
+            GeometryUtility.CalculateFrustumPlanes(cam, s_planes);
+            return GeometryUtility.TestPlanesAABB(s_planes, bounds);
+        }
+
+        public static bool InCamera(this Camera cam, Vector3 position)
+        {
+            var v = cam.WorldToViewportPoint(position);
+            return v.z > 0 && v.x >= 0 && v.x <= 1 && v.y >= 0 && v.y <= 1;
+        }
     }
 }

@@ -26,15 +26,39 @@ namespace pure.utils.memory
             }
         }
 
+        private static GameObject s_sceneLife;
+
+        public static GameObject sceneLifeObject
+        {
+            get
+            {
+                if (!s_sceneLife) s_sceneLife = new GameObject("SceneLifeObject");
+                return s_sceneLife;
+            }
+        }
+
+        public static void DestroySceneLifeObject()
+        {
+            if (s_sceneLife) Object.Destroy(s_sceneLife);
+            s_sceneLife = null;
+        }
+
         public static void SetActive(GameObject go, bool active)
         {
             if (go && go.activeSelf != active) go.SetActive(active);
         }
 
-        public static void SetLayerRecusive(Transform t, int layer)
+        public static void SetLayerRecusive(this Transform t, int layer)
         {
             t.gameObject.layer = layer;
             for (int i = 0; i < t.childCount; i++) SetLayerRecusive(t.GetChild(i), layer);
+        }
+
+        public static T FindBone<T>(GameObject root, string bone) where T : Component
+        {
+            foreach (var c in root.GetComponentsInChildren<T>(true))
+                if (c.name == bone) return c;
+            return null;
         }
 
         /// <summary>
@@ -82,7 +106,38 @@ namespace pure.utils.memory
         private static readonly Dictionary<GameObject, Stack<GameObject>> s_free = new Dictionary<GameObject, Stack<GameObject>>();
         private static readonly Dictionary<GameObject, KeyValuePair<GameObject, LifeMode>> s_used = new Dictionary<GameObject, KeyValuePair<GameObject, LifeMode>>();
 
-        public static GameObject Get(GameObject prefab, LifeMode mode = LifeMode.LongLife)
+        private static readonly Dictionary<GameObject, LifeMode> s_modes = new Dictionary<GameObject, LifeMode>();
+
+        public static void PreInstantiate(GameObject prefab, LifeMode mode, int size)
+        {
+            for (int i = 0; i < size; i++) prefab.Get(mode).Back();
+        }
+
+        public static void ClearPool(LifeMode mode)
+        {
+            foreach (var pair in s_free)
+            {
+                if (!s_modes.TryGetValue(pair.Key, out var m) || m != mode) continue;
+                foreach (var go in pair.Value)
+                    if (go) Object.Destroy(go);
+                pair.Value.Clear();
+            }
+        }
+
+        public static void PurgePool(LifeMode mode)
+        {
+            ClearPool(mode);
+            var prefabs = new List<GameObject>();
+            foreach (var pair in s_modes)
+                if (pair.Value == mode) prefabs.Add(pair.Key);
+            foreach (var prefab in prefabs)
+            {
+                s_free.Remove(prefab);
+                s_modes.Remove(prefab);
+            }
+        }
+
+        public static GameObject Get(this GameObject prefab, LifeMode mode = LifeMode.LongLife)
         {
             Stack<GameObject> stack;
             if (!s_free.TryGetValue(prefab, out stack))
@@ -95,10 +150,28 @@ namespace pure.utils.memory
             if (!go) go = Object.Instantiate(prefab);
             go.transform.SetParent(null, false);
             s_used[go] = new KeyValuePair<GameObject, LifeMode>(prefab, mode);
+            s_modes[prefab] = mode;
             return go;
         }
 
-        public static void Back(GameObject go)
+        /// <summary>
+        /// A prefab the pool already made instances of, found by its name.
+        /// </summary>
+        public static bool TryGetPrefab(string name, LifeMode mode, out GameObject prefab)
+        {
+            foreach (var p in s_free.Keys)
+            {
+                if (p && p.name == name)
+                {
+                    prefab = p;
+                    return true;
+                }
+            }
+            prefab = null;
+            return false;
+        }
+
+        public static void Back(this GameObject go)
         {
             KeyValuePair<GameObject, LifeMode> src;
             if (!go) return;
@@ -110,7 +183,8 @@ namespace pure.utils.memory
             s_used.Remove(go);
             go.SetActive(false);
             go.transform.SetParent(src.Value == LifeMode.LongLife ? GameObjectUtils.longLiveObject.transform : null, false);
-            s_free[src.Key].Push(go);
+            if (s_free.TryGetValue(src.Key, out var stack)) stack.Push(go);
+            else Object.Destroy(go);
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using pure.lua;
 using pure.ui;
 using UnityEngine;
+using XLua;
 
 namespace dl.UI
 {

@@ -1,6 +1,4 @@
 using game.ui;
-using mono.sound;
-using pure.collections;
 using pure.ui;
 using UnityEngine;
 using UnityEngine.Events;

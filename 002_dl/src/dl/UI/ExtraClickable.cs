@@ -12,7 +12,7 @@ namespace dl.ui
     /// Selectable that raises Click, DoubleClick and LongPress for scripts. _events passes the name
     /// only; _extraEvents also passes the ClickEvent code as a string.
     /// </summary>
-    public class ExtraClickable :Selectable, IPointerClickHandler, IUIClickable<string>
+    public class ExtraClickable :Selectable, IPointerClickHandler, IUIClickable, IUIClickable<string>, IUIElement
     {
         public ClickType type = ClickType.Click;
         public AudioSource sound;

@@ -1,5 +1,4 @@
 using game.ui;
-using pure.collections;
 using pure.ui;
 using UnityEngine;
 using UnityEngine.EventSystems;

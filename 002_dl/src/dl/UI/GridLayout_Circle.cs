@@ -1,6 +1,5 @@
 using System;
 using game.ui;
-using pure.collections;
 using pure.ticker;
 using pure.ui;
 using pure.utils.task;
@@ -15,7 +14,7 @@ namespace dl.UI
     /// and snapping.
     /// </summary>
     [ExecuteInEditMode]
-    public sealed class GridLayout_Circle : GridLayoutCore, IDragHandler, IBeginDragHandler, IEndDragHandler,IInitializePotentialDragHandler, IValueField<float>
+    public sealed class GridLayout_Circle : GridLayoutCore, IDragHandler, IBeginDragHandler, IEndDragHandler,IInitializePotentialDragHandler, IValueField<float>, IUIElement
     {
         // 调整物品的半径
         public float radius = 1;

@@ -1,4 +1,3 @@
-using mono.sound;
 using pure.ui;
 using pure.utils.mathTools;
 using pure.utils.tween;

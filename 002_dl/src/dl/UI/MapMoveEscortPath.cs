@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using game.ai.entity;
 using game.ui;
-using mono.life;
-using mono.scene;
 using pure.ticker;
 using pure.ui;
 using pure.utils.memory;

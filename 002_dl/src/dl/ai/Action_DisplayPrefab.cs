@@ -1,4 +1,3 @@
-using Ext;
 using game.ai.entity;
 using game.manager;
 using pure;
@@ -6,7 +5,6 @@ using pure.assetdb;
 using pure.stateMachine;
 using pure.utils.memory;
 using pure.utils.mathTools;
-using pure.behavior.action;
 using XLua;
 using pure.ticker;
 using System.Collections;

@@ -3,7 +3,6 @@ using game.ai.entity;
 using game.manager;
 using pure.stateMachine;
 using UnityEngine;
-using UnityEngine.tool;
 using XLua;
 
 namespace dl.ai

@@ -1,10 +1,7 @@
-using Ext;
 using game.ai.entity;
-using game.ai.hit;
 using game.manager;
 using pure;
 using pure.assetdb;
-using pure.behavior.action;
 using pure.stateMachine;
 using pure.utils.memory;
 using pure.utils.mathTools;
@@ -14,7 +11,6 @@ using XLua;
 
 using pure.ticker;
 using dl.entity;
-using dl.entity.label;
 using pure.lua;
 
 

@@ -1,7 +1,5 @@
-using Ext;
 using game.manager;
 using game.mono;
-using game.regulation;
 using UnityEngine;
 
 namespace dl.config

@@ -1,6 +1,4 @@
 using UnityEngine;
-using LitJson;
-using Ext;
 using game.manager;
 
 namespace dl.config

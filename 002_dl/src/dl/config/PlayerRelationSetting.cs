@@ -1,6 +1,4 @@
-using Ext;
 using game.mono;
-using game.regulation;
 using pure.utils.memory;
 using UnityEngine;
 

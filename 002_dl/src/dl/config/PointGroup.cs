@@ -1,9 +1,6 @@
-using game.character;
 using game.manager;
 using game.mediator;
 using game.ui;
-using LitJson;
-using Ext;
 using UnityEngine;
 using pure.lua;
 

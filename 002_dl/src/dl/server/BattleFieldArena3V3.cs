@@ -1,4 +1,3 @@
-using dl.lua;
 using game.ai.entity;
 using game.manager;
 using UnityEngine;

@@ -1,14 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DG.Tweening;
 using game.ai.entity;
 using game.manager;
 using game.mono.data.npc;
 using game.mono.range;
 using game.physic;
 using game.ui;
-using pure.animator;
 using pure.assetdb;
 using pure.lua;
 using pure.refactor;
@@ -16,6 +14,7 @@ using pure.ui;
 using pure.utils.memory;
 using TMPro;
 using UnityEngine;
+using XLua;
 using UnityEngine.UI;
 
 namespace mono.boss

@@ -1,3 +1,4 @@
+using game.ai.entity;
 using game.cam;
 using pure.ticker;
 using UnityEngine;

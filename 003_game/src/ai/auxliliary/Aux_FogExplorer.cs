@@ -1,6 +1,5 @@
 using game.mono.fow;
 using game.physic;
-using game.utils.memory;
 
 using pure.stateMachine;
 using pure.ticker;

@@ -2,7 +2,6 @@ using game.ai.entity;
 using game.lua;
 using game.mono.data;
 using game.mono.mono;
-using game.utils.memory;
 
 using pure.physic;
 using pure.stateMachine;

@@ -16,7 +16,7 @@ namespace game.ai.auxliliary
     /// Physical profile of an entity's model: collision size, speed table, punch settings and the
     /// cylinder walls it owns. It is rebuilt on every ChangeModel.
     /// </summary>
-    public class Aux_Physic : IAuxPhysic
+    public class Aux_Physic : IAuxPhysic, IAuxInternalTick
     {
         public Collider collider { get; private set; }
         public Animator animator { get; private set; }

@@ -4,7 +4,6 @@ using game.ai.scenetree;
 using game.mono.data;
 using pure.utils.memory;
 using UnityEngine;
-using IAIEntity = game.ai.entity.IAIEntity;
 using XLua;
 
 namespace game.ai.auxliliary

@@ -3,7 +3,7 @@ using pure.stateMachine;
 
 namespace game.ai.auxliliary
 {
-    public class Aux_RelationNpc : IAux_Relation
+    public class Aux_RelationNpc : IAux_Relation, IAuxiliary
     {
         IModelEntity _entity;
    

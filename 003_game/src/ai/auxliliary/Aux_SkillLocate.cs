@@ -10,7 +10,6 @@ using System.Collections;
 using game.ui;
 using game.ai.scenetree;
 using pure.assetdb;
-using _Vector3 = pure.utils.mathTools.Vector3;
 namespace game.ai.auxliliary
 {
 	/// <summary>

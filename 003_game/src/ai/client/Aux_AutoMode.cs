@@ -1,6 +1,8 @@
 using game.ai.entity;
 using game.lua;
+using game.ai.machine;
 using game.manager;
+using game.mono.data;
 using game.mono;
 using game.mono.mono;
 using game.scene;
@@ -134,7 +136,7 @@ namespace game.ai.client
         return;
       }
 
-      var bo = (_auto & AutoMode.Auto) != 0 ? OperateMode.Auto : OperateMode.Player;
+      var bo = (_auto & AutoMode.Auto) != 0 ? OperateMode.Auto : OperateMode.Manual;
       var cur = _entity.opMode;
       if (bo == cur)
       {

@@ -218,11 +218,11 @@ namespace game.ai.client
       // Geometry.
       PhysicMode physicMode = PhysicMode.None;
       if (initData.useGravity)
-        physicMode |= PhysicMode.Gravity;
+        physicMode |= PhysicMode.UseGravity;
       if (initData.useGeometry)
-        physicMode |= PhysicMode.Geometry;
+        physicMode |= PhysicMode.UseGeometry;
       if (initData.useCollide)
-        physicMode |= PhysicMode.Collide;
+        physicMode |= PhysicMode.UseCollide;
       ((IMovable) this._entity).physicStatus = (PhysicStatus) physicMode;
       ((IMovable) this._entity).navLayer = (short) initData.navLayer;
     }

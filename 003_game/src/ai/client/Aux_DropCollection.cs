@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using game.ai.entity;
 using game.lua;
 using game.manager;
+using game.mono.data;
 using pure.stateMachine;
 using pure.ticker;
 

@@ -43,7 +43,7 @@ namespace game.ai.client
       {
         RpxMachine machineAt = runtimeController.GetMachineAt(index);
         // For example, "machine [0] : name" followed by "\t state : stateName".
-        this._content.AppendLine(string.Format("machine [{0}] : {1}", (object) index, (object) machineAt.sourceMachine.name));
+        this._content.AppendLine(string.Format("machine [{0}] : {1}", (object) index, (object) machineAt.sourceMachine.uuid));
         RpxState runningState = machineAt.GetRunningState();
         if (runningState != null)
           this._content.AppendLine("\t state : " + runningState.source.stateName);

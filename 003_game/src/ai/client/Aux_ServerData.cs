@@ -9,6 +9,7 @@ using pure.assetdb;
 using pure.lua;
 using pure.stateMachine;
 using pure.stateMachine.core;
+using pure.ticker;
 using UnityEngine;
 
 namespace game.ai.client
@@ -16,7 +17,7 @@ namespace game.ai.client
   /// <summary>
   /// NPC data for server-controlled entities, fed from NpcInstance_Dll.
   /// </summary>
-  public class Aux_ServerData : IAux_NpcData
+  public class Aux_ServerData : IAux_NpcData, IAuxInternalTick
   {
     public long owner;
     private IModelEntity _entity;
@@ -41,7 +42,7 @@ namespace game.ai.client
           return component._inst.npcData.relation;
         }
       }
-      return Relation.Default;
+      return default(Relation);
     }
 
     int IAux_Data.pathFindLoopAdd => 0;

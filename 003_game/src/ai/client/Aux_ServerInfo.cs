@@ -185,7 +185,7 @@ namespace game.ai.client
           }
           task1.position = info.position;
           task1.orient = info.rotate.y;
-          task1.frame = 0L;
+          task1.frame = 0;
           break;
         default:
           // Mode values outside the enum throw.
@@ -221,7 +221,7 @@ namespace game.ai.client
 
     void IAuxiliary.Enter()
     {
-      this._entity.physicStatus = PhysicStatus.None;
+      this._entity.physicStatus = PhysicMode.None;
       // Registering here lets Action_Transform.Execute and Action_DeadFall.Execute reach this
       // object.
       this._entity.operation.receiver = (IAuxServerReceiver) this;
@@ -290,7 +290,7 @@ namespace game.ai.client
           }
           task1.position = info.position;
           task1.orient = info.rotate.y;
-          task1.frame = 0L;
+          task1.frame = 0;
           break;
         case Action_TransformMode.None:
           break;

@@ -6,18 +6,13 @@ using game.manager;
 using game.physic;
 using game.scene;
 using pure;
-using pure.futures;
-using pure.math;
 using pure.physic;
-using pure.physic.rvo;
-using pure.physic2;
 using pure.stateMachine;
 using pure.stateMachine.core;
 using pure.ticker;
 using pure.utils;
 using pure.utils.color;
 using pure.utils.material;
-using pure.utils.renderQuality;
 using pure.utils.timeScale;
 using UnityEngine;
 
@@ -216,7 +211,7 @@ namespace game.ai.client
       {
         space = SceneCenter.root.transform;
       }
-      physicStatus = PhysicStatus.None;
+      physicStatus = PhysicMode.None;
       visible = true;
       serverControl = true;
       _birth = SystemTime.GetTime();

@@ -6,7 +6,6 @@ namespace game.ai.client
     using game.lua;
     using game.manager;
 
-    using pure.entity;
     using game.mono.data;
     using game.mono.fx;
     using pure.lua;
@@ -14,8 +13,6 @@ namespace game.ai.client
     using pure.utils.debug;
     using pure.utils.fileTools;
     using pure.utils.mathTools;
-    using pure.entity.world;
-    using pure.lua.v8;
     using XLua;
     #region 设置动作模式
 

@@ -1,6 +1,5 @@
 using game.ai.entity;
 using game.manager;
-using game.mono.view;
 
 using pure.stateMachine;
 using pure.utils.memory;
@@ -22,7 +21,7 @@ namespace game.ai.client {
                 this.entity.MoveTo(this.position);
                 this.entity.orientation = this.orient;
                 if (this.entity == SceneCenter.followTarget) {
-                    CameraController camCtrl = SceneCenter.camCtrl;
+                    game.cam.ICameraControl camCtrl = SceneCenter.camCtrl;
                     camCtrl.MoveTo(this.position);
                 }
             } else {

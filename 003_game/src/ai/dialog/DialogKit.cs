@@ -154,8 +154,6 @@ namespace game.ai.client
 
     using XLua;
 
-    using pure.entity;
-    using pure.lua.v8;
     #region buff表现
 
 

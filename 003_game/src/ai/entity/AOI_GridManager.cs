@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using pure.physic.physics3d;
 using pure.utils.memory;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using game.physic;
-using pure.physic.physics3d;
 using pure.utils.memory;
 using UnityEngine;
 using UnityEngine.Assertions;
@@ -12,7 +11,7 @@ namespace game.ai.entity
     /// 四叉树空间划分插入
     /// 所有的视野插入都必须是带有精确半径的球
     /// </summary>
-    public class AOI_QTree : IAoi
+    public class AOI_QTree : IAoi, IAoiBlock
     {
         private static readonly ObjectPool<AOI_QTree> pool = new ObjectPool<AOI_QTree>();
         private readonly AOI_QTree[] _children = new AOI_QTree[4];

@@ -1,12 +1,10 @@
 using game.cam;
 using game.manager;
 using game.physic;
-using game.ticker;
 using pure.stateMachine;
 using pure.ticker;
 using pure.utils.events;
 using pure.utils.input;
-using pure.utils.mathematics;
 using UnityEngine;
 
 namespace game.ai.entity
@@ -30,7 +28,7 @@ namespace game.ai.entity
         /// <summary>
         /// Starts on the Bird operator until the first camera refresh changes the view mode.
         /// </summary>
-        private          ICameraOperator     _caculator  = h_move_calculators[(int)CameraViewMode.Bird];
+        private          ICameraOperator     _caculator  = h_move_calculators[(int)CameraViewMode.BIRD];
         private readonly OperationNotify     _notify       = new OperationNotify();
         private          CameraViewMode      _mode;
         private          Vector3             _cameraPos;
@@ -117,7 +115,7 @@ namespace game.ai.entity
             if (before.phase != origin.phase && origin.phase != TouchPhase.Moved) {
                 switch (origin.phase) {
                     case TouchPhase.Began:
-                        newtch.type = TouchEventType.Begin;
+                        newtch.type = TouchEventType.Push;
                         _events.Invoke(newtch);
                         // Stores the Began state so the next Moved delta and the click test
                         // measure from here.
@@ -126,7 +124,7 @@ namespace game.ai.entity
                     
                     case TouchPhase.Ended:
                     case TouchPhase.Canceled:
-                        newtch.type = TouchEventType.End;
+                        newtch.type = TouchEventType.Release;
                         _events.Invoke(newtch);
 
                         // 位移在阈值内，判定为click, 手指抬起时位置， 减 上一次记录的位置
@@ -134,14 +132,14 @@ namespace game.ai.entity
                             // Compared with the last stored position, not the press point. A drag
                             // that stops and then lifts still counts: last Moved at (100,200),
                             // lift at (100,200.05) gives 0.05 < 0.1, so it is a click.
-                            newtch.type = TouchEventType.Clicked;
+                            newtch.type = TouchEventType.Click;
                             _events.Invoke(newtch);
                             on_click(newtch);
                         }
 
                         // The stored phase is now Ended or Canceled, so the next Began differs and
                         // fires Begin again.
-                        newtch.type               = TouchEventType.None;
+                        newtch.type               = TouchEventType.Nothing;
                         _fingers[origin.fingerId] = newtch;
                         break;
                     default: break;
@@ -150,7 +148,7 @@ namespace game.ai.entity
             else {
                 switch (origin.phase) {
                     case TouchPhase.Moved: {
-                        newtch.type        = TouchEventType.Moved;
+                        newtch.type        = TouchEventType.Drag;
                         // Delta since the previous stored sample of this finger, not since the
                         // press.
                         newtch.screenDelta = newtch.screen - before.screen;

@@ -1,7 +1,6 @@
 using game.cam;
 using game.manager;
 using game.physic;
-using game.ticker;
 using pure.stateMachine;
 using pure.ticker;
 using pure.utils.events;
@@ -40,7 +39,7 @@ namespace game.ai.entity
         private readonly double[]            _pressTime = new double[MAX_TOUCH]; // 秒
         private long                         _currentFrame;
         private readonly TickerHeap          _heap       = new TickerHeap();
-        private          ICameraOperator     _caculator  = h_move_calculators[(int)CameraViewMode.Bird];
+        private          ICameraOperator     _caculator  = h_move_calculators[(int)CameraViewMode.BIRD];
         private readonly OperationNotify     _notify       = new OperationNotify();
         private readonly TouchEvent          _events;
         private          CameraViewMode      _mode;
@@ -167,12 +166,12 @@ namespace game.ai.entity
                 }
 
                 evt = new TouchInfo {
-                    over     = over_ui ? TouchOver.Ui : TouchOver.Scene,
+                    over     = over_ui ? TouchOver.Mediator : TouchOver.Scene,
                     fingerId = pointerId,
                     phase    = TouchPhase.Began,
                     screen   = t.position,
                     touchId  = pointerId,
-                    type     = TouchEventType.Begin,
+                    type     = TouchEventType.Push,
                     world    = world
                 };
             
@@ -183,12 +182,12 @@ namespace game.ai.entity
                 get_world(t, out Vector3 world);
 
                 evt = new TouchInfo {
-                    over     = over_ui ? TouchOver.Ui : TouchOver.Scene,
+                    over     = over_ui ? TouchOver.Mediator : TouchOver.Scene,
                     fingerId = pointerId,
                     phase    = TouchPhase.Ended,
                     screen   = t.position,
                     touchId  = pointerId,
-                    type     = TouchEventType.End,
+                    type     = TouchEventType.Release,
                     world    = world
                 };
                 
@@ -200,7 +199,7 @@ namespace game.ai.entity
                     // 10.30 is not a click.
                     if (now - _pressTime[pointerId] < CLICK_INTERVAL) {
                         _mouseClick[pointerId]      = _currentFrame;
-                        evt.type                    = TouchEventType.Clicked;
+                        evt.type                    = TouchEventType.Click;
                         _events.Invoke(evt);
                     }
                     
@@ -214,8 +213,8 @@ namespace game.ai.entity
             Touch t = get_touch(0);
             info = default(OperationVO);
             if (is_mouse_down(MouseKey.Left))  info.io |= IOAction.Down;
-            if (is_mouse_hold(MouseKey.Left))  info.io |= IOAction.Held;
-            if (is_mouse_click(MouseKey.Left)) info.io |= IOAction.Clicked;
+            if (is_mouse_hold(MouseKey.Left))  info.io |= IOAction.Hold;
+            if (is_mouse_click(MouseKey.Left)) info.io |= IOAction.Click;
             if (is_mouse_up(MouseKey.Left)) info.io    |= IOAction.Up;
             // Needs a flag stamped this frame or a hold, and a point not over UI, before
             // raycasting.

@@ -4,7 +4,6 @@ using game.lua;
 using game.manager;
 using game.mono.data;
 using game.physic;
-using game.ticker;
 using pure.stateMachine;
 using pure.ticker;
 using pure.utils.events;
@@ -44,7 +43,7 @@ namespace game.ai.entity
 		private bool       _esc_up;
 
 		private readonly TickerHeap         _heap       = new TickerHeap();
-		private          ICameraOperator    _caculator  = h_move_calculators[(int)CameraViewMode.Bird];
+		private          ICameraOperator    _caculator  = h_move_calculators[(int)CameraViewMode.BIRD];
 		private readonly OperationNotify    _notify       = new OperationNotify();
 		private readonly TouchEvent          _events;
 		private          CameraViewMode      _mode;
@@ -155,7 +154,7 @@ namespace game.ai.entity
 				opt.Set(OperationCode.Locate, new OperationVO {
                         opcode = OperationCode.Locate,
                         world  = get_world(),
-                        io     = IOAction.Held
+                        io     = IOAction.Hold
                     });
 			}
                     
@@ -197,7 +196,7 @@ namespace game.ai.entity
 			opt.Set(code, new OperationVO {
                         opcode = code,
                         slot   = _slots[idx].slot,
-                        io     = IOAction.Held,
+                        io     = IOAction.Hold,
                         world  = get_world()
             });                       
 		}
@@ -225,12 +224,12 @@ namespace game.ai.entity
 				}
 
 				evt = new TouchInfo {
-					over     = _overUI ? TouchOver.Ui : TouchOver.Scene,
+					over     = _overUI ? TouchOver.Mediator : TouchOver.Scene,
 					fingerId = mouse,
 					phase    = TouchPhase.Began,
 					screen   = Input.mousePosition,
 					touchId  = mouse,
-					type     = TouchEventType.Begin,
+					type     = TouchEventType.Push,
 					world    = get_world()
 				};
 			
@@ -239,19 +238,19 @@ namespace game.ai.entity
 
 			if (up) {
 				evt = new TouchInfo {
-					over     = _overUI ? TouchOver.Ui : TouchOver.Scene,
+					over     = _overUI ? TouchOver.Mediator : TouchOver.Scene,
 					fingerId = mouse,
 					phase    = TouchPhase.Ended,
 					screen   = Input.mousePosition,
 					touchId  = mouse,
-					type     = TouchEventType.End,
+					type     = TouchEventType.Release,
 					world    = get_world()
 				};
 				_events.Invoke(evt);
 				_mouseUp[mouse] = _currentFrame;
 				if (now - _pressTime[mouse] < CLICK_INTERVAL) {
 					_mouseClick[mouse]      = _currentFrame;
-					evt.type                = TouchEventType.Clicked;
+					evt.type                = TouchEventType.Click;
 					_events.Invoke(evt);
 				}
 				_mouseHold[mouse] = false;
@@ -324,8 +323,8 @@ namespace game.ai.entity
 		private bool mouse_move(out OperationVO info) {
 			info = default(OperationVO);
 			if (is_mouse_down(MouseKey.Left))  info.io |= IOAction.Down;
-			if (is_mouse_hold(MouseKey.Left))  info.io |= IOAction.Held;
-			if (is_mouse_click(MouseKey.Left)) info.io |= IOAction.Clicked;
+			if (is_mouse_hold(MouseKey.Left))  info.io |= IOAction.Hold;
+			if (is_mouse_click(MouseKey.Left)) info.io |= IOAction.Click;
 			if (is_mouse_up(MouseKey.Left)) info.io    |= IOAction.Up;
 			if (info.io != IOAction.None && !_overUI) {
 				if (try_getworld(out Vector3 w)) {
@@ -350,7 +349,7 @@ namespace game.ai.entity
 				};
 				info.world          = _caculator.CalcPosition(_entity, arg);
 				info.frame          = _currentFrame;
-				info.io             = IOAction.Held;
+				info.io             = IOAction.Hold;
 				return true;
 			}
             

@@ -49,7 +49,7 @@ namespace game.ai.entity
 
         protected AuxPrefabHandler(string prefab, double due)
         {
-            _hasPrefab = AssetUtils.AddressToPath<GameObject>(prefab, ref _file);
+            _hasPrefab = AssetUtils.AddressToPath<GameObject>(prefab, out _file);
             duetime = due;
         }
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using pure.assetdb;
 using pure.utils.memory;
-using pure.external.platforms;
 using pure.stateMachine;
 using pure.ticker;
 using game.manager;
@@ -45,7 +44,7 @@ namespace game.ai.entity
 
         protected AuxRendererBase(string prefab, double end)
         {
-            _hasPrefab = AssetUtils.AddressToPath<GameObject>(prefab, ref _file);
+            _hasPrefab = AssetUtils.AddressToPath<GameObject>(prefab, out _file);
             _duetime = end;
         }
 
@@ -123,7 +122,7 @@ namespace game.ai.entity
             if (_go)
                 return;
 
-            _go = GameObjectPool.Get(_prefab, LifeMode.Pool);
+            _go = GameObjectPool.Get(_prefab, LifeMode.SceneLife);
             _transform = _go.transform;
 
             // worldPositionStays is false, so the prefab's local position, rotation and scale are

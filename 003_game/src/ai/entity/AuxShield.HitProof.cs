@@ -1,4 +1,3 @@
-using game.ai.combat;
 using game.mono.data;
 using pure.utils.input;
 using pure.utils.mathTools;
@@ -54,7 +53,7 @@ namespace game.ai.entity
 
         void IHitProof.OnHit(HitPhase phase, ref HitContext ctx)
         {
-            if (phase != HitPhase.Update)
+            if (phase != HitPhase.OnSearch)
             {
                 return;
             }
@@ -67,7 +66,7 @@ namespace game.ai.entity
             }
 
             var segment = shield.GetShape();
-            if (!ctx.searchArea.Hit(in segment))
+            if (!ctx.searchArea.Hit(segment))
             {
                 return;
             }

@@ -2,6 +2,7 @@ using System.Collections;
 using game.mono.data;
 using pure.assetdb;
 using pure.ticker;
+using pure.stateMachine;
 using pure.scene.asset;
 using pure.utils.debug;
 using pure.utils.memory;
@@ -62,7 +63,7 @@ namespace game.ai.entity
             var o = loader.prefab;
             if (o)
             {
-                _go = o.Get(LifeMode.Fly);
+                _go = o.Get(LifeMode.SceneLife);
                 GameObjectUtils.SetActive(_go, true);
                 // Forced so the new object is placed even when the cached position and angle
                 // match.

@@ -117,7 +117,7 @@ namespace game.ai.entity
 
 			// The pool is only touched after all three components are found, so a failed check
 			// leaves no pooled object behind.
-			var npc = GameObjectPool.Get(loader.prefab, LifeMode.Ref);
+			var npc = GameObjectPool.Get(loader.prefab, LifeMode.SceneLife);
 			
 			if (_position == Vector3.zero)
 			{
@@ -137,12 +137,12 @@ namespace game.ai.entity
 			tr.position = _position;
 			tr.localScale = Vector3.one;
 			GameObjectUtils.SetActive(npc, true);
-			var service = new npc_entity(npc, physicData.speed, EntityType.Npc, instance.CreateRenderer(npc))
+			var service = new npc_entity(npc, physicData.speed, EntityType.Npc, instance.CreateRenderer(npc, true))
 			{
 				id = _id,
 				name = npc.name,
 				rvo = physicData.rvoData,
-				physicStatus = PhysicStatus.Dynamic
+				physicStatus = PhysicMode.UseGravity | PhysicMode.UseGeometry | PhysicMode.UseCollide
 			};
 			service.mode = ActionMode.InActivate;
 			service.Attach(new Aux_Npc())
@@ -177,7 +177,7 @@ namespace game.ai.entity
 			// In Normal mode, with a BecomeVisible action present, the npc starts fully hidden and
 			// inactive. That action's scene tree then reveals it. Every other case skips the
 			// reveal: dissolve is turned off and the npc goes straight to Idle.
-			if (_create == SummonCreate.Normal
+			if (_create == SummonCreate.Create
 				&& service.actionCollection.TryGet(ActionType.BecomeVisible, ActionPhase.Normal, out var bv))
 			{
 				service.visible = false;

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
-using game.ai.data;
 using game.ai.firefx;
 using game.lua;
 using game.manager;
 using game.mono.data;
 using game.ui;
-using pure.physic.physics3d;
 using pure.scene.asset;
 using pure.stateMachine;
 using pure.ticker;
@@ -18,7 +16,7 @@ namespace game.ai.entity
     /// Behaviour of a dropped item. A pick may play an fx runner; the pickup is reported to Lua and
     /// the drop disposed either at once or when the runner finishes.
     /// </summary>
-    public class Aux_Drop : IAux_Data
+    public class Aux_Drop : IAux_Data, IAuxInternalTick
     {
         private IModelEntity _entity;
         private DropData_Dll _data;
@@ -227,7 +225,7 @@ namespace game.ai.entity
 
         Relation IAux_Relation.GetRalationTo(IModelEntity target)
         {
-            return Relation.Neutal;
+            return (Relation) 0;
         }
 
         void IAux_Data.SetModeTime(ActionMode m, double time)

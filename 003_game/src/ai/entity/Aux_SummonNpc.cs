@@ -3,6 +3,7 @@ using game.ai.firefx;
 using game.lua;
 using game.manager;
 using pure.assetdb;
+using pure.physic;
 using pure.stateMachine.machine;
 using game.mono.data;
 using game.mono.data.npc;
@@ -101,7 +102,7 @@ namespace game.ai.entity
 								   PhysicData_Dll physic,
 								   float         radius)
 		{
-			var npc = GameObjectPool.Get(prefab, LifeMode.Ref);
+			var npc = GameObjectPool.Get(prefab, LifeMode.SceneLife);
 			var ins = npc.GetComponentInChildren<NpcInstance_Dll>();
 			ins.autoCreate = false;
 			var nav  = _host.navScene;
@@ -117,14 +118,14 @@ namespace game.ai.entity
 			var service = new summon_entity(npc,
 											physic.speed,
 											EntityType.Npc,
-											ins.CreateRenderer(npc))
+											ins.CreateRenderer(npc, true))
 			{
 				id = GUID.GenerateLong64ByIntanceId(npc.GetInstanceID()),
 				orientation = npc.transform.eulerAngles.y,
 				name = npc.name,
 				rvo = physic.rvoData,
 				relation = npcData.relation,
-				physicStatus = PhysicStatus.Dynamic
+				physicStatus = PhysicMode.UseGravity | PhysicMode.UseGeometry | PhysicMode.UseCollide
 			};
 			service.mode = ActionMode.InActivate;
 			service.navLayer = _host.navLayer;

@@ -61,7 +61,7 @@ namespace game.ai.entity
                     _main.bone = RoleBone.Main;
                     _main.display = 16;
                 }
-                invalidate(InvalidateType.Decorate);
+                invalidate(InvalidateType.Prefab);
             }
         }
         /// <summary>
@@ -74,7 +74,7 @@ namespace game.ai.entity
             {
                 _main = val;
                 _prefab = null;
-                invalidate(InvalidateType.Decorate);
+                invalidate(InvalidateType.Prefab);
                 return true;
             }
             return false;
@@ -91,7 +91,7 @@ namespace game.ai.entity
                 if(_auxilary.TryGetValue(aux,out part))
                 {
                     _auxilary.Remove(aux);
-                    invalidate(InvalidateType.Shape);
+                    invalidate(InvalidateType.Mesh);
                     return true;
                 }
                 return false;
@@ -107,7 +107,7 @@ namespace game.ai.entity
                 val.slot = value;
                 val.prefab = null;
                 val.avatar = null;
-                invalidate(InvalidateType.Shape);
+                invalidate(InvalidateType.Mesh);
                 return true;
             }
             return false;
@@ -119,7 +119,7 @@ namespace game.ai.entity
         public IEnumerator DrawModel()
         {
             success = true;
-            if(is_invalidate(InvalidateType.Decorate) || is_invalidate(InvalidateType.Shape))
+            if(is_invalidate(InvalidateType.Prefab) || is_invalidate(InvalidateType.Mesh))
             {
                 var e = buildprocess();
                 while(e.MoveNext())
@@ -138,7 +138,7 @@ namespace game.ai.entity
         {
             var loader = new PrefabLoader();
             IEnumerator e;
-            if (_invalidate.Contains(InvalidateType.Decorate))
+            if (_invalidate.Contains(InvalidateType.Prefab))
             {
                 // The old bone map is cleared with the old model so that names from the new
                 // instance can be added.
@@ -147,7 +147,7 @@ namespace game.ai.entity
                 {
                     // The loaded prefab is kept in _prefab, so later Decorate rebuilds skip the
                     // load until ChangeModel(RenderSlot) clears it.
-                    e = loader.Load(_main.prefab, AssetLife.Scenario);
+                    e = loader.Load(_main.prefab, AssetLife.SceneLife);
                     while (e.MoveNext())
                     {
                         yield return null;
@@ -159,7 +159,7 @@ namespace game.ai.entity
                     }
                     _prefab = loader.prefab;
                 }
-                model = _prefab.Instantiate();
+                model = UnityEngine.Object.Instantiate(_prefab);
                 GameObjectUtils.SetActive(model, true);
                 model.hideFlags = HideFlags.DontSaveInEditor | HideFlags.DontSaveInBuild;
                 // worldPositionStays is false, so the prefab keeps its local pose under the root.
@@ -185,7 +185,7 @@ namespace game.ai.entity
                 // this loop is suspended breaks the enumeration.
                 foreach (var aux in _auxilary.Values.Where(aux => !aux.prefab))
                 {
-                    e = loader.Load(aux.slot.prefab, AssetLife.Scenario);
+                    e = loader.Load(aux.slot.prefab, AssetLife.SceneLife);
                     while (e.MoveNext())
                     {
                         yield return null;
@@ -252,7 +252,7 @@ namespace game.ai.entity
         /// </summary>
         internal void OnEnable()
         {
-            _invalidate.Add(InvalidateType.ALL);
+            _invalidate.Add(InvalidateType.All);
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace game.ai.entity
                 _combine.Dispose();
                 _combine = null;
             }
-            _invalidate.Add(InvalidateType.ALL);
+            _invalidate.Add(InvalidateType.All);
         }
         
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using game.mono.facade;
 using JetBrains.Annotations;
 using pure.database.kv;
 using pure.scene.asset;

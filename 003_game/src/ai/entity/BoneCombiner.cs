@@ -49,7 +49,7 @@ namespace game.ai.entity
                 if (_auxilary.ContainsKey(aux))
                 {
                     _auxilary.Remove(aux);
-                    Invalidate(InvalidateType.Shape);
+                    Invalidate(InvalidateType.Mesh);
                     return true;
                 }
                 return false;
@@ -64,7 +64,7 @@ namespace game.ai.entity
             {
                 val.prefab = null;
                 val.file = value;
-                Invalidate(InvalidateType.Shape);
+                Invalidate(InvalidateType.Mesh);
                 return true;
             }
             return false;
@@ -75,7 +75,7 @@ namespace game.ai.entity
         public IEnumerator DrawModel()
         {
             success = true;
-            if (IsInvalidate(InvalidateType.Decorate) || IsInvalidate(InvalidateType.Shape))
+            if (IsInvalidate(InvalidateType.Prefab) || IsInvalidate(InvalidateType.Mesh))
             {
                 var e = build_process();
                 while (e.MoveNext())
@@ -102,7 +102,7 @@ namespace game.ai.entity
                 {
                     foreach (var aux in _auxilary.Values.Where(aux => !aux.prefab))
                     {
-                        var e = loader.Load(aux.file.prefab, AssetLife.Scenario);
+                        var e = loader.Load(aux.file.prefab, AssetLife.SceneLife);
                         while (e.MoveNext())
                         {
                             yield return null;
@@ -172,7 +172,7 @@ namespace game.ai.entity
 
         internal void OnEnable()
         {
-            _invalidate.Add(InvalidateType.ALL);
+            _invalidate.Add(InvalidateType.All);
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace game.ai.entity
         internal void OnDisable()
         {
             _auxilary.Clear();
-            Invalidate(InvalidateType.ALL);
+            Invalidate(InvalidateType.All);
             foreach(var v in _bones.Values)
             {
                 v.prefab = null;

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using game.mono.data;
-using pure.frame.iter;
-using pure.logic.entities;
-using pure.memory;
-using pure.mgrcs;
 using pure.stateMachine;
 using pure.utils.animation;
 using game.lua;
@@ -127,9 +123,9 @@ namespace game.ai.entity
             {
                 return;
             }
-            var m = BuffControlMode.Empty;
-            var mi = BuffControlMode.Empty;
-            var r = Relation.Any;
+            var m = BuffControlMode.Normal;
+            var mi = BuffControlMode.Normal;
+            var r = (Relation) 0;
             var sm = 1f;
             var maxSight = 100000f;
             var lockSlot = 0;

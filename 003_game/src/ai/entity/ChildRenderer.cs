@@ -10,7 +10,6 @@ using XLua;
 using game.mono;
 using game.mono.avatar;
 using game.mono.data;
-using pure.port.nav.robot;
 using pure.scene.asset;
 using game.mono.data.npc;
 using pure.utils.color;
@@ -65,7 +64,7 @@ namespace game.ai.entity
             {
                 _main = main;
                 {
-                    _invalid.Add(InvalidateType.Instance);
+                    _invalid.Add(InvalidateType.Prefab);
                 }
             }
         }
@@ -124,7 +123,7 @@ namespace game.ai.entity
             check_renderdata();
 
             // A new request restarts build from scratch and drops any build in progress.
-            if (_invalid.Contains(InvalidateType.Instance))
+            if (_invalid.Contains(InvalidateType.Prefab))
                 _process = build();
 
             if (_process != null && !_process.MoveNext())
@@ -179,7 +178,7 @@ namespace game.ai.entity
                 if (!loader.prefab)
                     yield break;
 
-                var model = GameObjectPool.Get(loader.prefab, LifeMode.Scene);
+                var model = GameObjectPool.Get(loader.prefab, LifeMode.SceneLife);
                 this.model = model;
                 _source = gameobject_source.Pool;
                 inst = model.GetComponent<NpcInstance_Dll>();

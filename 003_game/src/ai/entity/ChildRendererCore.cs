@@ -3,7 +3,7 @@ using System.Linq;
 using pure.scene.asset;
 using game.manager;
 using pure.utils.color;
-using pure.external.platforms;
+using pure.utils.memory;
 using UnityEngine;
 
 using Object = UnityEngine.Object;

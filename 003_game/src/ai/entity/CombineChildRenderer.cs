@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using game.ai.auxliliary;
-using game.ai.shaders;
-using game.assets;
 using game.manager;
 using game.mono.avatar;
 using game.mono.data;
@@ -12,12 +10,10 @@ using game.mono.data.npc;
 using game.mono.shadow;
 using pure.assetdb;
 using pure.database;
-using pure.ext;
 using pure.physic;
 using pure.scene.asset;
 using pure.utils.color;
 using pure.utils.debug;
-using pure.utils.geo;
 using pure.utils.memory;
 using pure.utils.task;
 using UnityEngine;
@@ -76,7 +72,7 @@ namespace game.ai.entity
             if (_parts.TryGetValue(bone, out value))
             {
                 _parts.Remove(bone);
-                _invalid.Add(InvalidateType.CombineDirty);
+                _invalid.Add(InvalidateType.Mesh);
             }
         }
 
@@ -102,7 +98,7 @@ namespace game.ai.entity
                 aux.slot = value;
                 aux.prefab = null;
                 aux.avatar = null;
-                _invalid.Add(InvalidateType.CombineDirty);
+                _invalid.Add(InvalidateType.Mesh);
             }
         }
 
@@ -116,7 +112,7 @@ namespace game.ai.entity
             if (_main != rp.main)
             {
                 _main = rp.main;
-                _invalid.Add(InvalidateType.MainDirty);
+                _invalid.Add(InvalidateType.Prefab);
             }
             for (int i = 0; i < rp.Count; i++)
             {
@@ -171,9 +167,9 @@ namespace game.ai.entity
         protected override void OnTick(ref ChildContext ctx)
         {
             check_renderparts();
-            if (_invalid.Contains(InvalidateType.MainDirty))
+            if (_invalid.Contains(InvalidateType.Prefab))
             {
-                _invalid.Add(InvalidateType.CombineDirty);
+                _invalid.Add(InvalidateType.Mesh);
             }
             // Any new dirt replaces the running build. The old coroutine is dropped mid-load and
             // never resumed.
@@ -205,7 +201,7 @@ namespace game.ai.entity
             _invalid.Clear();
             #region Main
 
-            bool rebuildMain = flag.Contains(InvalidateType.MainDirty);
+            bool rebuildMain = flag.Contains(InvalidateType.Prefab);
            
             SkinnedMeshRenderer smr = _renderer as SkinnedMeshRenderer;
 
@@ -221,7 +217,7 @@ namespace game.ai.entity
                 // the build ends with no model.
                 RemoveModel();
 
-                if (_main.rdisplay == RenderDisplay.None) 
+                if (_main.rdisplay == RenderDisplay.DisplayNone) 
                 {
                     yield break;
                 }
@@ -257,7 +253,7 @@ namespace game.ai.entity
                     }
 
                     ps |= prefab_source.Load;
-                    model = loader.prefab.Instantiate();
+                    model = Object.Instantiate(loader.prefab);
                     rawInst = model.GetComponent<NpcInstance_Dll>();
 
                 }

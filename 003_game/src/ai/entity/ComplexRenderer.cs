@@ -1,16 +1,12 @@
 using System.Collections.Generic;
 using game.ai.auxliliary;
-using game.ai.frameworks.complex;
-using game.assets;
 using game.manager;
 using game.mono.avatar;
 using game.physic;
 using pure.database;
-using pure.ext;
 using pure.physic;
 using pure.stateMachine;
 using pure.stateMachine.core;
-using pure.utils.geo;
 using pure.utils.memory;
 using UnityEngine;
 

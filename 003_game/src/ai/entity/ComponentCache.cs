@@ -144,7 +144,7 @@ namespace game.ai.entity
             {
                 return;
             }
-            List<CacheBase> list = _cache.list;
+            List<CacheBase> list = _cache;
             if (list == null)
             {
                 return;

@@ -21,7 +21,7 @@ namespace game.ai.entity
     /// Auxiliary for interactive drops. Each tick it pins the drop to the dropper's "Hud" bone. It
     /// always reports Friend, takes no damage, and cannot be pushed or knocked flying.
     /// </summary>
-    public class Aux_InteractiveDrop : IAux_Data
+    public class Aux_InteractiveDrop : IAux_Data, IAuxInternalTick
     {
         #region properties
 
@@ -101,7 +101,7 @@ namespace game.ai.entity
 
         Relation IAux_Relation.GetRalationTo(IModelEntity target)
         {
-            return Relation.Friend;
+            return Relation.Ally;
         }
 
         #endregion
@@ -172,7 +172,7 @@ namespace game.ai.entity
             _src = data.src;
             _dst = data.dst;
             _begtime = data.begtime;
-            _color = ColorUtils.StringToColor(data.color);
+            _color = ColorUtils.Html2Color(data.color);
             // Only creates the coroutine. Nothing runs until Tick advances it.
             _process = load_process(data.prefab);
             _dropType = (drop_type) data.dropType;
@@ -281,7 +281,7 @@ namespace game.ai.entity
 
             // A factory component may supply its own renderer. Otherwise a single renderer is used
             // that clears the object when disposed.
-            renderer = factory != null ? factory.Create(o) : new SingleRenderer(o) { clearObjectAsDisposed = true };
+            renderer = factory != null ? factory.Create(o, true) : new SingleRenderer(o) { clearObjectAsDisposed = true };
             en.Attach(renderer);
 
             //位置

@@ -47,7 +47,7 @@ namespace game.ai.entity
 			}
 			if (!_prefab)
 				return;
-			var go = _prefab.Get(LifeMode.EsRecycle);
+			var go = _prefab.Get(LifeMode.SceneLife);
 			transform = go.GetComponent<RectTransform>();
 			go.name = "anybar_" + entity.name;
 		}
@@ -110,7 +110,7 @@ namespace game.ai.entity
 			}
 			if (_prefab)
 			{
-				var go = _prefab.Get(LifeMode.EsRecycle);
+				var go = _prefab.Get(LifeMode.SceneLife);
 				transform = go.GetComponent<RectTransform>();
 				go.SetActive(true);
 				go.name = "label_" + entity.name;
@@ -207,7 +207,7 @@ namespace game.ai.entity
 
 			if (!_prefab)
 				return;
-			var go = _prefab.Get(LifeMode.EsRecycle);
+			var go = _prefab.Get(LifeMode.SceneLife);
 			transform = go.GetComponent<RectTransform>();
 			go.name = "hpbar_" + entity.name;
 		}
@@ -292,7 +292,7 @@ namespace game.ai.entity
 			}
 			if (_prefab)
 			{
-				var go = _prefab.Get(LifeMode.EsRecycle);
+				var go = _prefab.Get(LifeMode.SceneLife);
 				transform = go.GetComponent<RectTransform>();
 				GameObjectUtils.SetActive(go, true);
 				go.name = "label_" + entity.name;

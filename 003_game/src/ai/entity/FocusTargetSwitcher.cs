@@ -6,8 +6,6 @@ using game.mono.mono;
 using game.mono.range;
 using game.physic;
 using pure.database;
-using pure.frame.iter;
-using pure.mgrcs;
 using pure.stateMachine;
 using pure.utils.mathTools;
 using pure.utils.memory;

@@ -3,7 +3,6 @@ using game.ai.entity.handler;
 using game.ai.entity.handler.dnf;
 using game.ai.entity.handler.punch;
 using game.physic;
-using pure.physic.scene;
 using pure.utils.mathTools;
 using UnityEngine;
 
@@ -140,7 +139,7 @@ namespace game.ai.entity
             var axis = beg - ((IMovable) attacker).position;
             Vector3 end;
             if (push)
-                end = (+axis).normalized * distance; //switchside
+                end = (axis).normalized * distance; //switchside
             else
                 end = (-axis).normalized * distance;
             end += ((IMovable) _self).position;

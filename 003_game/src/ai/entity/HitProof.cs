@@ -1,7 +1,6 @@
 using game.ai.firefx;
 using game.mono.range;
 using pure.stateMachine;
-using pure.utils.reference;
 
 namespace game.ai.entity
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using pure.database;
 using pure.utils.memory;
-using pure.utils.reference;
 
 namespace game.ai.entity
 {

@@ -3,7 +3,6 @@ using game.ai.firefx;
 using game.mono.range;
 using pure.behavior;
 using pure.stateMachine;
-using pure.utils.reference;
 
 namespace game.ai.entity
 {

@@ -4,7 +4,6 @@ using game.ai.firefx;
 using game.ai.machine.vo;
 using game.lua;
 using game.mono.range;
-using pure.utils.reference;
 using UnityEngine;
 
 namespace game.ai.entity

@@ -2,7 +2,6 @@ using game.ai.auxliliary;
 using game.ai.firefx;
 using game.lua;
 using game.mono.range;
-using pure.utils.reference;
 
 namespace game.ai.entity
 {

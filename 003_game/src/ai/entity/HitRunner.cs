@@ -5,7 +5,6 @@ using game.ai.machine;
 using game.ai.machine.vo;
 using game.ai.personality.message;
 using game.mono.data;
-using game.physic.validator;
 using pure.behavior;
 using pure.stateMachine;
 using pure.stateMachine.machine;
@@ -196,7 +195,7 @@ namespace game.ai.entity
                 info = get_hit(info);
             }
 
-            if (info.source != HitSource.None && _entity.hitCollection.Add(info, true))
+            if (info.source != (HitSource) 0 && _entity.hitCollection.Add(info, true))
             {
                 _entity.attackCollection.Clear();
                 _entity.runtimeController.GetParam().SetTrigger(AIMachineParameter.TRIGGER_ON_HIT);
@@ -288,7 +287,7 @@ namespace game.ai.entity
             if (collider != null && collider.weight < _hitPower)
             {
                 float push = _hitPower / collider.weight;
-                info.SetSource(HitSource.Hit | HitSource.Move | HitSource.Fly).SetTween(0.1f, EaseType.Linear).SetPush(push);
+                info.SetSource(HitSource.Hit | HitSource.Move | HitSource.Fly).SetTween(0.1f, EaseType.Linear).SetPush(push, -1);
             }
 
             return info;
@@ -304,7 +303,7 @@ namespace game.ai.entity
             for (int i = 0, n = node.numChildren; i < n; i++)
             {
                 var child = node.GetChildAt(i);
-                if (child.GetStatus(input) == pure.database.tree.CompStatus.Done)
+                if (child.GetStatus(input) == pure.database.tree.CompStatus.COMPLETE)
                 {
                     continue;
                 }

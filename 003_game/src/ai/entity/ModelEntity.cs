@@ -6,9 +6,7 @@ using game.ai.firefx;
 using game.ai.machine;
 using game.ai.scenetree;
 using game.cam;
-using game.database.table;
 using game.lua;
-using game.manager.config;
 using game.mono;
 using game.mono.data;
 using game.mono.range;
@@ -250,7 +248,7 @@ namespace game.ai.entity
 
         protected ModelEntity()
         {
-            physicStatus         = PhysicMode.MovingObject | PhysicMode.Movable;
+            physicStatus         = PhysicMode.UseCollide | PhysicMode.UseGeometry;
             triangle             = -1;
             missionSymbol        = -1;
             visible              = true;
@@ -285,10 +283,10 @@ namespace game.ai.entity
         {
             if (target == null || !target.active || target.willDispose)
             {
-                return Relation.None;
+                return (Relation) 0;
             }
 
-            var result = Relation.None;
+            var result = (Relation) 0;
             var aux    = GetAttach<IAux_Relation>();
             if (aux != null)
             {
@@ -393,7 +391,7 @@ namespace game.ai.entity
         private void update_buff()
         {
             buffCollection.Update();
-            _relation = buffCollection.relation != Relation.None ? buffCollection.relation : _rawRelation;
+            _relation = buffCollection.relation != (Relation) 0 ? buffCollection.relation : _rawRelation;
         }
  
         public void LookAt(Vector3 pos)

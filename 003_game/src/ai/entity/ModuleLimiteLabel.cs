@@ -23,7 +23,7 @@ namespace game.ai.entity
         protected override void OnDraw()
         {
             // The instance is rebuilt only when a final invalidation is pending.
-            if (IsInvalidate(pure.utils.task.InvalidateType.Final))
+            if (IsInvalidate(pure.utils.task.InvalidateType.Style))
                 draw_style();
         }
 
@@ -36,7 +36,7 @@ namespace game.ai.entity
 
             if (_prefab)
             {
-                GameObject inst = GameObjectPool.Get(_prefab, LifeMode.Temporary);
+                GameObject inst = GameObjectPool.Get(_prefab, LifeMode.SceneLife);
                 transform = inst.GetComponent<RectTransform>();
                 inst.SetActive(true);
                 inst.name = "label_" + entity.name;

@@ -2,14 +2,12 @@ using System.Collections;
 using System.Collections.Generic;
 using game.ai.auxliliary;
 using game.ai.scenetree;
-using game.ai.shaders;
 using game.manager;
 using game.mono.data;
 using pure.assetdb;
 using pure.physic;
 using pure.stateMachine.core;
 using pure.utils.color;
-using pure.utils.geo;
 using pure.utils.memory;
 using pure.utils.task;
 using UnityEngine;
@@ -55,7 +53,7 @@ namespace game.ai.entity
             if (m != _main)
             {
                 _main = m;
-                _invalid.Add(InvalidateType.MainDirty);
+                _invalid.Add(InvalidateType.Prefab);
             }
         }
 
@@ -322,7 +320,7 @@ namespace game.ai.entity
         private MountEntity create_temp(GameObject o,bool clear)
         {
             MountEntity temp = new MountEntity(o,clear);
-            temp.navLayer = this.navLayer;
+            temp.navLayer = entity.navLayer;
             temp.targets = temp.targets.Set(TargetType.Current, entity);
             temp.runtimeId = o.GetInstanceID();
             EntityManager.Add(temp);
@@ -341,7 +339,7 @@ namespace game.ai.entity
             {
                 render = new SingleRenderer(o) {clearObjectAsDisposed = clear};
                 Attach(render);
-                physicStatus = PhysicStatus.Physic2D;
+                physicStatus = PhysicMode.None;
                 entityType = EntityType.Temp;
             }
         }

@@ -77,7 +77,7 @@ namespace game.ai.entity
             for (int i = 0, n = node.numChildren; i < n; i++)
             {
                 var child = node.GetChildAt(i);
-                if (child.GetStatus(input) == pure.database.tree.CompStatus.Done)
+                if (child.GetStatus(input) == pure.database.tree.CompStatus.COMPLETE)
                 {
                     continue;
                 }

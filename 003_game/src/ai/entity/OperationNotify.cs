@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using game.ai.client;
 using game.lua;
 using pure.utils.input;
 

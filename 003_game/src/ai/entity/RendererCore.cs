@@ -8,14 +8,12 @@ using pure.ticker;
 using pure.utils.color;
 using pure.utils.input;
 using pure.utils.material;
-using pure.math;
 using pure.physic;
 using pure.scene.asset;
 using pure.utils;
 using pure.utils.debug;
 using pure.utils.memory;
 using pure.utils.mathTools;
-using pure.utils.render.light;
 using pure.database;
 using UnityEngine;
 
@@ -26,7 +24,7 @@ namespace game.ai.entity
     /// scale and visibility onto the model, then writes render position, bones and hover selection
     /// back to the entity.
     /// </summary>
-    public abstract class RendererCore : IModelRenderer
+    public abstract class RendererCore : IModelRenderer, ITicker
     {
         /// <summary>
         /// Alpha changes smaller than this are ignored, so they never mark the renderers dirty.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using game.ai.data;
 using pure.database;
 using pure.database.kv;
 using pure.utils.color;

@@ -1,4 +1,3 @@
-using game.database;
 using game.mono.data;
 using game.physic;
 using pure.physic;

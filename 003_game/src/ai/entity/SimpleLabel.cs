@@ -37,7 +37,7 @@ namespace game.ai.entity
 
         protected override void OnDraw()
         {
-            if (IsInvalidate(pure.utils.task.InvalidateType.Final))
+            if (IsInvalidate(pure.utils.task.InvalidateType.Style))
                 draw_style();
         }
 
@@ -51,7 +51,7 @@ namespace game.ai.entity
                 transform = null;
             }
             if (!_prefab) return;
-            GameObject inst = GameObjectPool.Get(_prefab, LifeMode.Temporary);
+            GameObject inst = GameObjectPool.Get(_prefab, LifeMode.SceneLife);
             transform   = inst.GetComponent<RectTransform>();
             inst.name = "label_" + entity.name;
 

@@ -12,8 +12,6 @@ using pure.scene.asset;
 using pure.utils;
 using pure.utils.memory;
 using pure.utils.mathTools;
-using pure.utils.render;
-using pure.utils.render.light;
 using UnityEngine;
 using XLua;
 
@@ -71,10 +69,10 @@ namespace game.ai.entity
         {
             switch (t)
             {
-                case TouchEventType.MouseHover:
+                case TouchEventType.Over:
                     set_mouseover(true);
                     break;
-                case TouchEventType.MouseOut:
+                case TouchEventType.Out:
                     set_mouseover(false);
                     break;
             }

@@ -29,7 +29,7 @@ namespace game.ai.entity
 
         protected override void OnDraw()
         {
-            if (IsInvalidate(pure.utils.task.InvalidateType.Final))
+            if (IsInvalidate(pure.utils.task.InvalidateType.Style))
             {
                 // Only stores the iterator. OnUpdate advances it one step per call, so loading is
                 // spread over frames.
@@ -45,7 +45,7 @@ namespace game.ai.entity
                 GameObjectPool.Back(transform.gameObject);
                 transform = null;
             }
-            var reader = AssetUtils.Read<GameObject>(prefab, AssetLife.JustNow10S);
+            var reader = AssetUtils.Read<GameObject>(prefab, AssetLife.RemoveImmediatorly);
 
             while (!reader.isDone) yield return null;
 
@@ -55,7 +55,7 @@ namespace game.ai.entity
                 GlobalLogger.Error($"SpeakBubble: {prefab} lost");
                 yield break;
             }
-            inst = GameObjectPool.Get(inst, LifeMode.Temporary);
+            inst = GameObjectPool.Get(inst, LifeMode.SceneLife);
             // Decorators from a previous prefab are dropped so that a redraw does not stack them.
             ClearDeco();
             var deco = inst.GetComponent<ILabelDecoSource>();

@@ -17,5 +17,6 @@ namespace game.ai.entity
         Message,     //消息
         HostFocus,   //宿主通过顶号指令给予的目标
         Executor,    //AiExcutor 目标
+        LastAttack,
     }
 }

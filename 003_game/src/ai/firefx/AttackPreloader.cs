@@ -6,7 +6,6 @@ using game.manager;
 using game.mono.animator;
 using pure.behavior;
 using pure.database.tree;
-using pure.procFsm;
 using pure.ticker;
 using pure.utils.animation;
 using pure.utils.memory;
@@ -106,7 +105,7 @@ namespace game.ai.firefx
                     return;
                 }
 
-                if (animation.actionType == AnimatorActionType.Animation)
+                if (animation.actionType == AnimatorActionType.Play)
                 {
                     anims.Add(animation.anim);
                 }

@@ -56,7 +56,7 @@ namespace game.ai.firefx
         /// </summary>
         public void Enter()
         {
-            if (AnimatorManager.loadMethod == AssetLoadMethod.Synchronous2)
+            if (AnimatorManager.loadMethod == AssetLoadMethod.Read)
             {
                 new AttackPreloader(_entity, _vo).Read();
                 start();
@@ -110,7 +110,7 @@ namespace game.ai.firefx
                 return targetPos;
             switch (_vo.type)
             {
-                case FireLocation.FacePosition:
+                case FireLocation.Target:
                     targetPos = _entity.position
                                 + VectorMath.Rotate(Vector3.forward, _entity.orientation) * Mathf.Max(_vo.maxRange, 1);
                     break;
@@ -140,7 +140,7 @@ namespace game.ai.firefx
         private bool tryget_position_on_target(out Vector3 pos)
         {
             pos = Vector3.zero;
-            if (_vo.type != FireLocation.FacePosition)
+            if (_vo.type != FireLocation.Target)
                 return false;
             var t = _vo.target;
             if (t == null || !t.active)

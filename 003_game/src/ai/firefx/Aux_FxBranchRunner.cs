@@ -5,7 +5,6 @@
  * completion callback runs and the auxiliary detaches itself.
  */
 using game.ai.entity;
-using game.fx;
 using pure.stateMachine;
 using pure.ticker;
 using pure.utils.mathTools;

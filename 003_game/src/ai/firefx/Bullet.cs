@@ -256,7 +256,7 @@ namespace game.ai.firefx
             }
             else
             {
-                _status = CompStatus.Start;
+                _status = CompStatus.WAIT;
                 _prevTime = host.time.time;
             }
         }
@@ -290,10 +290,10 @@ namespace game.ai.firefx
             update_timescale(now);
             switch (_status)
             {
-                case CompStatus.Finish:
-                case CompStatus.Error:
+                case CompStatus.COMPLETE:
+                case CompStatus.FAILURE:
                     return;
-                case CompStatus.Start:
+                case CompStatus.WAIT:
                     timeScale.CalcTime(now, delayScaleType, ref _prevTime, ref _passTime);
                     if (_passTime >= delay)
                     {
@@ -301,14 +301,14 @@ namespace game.ai.firefx
                     }
 
                     break;
-                case CompStatus.Running:
+                case CompStatus.RUNING:
                     update_tree(now);
                     break;
             }
 
             // update_tree may already have finished and disposed the bullet, so nothing after this
             // point may touch the released state.
-            if (_status == CompStatus.Finish)
+            if (_status == CompStatus.COMPLETE)
             {
                 return;
             }
@@ -326,7 +326,7 @@ namespace game.ai.firefx
             if (_invalidate.Contains(InvalidateType.Position))
             {
                 _invalidate.Clear();
-                if (aoi != null && enirorment.display == FireFxEnirorment.Display.invisible)
+                if (aoi != null && enirorment.display == FireDisplay.Fight)
                 {
                     aoi.Insert(this);
                 }
@@ -370,7 +370,7 @@ namespace game.ai.firefx
         private void do_start()
         {
             _startTime = host.time.time;
-            _status = CompStatus.Running;
+            _status = CompStatus.RUNING;
         }
 
         /// <summary>
@@ -389,9 +389,9 @@ namespace game.ai.firefx
             _input.newTargets.Clear();
             // Any result other than Runing ends the bullet: it is marked Done, set to Finish and
             // disposed, all in the same tick.
-            if (bt_update(_node, _input, _output) != BehaviorStatus.Runing)
+            if (bt_update(_node, _input, _output) != BehaviorStatus.Running)
             {
-                _status = CompStatus.Finish;
+                _status = CompStatus.COMPLETE;
                 Done = true;
                 Dispose();
             }
@@ -407,7 +407,7 @@ namespace game.ai.firefx
             for (int i = 0; i < node.numChildren; i++)
             {
                 BehaviorTree<FireFxInput, FireFxOutput> child = node.GetChildAt(i);
-                if (!child.enabled || child.GetStatus(input) == CompStatus.Finish)
+                if (!child.enabled || child.GetStatus(input) == CompStatus.COMPLETE)
                 {
                     continue;
                 }
@@ -415,17 +415,17 @@ namespace game.ai.firefx
                 BehaviorStatus r = child.Update(input, output);
                 switch (r)
                 {
-                    case BehaviorStatus.Runing:
+                    case BehaviorStatus.Running:
                         break;
-                    case BehaviorStatus.Accomplished:
-                    case BehaviorStatus.Feiled:
+                    case BehaviorStatus.Success:
+                    case BehaviorStatus.Failure:
                         return r;
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
             }
 
-            return BehaviorStatus.Accomplished;
+            return BehaviorStatus.Success;
         }
 
         /// <summary>
@@ -510,7 +510,7 @@ namespace game.ai.firefx
             _root = null;
             _node = null;
 
-            _status = CompStatus.Finish;
+            _status = CompStatus.COMPLETE;
             aoiblock?.Remove(this);
         }
 

@@ -30,13 +30,13 @@ namespace game.ai.firefx
         protected override BehaviorStatus OnUpdate(BulletInput input, BulletOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Executing)
+            if (ctx.status == CompStatus.RUNING)
             {
                 // The time check runs before the move, so on the frame the span ends the bullet
                 // keeps its last pose.
                 if (input.TimeUp(durationScaleType, duration, ref ctx.prevTime, ref ctx.passTime))
                 {
-                    ctx.status = CompStatus.Success;
+                    ctx.status = CompStatus.COMPLETE;
                 }
                 else if (ctx.target != null)
                 {
@@ -61,7 +61,7 @@ namespace game.ai.firefx
             }
             // Any status other than Executing counts as success, so this step never reports
             // failure.
-            return ctx.status != CompStatus.Executing ? BehaviorStatus.Success : BehaviorStatus.Executing;
+            return ctx.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         private class Context : BTContext
@@ -93,7 +93,7 @@ namespace game.ai.firefx
                 // Time is measured from this moment, not from when the tree began.
                 prevTime = input.now;
                 passTime = 0;
-                status   = CompStatus.Executing;
+                status   = CompStatus.RUNING;
             }
 
             protected override void Clean()

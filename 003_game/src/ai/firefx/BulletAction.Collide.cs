@@ -21,7 +21,7 @@ namespace game.ai.firefx
         protected override void OnStart(BulletInput input, BulletOutput output)
         {
             var ctx = GetContext<Context>(input);
-            ctx.status = CompStatus.Executing;
+            ctx.status = CompStatus.RUNING;
             var bullet     = input.bullet;
             bullet.radius = radius;
             // Start of the first sweep; after that hit_test moves it to the bullet's latest
@@ -37,9 +37,9 @@ namespace game.ai.firefx
             // A stopped bullet ends the step without a final sweep.
             if (bullet.stopped)
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
-            if (ctx.status == CompStatus.Executing)
+            if (ctx.status == CompStatus.RUNING)
             {
                 var cur = bullet.position;
                 var count = hit_test(input, ref ctx.position, cur);
@@ -47,11 +47,11 @@ namespace game.ai.firefx
                 // With maxCount at 0 or below, the step ends after its first sweep.
                 if (ctx.total >= maxCount)
                 {
-                    ctx.status = CompStatus.Success;
+                    ctx.status = CompStatus.COMPLETE;
                 }
             }
 
-            return ctx.status != CompStatus.Executing ? BehaviorStatus.Success : BehaviorStatus.Executing;
+            return ctx.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         private void fetch(FireFxInput input, Vector3 src, Vector3 to, List<IModelEntity> list)
@@ -84,7 +84,7 @@ namespace game.ai.firefx
             // circle around the point.
             if (to == src)
             {
-                area.sight = new SightData(SightShape.Circle, radius, 60f, 1);
+                area.sight = new SightData(SightShape.Round, radius, 60f, 1);
             }
             else
             {
@@ -105,7 +105,7 @@ namespace game.ai.firefx
             fetch(input, src, to, list);
             var count = input.AddToTargets(list);
             var agent = new SightAgent { pos = to };
-            var data = new SightData(SightShape.Circle, radius, 60f, 1);
+            var data = new SightData(SightShape.Round, radius, 60f, 1);
             // This always uses a circle at the current position, whatever the sweep shape.
             FireFxInput.DestroyBullet(input.host, agent, data);//collide with anything
             // The next sweep starts here, so frames chain without gaps or overlaps.

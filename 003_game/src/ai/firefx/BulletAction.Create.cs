@@ -31,7 +31,7 @@ namespace game.ai.firefx
                 ren.supportAngle = supportAngle;
                 ren.angleOffset  = angleOffset;
             }
-            ctx.status  = CompStatus.Success;
+            ctx.status  = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(BulletInput input, BulletOutput output)

@@ -30,7 +30,7 @@ namespace game.ai.firefx
             ctx.dir       = ctx.dir.normalized;
             bullet.MoveTo(ctx.position);
             UpdateRotate(ctx.dir, bullet);
-            ctx.status     = CompStatus.Executing;
+            ctx.status     = CompStatus.RUNING;
             ctx.prevTime   = input.now;
             ctx.passTime   = 0;
         }
@@ -38,7 +38,7 @@ namespace game.ai.firefx
         protected override BehaviorStatus OnUpdate(BulletInput input, BulletOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Executing)
+            if (ctx.status == CompStatus.RUNING)
             {
                 input.bullet.timeScale.CalcTime(input.now, speedScaleType, ref ctx.prevTime, ref ctx.passTime);
                 // Distance covered so far: at speed 10 and passTime 0.5 this is 5 units from the
@@ -50,11 +50,11 @@ namespace game.ai.firefx
                 // travel past the threshold.
                 if (ctx.threshhold < passTimeLen) //passed the source object, stop
                 {
-                    ctx.status = CompStatus.Success;
+                    ctx.status = CompStatus.COMPLETE;
                 }
             }
 
-            return ctx.status != CompStatus.Executing ? BehaviorStatus.Success : BehaviorStatus.Executing;
+            return ctx.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         private class Context : BTContext

@@ -27,11 +27,11 @@ namespace game.ai.firefx
         protected override BehaviorStatus OnUpdate(BulletInput input, BulletOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Executing)
+            if (ctx.status == CompStatus.RUNING)
             {
                 if (input.TimeUp(durationScaleType, duration, ref ctx.prevTime, ref ctx.passTime))
                 {
-                    ctx.status = CompStatus.Success;
+                    ctx.status = CompStatus.COMPLETE;
                 }
                 else
                 {
@@ -41,7 +41,7 @@ namespace game.ai.firefx
                     bullet.MoveTo(slot.position);
                 }
             }
-            return ctx.status != CompStatus.Executing ? BehaviorStatus.Success : BehaviorStatus.Executing;
+            return ctx.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace game.ai.firefx
                 boneB    = RoleBone.Hash(def.boneB);
                 prevTime = input.now;
                 passTime = 0;
-                status   = CompStatus.Executing;
+                status   = CompStatus.RUNING;
                 // The target is fixed at start; later changes to currentTarget do not move the
                 // beam end.
                 _target   = input.currentTarget;

@@ -50,20 +50,20 @@ namespace game.ai.firefx
             // Only an exact 0 skips the timer; any other value waits.
             if (duration.Equals(0))
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
             else
             {
                 ctx.prevTime = input.now;
                 ctx.passTime = 0;
-                ctx.status   = CompStatus.Executing;
+                ctx.status   = CompStatus.RUNING;
             }
         }
 
         protected override BehaviorStatus OnUpdate(BulletInput input, BulletOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Executing)
+            if (ctx.status == CompStatus.RUNING)
             {
                 // Once its runner is disposed, a locked bullet is marked for disposal on each
                 // update, and the step keeps Executing instead of ending on time.
@@ -73,11 +73,11 @@ namespace game.ai.firefx
                 }
                 else if (input.TimeUp(timeScaleType, duration, ref ctx.prevTime, ref ctx.passTime))
                 {
-                    ctx.status = CompStatus.Success;
+                    ctx.status = CompStatus.COMPLETE;
                 }
             }
 
-            return ctx.status != CompStatus.Executing ? BehaviorStatus.Success : BehaviorStatus.Executing;
+            return ctx.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         private class Context : BTContext

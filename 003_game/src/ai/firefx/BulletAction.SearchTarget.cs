@@ -31,7 +31,7 @@ namespace game.ai.firefx
             {
                 // prevTime 0 makes the first update search at once whenever now is past interval.
                 ctx.prevTime = 0;
-                ctx.status  = CompStatus.Executing;  
+                ctx.status  = CompStatus.RUNING;  
             }
         }
 
@@ -53,13 +53,13 @@ namespace game.ai.firefx
             input.AddToTargets(list);
             input.DestroyBullet(sightData);
             // A one-off search that finds nothing fails; a repeating one keeps searching.
-            ctx.status = input.newTargets.Count > 0 ? CompStatus.Success : (once ? CompStatus.Failed :  CompStatus.Executing);
+            ctx.status = input.newTargets.Count > 0 ? CompStatus.COMPLETE : (once ? CompStatus.FAILURE :  CompStatus.RUNING);
         }
 
         protected override BehaviorStatus OnUpdate(BulletInput input, BulletOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Executing)
+            if (ctx.status == CompStatus.RUNING)
             {
                 // The gap must be strictly greater than interval; at 0 a search runs on every
                 // update.
@@ -71,8 +71,8 @@ namespace game.ai.firefx
             }
 
             // Every status other than Success and Executing is reported as Failed.
-            return ctx.status == CompStatus.Success ?  BehaviorStatus.Success :
-                ctx.status != CompStatus.Executing ? BehaviorStatus.Failed : BehaviorStatus.Executing;
+            return ctx.status == CompStatus.COMPLETE ?  BehaviorStatus.Success :
+                ctx.status != CompStatus.RUNING ? BehaviorStatus.Failure : BehaviorStatus.Running;
         }
         private class Context : BTContext
         {

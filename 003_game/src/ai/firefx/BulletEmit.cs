@@ -1,5 +1,4 @@
 using game.mono.data;
-using pure.action;
 using pure.behavior;
 using UnityEngine;
 
@@ -71,18 +70,18 @@ namespace game.ai.firefx
             if (time.Equals(0))
             {
                 do_emit(ctx, input, output);
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             ctx.prevTime = input.now;
             ctx.passTime = 0;
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.WAIT;
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.WAIT)
             {
                 input.GetTimeScale().CalcTime(input.now, timeScaleType, ref ctx.prevTime, ref ctx.passTime);
                 if (ctx.passTime > time)
@@ -93,16 +92,16 @@ namespace game.ai.firefx
 
             // This is not an else branch: an emit in this update is followed by the duration check
             // in the same call.
-            if (ctx.status == CompStatus.Executing)
+            if (ctx.status == CompStatus.RUNING)
             {
                 input.GetTimeScale().CalcTime(input.now, durationScaleType, ref ctx.prevTime, ref ctx.passTime);
                 if (ctx.passTime > duration)
                 {
-                    ctx.status = CompStatus.Success;
+                    ctx.status = CompStatus.COMPLETE;
                 }
             }
 
-            return ctx.status != CompStatus.Success ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status != CompStatus.COMPLETE ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         private static Vector3 get_position(FireFxInput input, BulletPositionMode mode)
@@ -150,8 +149,8 @@ namespace game.ai.firefx
             emit_now(ctx, input, output);
             // A duration of exactly zero finishes on the emit itself.
             ctx.status = duration.Equals(0)
-                ? CompStatus.Success
-                : CompStatus.Executing;
+                ? CompStatus.COMPLETE
+                : CompStatus.RUNING;
         }
 
 
@@ -259,7 +258,7 @@ namespace game.ai.firefx
             ctx.end = old_pos + direction * distance;
             ctx.duration = distance / speed;
             UpdateRotate(direction, bullet);
-            ctx.status = CompStatus.Executing;
+            ctx.status = CompStatus.RUNING;
             ctx.prevTime = input.now;
             ctx.passTime = 0;
         }
@@ -272,10 +271,10 @@ namespace game.ai.firefx
             // An external stop ends the node in this update without moving the bullet.
             if (bullet.stopped)
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
 
-            if (ctx.status == CompStatus.Executing)
+            if (ctx.status == CompStatus.RUNING)
             {
                 bullet.timeScale.CalcTime(input.now, speedScaleType, ref ctx.prevTime, ref ctx.passTime);
                 // p is the fraction of the path covered. Clamping it to 1 makes the last update
@@ -284,7 +283,7 @@ namespace game.ai.firefx
                 if (p > 1)
                 {
                     p = 1;
-                    ctx.status = CompStatus.Success;
+                    ctx.status = CompStatus.COMPLETE;
                 }
                 Vector3 curr_pos = Vector3.Lerp(ctx.start, ctx.end, p);
                 if (markAsFlyBullet)
@@ -295,14 +294,14 @@ namespace game.ai.firefx
                     if (job.HitTest())
                     {
                         bullet.stopped = true;
-                        ctx.status = CompStatus.Success;
+                        ctx.status = CompStatus.COMPLETE;
                         return BehaviorStatus.Success;
                     }
                 }
                 bullet.MoveTo(curr_pos);
             }
 
-            return ctx.status == CompStatus.Executing ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
     }
 

@@ -49,12 +49,12 @@ namespace game.ai.firefx {
 				seq.destinty += offsetRand;
 
 			var data = GetContext<DefaultContext>(input);
-			data.status = CompStatus.Success;
+			data.status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(BulletInput input, BulletOutput output) {
 			var data = GetContext<DefaultContext>(input);
-			return data.status != CompStatus.Success ? BehaviorStatus.Failure : BehaviorStatus.Success;
+			return data.status != CompStatus.COMPLETE ? BehaviorStatus.Failure : BehaviorStatus.Success;
 		}
 	}
 }

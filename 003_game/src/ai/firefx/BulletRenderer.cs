@@ -82,7 +82,7 @@ namespace game.ai.firefx
         {
             // A pooled template found by file name is used first; the asset database is loaded
             // only when none is cached.
-            if (!GameObjectPool.TryGetPrefab(FileTools.GetFileName(this._asset), LifeMode.Node, out GameObject tpl))
+            if (!GameObjectPool.TryGetPrefab(FileTools.GetFileName(this._asset), LifeMode.SceneLife, out GameObject tpl))
             {
                 var loader = pure.assetdb.AssetUtils.Load<GameObject>(_asset);
                 // Yields once per tick until loading finishes; Tick returns early while this
@@ -103,7 +103,7 @@ namespace game.ai.firefx
                 }
             }
 
-            var obj = GameObjectPool.Get(tpl, LifeMode.Node);
+            var obj = GameObjectPool.Get(tpl, LifeMode.SceneLife);
             _bullet.name = tpl.name;
             _transform = obj.transform;
             _fx = obj.GetComponentInChildren<FxBulletPrefab_Dll>();

@@ -1,5 +1,5 @@
 using System;
-using game.ai.algorithm;
+using game.ai.entity;
 using pure.behavior;
 using pure.database.tree;
 using pure.ticker;
@@ -88,7 +88,7 @@ namespace game.ai.firefx
             for (int i = 0, iMax = node.numChildren; i < iMax; i++)
             {
                 var child = node.GetChildAt(i);
-                if (child.GetStatus(input) == CompStatus.Success)
+                if (child.GetStatus(input) == CompStatus.COMPLETE)
                     continue;
 
                 BehaviorStatus s = child.Update(input, output);

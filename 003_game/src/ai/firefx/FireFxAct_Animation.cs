@@ -22,13 +22,13 @@ namespace game.ai.firefx
             IModelEntity target;
             switch (animTarget)
             {
-                case AnimatorTarget.Host:
+                case AnimatorTarget.Self:
                     target = input.host;
                     break;
-                case AnimatorTarget.Preset:
+                case AnimatorTarget.Target:
                     target = input.presetTarget;
                     break;
-                case AnimatorTarget.Current:
+                case AnimatorTarget.CurrentTarget:
                     target = input.currentTarget;
                     break;
                 default:
@@ -40,13 +40,13 @@ namespace game.ai.firefx
             // without any animator call.
             if (target == null)
             {
-                context.status = CompStatus.Complete;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
 
-            if (animPart == AnimatorPart.FullBody)
+            if (animPart == AnimatorPart.Body)
             {
-                if (actionType == AnimatorActionType.PlayAnimation)
+                if (actionType == AnimatorActionType.Play)
                 {
                     new AnimatorPlayJob().Call(target, anim);
                 }
@@ -57,7 +57,7 @@ namespace game.ai.firefx
             }
             else
             {
-                if (actionType == AnimatorActionType.PlayAnimation)
+                if (actionType == AnimatorActionType.Play)
                 {
                     new AnimatorPartPlayJob().Call(target, bone, anim);
                 }
@@ -75,19 +75,19 @@ namespace game.ai.firefx
             new AnimatorSpeedJob().Call(target, animSpeed);
             // Example: a duration of 0.0005 completes immediately, while a duration of 0.5 keeps
             // the node running until TimeUp reports it.
-            context.status = duration < 0.001f ? CompStatus.Complete : CompStatus.Running;
+            context.status = duration < 0.001f ? CompStatus.COMPLETE : CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
             var context = GetContext<Context>(input);
-            if (context.status == CompStatus.Running
+            if (context.status == CompStatus.RUNING
                 && input.TimeUp(timeScaleType, duration, ref context.startTime, ref context.passTime))
             {
-                context.status = CompStatus.Complete;
+                context.status = CompStatus.COMPLETE;
             }
 
-            return context.status != CompStatus.Complete ? BehaviorStatus.Running : BehaviorStatus.Succeeded;
+            return context.status != CompStatus.COMPLETE ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace game.ai.firefx
             var context = GetContext<DefaultContext>(input);
             if (input.ctrl.skill == 0)//如果没有用到
             {
-                context.status = CompStatus.Wait;
+                context.status = CompStatus.WAIT;
                 return;
             }
 
@@ -30,13 +30,13 @@ namespace game.ai.firefx
                 interval = 0.5f;
             output.actionIndex = BridgeSkillUtils.CalcAnimIndex(input.host.id, input.fxSource, interval, maxActions);
 
-            context.status = CompStatus.Complete;
+            context.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
             var context = GetContext<DefaultContext>(input);
-            return context.status != CompStatus.Wait ? BehaviorStatus.Succeeded : BehaviorStatus.Pending;
+            return context.status != CompStatus.WAIT ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 }

@@ -12,13 +12,13 @@ namespace game.ai.firefx
         protected override void OnStart(FireFxInput input, FireFxOutput output)
         {
             var context = GetContext<DefaultContext>(input);
-            context.status = CompStatus.Complete;
+            context.status = CompStatus.COMPLETE;
             input.targets.Clear();
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
-            return BehaviorStatus.Succeeded;
+            return BehaviorStatus.Success;
         }
     }
 }

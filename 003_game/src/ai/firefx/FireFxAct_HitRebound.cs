@@ -53,25 +53,25 @@ namespace game.ai.firefx {
 		protected override void OnStart(FireFxInput input, FireFxOutput output) {
 			var data = GetContext<Context>(input);
 			data.Start(input, output, this);
-			data.status = CompStatus.Start;
+			data.status = CompStatus.WAIT;
 		}
 
 		protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output) {
 			var data = GetContext<Context>(input);
-			if (data.status == CompStatus.Start) {
+			if (data.status == CompStatus.WAIT) {
 				if (input.TimeUp(timeScaleType, duration, ref data.prevTime, ref data.totalPass)) {
-					data.status = data.count > 0 ? CompStatus.Fail : CompStatus.Success; // 失败代表释放成功
+					data.status = data.count > 0 ? CompStatus.FAILURE : CompStatus.COMPLETE; // 失败代表释放成功
 					data.Clear();
 				}
 
 				// Checked on every update, so a hit before time runs out ends the node at once;
 				// the proof then stays on the host until time runs out or Clean runs.
 				if (data.count > 0)
-					data.status = CompStatus.Fail;
+					data.status = CompStatus.FAILURE;
 			}
 
-			return data.status == CompStatus.Start ? BehaviorStatus.Active :
-				data.status == CompStatus.Fail ? BehaviorStatus.Failure :
+			return data.status == CompStatus.WAIT ? BehaviorStatus.Running :
+				data.status == CompStatus.FAILURE ? BehaviorStatus.Failure :
 				BehaviorStatus.Success;
 		}
 	}

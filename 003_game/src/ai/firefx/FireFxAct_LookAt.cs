@@ -40,12 +40,12 @@ namespace game.ai.firefx
             }
 
             input.host.LookAt(look);
-            context.status = CompStatus.Complete;
+            context.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
-            return BehaviorStatus.Succeeded;
+            return BehaviorStatus.Success;
         }
     }
 }

@@ -51,7 +51,7 @@ namespace game.ai.firefx
             float distance = Mathf.Lerp(range.x, range.y, host.nextRandom);
             if ((source & BuffPropertySource.Buff) != 0)
             {
-                var v = input.fxSource.getBuffProperty(BuffProperty.Movement);
+                var v = input.fxSource.getBuffProperty((int)BuffProperty.MoveDistanceAdd);
                 distance *= 1 + v;
             }
 
@@ -74,28 +74,28 @@ namespace game.ai.firefx
             if (context.runner.isDone)
             {
                 context.runner.Exit();
-                context.status = CompStatus.Complete;
+                context.status = CompStatus.COMPLETE;
             }
             else
             {
-                context.status = CompStatus.Running;
+                context.status = CompStatus.RUNING;
             }
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
             var context = GetContext<Context>(input);
-            if (context.status == CompStatus.Running)
+            if (context.status == CompStatus.RUNING)
             {
                 context.runner.Tick(input.now, input.GetTimeScale());
                 if (context.runner.isDone)
                 {
                     context.runner.Exit();
-                    context.status = CompStatus.Complete;
+                    context.status = CompStatus.COMPLETE;
                 }
             }
 
-            return context.status == CompStatus.Running ? BehaviorStatus.Running : BehaviorStatus.Succeeded;
+            return context.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
     }
 }

@@ -17,12 +17,12 @@ namespace game.ai.firefx
             input.host.interactive = interactive;
             input.host.visible = visible;
             var context = GetContext<DefaultContext>(input);
-            context.status = CompStatus.Complete;
+            context.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
-            return BehaviorStatus.Succeeded;
+            return BehaviorStatus.Success;
         }
     }
 }

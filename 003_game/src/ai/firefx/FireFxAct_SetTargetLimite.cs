@@ -23,16 +23,16 @@ namespace game.ai.firefx
             }
             if ((source & BuffPropertySource.Buff) != 0)
             {
-                v += (int)input.fxSource.getBuffProperty(BuffProperty.TargetLimite);
+                v += (int)input.fxSource.getBuffProperty((int)BuffProperty.MaxHitTarget);
             }
 
             input.maxHit = v;
-            context.status = CompStatus.Complete;
+            context.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
-            return BehaviorStatus.Succeeded;
+            return BehaviorStatus.Success;
         }
     }
 }

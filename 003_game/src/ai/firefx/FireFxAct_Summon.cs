@@ -22,12 +22,12 @@ namespace game.ai.firefx
         {
             input.host.Attach(new Aux_SummonNpc(input.host,this,input.root));
             var context = GetContext<DefaultContext>(input);
-            context.status = CompStatus.Complete;
+            context.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
-            return BehaviorStatus.Succeeded;
+            return BehaviorStatus.Success;
         }
     }
 }

@@ -14,13 +14,13 @@ namespace game.ai.firefx
         {
             var ctx = GetContext<DefaultContext>(input);
             // The result is fixed at start; later changes to actionIndex do not change it.
-            ctx.status = output.actionIndex == index ? CompStatus.Success : CompStatus.Failed;
+            ctx.status = output.actionIndex == index ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            return ctx.status != CompStatus.Success ? BehaviorStatus.Failed : BehaviorStatus.Success;
+            return ctx.status != CompStatus.COMPLETE ? BehaviorStatus.Failure : BehaviorStatus.Success;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace game.ai.firefx
             var ctx = GetContext<DefaultContext>(input);
             // Success depends on newTargets after the search, not on how many entities the search
             // found.
-            ctx.status = input.newTargets.Count > 0 ? CompStatus.Success : CompStatus.Failed;
+            ctx.status = input.newTargets.Count > 0 ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         private static void search(FireFxInput input, in SightData sight, Relation r, bool isExecute)
@@ -54,7 +54,7 @@ namespace game.ai.firefx
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            return ctx.status != CompStatus.Success ? BehaviorStatus.Failed : BehaviorStatus.Success;
+            return ctx.status != CompStatus.COMPLETE ? BehaviorStatus.Failure : BehaviorStatus.Success;
         }
     }
 }

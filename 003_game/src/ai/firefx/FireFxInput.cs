@@ -41,7 +41,7 @@ namespace game.ai.firefx {
 		public int               hitIndex;
 
 		public BtWorkData      workData { get; set; }
-		public ProcessMode mode => ProcessMode.Client;
+		public ProcessMode mode => ProcessMode.Normal;
 		public double            now { get; set; } // 时间
 
 		// 上次技能时间

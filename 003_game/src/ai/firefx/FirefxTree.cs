@@ -10,23 +10,18 @@ using pure.behavior;
 using UnityEngine;
 using game.ai.entity.handler.dnf;
 using game.ai.entity;
-using game.ai.entity.impl;
-using game.firefx;
 using game.lua;
 using System.Collections.Generic;
 using game.ai.machine;
 using game.ai.machine.vo;
 using game.mono.data;
 using game.physic;
-using game.room;
 using pure.database.tree;
-using pure.game.transmit;
 using pure.physic;
 using pure.stateMachine;
 using pure.utils.tween;
 using pure.utils.mathTools;
 using pure.utils.memory;
-using pure.utils.shape2d;
 using pure.utils.timeScale;
 
 namespace game.ai.firefx
@@ -97,12 +92,12 @@ namespace game.ai.firefx
                                          });
             }
 
-            GetContext<DefaultContext>(input).status = CompStatus.Finish;
+            GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
-            return BehaviorStatus.Accomplished;
+            return BehaviorStatus.Success;
         }
     }
 
@@ -150,12 +145,12 @@ namespace game.ai.firefx
                             };
             target.hitProofCollection.OnHit(HitPhase.OnDamage, ref hc);
             BridgeSkillUtils.AddTempBuff(host.id, buff);
-            GetContext<DefaultContext>(input).status = CompStatus.Finish;
+            GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
-            return BehaviorStatus.Accomplished;
+            return BehaviorStatus.Success;
         }
     }
 
@@ -288,7 +283,7 @@ namespace game.ai.firefx
             DefaultContext context = GetContext<DefaultContext>(input);
             IModelEntity t = input.currentTarget;
             output.EndFight(input, t);
-            context.status = CompStatus.Finish;
+            context.status = CompStatus.COMPLETE;
             // The length check always uses the ground profile, even for an airborne target.
             float p = get_power(input, output, ground);
             float w = get_weight(t, input);
@@ -338,7 +333,7 @@ namespace game.ai.firefx
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
-            return GetContext<DefaultContext>(input).status == CompStatus.Finish ? BehaviorStatus.Accomplished : BehaviorStatus.Runing;
+            return GetContext<DefaultContext>(input).status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 
@@ -399,7 +394,7 @@ namespace game.ai.firefx
         {
             // Finish is set first, so the node completes on its next update whether or not the
             // push is applied.
-            GetContext<DefaultContext>(input).status = CompStatus.Finish;
+            GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
             float p = 0;
             if ((powerSource & BuffPropertySource.Self) != 0)
             {
@@ -445,7 +440,7 @@ namespace game.ai.firefx
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
-            return GetContext<DefaultContext>(input).status == CompStatus.Finish ? BehaviorStatus.Accomplished : BehaviorStatus.Runing;
+            return GetContext<DefaultContext>(input).status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 
@@ -468,7 +463,7 @@ namespace game.ai.firefx
         /// </summary>
         protected override void OnStart(FireFxInput input, FireFxOutput output)
         {
-            GetContext<DefaultContext>(input).status = CompStatus.Running;
+            GetContext<DefaultContext>(input).status = CompStatus.RUNING;
         }
 
         /// <summary>
@@ -479,7 +474,7 @@ namespace game.ai.firefx
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)
         {
             DefaultContext context = GetContext<DefaultContext>(input);
-            if (context.status == CompStatus.Running)
+            if (context.status == CompStatus.RUNING)
             {
                 using RecycleListVO<HitRunner> _r = new RecycleListVO<HitRunner>();
                 List<HitRunner> l = _r.list;
@@ -505,11 +500,11 @@ namespace game.ai.firefx
                 // Once finishes after a single pass. Keep stays Runing and repeats every update.
                 if (mode == Mode.Once)
                 {
-                    context.status = CompStatus.Finish;
+                    context.status = CompStatus.COMPLETE;
                 }
             }
 
-            return context.status == CompStatus.Finish ? BehaviorStatus.Accomplished : BehaviorStatus.Runing;
+            return context.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 }

@@ -41,6 +41,8 @@ namespace game.ai.firefx
 
         bool visible { get; set; } //wether to show models
 
+        new float radius { get; set; }
+
         int index { get; set; }
 
         int cntSibling { get; set; }
@@ -82,7 +84,7 @@ namespace game.ai.firefx
     /// <summary>
     /// controller of fireFx fireAndHit etc.
     /// </summary>
-    public interface IFireFxControl : IBTRunner
+    public interface IFireFxControl : IBTRunner, IDisposable
     {
         bool bulletUnlocked { get; set; }
 

@@ -23,7 +23,7 @@ namespace game.ai.machine
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
             var ctx = GetContext<Context>(input);
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
             ctx.renderer = new AuxRenderer(prefab, body, bone, double.MaxValue)
             {
                 offset = offset

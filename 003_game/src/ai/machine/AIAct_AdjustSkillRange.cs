@@ -25,25 +25,25 @@ namespace game.ai.machine {
                 // With no next attack, no current target or no goal point, the action succeeds
                 // immediately without a runner, so Tick never touches _runner.
                 if (atk == null) {
-                    status = CompStatus.OK;
+                    status = CompStatus.COMPLETE;
                     return;
                 }
                 _target = _model.targets.Get(TargetType.Current);
                 if (_target == null) {
-                    status = CompStatus.OK;
+                    status = CompStatus.COMPLETE;
                     return;
                 }
                 _min = atk.minRange;
                 if (_model.DistanceTo(_target) >= _min) {
                     //既然已经在范围内了就不管了
-                    status = CompStatus.OK;
+                    status = CompStatus.COMPLETE;
                     return;
                 }
                 // The query starts at the target and points away from it through this unit, at a
                 // length of radius plus minimum range. A radius of 0.5 and a minRange of 3 ask for
                 // 3.5.
                 if (!tryget_position(out _newPos)) {
-                    status = CompStatus.OK;
+                    status = CompStatus.COMPLETE;
                     return;
                 }
                 _runner = ChaseRunner.Get()
@@ -52,18 +52,18 @@ namespace game.ai.machine {
                                     .SetReachCheck(this)
                                     .Set( 0,0,false);
                 _runner.Enter();
-                status = CompStatus.Running;
+                status = CompStatus.RUNING;
             }
 
             internal void Tick(double now) {
-                if (status == CompStatus.Running) {
+                if (status == CompStatus.RUNING) {
                     _runner.Tick(now);
                     if (_runner.Done)
-                        status = CompStatus.OK;
+                        status = CompStatus.COMPLETE;
                     // This is checked every tick alongside the runner, so the action ends as soon
                     // as the range is reached, even mid-path.
                     if (_model.DistanceTo(_target) >= _min)
-                        status = CompStatus.OK;
+                        status = CompStatus.COMPLETE;
                 }
             }
 
@@ -97,7 +97,7 @@ namespace game.ai.machine {
             /// </summary>
             public Vector3 Caculate(ChaseRetry retry) {
                 if (retry == ChaseRetry.BlockOut) {
-                    status = CompStatus.OK;
+                    status = CompStatus.COMPLETE;
                     return _newPos;
                 }
                 return _newPos ;

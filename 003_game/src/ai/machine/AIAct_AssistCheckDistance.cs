@@ -77,7 +77,7 @@ namespace game.ai.machine
             context.ceoff = -1;
             context.timeToMovenext = 0;
             context.target = target;
-            context.status = CompStatus.Enter;
+            context.status = CompStatus.RUNING;
         }
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {

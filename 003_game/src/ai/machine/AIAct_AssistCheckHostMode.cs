@@ -17,16 +17,16 @@ namespace game.ai.machine {
             var ctx   = GetContext<RpxZero>(input);
             // The host is checked once at start, so the action can succeed on its first tick
             // without waiting.
-            ctx.status = check(model) ? CompStatus.OK : CompStatus.Running;
+            ctx.status = check(model) ? CompStatus.COMPLETE : CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output) {
             var ctx = GetContext<RpxZero>(input);
             // Once the status is OK the host is not checked again, so a later mode change never
             // returns the action to Running.
-            if ((ctx.status == CompStatus.Running)
+            if ((ctx.status == CompStatus.RUNING)
              && check(input.GetEntity<IModelEntity>()))
-                ctx.status = CompStatus.OK;
+                ctx.status = CompStatus.COMPLETE;
             return ctx.status.Get();
         }
 

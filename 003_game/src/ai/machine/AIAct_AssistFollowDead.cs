@@ -54,13 +54,13 @@ namespace game.ai.machine {
             ctx.ceoff     = -1;
             ctx.timeToMovenext = 0;
             ctx.target         = target;
-            ctx.status         = CompStatus.Running;
+            ctx.status         = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output) {
             var ctx = GetContext<Context>(input);
             check_dead(ctx, input);
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
                 tick(ctx, input);
             return ctx.status.Get();
         }
@@ -91,7 +91,7 @@ namespace game.ai.machine {
                        .GetParam()
                        .SetInt(AIMachineParameter.ASSIST_CEOFF, 0);
             }
-            ctx.status = CompStatus.OK;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         void tick(Context ctx, CpxInput input) {

@@ -56,14 +56,14 @@ namespace game.ai.machine
             // the first attack finishes halts.
             if (mode == Mode.Once && ctx.count > 0)
             {
-                ctx.status = CompStatus.Halt;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             ctx.count++;
             var set = model.attackCollection;
             if (!set.TryGet(out var vo) || vo.smode != AttackVoInfoType.SimpleInfo)
             {
-                ctx.status = CompStatus.Halt;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 
@@ -74,14 +74,14 @@ namespace game.ai.machine
 
             ctx.runner.SetEntity(model).SetVO(vo)
                 .Enter();
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
         }
 
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
             var model = input.GetEntity<IModelEntity>();
             var ctx = GetContext<Context>(input);
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
 
             var set = new AnimatorSetJob();
             set.SetBool(model, AnimatorType.IsRunning, false);
@@ -102,7 +102,7 @@ namespace game.ai.machine
 
         private void move_next(Context ctx, IModelEntity model, double now)
         {
-            if (ctx.status != CompStatus.Running) return;
+            if (ctx.status != CompStatus.RUNING) return;
 
             // On a break, remove_fire exits the runner and deletes the current attack before the
             // next one is fired. If none can be fired, the runner stays null and the check below
@@ -115,7 +115,7 @@ namespace game.ai.machine
 
             if (ctx.runner == null)
             {
-                ctx.status = CompStatus.Halt;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 

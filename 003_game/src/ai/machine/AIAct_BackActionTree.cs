@@ -52,7 +52,7 @@ namespace game.ai.machine
             if (!actions.TryGet(mode, ActionPhase.Normal, out var sce)
                 || (sce.backMode & BackMode.BackTree) == 0)
             {
-                ctx.status = CompStatus.Failure;
+                ctx.status = CompStatus.FAILURE;
                 return;
             }
 
@@ -61,14 +61,14 @@ namespace game.ai.machine
             // counts as arrived.
             if (tree == null || (tree.position - model.position).ToVec2().sqrMagnitude < 0.01)
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 
             // The speed is fetched before the path search starts, because find_path reads
             // ctx.speedData once the path is ready.
             model.physic.TryGetSpeed(ActionMode.Back, out ctx.speedData);
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
             ctx.finding = find_path(model, ctx, tree.position);
         }
 
@@ -103,7 +103,7 @@ namespace game.ai.machine
             if (ctx.runner == null) return;
             ctx.runner.Tick(now);
             // Status only moves to Success here. Exiting the runner is left to Clean.
-            if (ctx.runner.Done) ctx.status = CompStatus.Success;
+            if (ctx.runner.Done) ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

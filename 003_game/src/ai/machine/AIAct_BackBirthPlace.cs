@@ -52,7 +52,7 @@ namespace game.ai.machine
             {
                 // A failed path search ends the action as Success and leaves the model where it
                 // stands.
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 handler.Log();
                 yield break;
             }
@@ -70,7 +70,7 @@ namespace game.ai.machine
             var ctx = GetContext<Context>(input);
             // Success is set first so that each early return below finishes the action
             // successfully.
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
             var model = input.GetEntity<IModelEntity>();
             model.targets.Back();
             if (model.data is not Aux_Npc npc) return;
@@ -83,7 +83,7 @@ namespace game.ai.machine
             // The speed origin is set here. find_path only assigns the entity again before
             // building the runner.
             ctx.speed.origin = ctx.speedData.speed;
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
             ctx.process = find_path(ctx, model);
         }
 
@@ -104,7 +104,7 @@ namespace game.ai.machine
         {
             // The path search and the runner tick in the same update. The runner starts ticking in
             // the update where the search finishes.
-            if (ctx.status != CompStatus.Running) return;
+            if (ctx.status != CompStatus.RUNING) return;
             if (ctx.process != null && !ctx.process.MoveNext()) ctx.process = null;
             if (ctx.runner == null) return;
             ctx.runner.Tick(input.now);
@@ -113,7 +113,7 @@ namespace game.ai.machine
                 // The runner is exited and cleared here, so Clean has nothing left to exit.
                 ctx.runner.Exit();
                 ctx.runner = null;
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
     }

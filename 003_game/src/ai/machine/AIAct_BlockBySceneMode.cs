@@ -17,14 +17,14 @@ namespace game.ai.machine
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
             var rc = GetContext<RpxZero>(input);
-            rc.status = CompStatus.Running;
+            rc.status = CompStatus.RUNING;
             internal_update(rc);
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
             var rc = GetContext<RpxZero>(input);
-            if (rc.status == CompStatus.Running)
+            if (rc.status == CompStatus.RUNING)
             {
                 internal_update(rc);
             }
@@ -35,7 +35,7 @@ namespace game.ai.machine
         {
             if ((SceneManager.specialMode & mode) == 0)
             {
-                ctx.status = CompStatus.Halt;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 

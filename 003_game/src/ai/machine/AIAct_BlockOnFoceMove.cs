@@ -16,18 +16,18 @@ namespace game.ai.machine {
 
         protected override void OnStart(CpxInput input, CpxOutput output) {
             var ctx = GetContext<RpxZero>(input);
-            ctx.status = CompStatus.running;
+            ctx.status = CompStatus.RUNING;
             internal_update(ctx, input.GetEntity<IModelEntity>());
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output) {
             var ctx = GetContext<RpxZero>(input);
-            if (ctx.status == CompStatus.running) internal_update(ctx, input.GetEntity<IModelEntity>());
+            if (ctx.status == CompStatus.RUNING) internal_update(ctx, input.GetEntity<IModelEntity>());
             return ctx.status.Get();
         }
 
         void internal_update(IBTContext ctx, IModelEntity model) {
-            if (is_moving(model) == check) ctx.status = CompStatus.success;
+            if (is_moving(model) == check) ctx.status = CompStatus.COMPLETE;
         }
 
         /// <summary>

@@ -65,16 +65,16 @@ namespace game.ai.machine
                 ctx.runner.completeEvent.AddListener(_ =>
                 {
                     remove_tree(ctx);
-                    ctx.status = call_help(ctx, model) ? CompStatus.Running : CompStatus.Success;
+                    ctx.status = call_help(ctx, model) ? CompStatus.RUNING : CompStatus.COMPLETE;
                 });
                 ctx.runner.Enter();
-                ctx.status = CompStatus.Running;
+                ctx.status = CompStatus.RUNING;
                 return;
             }
 
             if (call_help(ctx, model))
             {
-                ctx.status = CompStatus.Running;
+                ctx.status = CompStatus.RUNING;
                 return;
             }
 
@@ -101,7 +101,7 @@ namespace game.ai.machine
 
         static void movenext(Context ctx, IModelEntity model, double now)
         {
-            if (ctx.status != CompStatus.Running) return;
+            if (ctx.status != CompStatus.RUNING) return;
             ctx.runner?.Tick(now);
 
             // Null messages means the act is still playing or nobody was called, so there is
@@ -188,7 +188,7 @@ namespace game.ai.machine
             var destiny = ctx.task.source;
             ctx.npc.nextTask = destiny;
             model.mode = destiny.type;
-            ctx.status = pure.database.tree.CompStatus.Success;
+            ctx.status = pure.database.tree.CompStatus.COMPLETE;
         }
     }
 }

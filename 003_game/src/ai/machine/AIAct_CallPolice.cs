@@ -82,11 +82,11 @@ namespace game.ai.machine
                 {
                     _agentIndex = 0;
                     move_to_next();
-                    status = CompStatus.Running;
+                    status = CompStatus.RUNING;
                 }
                 else
                 {
-                    status = CompStatus.Success;
+                    status = CompStatus.COMPLETE;
                 }
             }
 
@@ -122,7 +122,7 @@ namespace game.ai.machine
                     // gives Success even though nobody accepted.
                     if (_agentIndex >= _agents.Count || _agentIndex >= _task.count)
                     {
-                        status = CompStatus.Success;
+                        status = CompStatus.COMPLETE;
                         return;
                     }
 
@@ -156,7 +156,7 @@ namespace game.ai.machine
 
             internal void Tick(double now)
             {
-                if (status != CompStatus.Running) { return; }
+                if (status != CompStatus.RUNING) { return; }
 
                 // Any phase change made during this call only takes effect on the next Tick.
                 switch (_phase)
@@ -200,7 +200,7 @@ namespace game.ai.machine
                         switch (_message.status)
                         {
                             case MessageEvent.Status.Idle:   break;
-                            case MessageEvent.Status.Accept: status = CompStatus.Success; break;
+                            case MessageEvent.Status.Accept: status = CompStatus.COMPLETE; break;
                             case MessageEvent.Status.Deny:
                                 _agentIndex++;
                                 move_to_next();

@@ -48,7 +48,7 @@ namespace game.ai.machine {
                 _model  = input.GetEntity<IModelEntity>();
                 _target = _model.targets.Get(def.target);
                 if (_target == null) {
-                    status = CompStatus.OK;
+                    status = CompStatus.COMPLETE;
                     return;
                 }
                 var atk   = _model.attackCollection.next;
@@ -56,7 +56,7 @@ namespace game.ai.machine {
                 // reports arrival.
                 var range = atk != null ? atk.maxRange : 2f;
                 if (_model.DistanceTo(_target) <= range) {
-                    status = CompStatus.OK;
+                    status = CompStatus.COMPLETE;
                     return;
                 }
                 _tryCount = 0;
@@ -68,14 +68,14 @@ namespace game.ai.machine {
                                     .SetReachCheck(this)
                                     .Set(def.interval, def.threshold, true);
                 _runner.Enter();
-                status = CompStatus.Running;
+                status = CompStatus.RUNING;
             }
 
             internal void OnUpdate(double now) {
-                if (status == CompStatus.Running) {
+                if (status == CompStatus.RUNING) {
                     _runner.Tick(now);
                     if (_runner.Done)
-                        status = CompStatus.OK;
+                        status = CompStatus.COMPLETE;
                 }
             }
 

@@ -13,7 +13,7 @@ namespace game.ai.machine {
     public class AIAct_ClearAttackVO : CpxAction {
         protected override void OnStart(CpxInput input, CpxOutput output) {
             var ctx = GetContext<RpxZero>(input);
-            ctx.status = CompStatus.success;
+            ctx.status = CompStatus.COMPLETE;
             var entity = input.GetEntity<IModelEntity>();
             entity.attackCollection.Clear();
         }

@@ -25,7 +25,7 @@ namespace game.ai.machine
         {
             // The context halts at once because the setup is one-shot, and OnUpdate returns
             // Success without reading it.
-            GetContext<RpxZero>(input).status = CompStatus.Halt;
+            GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
 
             var model = input.GetEntity<IModelEntity>();
             SceneIO.Init(model, ioType);

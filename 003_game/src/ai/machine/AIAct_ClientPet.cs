@@ -20,7 +20,7 @@ namespace game.ai.machine
     {
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
-            GetContext<RpxZero>(input).status = CompStatus.Halt;
+            GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
             var model = input.GetEntity<IModelEntity>();
             if (model.GetAttach<IAux_Data>() == null)
             {

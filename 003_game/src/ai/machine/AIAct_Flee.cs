@@ -30,7 +30,7 @@ namespace game.ai.machine
             // produced a task takes priority over the escape route.
             if (npc == null || flee(model, input.now))
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 
@@ -45,13 +45,13 @@ namespace game.ai.machine
                 ctx.runner = GotoPositionRunner_RVO.Get();
                 ctx.runner.Set(model, dest);
                 ctx.runner.Enter();
-                ctx.status = CompStatus.Running;
+                ctx.status = CompStatus.RUNING;
             }
             else
             {
                 // With no escape point, fleeing falls back to Back mode and finishes immediately.
                 model.mode = ActionMode.Back;
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 
@@ -71,7 +71,7 @@ namespace game.ai.machine
 
         private static void tick(Context ctx, CpxInput input)
         {
-            if (ctx.status != CompStatus.Running) { return; }
+            if (ctx.status != CompStatus.RUNING) { return; }
 
             ctx.runner.Tick(input.now);
             // The runner is exited and dropped as soon as it is done, so Clean finds nothing left
@@ -80,7 +80,7 @@ namespace game.ai.machine
             {
                 ctx.runner.Exit();
                 ctx.runner = null;
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 

@@ -18,8 +18,8 @@ namespace game.ai.machine
 
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
-            GetContext<RpxZero>(input).status = CompStatus.Halt;
-            GetContext<RpxZero>(input).status = CompStatus.Halt;
+            GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
+            GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
 
             var model = input.GetEntity<IModelEntity>();
             // There is no presence check, so each start attaches another receiver and data

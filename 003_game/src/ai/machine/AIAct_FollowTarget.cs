@@ -75,18 +75,18 @@ namespace game.ai.machine
                 _offset = (Vector3)_assist.CalcPosition(_self, _target) - _target.position;
 
                 _runner.Enter();
-                status = CompStatus.Running;
+                status = CompStatus.RUNING;
             }
 
             internal void OnUpdate(double now)
             {
                 // After halting, updates do nothing, so the runner, which is null by then, is
                 // never ticked.
-                if (status != CompStatus.Running) return;
+                if (status != CompStatus.RUNING) return;
                 _runner.Tick(now);
                 if (!_runner.Done) return;
                 clear_runner();
-                status = CompStatus.Halt;
+                status = CompStatus.COMPLETE;
 
             }
 

@@ -20,7 +20,7 @@ namespace game.ai.machine {
             var vo = entity.attackCollection.next;
             // A missing next entry counts as not ready.
             var check = vo != null && vo.ready;
-            ctx.status = check == compare ? CompStatus.success : CompStatus.failure;
+            ctx.status = check == compare ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output) => GetContext<RpxZero>(input).status.Get();

@@ -13,7 +13,7 @@ namespace game.ai.machine {
         protected override void OnStart(CpxInput input, CpxOutput output) {
             var ctx = GetContext<RpxZero>(input);
             SceneCenter.followTarget = input.GetEntity<IModelEntity>();
-            ctx.status = CompStatus.success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output) => BehaviorStatus.Success;

@@ -14,7 +14,7 @@ namespace game.ai.machine {
 
         protected override void OnStart(CpxInput input, CpxOutput output) {
             var ctx = GetContext<RpxZero>(input);
-            ctx.status = CompStatus.success;
+            ctx.status = CompStatus.COMPLETE;
             var entity = input.GetEntity<IModelEntity>();
             entity.Attach(new Aux_FogExplorer(radius));
         }

@@ -23,7 +23,7 @@ namespace game.ai.machine {
 
         protected override void OnStart(CpxInput input, CpxOutput output) {
             var ctx = GetContext<RpxZero>(input);
-            ctx.status = CompStatus.success;
+            ctx.status = CompStatus.COMPLETE;
             var entity = input.GetEntity<IModelEntity>();
             if (!LuaManager.inited) return;
             if (string.IsNullOrEmpty(this.lua)) return;

@@ -18,7 +18,7 @@ namespace game.ai.machine {
 
         protected override void OnStart(CpxInput input, CpxOutput output) {
             var ctx = GetContext<RpxZero>(input);
-            ctx.status = CompStatus.success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output) => BehaviorStatus.Success;

@@ -21,7 +21,7 @@ namespace game.ai.machine {
 
         protected override void OnStart(CpxInput input, CpxOutput output) {
             var ctx = GetContext<RpxZero>(input);
-            ctx.status = CompStatus.success;
+            ctx.status = CompStatus.COMPLETE;
             if (!AssetUtils.Contains<GameObject>(prefab)) {
                 GlobalLogger.Error($"Guide Prefab {prefab} lost");
                 return;

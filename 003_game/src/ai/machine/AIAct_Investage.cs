@@ -61,12 +61,12 @@ namespace game.ai.machine
                     throw new Exception($"{model.name} No investigate range setting found");
                }
 
-                status = CompStatus.Running;
+                status = CompStatus.RUNING;
             }
 
             internal void Tick(double now)
             {
-                if (status == CompStatus.Running)
+                if (status == CompStatus.RUNING)
                 {
                     if (_runner != null)
                     {
@@ -89,7 +89,7 @@ namespace game.ai.machine
 
                         _npc.nextTask = task;
                         _model.mode = _task.type;
-                        status = CompStatus.Success;
+                        status = CompStatus.COMPLETE;
                     }
                 }
             }
@@ -108,7 +108,7 @@ namespace game.ai.machine
                 remove_runner();
                 if (_count >= _task.count)
                 {
-                    status = CompStatus.Success;
+                    status = CompStatus.COMPLETE;
                     return;
                 }
 

@@ -37,20 +37,20 @@ namespace game.ai.machine {
                 ctx.runner = TweenJumpRunner.Get();
                 ctx.runner.Set(model, path);
                 ctx.runner.Enter();
-                ctx.status = CompStatus.running;
-            } else ctx.status = CompStatus.success;
+                ctx.status = CompStatus.RUNING;
+            } else ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output) {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.running) {
+            if (ctx.status == CompStatus.RUNING) {
                 ctx.runner.Tick(input.now);
                 // When Done, the runner is exited and cleared here, so Clean later finds nothing
                 // to exit.
                 if (ctx.runner.Done) {
                     ctx.runner.Exit();
                     ctx.runner = null;
-                    ctx.status = CompStatus.success;
+                    ctx.status = CompStatus.COMPLETE;
                 }
             }
 

@@ -12,7 +12,7 @@ namespace game.ai.machine
     {
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
-            GetContext<RpxZero>(input).status = CompStatus.Running;
+            GetContext<RpxZero>(input).status = CompStatus.RUNING;
         }
 
 

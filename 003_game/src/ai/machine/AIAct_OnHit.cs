@@ -5,7 +5,6 @@
  * an early break; after a break the collection is cleared.
  */
 using game.ai.entity;
-using pure.animator;
 using pure.behavior;
 using pure.database.tree;
 using pure.physic;
@@ -29,8 +28,8 @@ namespace game.ai.machine {
             var ctx = GetContext<RpxZero>(input);
 
             var collection = model.hitCollection;
-            if (!collection.running || collection.deadly) ctx.status = CompStatus.success;
-            else ctx.status = CompStatus.running;
+            if (!collection.running || collection.deadly) ctx.status = CompStatus.COMPLETE;
+            else ctx.status = CompStatus.RUNING;
         }
 
         /// <summary>
@@ -50,17 +49,17 @@ namespace game.ai.machine {
 
             var breakFrame = hit.breakFrame;
             if (model.time.frame - breakFrame > 1) return false;
-            ctx.status = CompStatus.success;
+            ctx.status = CompStatus.COMPLETE;
             new AnimatorSetJob().SetInt(model, AnimatorType.Block, 0);
             return true;
         }
 
         static void move_next(IBTContext ctx, IModelEntity model) {
             // Updates after the node has finished change nothing.
-            if (ctx.status != CompStatus.running) return;
+            if (ctx.status != CompStatus.RUNING) return;
             var collection = model.hitCollection;
             if (!collection.running) {
-                ctx.status = CompStatus.success;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 

@@ -21,16 +21,16 @@ namespace game.ai.machine {
             // check.
             if (renderer != null && BridgeCallLua.PartOff(entity.id, part)) {
                 ctx.renderer = renderer;
-                ctx.status = CompStatus.running;
+                ctx.status = CompStatus.RUNING;
             } else {
                 ctx.renderer = null;
-                ctx.status = CompStatus.success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output) {
             var ctx = GetContext<Context>(input);
-            if (ctx.renderer != null && ctx.renderer.isOff) ctx.status = CompStatus.success;
+            if (ctx.renderer != null && ctx.renderer.isOff) ctx.status = CompStatus.COMPLETE;
             return ctx.status.Get();
         }
 

@@ -26,7 +26,7 @@ namespace game.ai.machine {
             else {
                 GlobalLogger.Error("not path vo found");
                 input.control.blackboard.Remove(AIMachineParameter.BB_PATH_INFO);
-                ctx.status = CompStatus.success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 
@@ -52,7 +52,7 @@ namespace game.ai.machine {
                 controller.blackboard.Remove(AIMachineParameter.BB_PATH_INFO);
             }
             finally {
-                ctx.status = CompStatus.success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 

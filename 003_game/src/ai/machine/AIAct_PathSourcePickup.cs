@@ -16,7 +16,7 @@ namespace game.ai.machine {
     public class AIAct_PathSourcePickup : CpxAction {
         protected override void OnStart(CpxInput input, CpxOutput output) {
             var ctx = GetContext<RpxZero>(input);
-            ctx.status = CompStatus.success;
+            ctx.status = CompStatus.COMPLETE;
             input.blackboard.TryGet<Vector3>(AIMachineParameter.BB_DESTINY, out var destiny);
             var vo = new PathSourceData() {
                 start = input.GetEntity<IModelEntity>().position,

@@ -56,7 +56,7 @@ namespace game.ai.machine
             {
                 _model = input.GetEntity<IModelEntity>();
                 _cpx   = cpx;
-                status = CompStatus.Running;
+                status = CompStatus.RUNING;
                 // Missing trees leave their field null, and create_runner turns that into "no tree
                 // to play".
                 _model.actionCollection.TryGet(cpx.action, ActionPhase.Normal,  out _prev);
@@ -85,7 +85,7 @@ namespace game.ai.machine
 
             internal void Tick(double now)
             {
-                if (status != CompStatus.Running) { return; }
+                if (status != CompStatus.RUNING) { return; }
 
                 if (_runner != null)
                 {
@@ -110,8 +110,8 @@ namespace game.ai.machine
 
                 // A null task picks the reject tree and a non-null one the accept tree. If that
                 // tree is missing, status becomes Success immediately.
-                if (_nextTask == null) { status = create_runner(_no) ? CompStatus.Running : CompStatus.Success; }
-                else { status = create_runner(_yes) ? CompStatus.Running : CompStatus.Success; }
+                if (_nextTask == null) { status = create_runner(_no) ? CompStatus.RUNING : CompStatus.COMPLETE; }
+                else { status = create_runner(_yes) ? CompStatus.RUNING : CompStatus.COMPLETE; }
 
                 // run_task acts only when status is already Success, that is when no reply tree
                 // was started. While a reply tree plays, status stays Running and this call does
@@ -121,7 +121,7 @@ namespace game.ai.machine
 
             private void run_task()
             {
-                if (status == CompStatus.Success)
+                if (status == CompStatus.COMPLETE)
                 {
                     if (_nextTask != null)
                     {
@@ -142,7 +142,7 @@ namespace game.ai.machine
                     return;
                 }
 
-                status = CompStatus.Success;
+                status = CompStatus.COMPLETE;
             }
 
             private void dispose_tree()

@@ -14,7 +14,7 @@ namespace game.ai.machine {
         protected override void OnStart(CpxInput input, CpxOutput output) {
             var entity = input.GetEntity<IModelEntity>();
             var ctx = GetContext<RpxZero>(input);
-            ctx.status = CompStatus.success;
+            ctx.status = CompStatus.COMPLETE;
             entity.targets.Set(targetType, null);
         }
 

@@ -53,7 +53,7 @@ namespace game.ai.machine
             {
                 ctx.relation = model.GetRelationTo(ctx.target);
             }
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
         }
 
         void check(Context ctx, IModelEntity model)

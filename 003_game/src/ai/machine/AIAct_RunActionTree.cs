@@ -35,21 +35,21 @@ namespace game.ai.machine
                 {
                     case IgnoreMode.NotIgnore: throw new Exception($"{model.name} Act Tree {mode} lost");
                     case IgnoreMode.FailureAsNone:
-                        ctx.status = CompStatus.Failure;
+                        ctx.status = CompStatus.FAILURE;
                         return;
                     case IgnoreMode.SuccessAsNone:
-                        ctx.status = CompStatus.Success;
+                        ctx.status = CompStatus.COMPLETE;
                         return;
                     case IgnoreMode.RunningAsNone:
                         // With RunningAsNone there is no runner, so move_next returns early every
                         // update and the node stays Running until it is stopped.
-                        ctx.status = CompStatus.Running;
+                        ctx.status = CompStatus.RUNING;
                         return;
                     default: throw new ArgumentOutOfRangeException();
                 }
             }
 
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
             // A runner cached by an earlier stop of this same source is resumed instead of
             // starting a new one.
             var record = sets.GetCachedRunner(ctx.source);
@@ -76,7 +76,7 @@ namespace game.ai.machine
 
         private static void move_next(Context ctx, double now)
         {
-            if (ctx.status != CompStatus.Running) { return; }
+            if (ctx.status != CompStatus.RUNING) { return; }
 
             if (ctx.runner == null) { return; }
             ctx.runner.Tick(now);
@@ -88,7 +88,7 @@ namespace game.ai.machine
             {
                 ctx.runner.Exit();
                 ctx.runner = null;
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 

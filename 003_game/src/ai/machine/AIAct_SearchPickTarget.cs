@@ -46,14 +46,14 @@ namespace game.ai.machine
                 ctx.sight = new SightData(SightShape.Round, 10, 60, 1, Vector3.zero);
             }
 
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
         }
 
         private static void search(Context ctx, IModelEntity model)
         {
             // Only searches while Running; nothing in this action changes the status after
             // OnStart.
-            if (ctx.status != CompStatus.Running)
+            if (ctx.status != CompStatus.RUNING)
             {
                 return;
             }

@@ -70,12 +70,12 @@ namespace game.ai.machine
             ctx.sight = get_sight(model);
             // The square is wider than the sight, so the sight test, not the box, sets the limit.
             ctx.range = ctx.sight.radius * 1.5f;
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
         }
 
         private void move_next(Context ctx, IModelEntity model)
         {
-            if (ctx.status != CompStatus.Running)
+            if (ctx.status != CompStatus.RUNING)
             {
                 return;
             }

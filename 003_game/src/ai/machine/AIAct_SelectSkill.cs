@@ -31,15 +31,15 @@ namespace game.ai.machine
             new AnimatorSetJob().SetInt(model, AnimatorType.RandomMode, 0);
             model.attackCollection.Clear();
             var tar = model.targets.Get(this.target);
-            if (tar == null) { ctx.status = CompStatus.Failure; }
+            if (tar == null) { ctx.status = CompStatus.FAILURE; }
             else
             {
                 ctx.target = tar;
-                if (tryget_skill(ctx, model)) { ctx.status = CompStatus.Success; }
+                if (tryget_skill(ctx, model)) { ctx.status = CompStatus.COMPLETE; }
                 else
                 {
                     tryget_tree(model, out ctx.runner);
-                    ctx.status = CompStatus.Running;
+                    ctx.status = CompStatus.RUNING;
                 }
             }
         }
@@ -89,13 +89,13 @@ namespace game.ai.machine
         private static void move_next(Context ctx, CpxInput input)
         {
             var model = input.GetEntity<IModelEntity>();
-            if (ctx.status != CompStatus.Running) { return; }
+            if (ctx.status != CompStatus.RUNING) { return; }
 
             // The skill lookup comes first on every update, so the idle tree is cut off as soon as
             // a skill becomes available.
             if (tryget_skill(ctx, model))
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 

@@ -23,9 +23,9 @@ namespace game.ai.machine
         {
             var model = input.GetEntity<IModelEntity>();
             var ctx = GetContext<RpxZero>(input);
-            // Status is CompStatus.Inviald rather than Running, and OnUpdate always returns
+            // Status is CompStatus.COMPLETE rather than Running, and OnUpdate always returns
             // Success.
-            ctx.status = CompStatus.Inviald;
+            ctx.status = CompStatus.COMPLETE;
 
             var job = new AnimatorSetJob();
             job.Call(model, anim, type, value);

@@ -21,7 +21,7 @@ namespace game.ai.machine
             // Written once and kept after the action ends; nothing here restores the earlier
             // value.
             model.interactive = interactive;
-            ctx.status = CompStatus.Inviald;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

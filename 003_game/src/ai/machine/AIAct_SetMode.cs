@@ -17,7 +17,7 @@ namespace game.ai.machine
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
             var ctx = GetContext<RpxZero>(input);
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
             var model = input.GetEntity<IModelEntity>();
             model.mode = mode;
         }

@@ -20,7 +20,7 @@ namespace game.ai.machine
             // Applied once and kept after the action ends; nothing here restores the earlier
             // value.
             model.visible = visible;
-            ctx.status = CompStatus.Inviald;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

@@ -26,19 +26,19 @@ namespace game.ai.machine
             var c     = model.thinkCollection;
             // Reset runs on every start, before any thinking.
             c.Reset();
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
             switch (method)
             {
                 case ThinkMethod.StopIfNoTree:
                     if (!c.Contains(phase))
                     {
-                        ctx.status = CompStatus.Success;
+                        ctx.status = CompStatus.COMPLETE;
                         return;
                     }
                     break;
                 case ThinkMethod.Once:
                     think(model, input.now);
-                    ctx.status = CompStatus.Success;
+                    ctx.status = CompStatus.COMPLETE;
                     return;
                 case ThinkMethod.RunningIfNotTree: break;
                 default: throw new ArgumentOutOfRangeException();
@@ -57,7 +57,7 @@ namespace game.ai.machine
             var ctx = GetContext<RpxZero>(input);
             // No code here changes status after OnStart, so a Running Think node thinks on every
             // update until the tree stops it.
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 var model = input.GetEntity<IModelEntity>();
                 think(model, input.now);

@@ -24,7 +24,7 @@ namespace game.ai.machine
             self.targets.Clear();
             if (!(self.data is Aux_Npc data))
             {
-                ctx.status = CompStatus.FAIL;
+                ctx.status = CompStatus.FAILURE;
                 return;
             }
 
@@ -38,7 +38,7 @@ namespace game.ai.machine
             float duration = data.rebirthDuration;
             if (duration <= 0) duration = float.PositiveInfinity;
             ctx.dueTime = deadTime + duration;
-            ctx.status  = CompStatus.RUNNING;
+            ctx.status  = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
@@ -46,7 +46,7 @@ namespace game.ai.machine
             Context ctx = GetContext<Context>(input);
             if (input.now >= ctx.dueTime)
             {
-                ctx.status = CompStatus.FAIL;
+                ctx.status = CompStatus.FAILURE;
             }
             return ctx.status.Get();
         }

@@ -37,15 +37,15 @@ namespace game.ai.machine
             if (ctx.target == null)
             {
                 GlobalLogger.Error("target is null");
-                ctx.status = CompStatus.FAIL;
+                ctx.status = CompStatus.FAILURE;
                 return;
             }
-            ctx.status = CompStatus.RUNNING;
+            ctx.status = CompStatus.RUNING;
         }
 
         private static void check(Context ctx, IModelEntity model)
         {
-            if(ctx.status != CompStatus.RUNNING) return;
+            if(ctx.status != CompStatus.RUNING) return;
             // Entities that are not Aux_Npc are never checked, so for them the action stays
             // RUNNING.
             if (!(model.data is Aux_Npc data))
@@ -55,18 +55,18 @@ namespace game.ai.machine
 
             if (model.targets.Get(TargetType.Current) != ctx.target)
             {
-                ctx.status = CompStatus.FAIL;
+                ctx.status = CompStatus.FAILURE;
                 return;
             }
 
             if (ctx.target.isDisposed)
             {
-                ctx.status = CompStatus.FAIL;
+                ctx.status = CompStatus.FAILURE;
                 return;
             }
             if (!data.InRange(ctx.target, NpcRangeUsage.Chase, false))
             {
-                ctx.status = CompStatus.FAIL;
+                ctx.status = CompStatus.FAILURE;
             }
         }
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

@@ -11,7 +11,6 @@ using game.ai.entity;
 using game.ai.machine.vo;
 using pure.behavior;
 using pure.database.tree;
-using pure.database.vo;
 using pure.stateMachine.machine;
 using pure.utils.animation;
 using UnityEngine;
@@ -32,7 +31,7 @@ namespace game.ai.machine
             // without firing.
             if (!set.TryGet(out var vo) || vo.smode != AttackVoInfoType.SimpleInfo)
             {
-                ctx.status = CompStatus.Halt;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 
@@ -50,12 +49,12 @@ namespace game.ai.machine
             // it, so the next move_next finds no current attack and halts.
             if (!result)
             {
-                ctx.status = CompStatus.Halt;
+                ctx.status = CompStatus.COMPLETE;
                 set.Remove(vo.uuid);
                 ctx.Clear();
             }
 
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
         }
 
         protected override void OnStart(CpxInput input, CpxOutput output)
@@ -63,7 +62,7 @@ namespace game.ai.machine
             var model = input.GetEntity<IModelEntity>();
             var ctx = GetContext<Context>(input);
 
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
             ctx.due = input.now + BAD_VO_LIFE;
 
             var set = new AnimatorSetJob();
@@ -82,13 +81,13 @@ namespace game.ai.machine
 
         private static void move_next(Context ctx, IModelEntity model, CpxInput input)
         {
-            if (ctx.status != CompStatus.Running) return;
+            if (ctx.status != CompStatus.RUNING) return;
 
             // With no current attack there is nothing to wait for, so the node halts on this
             // update.
             if (ctx.current == null)
             {
-                ctx.status = CompStatus.Halt;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 
@@ -100,7 +99,7 @@ namespace game.ai.machine
             model.hitProofCollection.ClearTemp();
             model.attackCollection.Unlock();
             ctx.Clear();
-            ctx.status = CompStatus.Halt;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

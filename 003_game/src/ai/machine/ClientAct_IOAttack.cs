@@ -61,7 +61,7 @@ namespace game.ai.machine
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
             var ctx = GetContext<Context>(input);
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
             ctx.time = 0;
         }
 
@@ -70,7 +70,7 @@ namespace game.ai.machine
         {
             var ctx = GetContext<Context>(input);
             var model = input.GetEntity<IModelEntity>();
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 pick(ctx, model, input.now);
             }
@@ -226,7 +226,7 @@ namespace game.ai.machine
             //一次性攻击
             if (mode == IOAttackMode.Once)
             {
-                ctx.status = CompStatus.Halt;
+                ctx.status = CompStatus.COMPLETE;
             }
 
         }

@@ -14,7 +14,7 @@ namespace game.ai.machine
     {
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
-            GetContext<RpxZero>(input).status = CompStatus.Running;
+            GetContext<RpxZero>(input).status = CompStatus.RUNING;
             var model = input.GetEntity<IModelEntity>();
             model.operation.StartManual();
         }

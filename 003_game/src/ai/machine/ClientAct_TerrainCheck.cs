@@ -21,7 +21,7 @@ namespace game.ai.machine
             var v = (em.terrain & mode) != 0;
             // If any bit of mode is set in terrain and value is true, the node halts; with value
             // false the same terrain gives Failure.
-            ctx.status = v == value ? CompStatus.Halt : CompStatus.Failure;
+            ctx.status = v == value ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

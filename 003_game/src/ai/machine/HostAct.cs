@@ -16,7 +16,7 @@ namespace game.ai.machine
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
             IModelEntity model = input.GetEntity<IModelEntity>();
-            model.Init(SceneIOType.Default);
+            SceneIO.Init(model, SceneIOType.Default);
             if (model.GetAttach<IAux_Data>() == null)
             {
                 model.Attach(new auxliliary.Aux_Host());
@@ -30,7 +30,7 @@ namespace game.ai.machine
             model.entityType = EntityType.Host;
             model.shaderCollection.main.occlusion = false;
             model.name = "HostPlayer";
-            GetContext<RpxZero>(input).status = CompStatus.Success;
+            GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
             model.attackCollection.Clear();
         }
 
@@ -54,7 +54,7 @@ namespace game.ai.machine
             // An entity whose data is not Aux_Host counts as not executed, so value false succeeds
             // for it.
             bool executed = host != null && host.executed;
-            GetContext<RpxZero>(input).status = executed == value ? CompStatus.Success : CompStatus.Fail;
+            GetContext<RpxZero>(input).status = executed == value ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
@@ -84,14 +84,14 @@ namespace game.ai.machine
         /// </summary>
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
-            GetContext<RpxZero>(input).status = CompStatus.Proccess;
+            GetContext<RpxZero>(input).status = CompStatus.RUNING;
             IModelEntity model = input.GetEntity<IModelEntity>();
             model.operation.lastOptTime = model.time;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
-            return BehaviorStatus.Ready;
+            return BehaviorStatus.Running;
         }
 
         #endregion

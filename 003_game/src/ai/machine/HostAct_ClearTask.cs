@@ -22,7 +22,7 @@ namespace game.ai.machine
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
             var context = base.GetContext<RpxZero>(input);
-            context.status = CompStatus.SUCCESS;
+            context.status = CompStatus.COMPLETE;
             HostTaskManager.ClearTask();
         }
 
@@ -33,7 +33,7 @@ namespace game.ai.machine
         #region run
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
-            return BehaviorStatus.SUCCESS;
+            return BehaviorStatus.Success;
         }
         #endregion
 

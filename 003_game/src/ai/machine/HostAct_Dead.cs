@@ -14,7 +14,7 @@ namespace game.ai.machine
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
             var ctx = GetContext<RpxZero>(input);
-            ctx.status = CompStatus.Inviald;
+            ctx.status = CompStatus.COMPLETE;
             var model = input.GetEntity<IModelEntity>();
             // Both clean-ups run once, before any update, because all the work sits in OnStart.
             model.attackCollection.Clear();

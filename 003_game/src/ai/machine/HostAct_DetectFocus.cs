@@ -146,11 +146,11 @@ namespace game.ai.machine
                 do_search(input.now, ctx, model);
                 // Runs a single search, then the status leaves Running so OnUpdate skips
                 // searching.
-                ctx.status = CompStatus.Inviald;
+                ctx.status = CompStatus.COMPLETE;
             }
             else
             {
-                ctx.status = CompStatus.Running;
+                ctx.status = CompStatus.RUNING;
             }
         }
 
@@ -158,7 +158,7 @@ namespace game.ai.machine
         {
             var ctx = GetContext<Context>(input);
             // In continuous mode the status remains Running, so OnUpdate searches on every tick.
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 var model = input.GetEntity<IModelEntity>();
                 do_search(input.now, ctx, model);

@@ -13,7 +13,6 @@ using game.ai.entity;
 using game.ai.auxliliary;
 using game.mono.data;
 using game.lua;
-using game.lua.table;
 using game.manager;
 using pure.utils.mathTools;
 using pure.utils.memory;
@@ -107,7 +106,7 @@ namespace game.ai.machine
         {
             var ctx = GetContext<Context>(input);
 
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

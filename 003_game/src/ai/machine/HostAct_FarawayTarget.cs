@@ -11,12 +11,10 @@ using pure.behavior;
 using pure.database.tree;
 using pure.stateMachine.machine;
 using game.ai.entity;
-using game.ai.role;
 using game.mono.data;
 using game.mono.range;
 using game.physic;
 using game.manager;
-using pure.debug;
 using pure.stateMachine;
 using pure.utils.mathTools;
 
@@ -33,7 +31,7 @@ namespace game.ai.machine
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
             var ctx = GetContext<RpxZero>(input);
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
         }
 
         private static void clear_target(IModelEntity model, TargetType t)

@@ -24,7 +24,7 @@ namespace game.ai.machine
         {
             Context ctx = GetContext<Context>(input);
             ctx.moving = false;
-            ctx.status = CompStatus.Proccess;
+            ctx.status = CompStatus.RUNING;
 
         }
 
@@ -170,7 +170,7 @@ namespace game.ai.machine
         {
             Context ctx = GetContext<Context>(input);
             ctx.moving = false;
-            ctx.status = CompStatus.Proccess;
+            ctx.status = CompStatus.RUNING;
             IModelEntity model = (IModelEntity)input.entity;
             OperationVO io;
             if (!model.operation.TryGet(OperationCode.Move, out io)) return;
@@ -273,7 +273,7 @@ namespace game.ai.machine
         /// </summary>
         private static void set_focus(IModelEntity self, IModelEntity target, double now)
         {
-            MachineTargetSlot st = self.targets.GetSlot(TargetType.HostFocus);
+            TargetCollection.Slot st = self.targets.GetSlot(TargetType.HostFocus);
             if (st.entity == target) return;
             self.targets.Set(TargetType.HostFocus, target, now);
         }

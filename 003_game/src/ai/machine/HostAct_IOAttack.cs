@@ -35,7 +35,7 @@ namespace game.ai.machine
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
             Context ctx = GetContext<Context>(input);
-            ctx.status = CompStatus.Proccess;
+            ctx.status = CompStatus.RUNING;
             ctx.time = 0;
         }
 
@@ -43,7 +43,7 @@ namespace game.ai.machine
         {
             Context ctx = GetContext<Context>(input);
             IModelEntity model = input.GetEntity<IModelEntity>();
-            if(ctx.status == CompStatus.Proccess) pick(ctx, model, input.now);
+            if(ctx.status == CompStatus.RUNING) pick(ctx, model, input.now);
             return ctx.status.Get();
         }
 
@@ -157,7 +157,7 @@ namespace game.ai.machine
             vo.slot = info.slot;
             model.attackCollection.Add(vo);
             model.data.EnterAttack();
-            if (mode == IOAttackMode.Once) ctx.status = CompStatus.Success;
+            if (mode == IOAttackMode.Once) ctx.status = CompStatus.COMPLETE;
         }
         
         #endregion
@@ -184,7 +184,7 @@ namespace game.ai.machine
             {
                 model.LookAt(io.world);
             }
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
@@ -202,7 +202,7 @@ namespace game.ai.machine
         
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
-            GetContext<RpxZero>(input).status = CompStatus.Success;
+            GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
             IModelEntity model = input.GetEntity<IModelEntity>();
             AttackVO attackVO = model.attackCollection.next;
             // A zero position is treated as unset and leaves orientation unchanged.

@@ -37,7 +37,7 @@ namespace game.ai.machine
             Context context = GetContext<Context>(input);
             if (!input.blackboard.TryGet(AIMachineParameter.BB_DESTINY, out Vector3 des))
             {
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
             context.entity = model;
@@ -45,17 +45,17 @@ namespace game.ai.machine
             
             if (!context.FetchTask())
             {
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
 
             if (!context.FindPath(input.now))
             {
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
             context.Start(input.now);
-            context.status = CompStatus.Proccess;
+            context.status = CompStatus.RUNING;
             // The marker is made only after a path is found.
             make_effect(context, model, des);
         }
@@ -63,7 +63,7 @@ namespace game.ai.machine
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
             Context context = GetContext<Context>(input);
-            if (context.status == CompStatus.Proccess) context.Tick(input);
+            if (context.status == CompStatus.RUNING) context.Tick(input);
             return context.status.Get();
         }
         
@@ -208,7 +208,7 @@ namespace game.ai.machine
                 else
                 {
                     // Past the last waypoint, the action succeeds and resets the move mode.
-                    status = CompStatus.Success;
+                    status = CompStatus.COMPLETE;
                     entity.runtimeController.GetParam().Reset(AIMachineParameter.MOVE_MODE);
                 }
             }
@@ -220,7 +220,7 @@ namespace game.ai.machine
                 _retryCount++;
                 if (_retryCount > 10)
                 {
-                    status = CompStatus.Success;
+                    status = CompStatus.COMPLETE;
                     return;
                 }
 

@@ -64,7 +64,7 @@ namespace game.ai.machine
         {
             IModelEntity model = input.GetEntity<IModelEntity>();
             Context ctx = GetContext<Context>(input);
-            ctx.status = CompStatus.Proccess;
+            ctx.status = CompStatus.RUNING;
             ctx.runner.SetEntity(model, model.speed)
                 .SetUpdateAnimator()
                 .SetGetDestinyCallBack(get_destiny)
@@ -75,7 +75,7 @@ namespace game.ai.machine
         {
             Context ctx = GetContext<Context>(input);
             ctx.runner.Update(input.now);
-            return BehaviorStatus.Ready;
+            return BehaviorStatus.Running;
         }
 
         #endregion

@@ -50,7 +50,7 @@ namespace game.ai.machine
                 _source.origin = _model.speed;
                 _source.entity = _model;
                 _prevtime = input.now;
-                status = CompStatus.RUNNING;
+                status = CompStatus.RUNING;
                 // Without a destination on the blackboard the action completes at once instead of
                 // running.
                 if (input.blackboard.TryGet(AIMachineParameter.BB_DESTINY, out this._destiny))
@@ -72,12 +72,12 @@ namespace game.ai.machine
             private void on_complete(CpxInput input)
             {
                 input.GetParam().Reset(AIMachineParameter.MOVE_MODE);
-                status = CompStatus.SUCCESS;
+                status = CompStatus.COMPLETE;
             }
 
             internal void OnUpdate(CpxInput input)
             {
-                if (status != CompStatus.RUNNING)
+                if (status != CompStatus.RUNING)
                 {
                     return;
                 }
@@ -143,7 +143,7 @@ namespace game.ai.machine
             protected override void Clean()
             {
                 clear_runner();
-                status = CompStatus.SUCCESS;
+                status = CompStatus.COMPLETE;
                 _source.Reset();
                 _model = null;
             }

@@ -89,7 +89,7 @@ namespace game.ai.machine
                 if (is_arrive())
                 {
                     model.LookAt(_target);
-                    status = CompStatus.SUCCESS;
+                    status = CompStatus.COMPLETE;
                     return;
                 }
 
@@ -102,7 +102,7 @@ namespace game.ai.machine
                 _source.origin = model.speed;
                 _source.entity = model;
 
-                status = CompStatus.RUNNING;
+                status = CompStatus.RUNING;
                 find_path(now);
             }
 
@@ -122,7 +122,7 @@ namespace game.ai.machine
                 if ((result & PathFoundResult.DONE) == 0
                     || pths.Length == 0)
                 {
-                    status = CompStatus.SUCCESS;
+                    status = CompStatus.COMPLETE;
                     return;
                 }
 
@@ -180,14 +180,14 @@ namespace game.ai.machine
 
             internal void Tick(double now)
             {
-                if (status != CompStatus.RUNNING)
+                if (status != CompStatus.RUNING)
                     return;
 
                 // If the current target has been switched to another entity, this move is
                 // abandoned with SUCCESS.
                 if (_model.targets.Get(TargetType.Current) != _target)
                 {
-                    status = CompStatus.SUCCESS;
+                    status = CompStatus.COMPLETE;
                     return;
                 }
                 if (_runner != null)
@@ -254,7 +254,7 @@ namespace game.ai.machine
 
             private void on_arrive()
             {
-                status = CompStatus.SUCCESS;
+                status = CompStatus.COMPLETE;
             }
 
             private void clear_runner()

@@ -31,7 +31,7 @@ namespace game.ai.machine
             {
                 pick_drop(me, drop);
             }
-            base.GetContext<RpxZero>(input).status = CompStatus.SUCCESS;
+            base.GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace game.ai.machine
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
-            return BehaviorStatus.SUCCESS;
+            return BehaviorStatus.Success;
         }
         #endregion
 

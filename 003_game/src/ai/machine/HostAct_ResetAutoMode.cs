@@ -20,13 +20,13 @@ namespace game.ai.machine
 
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
-            base.GetContext<RpxZero>(input).status = pure.database.tree.CompStatus.SUCCESS;
+            base.GetContext<RpxZero>(input).status = pure.database.tree.CompStatus.COMPLETE;
             Debug.LogError("is server function");
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
-            return BehaviorStatus.SUCCESS;
+            return BehaviorStatus.Success;
         }
         #endregion
 

@@ -40,7 +40,7 @@ namespace game.ai.machine
             {
                 select_npc(me);
             }
-            base.GetContext<RpxZero>(input).status = CompStatus.SUCCESS;
+            base.GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace game.ai.machine
         #region run
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
-            return BehaviorStatus.SUCCESS;
+            return BehaviorStatus.Success;
         }
         #endregion
 

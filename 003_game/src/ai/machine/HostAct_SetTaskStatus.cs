@@ -34,12 +34,12 @@ namespace game.ai.machine
 
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
-            base.GetContext<RpxZero>(input).status = CompStatus.SUCCESS;
+            base.GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
-            return BehaviorStatus.SUCCESS;
+            return BehaviorStatus.Success;
         }
 
         #endregion

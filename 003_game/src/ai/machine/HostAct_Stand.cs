@@ -72,7 +72,7 @@ namespace game.ai.machine
         {
             IModelEntity model = input.GetEntity<IModelEntity>();
             var context = base.GetContext<Context>(input);
-            context.status = CompStatus.RUNNING;
+            context.status = CompStatus.RUNING;
             
             AnimatorSetJob job = new AnimatorSetJob();
             job.SetBool(model, AnimatorType.IsRunning, false);

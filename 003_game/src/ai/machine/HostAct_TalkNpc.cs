@@ -21,12 +21,12 @@ namespace game.ai.machine
             var model = input.GetEntity<IModelEntity>();
             var tar = model.targets.Get(TargetType.Current);
             BridgeCallLua.TalkNpc(tar.id);
-            base.GetContext<RpxZero>(input).status = pure.database.tree.CompStatus.SUCCESS;
+            base.GetContext<RpxZero>(input).status = pure.database.tree.CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
-            return BehaviorStatus.SUCCESS;
+            return BehaviorStatus.Success;
         }
 
         #endregion

@@ -11,7 +11,6 @@ using game.manager;
 using game.physic;
 using pure.behavior;
 using pure.database.tree;
-using pure.parser.cpp;
 using pure.physic;
 using pure.stateMachine;
 using pure.stateMachine.machine;
@@ -34,7 +33,7 @@ namespace game.ai.machine
             {
                 return false;
             }
-            if (task.GetStatus() == CompStatus.Abort || task.GetStatus() == CompStatus.Accomplish)
+            if (task.GetStatus() == CompStatus.FAILURE || task.GetStatus() == CompStatus.COMPLETE)
             {
                 HostTaskManager.Remove(task);
                 return false;
@@ -53,7 +52,7 @@ namespace game.ai.machine
             var model = input.GetEntity<IModelEntity>();
             if (!tryget_task(out ctx.task, out ctx.target))
             {
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             // tick compares against this entry, so replacing the current target later aborts the
@@ -65,14 +64,14 @@ namespace game.ai.machine
                 HostTaskManager.Remove(ctx.task);
                 model.LookAt(ctx.target);
                 select_npc(ctx.target);
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             // Restarting the counter makes update_frame wait again before it writes the
             // destination.
             ctx.frame = 0;
             CallLuaEnter(ctx.task);
-            ctx.status = CompStatus.Suspend;
+            ctx.status = CompStatus.RUNING;
         }
         private static void select_npc(IModelEntity en)
         {
@@ -119,14 +118,14 @@ namespace game.ai.machine
         }
         private static void tick(Context ctx, CpxInput input, IModelEntity model)
         {
-            if (ctx.status != CompStatus.Suspend)
+            if (ctx.status != CompStatus.RUNING)
             {
                 return;
             }
-            if (ctx.task.GetStatus() == CompStatus.Abort)
+            if (ctx.task.GetStatus() == CompStatus.FAILURE)
             {
                 input.GetParam().SetInt(AIMachineParameter.MOVE_MODE, (int)NavMoveMode.Walking);
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             if (update_frame(ctx, input) && is_arrive(model, ctx.target))
@@ -134,7 +133,7 @@ namespace game.ai.machine
                 input.GetParam().SetInt(AIMachineParameter.MOVE_MODE, (int)NavMoveMode.Walking);
                 ctx.task.Accomplish();
                 HostTaskManager.Remove(ctx.task);
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             // Selecting a different current target aborts the task and fires its callback with
@@ -145,10 +144,10 @@ namespace game.ai.machine
             }
             // Any status but Suspend here, whether from that abort or from the task being
             // accomplished elsewhere, removes the task and ends the action.
-            if (ctx.task.GetStatus() != CompStatus.Suspend)
+            if (ctx.task.GetStatus() != CompStatus.RUNING)
             {
                 HostTaskManager.Remove(ctx.task);
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

@@ -10,12 +10,9 @@ using game.manager;
 using game.physic;
 using pure.behavior;
 using pure.database.tree;
-using pure.parser.cpp;
 using pure.physic;
 using pure.stateMachine;
 using pure.stateMachine.machine;
-using pure.time;
-using pure.unity;
 using pure.utils.mathTools;
 using UnityEngine;
 using XLua;
@@ -47,12 +44,12 @@ namespace game.ai.machine
             var task = tryget_task(model, out ctx.task, out ctx.position);
             if (!task)
             {
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             ctx.frame = 0;
             CallLuaEnter(ctx.task);
-            ctx.status = CompStatus.Suspend;
+            ctx.status = CompStatus.RUNING;
         }
         /// <summary>
         /// Arrival is tested from the third call on. The destination and Running movement are
@@ -95,7 +92,7 @@ namespace game.ai.machine
                     return false;
                 }
             }
-            if (task.GetStatus() == CompStatus.Accomplish || task.GetStatus() == CompStatus.Abort)
+            if (task.GetStatus() == CompStatus.COMPLETE || task.GetStatus() == CompStatus.FAILURE)
             {
                 return false;
             }
@@ -110,16 +107,16 @@ namespace game.ai.machine
         }
         private static void move_next(Context ctx, CpxInput input, IMovable model)
         {
-            if (ctx.status != CompStatus.Suspend)
+            if (ctx.status != CompStatus.RUNING)
             {
                 return;
             }
             // An abort from outside restores walking movement and ends the action without touching
             // the queue.
-            if (ctx.task.GetStatus() == CompStatus.Abort)
+            if (ctx.task.GetStatus() == CompStatus.FAILURE)
             {
                 input.GetParam().SetInt(AIMachineParameter.MOVE_MODE, (int)NavMoveMode.Walking);
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             // Arrival uses the 2D vector that VectorMath.ToVec2 makes of the offset, within 0.1
@@ -129,15 +126,15 @@ namespace game.ai.machine
                 input.GetParam().SetInt(AIMachineParameter.MOVE_MODE, (int)NavMoveMode.Walking);
                 ctx.task.Accomplish();
                 HostTaskManager.Remove(ctx.task);
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             // With aborts handled above, this is reached when the task was accomplished from
             // outside. It is removed and the action ends.
-            if (ctx.task.GetStatus() != CompStatus.Suspend)
+            if (ctx.task.GetStatus() != CompStatus.RUNING)
             {
                 HostTaskManager.Remove(ctx.task);
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

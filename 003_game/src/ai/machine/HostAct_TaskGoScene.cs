@@ -14,10 +14,8 @@ using game.scene;
 using pure.behavior;
 using pure.database;
 using pure.database.tree;
-using pure.parser.cpp;
 using pure.physic;
 using pure.stateMachine.machine;
-using pure.unity;
 using pure.utils.memory;
 using UnityEngine;
 using XLua;
@@ -117,12 +115,12 @@ namespace game.ai.machine
             var task = tryget_task(model, out ctx.task, out ctx.target);
             if (!task)
             {
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             ctx.frame = 0;
             CallLuaEnter(ctx.task);
-            ctx.status = CompStatus.Suspend;
+            ctx.status = CompStatus.RUNING;
         }
         private static bool update_frame(Context ctx, CpxInput input)
         {
@@ -149,24 +147,24 @@ namespace game.ai.machine
         }
         private static void move_next(Context ctx, CpxInput input, IModelEntity model)
         {
-            if (ctx.status != CompStatus.Suspend)
+            if (ctx.status != CompStatus.RUNING)
             {
                 return;
             }
-            if (ctx.task.GetStatus() == CompStatus.Abort)
+            if (ctx.task.GetStatus() == CompStatus.FAILURE)
             {
                 input.GetParam().SetInt(AIMachineParameter.MOVE_MODE, (int)NavMoveMode.Walking);
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             // Reaching the teleport ends the action but neither accomplishes nor removes the task,
             // so it stays at the head of the queue. After the scene changes, a later OnStart
             // either finds Arrived true or heads for the teleport to the following scene on the
             // path.
-            if (ctx.status == CompStatus.Suspend && update_frame(ctx, input) && in_range(model, ctx.target))
+            if (ctx.status == CompStatus.RUNING && update_frame(ctx, input) && in_range(model, ctx.target))
             {
                 input.GetParam().SetInt(AIMachineParameter.MOVE_MODE, (int)NavMoveMode.Walking);
-                ctx.status = CompStatus.Accomplish;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

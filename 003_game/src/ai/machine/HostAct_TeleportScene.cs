@@ -29,7 +29,7 @@ namespace game.ai.machine
             }
 
             SceneManager.Teleport(unit.id);
-            base.GetContext<RpxZero>(input).status = CompStatus.RUNNING;
+            base.GetContext<RpxZero>(input).status = CompStatus.RUNING;
         }
 
         #endregion
@@ -37,7 +37,7 @@ namespace game.ai.machine
         #region run
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
-            return BehaviorStatus.FAILURE;
+            return BehaviorStatus.Failure;
         }
         #endregion
 

@@ -43,7 +43,7 @@ namespace game.ai.machine
 
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
-            base.GetContext<RpxZero>(input).status = CompStatus.RUNNING;
+            base.GetContext<RpxZero>(input).status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
@@ -53,8 +53,8 @@ namespace game.ai.machine
             // Entities that are not models pass straight through with SUCCESS.
             if (model == null)
             {
-                ctx.status = CompStatus.SUCCESS;
-                return BehaviorStatus.SUCCESS;
+                ctx.status = CompStatus.COMPLETE;
+                return BehaviorStatus.Success;
             }
 
             // Elapsed time since the last recorded operation. For example, an operation at 100 and
@@ -74,9 +74,9 @@ namespace game.ai.machine
             
             if (!time.Compare(cp, compare))
             {
-                return BehaviorStatus.FAILURE;
+                return BehaviorStatus.Failure;
             }
-            return BehaviorStatus.SUCCESS;
+            return BehaviorStatus.Success;
         }
         #endregion
 

@@ -45,7 +45,7 @@ namespace game.ai.machine
         {
             get
             {
-                return this._status == CompStatus.Accomplish;
+                return this._status == CompStatus.COMPLETE;
             }
         }
         public CompStatus GetStatus()
@@ -71,11 +71,11 @@ namespace game.ai.machine
         }
         public void Accomplish()
         {
-            if (this._status == CompStatus.Accomplish || this._status == CompStatus.Abort)
+            if (this._status == CompStatus.COMPLETE || this._status == CompStatus.FAILURE)
             {
                 return;
             }
-            this._status = CompStatus.Accomplish;
+            this._status = CompStatus.COMPLETE;
             Action<bool> callback = this._callback;
             if (callback == null)
             {
@@ -85,11 +85,11 @@ namespace game.ai.machine
         }
         public void Abort()
         {
-            if (this._status == CompStatus.Accomplish || this._status == CompStatus.Abort)
+            if (this._status == CompStatus.COMPLETE || this._status == CompStatus.FAILURE)
             {
                 return;
             }
-            this._status = CompStatus.Abort;
+            this._status = CompStatus.FAILURE;
             if (this._callback == null)
             {
                 return;
@@ -102,7 +102,7 @@ namespace game.ai.machine
         /// </summary>
         public void Start()
         {
-            this._status = CompStatus.Suspend;
+            this._status = CompStatus.RUNING;
         }
     }
     public class HostTask_GoEntity : HostTask

@@ -1,4 +1,3 @@
-using game.data;
 using game.manager;
 using game.mono.data.npc;
 using game.physic;

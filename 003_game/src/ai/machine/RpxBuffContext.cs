@@ -30,12 +30,12 @@ namespace game.ai.machine {
         internal void Start(CpxInput input) {
             model = input.GetEntity<IModelEntity>();
             if (!hasBuff) {
-                status = CompStatus.OK;
+                status = CompStatus.COMPLETE;
                 return;
             }
 	        
             var update = model.buffCollection.TryGet(buffMode, out _source);
-            status = CompStatus.Running;
+            status = CompStatus.RUNING;
             if (update) {
                 _runner = new SceneActRunner_Normal(_source.root);
                 _runner.SetEntity(model);
@@ -49,7 +49,7 @@ namespace game.ai.machine {
 
         internal void Tick(CpxInput input) {
             if (!hasBuff) {
-                status = CompStatus.OK;
+                status = CompStatus.COMPLETE;
                 return;
             }
             if (_runner != null) {

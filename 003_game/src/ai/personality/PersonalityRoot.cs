@@ -6,7 +6,6 @@ using game.ai.personality.actions;
 using game.ai.personality.core;
 using pure.behavior;
 using game.ai.personality.message;
-using game.role;
 
 namespace game.ai.personality
 {

@@ -143,7 +143,7 @@ namespace game.ai.runner
                         var r = sc.FindPath(ctx, writer, out var p);
                         // The result is a flag set, so OK is tested with a mask and may appear
                         // together with other bits.
-                        var valid=(r & PathFoundResult.OK)==PathFoundResult.OK;
+                        var valid=(r & PathFoundResult.Success)==PathFoundResult.Success;
                         // An OK result that holds zero parts is still reported as an error.
                         if (valid && p.Length > 0)
                         {
@@ -155,12 +155,12 @@ namespace game.ai.runner
                         }
                         if (!valid)
                         {
-                            if ((r & PathFoundResult.ErrorEmpty)==PathFoundResult.ErrorEmpty)
+                            if ((r & PathFoundResult.OpenEmpty)==PathFoundResult.OpenEmpty)
                             {
                                 GlobalLogger.Log(
                                     $"entity[{_id}] error: open list empty {_start.ToStringF()}=>{_destiny.ToString()}");
                             }
-                            if ((r & PathFoundResult.ErrorMax)==PathFoundResult.ErrorMax)
+                            if ((r & PathFoundResult.ReachMax)==PathFoundResult.ReachMax)
                             {
                                 GlobalLogger.Error(
                                     $"entity[{_id}] error: reach max {_start.ToStringF()}=>{_destiny.ToString()}");

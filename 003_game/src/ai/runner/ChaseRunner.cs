@@ -3,6 +3,7 @@ using System.Collections;
 using game.ai.auxliliary;
 using game.ai.entity;
 using pure.database.tree;
+using pure.physic;
 using pure.ticker;
 using pure.utils.animation;
 using pure.utils.mathTools;
@@ -78,11 +79,11 @@ namespace game.ai.runner
             // The iterator body does not run until the first MoveNext in Tick, so the search
             // starts on the first Tick.
             _finding=find_path(_entity.time.time,ChaseRetry.Start);
-            _status = CompStatus.InProcess;
+            _status = CompStatus.RUNING;
         }
         public void Tick(double now)
         {
-            if (_status != CompStatus.InProcess)
+            if (_status != CompStatus.RUNING)
             {
                 return;;
             }
@@ -98,7 +99,7 @@ namespace game.ai.runner
             // search.
             if (_arriveDeterminat.IsArrive())
             {
-                _status = CompStatus.Success;
+                _status = CompStatus.COMPLETE;
                 return;
             }
             
@@ -124,7 +125,7 @@ namespace game.ai.runner
                 else
                 {
                     remove_runner();
-                    _status = CompStatus.Success;
+                    _status = CompStatus.COMPLETE;
                 }
                 return;
             }
@@ -225,7 +226,7 @@ namespace game.ai.runner
             if (handler.error)
             {
                 handler.Log();
-                _status = CompStatus.Success;
+                _status = CompStatus.COMPLETE;
                 yield break;
             }
             
@@ -304,7 +305,7 @@ namespace game.ai.runner
             RunnerPool<ChaseRunner>.Release(this);
         }
 
-        public bool Done => _status == CompStatus.Success;
+        public bool Done => _status == CompStatus.COMPLETE;
         public void Pause()
         {
             if(_runner!=null) _runner.Pause();

@@ -34,12 +34,12 @@ namespace game.ai.runner
         {
             // Only creates the iterator. The search starts on the first Tick.
             _enum = goto_destiny(_destiny);
-            _status = CompStatus.InProcess;
+            _status = CompStatus.RUNING;
         }
 
         public void Tick(double now)
         {
-            if (_status == CompStatus.InProcess)
+            if (_status == CompStatus.RUNING)
             {
                 if (_enum!=null)
                 {
@@ -55,7 +55,7 @@ namespace game.ai.runner
                     if (_runner.Done)
                     {
                         remove_runner();
-                        _status = CompStatus.Success;
+                        _status = CompStatus.COMPLETE;
                     }
                 }
             }
@@ -79,7 +79,7 @@ namespace game.ai.runner
                 handler.Log();
                 // Failure also ends as Success, so Done alone does not show whether the point was
                 // reached.
-                _status = CompStatus.Success;
+                _status = CompStatus.COMPLETE;
             }
             else
             {
@@ -114,7 +114,7 @@ namespace game.ai.runner
             _enum = null;
             RunnerPool<GotoPositionRunner_RVO>.Release(this);
         }
-        public bool Done => _status == CompStatus.Success;
+        public bool Done => _status == CompStatus.COMPLETE;
         public void Pause()
         {
             if(_runner!=null)_runner.Pause();

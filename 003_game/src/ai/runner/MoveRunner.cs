@@ -54,7 +54,7 @@ namespace game.ai.runner
         public virtual void Enter()
         {
             _pause = false;
-            status = CompStatus.InProcess;
+            status = CompStatus.RUNING;
             // The entity's physic status is saved, geometry is turned off while moving, and the
             // saved status is restored in Exit.
             _status = entity.physicStatus;
@@ -72,14 +72,14 @@ namespace game.ai.runner
             {
                 TurnPoint();
             }
-            SetRunAnimation(status!=CompStatus.Success);
+            SetRunAnimation(status!=CompStatus.COMPLETE);
         }
         public void Tick(double now)
         {
             if (_pause)return;
             if (path!=null)
             {
-                if (status == CompStatus.InProcess)
+                if (status == CompStatus.RUNING)
                 {
                     // -1 means no baseline yet, after Preset(-1) or Resume, so time spent paused
                     // is not counted.
@@ -133,7 +133,7 @@ namespace game.ai.runner
                 entity.velocity = Vector3.zero;
             }
             SetRunAnimation(false);
-            status = CompStatus.Success;
+            status = CompStatus.COMPLETE;
         }
         
         protected virtual bool moveToDestinty=>true;
@@ -156,10 +156,10 @@ namespace game.ai.runner
             entity = null;
             path = null;
             currIndex = 0;
-            status = CompStatus.Success;
+            status = CompStatus.COMPLETE;
         }
 
-        public bool Done => status == CompStatus.Success;
+        public bool Done => status == CompStatus.COMPLETE;
         
         private bool _pause;
         private PhysicStatus _status;

@@ -26,7 +26,7 @@ namespace game.ai.runner
             _rvocache = entity.physicStatus;
             // UseRVO is added on top of the status after base.Enter. clear_rvo restores that
             // state, and base.Exit then restores the original.
-            entity.physicStatus = (PhysicStatus)((PhysicMode)_rvocache | PhysicMode.UseRVO);
+            entity.physicStatus = (PhysicStatus)((PhysicMode)_rvocache | PhysicMode.UseRvo);
             _prev = entity.localPosition;
             entity.preferVelocity = Vector3.zero;
             entity.velocity = Vector3.zero;

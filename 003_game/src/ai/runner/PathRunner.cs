@@ -80,18 +80,18 @@ namespace game.ai.runner
             // A null or empty path, or no entity, finishes at once.
             if (_path == null || _path.Length==0 || _entity==null)
             {
-                _status = CompStatus.Success;
+                _status = CompStatus.COMPLETE;
                 return;
             }
             
-            _status = CompStatus.InProcess;
+            _status = CompStatus.RUNING;
             // -1 leaves the first walking runner without a time baseline until the next real Tick.
             process_next(-1);
         }
         
         public void Tick(double now)
         {
-            if (_status == CompStatus.InProcess)
+            if (_status == CompStatus.RUNING)
             {
                 _runner.Tick(now);
                 if (_runner.Done)
@@ -136,7 +136,7 @@ namespace game.ai.runner
             }
             else
             {
-                _status = CompStatus.Success;
+                _status = CompStatus.COMPLETE;
             }
         }
         private void clear_runner()
@@ -154,9 +154,9 @@ namespace game.ai.runner
             // The index is reset so a reused instance starts from the first part.
             _currentIndex = 0;
             _path = null;
-            _status = CompStatus.Success;
+            _status = CompStatus.COMPLETE;
         }
-        public bool Done => _status == CompStatus.Success;
+        public bool Done => _status == CompStatus.COMPLETE;
         public void Pause()
         {
             if (_runner!=null)

@@ -160,7 +160,7 @@ namespace game.ai.runner
                 _runner.updateAnim    = false;
                 _runner.blockAtEnd    = false;
                 _runner.Set(_entity, _speedSource);
-                _runner.Preset(pathWay, _entity.time.time);
+                _runner.Preset(pathWay, _entity.time.time, 0);
                 _runner.Enter();
                 _finding = null;   
             }

@@ -67,7 +67,7 @@ namespace game.ai.runner
                 throw new System.Exception("Patrol Path .length is < 2");
             }
             Vector3[] points;
-            if (_data.type == pure.utils.tween.EasePathType.StraightLine)
+            if (_data.type == pure.utils.tween.EasePathType.LINE)
             {
                 points               = pathWay;                 
             }
@@ -77,7 +77,7 @@ namespace game.ai.runner
                 // sample is at t = 0.99.
                 points                   = new Vector3[100];   
                 _interpolator.waypoints  = pathWay;
-                _interpolator.pathType   = pure.utils.tween.EasePathType.CatmullRom;
+                _interpolator.pathType   = pure.utils.tween.EasePathType.CATMULLROM;
                 for (int i = 0; i < 100; i++)
                 {
                     points[i] = _interpolator.Interpolate((float) i / 100);
@@ -100,7 +100,7 @@ namespace game.ai.runner
 
             _runner.updateAnim    = false;
             _runner.Set(_entity, _speedSource);
-            _runner.Preset(points, _entity.time.time);
+            _runner.Preset(points, _entity.time.time, 0);
             _runner.Enter();
             
             

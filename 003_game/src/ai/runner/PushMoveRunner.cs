@@ -182,7 +182,7 @@ namespace game.ai.runner
             }
 
             // Movement only happens in the AroundX rotation mode.
-            if (SceneManager.specialMode != RotationMode.AroundX) {
+            if (SceneManager.specialMode != SceneSpecialMode.AroundX) {
                 return; 
             }
             

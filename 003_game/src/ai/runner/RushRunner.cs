@@ -8,6 +8,7 @@
  * pool. Both runners cache the entity's physicStatus on entry and put it back on exit.
  */
 using pure.database;
+using pure.database.tree;
 using pure.physic;
 using pure.ticker;
 using pure.utils.timeScale;
@@ -16,7 +17,6 @@ using System.Collections.Generic;
 using game.ai.entity;
 using UnityEngine;
 using pure.utils.memory;
-using pure.utils.physic.query;
 using game.lua;
 using game.ai.firefx;
 using game.physic;
@@ -27,10 +27,6 @@ using game.mono.data;
 using pure.stateMachine;
 using pure.utils.animation;
 using pure.utils.mathTools;
-using static pure.utils.modelFire.FireEventParam;
-using Debug = pure.log.Debug;
-using pure.database.pool;
-using game.mic;
 
 namespace game.ai.runner
 {
@@ -450,7 +446,7 @@ namespace game.ai.runner
         private CompStatus _status;
         public bool Done
         {
-            get {return _status == CompStatus.Exit;}
+            get {return _status == CompStatus.COMPLETE;}
         }
 
         private IModelEntity   _entity;
@@ -527,8 +523,8 @@ namespace game.ai.runner
             set_ai_parameter(_entity, true);
             _cache = _entity.physicStatus;
             // Physics and movement are switched for the jump and put back in Exit.
-            _entity.physicStatus = PhysicMode.Debug;
-            _entity.movement     = Movement.SetHight;
+            _entity.physicStatus = PhysicMode.None;
+            _entity.movement     = Movement.Jump;
             prepare_path_groups(_data.paths, _pathGroup);
             process_next(_entity.time.time);
         }
@@ -541,7 +537,7 @@ namespace game.ai.runner
         {
             switch(_status)
             {
-                case CompStatus.Enter:
+                case CompStatus.IDLE:
                 {
                     // Waiting out the end animation of the finished segment.
                     if(now < _duetime)
@@ -551,7 +547,7 @@ namespace game.ai.runner
                     process_next(now);
                 }
                 break;
-                case CompStatus.PreEnter:
+                case CompStatus.WAIT:
                 {
                     // Waiting out the begin animation before this segment's tween starts.
                     if(now < _duetime)
@@ -559,7 +555,7 @@ namespace game.ai.runner
                         break;
                     }
                      start_tween(now);
-                    _status = CompStatus.Process;
+                    _status = CompStatus.RUNING;
                 }
                 break;
             }
@@ -574,7 +570,7 @@ namespace game.ai.runner
         {
             if(_groupIndex >= _pathGroup.Count)
             {
-                _status = CompStatus.Exit;
+                _status = CompStatus.COMPLETE;
                 return;
             }
             _current = _pathGroup[_groupIndex++];
@@ -589,7 +585,7 @@ namespace game.ai.runner
             // is tweened.
             if(_groupIndex == _pathGroup.Count)
             {
-                _status = CompStatus.Exit;
+                _status = CompStatus.COMPLETE;
                 return;
             }
             look_at(_entity, last.ToVec3());
@@ -597,12 +593,12 @@ namespace game.ai.runner
             // waiting.
             if(first.begin.move || first.begin.duration <= 0)
             {
-                _status = CompStatus.Process;
+                _status = CompStatus.RUNING;
                 start_tween(now);
                 return;
             }
             _duetime = (now + first.begin.duration);
-            _status  = CompStatus.PreEnter;
+            _status  = CompStatus.WAIT;
         }
 
         /// <summary>
@@ -662,7 +658,7 @@ namespace game.ai.runner
                     set_animation(unit.anim);
                 }
             }
-            if(_tween.state == pure.utils.tween.TweenState.Complete)
+            if(_tween.state == pure.utils.tween.TweenState.STOPPED)
             {
                 _tween = null;
                 var fin = _current[_current.Length - 1];
@@ -674,7 +670,7 @@ namespace game.ai.runner
                     set_animation(fin.end);
                     _duetime     = now + fin.end.duration;
                     _entity.navLayer = _data.dstLayer;
-                    _status      = CompStatus.Enter;
+                    _status      = CompStatus.IDLE;
                     return;
                 }
                 process_next(now);
@@ -761,10 +757,10 @@ namespace game.ai.runner
             set_ai_parameter(_entity, false);
             _pathGroup.Clear();
             _entity.physicStatus  = _cache;
-            _entity.movement      = Movement.Normal;
+            _entity.movement      = Movement.Run;
             _current              = null;
             _entity               = null;
-            _status               = CompStatus.Exit;
+            _status               = CompStatus.COMPLETE;
             RunnerPool<TweenJumpRunner>.Release(this);
         }
     }

@@ -3,7 +3,6 @@ using game.ai.entity;
 using game.manager;
 using game.mono.animator;
 using pure.behavior;
-using pure.database.pool;
 using pure.ticker;
 using pure.utils.memory;
 using pure.utils.task;
@@ -12,6 +11,7 @@ using System.Collections;
 using System;
 using game.mono.data;
 using game.mono.mono;
+using pure.utils.animation;
 using Object = UnityEngine.Object;
 
 namespace game.ai.scenetree

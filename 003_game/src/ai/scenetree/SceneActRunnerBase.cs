@@ -24,7 +24,7 @@ using IEntity = pure.stateMachine.IEntity;
 
 namespace game.ai.scenetree
 {
-    public abstract class SceneActRunnerBase : IBTRunner
+    public abstract class SceneActRunnerBase : IBTRunner, IAuxInternalTick
     {
         /// <summary>
         /// Only the tree update is blocked while paused; a pending preload still advances in Tick.
@@ -123,7 +123,7 @@ namespace game.ai.scenetree
         {
             // Synchronous loading calls Read and keeps no coroutine, so the first Tick goes
             // straight to the tree.
-            if (AnimatorManager.loadMethod == AssetLoadMethod.Synchronous)
+            if (AnimatorManager.loadMethod == AssetLoadMethod.Read)
             {
                 new SceneActPreloader(entity, _root).Read();
                 return;
@@ -218,7 +218,7 @@ namespace game.ai.scenetree
             // The mode stays set on the shared input, and the immediate Tick lets each child end
             // itself. If preloading is pending or the runner is paused, that Tick returns early
             // and the tree completes on a later Tick.
-            _input.mode = ProcessMode.QuickComplete;
+            _input.mode = ProcessMode.Quick;
             Tick(entity.time.time);
         }
 
@@ -233,7 +233,7 @@ namespace game.ai.scenetree
             for (int i = 0, imax = node.numChildren; i < imax; i++)
             {
                 var child = node.GetChildAt(i);
-                if (child.enabled && child.GetStatus(input) != pure.database.tree.CompStatus.Ended)
+                if (child.enabled && child.GetStatus(input) != pure.database.tree.CompStatus.COMPLETE)
                 {
                     var ret = child.Update(input, output);
                     switch (ret)

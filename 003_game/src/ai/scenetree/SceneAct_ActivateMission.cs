@@ -17,7 +17,7 @@ namespace game.ai.scenetree
         {
             BridgeCallLua.ActivateMission(missionId);
             var ctx = GetContext<Context>(input);
-            ctx.status = CompStatus.Complete;
+            ctx.status = CompStatus.COMPLETE;
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {

@@ -18,7 +18,7 @@ namespace game.ai.scenetree
         {
             BridgeSkillUtils.CallBuildBuff(input.host.id, phase);
             var ctx = GetContext<DefaultContext>(input);
-            ctx.status = CompStatus.Complete;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

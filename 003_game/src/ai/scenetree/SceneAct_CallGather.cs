@@ -17,7 +17,7 @@ namespace game.ai.scenetree
         {
             BridgeCallLua.Collect(input.host.id);
             var ctx = GetContext<DefaultContext>(input);
-            ctx.status = CompStatus.Complete;
+            ctx.status = CompStatus.COMPLETE;
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {

@@ -21,7 +21,7 @@ namespace game.ai.scenetree
 
             // The step is marked successful in OnStart, so the fixed Success from OnUpdate agrees
             // with the context.
-            GetContext<DefaultContext>(input).status = CompStatus.Success;
+            GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -27,7 +27,7 @@ namespace game.ai.scenetree
                 }
             }
 
-            GetContext<DefaultContext>(input).status = CompStatus.Success;
+            GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

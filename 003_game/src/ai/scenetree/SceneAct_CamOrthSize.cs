@@ -57,7 +57,7 @@ namespace game.ai.scenetree
             // A camera already at the target size, within 0.0001, succeeds without any change.
             if (System.Math.Abs(context.camera.orthographicSize - size) < 0.0001f)
             {
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
 
@@ -69,13 +69,13 @@ namespace game.ai.scenetree
             }
 
             context.startSize = context.camera.orthographicSize;
-            context.status = CompStatus.Running;
+            context.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<Context>(input);
-            if (context.status == CompStatus.Running)
+            if (context.status == CompStatus.RUNING)
             {
                 // This is the elapsed fraction of the duration. With a start of 10.0, now at 10.5
                 // and a duration of 2, t is 0.25, so the size is a quarter of the way from the
@@ -84,7 +84,7 @@ namespace game.ai.scenetree
                 if (t >= 1)
                 {
                     context.size = size;
-                    context.status = CompStatus.Success;
+                    context.status = CompStatus.COMPLETE;
                 }
                 else
                 {
@@ -92,7 +92,7 @@ namespace game.ai.scenetree
                 }
             }
 
-            return context.status != CompStatus.Running ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return context.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 }

@@ -22,7 +22,7 @@ namespace game.ai.scenetree
                 ct.Dispose();
             }
 
-            context.status = CompStatus.Success;
+            context.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

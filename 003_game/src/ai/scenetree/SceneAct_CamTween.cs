@@ -39,7 +39,7 @@ namespace game.ai.scenetree
             {
                 MoveTo(v);
                 clear();
-                status = CompStatus.Success;
+                status = CompStatus.COMPLETE;
             }
 
 
@@ -68,9 +68,9 @@ namespace game.ai.scenetree
             var context = GetContext<Context>(input);
             // The status starts as Success, so each early exit below (check mode, no controller, a
             // target that cannot be resolved) ends the step without moving the camera.
-            context.status = CompStatus.Success;
+            context.status = CompStatus.COMPLETE;
 
-            if (input.mode == ProcessMode.Check)
+            if (input.mode == ProcessMode.Quick)
                 return;
 
             var ctrl = SceneCenter.camCtrl;
@@ -123,10 +123,10 @@ namespace game.ai.scenetree
             context.camera = target;
             context.dst = dstPos;
 
-            context.status = CompStatus.Running;
+            context.status = CompStatus.RUNING;
 
             // A near-zero duration jumps straight to the destination and succeeds.
-            if (duration <= 0.0001f || input.mode == ProcessMode.Check)
+            if (duration <= 0.0001f || input.mode == ProcessMode.Quick)
             {
                 context.Stop(dstPos);
                 return;
@@ -144,24 +144,24 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<Context>(input);
-            if (context.status == CompStatus.Running)
+            if (context.status == CompStatus.RUNING)
             {
                 // In check mode, a running tween finishes at its destination at once.
-                if (input.mode == ProcessMode.Check)
+                if (input.mode == ProcessMode.Quick)
                 {
                     context.Stop(context.dst);
                 }
                 else
                 {
                     context.MoveTo(context.tween.Update(input.now));
-                    if (context.tween.state == TweenState.End)
+                    if (context.tween.state == TweenState.STOPPED)
                     {
                         context.Stop(context.dst);
                     }
                 }
             }
 
-            return context.status != CompStatus.Success ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return context.status != CompStatus.COMPLETE ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
     }
 }

@@ -44,7 +44,7 @@ namespace game.ai.scenetree
 					physic.orientInterpolate = orientInterpolate;
 				}
 			}
-			GetContext<DefaultContext>(input).status = CompStatus.succ;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -34,7 +34,7 @@ namespace game.ai.scenetree
 
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
-			GetContext<Context>(input).status = CompStatus.running;
+			GetContext<Context>(input).status = CompStatus.RUNING;
 		}
 
 		/// <summary>
@@ -57,18 +57,18 @@ namespace game.ai.scenetree
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
 			var context = GetContext<Context>(input);
-			if (context.status == CompStatus.running)
+			if (context.status == CompStatus.RUNING)
 			{
 				if (is_success(input.host))
 				{
-					context.status = CompStatus.succ;
+					context.status = CompStatus.COMPLETE;
 				}
 				else if (!untilSuccess)
 				{
-					context.status = CompStatus.fail;
+					context.status = CompStatus.FAILURE;
 				}
 			}
-			return context.status == CompStatus.succ ? BehaviorStatus.Success : context.status == CompStatus.fail ? BehaviorStatus.Fail : BehaviorStatus.Running;
+			return context.status == CompStatus.COMPLETE ? BehaviorStatus.Success : context.status == CompStatus.FAILURE ? BehaviorStatus.Failure : BehaviorStatus.Running;
 		}
 
 		bool is_success(IModelEntity en)

@@ -18,7 +18,7 @@ namespace game.ai.scenetree
             if (reg)
             {
                 BridgeCallLua.EnterRegion(reg.id, reg.flyIcon);
-                ctx.status = CompStatus.Complete;
+                ctx.status = CompStatus.COMPLETE;
 
                 var goregion = HostTaskManager.Peek<HostTask_GoRegion>();
                 if(goregion!=null && goregion.regionId == reg.id)
@@ -30,7 +30,7 @@ namespace game.ai.scenetree
             }
             else
             {
-                ctx.status = CompStatus.Error;
+                ctx.status = CompStatus.FAILURE;
 #if UNITY_EDITOR
                 GlobalLogger.Error($"没有找到区域:{region}");
 #endif
@@ -39,7 +39,7 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            return ctx.status == CompStatus.Complete ? BehaviorStatus.Success : BehaviorStatus.Fail;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
         }
     }
 

@@ -41,14 +41,14 @@ namespace game.ai.scenetree
             // when no position is found the action succeeds without moving the host.
             if (!dest.FindPosition(input, out var dst, out context.dst))
             {
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
 
             if (input.mode == ProcessMode.Quick)
             {
                 host.MoveTo(dst);
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
 
@@ -64,7 +64,7 @@ namespace game.ai.scenetree
             var result = host.navScene.FindPath(findPath, out var way);
             // FindPath returns flags and only the HaveWay bit decides whether to walk; a result
             // without it ends the action in Success with the host left where it stands.
-            if ((result & PathFoundResult.HaveWay) != 0)
+            if ((result & PathFoundResult.Success) != 0)
             {
                 context.runner    = PathRunner_RVO.Get();
                 context.speed.entity = host;
@@ -94,11 +94,11 @@ namespace game.ai.scenetree
                 
                 context.runner.Enter();
                 
-                context.status = CompStatus.Running;
+                context.status = CompStatus.RUNING;
             }
             else
             {
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
             }
         }
         /// <summary>
@@ -159,28 +159,28 @@ namespace game.ai.scenetree
         /// </summary>
         private static void on_complete(Context ctx)
         {
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
             ctx.Clear();
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<Context>(input);
-            if (context.status == CompStatus.Running)
+            if (context.status == CompStatus.RUNING)
             {
                 // Quick mode mid-walk snaps the host onto the stored destination point and reports
                 // Success.
                 if (input.mode == ProcessMode.Quick)
                 {
                     input.host.MoveTo(context.destiny);
-                    context.status = CompStatus.Success;
+                    context.status = CompStatus.COMPLETE;
                 }
                 else
                 {
                     update_runner(input.host, context,input.now);
                 }
             }
-            return context.status == CompStatus.Running ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return context.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         private class Context : BTContext

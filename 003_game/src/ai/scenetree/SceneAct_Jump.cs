@@ -26,14 +26,14 @@ namespace game.ai.scenetree
             var navigator = navId.InstanceIdToObject<Navigator_Dll>();
             if (!navigator || navigator.navScene == null || !navigator.navScene.GetJumpPathById(path, this.dir, out var way))
             {
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
             var runner = TweenJumpRunner.Get();
             runner.Set(input.host, way);
             runner.Enter();
             context.runner = runner;
-            context.status = CompStatus.Running;
+            context.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
@@ -48,10 +48,10 @@ namespace game.ai.scenetree
                 {
                     context.runner.Exit();
                     context.runner = null;
-                    context.status = CompStatus.Success;
+                    context.status = CompStatus.COMPLETE;
                 }
             }
-            return context.status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return context.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
         
         private class Context : BTContext

@@ -37,7 +37,7 @@ namespace game.ai.scenetree
 			if (!this.runner.TryGet(input.host, out context.runner))
 			{
 				Debug.Error("no host found");
-				context.status =  CompStatus.Failed;
+				context.status =  CompStatus.FAILURE;
 				return;
 			}
 			
@@ -50,7 +50,7 @@ namespace game.ai.scenetree
 			if (!try_get(dst, input.host, dstOffset, out context.destiny, out var dstPos))
 			{
 				Debug.Error("no destiny found");
-				context.status =  CompStatus.Failed;
+				context.status =  CompStatus.FAILURE;
 				return;
 			}
 
@@ -64,19 +64,19 @@ namespace game.ai.scenetree
 			// always uses the speed field.
 			if (useSelfSpeed && context.runner is IModelEntity e) context.speed = e.speed;
 			else context.speed = speed;
-			context.status = CompStatus.Running;
+			context.status = CompStatus.RUNING;
 		}
 
 		private static void Quick(Context ctx)
 		{
 			ctx.Clear();
-			ctx.status = CompStatus.Success;
+			ctx.status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
 			var context = GetContext<Context>(input);
-			if (context.status == CompStatus.Running)
+			if (context.status == CompStatus.RUNING)
 			{
 				if (input.mode == ProcessMode.Quick)
 				{
@@ -88,11 +88,11 @@ namespace game.ai.scenetree
 				}
 			}
 			
-			if (context.status == CompStatus.Running && input.mode == ProcessMode.Quick)
+			if (context.status == CompStatus.RUNING && input.mode == ProcessMode.Quick)
 			{
 				Quick(context);
 			}
-			return context.status == CompStatus.Running ? BehaviorStatus.Running : BehaviorStatus.Success;
+			return context.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
 		}
 
 		private void quick_ctx(Context ctx)
@@ -103,12 +103,12 @@ namespace game.ai.scenetree
 			{
 				if (!tryget_position(ctx.destiny, ctx.offset, out to))
 				{
-					ctx.status = CompStatus.Failed;
+					ctx.status = CompStatus.FAILURE;
 					return;
 				}
 			}
 			move_to(ctx.runner, to);
-			ctx.status = CompStatus.Success;
+			ctx.status = CompStatus.COMPLETE;
 		}
 
 		private void update_ctx(Context ctx, SceneInput input)
@@ -119,14 +119,14 @@ namespace game.ai.scenetree
 			{
 				if (!tryget_position(ctx.destiny, ctx.offset, out to))
 				{
-					ctx.status = CompStatus.Failed;
+					ctx.status = CompStatus.FAILURE;
 					return;
 				}
 			}
 
 			if (!tryget_position(ctx.runner, out var pos))
 			{
-				ctx.status = CompStatus.Failed;
+				ctx.status = CompStatus.FAILURE;
 				return;
 			}
 			var last = ctx.updateTime;
@@ -146,7 +146,7 @@ namespace game.ai.scenetree
 			
 			if (!move_to(ctx.runner, pos))
 			{
-				ctx.status = CompStatus.Failed;
+				ctx.status = CompStatus.FAILURE;
 				return;
 			}
 
@@ -160,7 +160,7 @@ namespace game.ai.scenetree
 			}
 			if (sqrMag <= ctx.thresholdSqr)
 			{
-				ctx.status = CompStatus.Success;
+				ctx.status = CompStatus.COMPLETE;
 			}
 		}
 

@@ -40,7 +40,7 @@ namespace game.ai.scenetree
             {
                 SceneManager.RemoveLocker(stack.Pop());
             }
-            GetContext<DefaultContext>(input).status = CompStatus.Success;
+            GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -20,7 +20,7 @@ namespace game.ai.scenetree
 
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
-			GetContext<DefaultContext>(input).status = CompStatus.running;
+			GetContext<DefaultContext>(input).status = CompStatus.RUNING;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
@@ -28,15 +28,15 @@ namespace game.ai.scenetree
 			var ctx = GetContext<DefaultContext>(input);
 			target.TryGet<IModelEntity>(input.host, out var en);
 			if(en == null) {
-				ctx.status = CompStatus.running;
+				ctx.status = CompStatus.RUNING;
 			}
 			else if (en.navLayer == layer == isOn) {
-				ctx.status = CompStatus.succ;
+				ctx.status = CompStatus.COMPLETE;
 			}
 			else {
-				ctx.status = untilSuccess ? CompStatus.running : CompStatus.fail;
+				ctx.status = untilSuccess ? CompStatus.RUNING : CompStatus.FAILURE;
 			}
-			return ctx.status == CompStatus.succ ? BehaviorStatus.Success : ctx.status == CompStatus.fail ? BehaviorStatus.Fail : BehaviorStatus.Running;
+			return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : ctx.status == CompStatus.FAILURE ? BehaviorStatus.Failure : BehaviorStatus.Running;
 		}
 	}
 }

@@ -48,7 +48,7 @@ namespace game.ai.scenetree
             if (!context.path)
             {
                 Debug.Error($"InstanceId {path} is not a gameObject");
-                context.status = CompStatus.Failed;
+                context.status = CompStatus.FAILURE;
                 return;
             }
 
@@ -56,7 +56,7 @@ namespace game.ai.scenetree
             if (context.path.paths.Count < 2)
             {
                 Debug.Error($"Path {path} has only one waypoint");
-                context.status = CompStatus.Failed;
+                context.status = CompStatus.FAILURE;
                 return;
             }
 
@@ -71,14 +71,14 @@ namespace game.ai.scenetree
             context.player = forHost ? SceneCenter.followTarget as IModelEntity : input.host;
             if (context.player == null)
             {
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
 
             if (input.mode == ProcessMode.Quick)
             {
                 context.player.MoveTo(context.dst);
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
 
@@ -116,15 +116,15 @@ namespace game.ai.scenetree
             }
 
             // Preset is given the player's own clock time, while later ticks pass input.now.
-            ctx.runner.Preset(way, ctx.player.time.time);
+            ctx.runner.Preset(way, ctx.player.time.time, 0);
             ctx.runner.Enter();
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
         }
         
         private static void quick_stop(Context ctx)
         {
             ctx.player.MoveTo(ctx.dst);
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
@@ -135,11 +135,11 @@ namespace game.ai.scenetree
             if (input.mode == ProcessMode.Quick) quick_stop(context);
             // Status Pause is the wait between passes: once moveTime has passed, the next pass
             // starts in the head2Tail direction and status becomes Running in this same update.
-            if (context.status == CompStatus.Pause && input.now > context.moveTime)
+            if (context.status == CompStatus.WAIT && input.now > context.moveTime)
             {
                 prepare_go(context.head2Tail, context);
             }
-            if (context.status == CompStatus.Running)
+            if (context.status == CompStatus.RUNING)
             {
                 // pauseMode is separate from status Pause: it tracks a scene pause, during which
                 // the runner is not ticked, and the wait after a resume.
@@ -161,8 +161,8 @@ namespace game.ai.scenetree
                         throw new ArgumentOutOfRangeException();
                 }
             }
-            return context.status == CompStatus.Running ? BehaviorStatus.Running : 
-                   context.status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            return context.status == CompStatus.RUNING ? BehaviorStatus.Running : 
+                   context.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
         }
 
         /// <summary>
@@ -189,7 +189,7 @@ namespace game.ai.scenetree
                     }
 
                     ctx.moveTime   = now + interval;
-                    ctx.status     = CompStatus.Pause;
+                    ctx.status     = CompStatus.WAIT;
                     return;
                 }
 
@@ -201,7 +201,7 @@ namespace game.ai.scenetree
 
         private static void on_all_complete(IBTContext ctx)
         {
-            ctx.status     = CompStatus.Success;
+            ctx.status     = CompStatus.COMPLETE;
         }
 
         protected override void OnPause(SceneInput input, SceneOutput output)

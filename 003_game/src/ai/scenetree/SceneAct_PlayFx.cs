@@ -42,8 +42,8 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (input.mode == ProcessMode.Offline) {
-                ctx.status = CompStatus.Success;
+            if (input.mode == ProcessMode.Quick) {
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             if (TreeFileUtils.TryGet(fx, out ctx.asset)) {
@@ -52,10 +52,10 @@ namespace game.ai.scenetree
                 // Saved once, so isOrientOffset adds to the heading at start and not to the
                 // heading left by earlier shots.
                 ctx.orient = input.host.orientation;
-                ctx.status = CompStatus.Active;
+                ctx.status = CompStatus.WAIT;
             } else {
                 GlobalLogger.Error(string.Format("fx {0} is not a FxTree ", fx));
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 
@@ -64,19 +64,19 @@ namespace game.ai.scenetree
             var ctx = GetContext<Context>(input);
             // Under offline mode a runner in flight is disposed at once instead of being ticked to
             // its end.
-            if (ctx.status == CompStatus.Runing && input.mode == ProcessMode.Offline) {
+            if (ctx.status == CompStatus.RUNING && input.mode == ProcessMode.Quick) {
                 ctx.Clear();
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             } else {
                 switch (ctx.status) {
-                    case CompStatus.Active:
+                    case CompStatus.WAIT:
                         // The comparison is strict, so a shot fires on the first update after
                         // fireTime and never on the tick where it is reached.
                         if (input.now > ctx.fireTime) {
                             play_fx(input, output, ctx);
                         }
                         break;
-                    case CompStatus.Runing:
+                    case CompStatus.RUNING:
                         ctx.runner.Tick(input.now);
                         if (ctx.runner.Done) {
                             move_next(ctx, input.now);
@@ -84,7 +84,7 @@ namespace game.ai.scenetree
                         break;
                 }
             }
-            return ctx.status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         private void play_fx(SceneInput input, SceneOutput output, Context ctx)
@@ -110,7 +110,7 @@ namespace game.ai.scenetree
                 runner.targetPos = Quaternion.Euler(new Vector3(0, orient, 0)) * Vector3.forward * distance;
             }
             ctx.runner = runner;
-            ctx.status = CompStatus.Runing;
+            ctx.status = CompStatus.RUNING;
         }
 
         private void move_next(Context ctx, double now)
@@ -120,9 +120,9 @@ namespace game.ai.scenetree
             ctx.Clear();
             if (++ctx.currentLoop < loops || loops == -1) {
                 ctx.fireTime = now + interval;
-                ctx.status = CompStatus.Active;
+                ctx.status = CompStatus.WAIT;
             } else {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 

@@ -20,10 +20,10 @@ namespace game.ai.scenetree
             var ctx = GetContext<Context>(input);
             var obj = plot.InstanceIdToObject<Plot_Dll>();
             if (!obj) {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
-            ctx.status = CompStatus.Runing;
+            ctx.status = CompStatus.RUNING;
             ctx.plot = obj;
             obj.Play(input.host);
         }
@@ -33,10 +33,10 @@ namespace game.ai.scenetree
             var ctx = GetContext<Context>(input);
             // Success is set only while the context is still Runing and the plot object still
             // exists; in every other case the status is left as it is.
-            if (ctx.status == CompStatus.Runing && ctx.plot && !ctx.plot.Done()) {
-                ctx.status = CompStatus.Success;
+            if (ctx.status == CompStatus.RUNING && ctx.plot && !ctx.plot.Done()) {
+                ctx.status = CompStatus.COMPLETE;
             }
-            return ctx.status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
 

@@ -24,7 +24,7 @@ namespace game.ai.scenetree
             if (!loc)
             {
                 Debug.Error($"InstanceId {location} is not a gameObject");
-                context.status = CompStatus.Failed;
+                context.status = CompStatus.FAILURE;
                 return;
             }
             var entity = forHost ? SceneCenter.followTarget : input.host;
@@ -35,12 +35,12 @@ namespace game.ai.scenetree
             {
                 SceneCenter.camCtrl.MoveTo(pos);
             }
-            context.status = CompStatus.Success;
+            context.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
-            return GetContext<DefaultContext>(input).status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            return GetContext<DefaultContext>(input).status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
         }
     }
 }

@@ -16,12 +16,12 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<DefaultContext>(input);
             BridgeCallLua.RandomTeleport(input.host.id, moduleId);
-            ctx.status = CompStatus.Complete;
+            ctx.status = CompStatus.COMPLETE;
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            return ctx.status == CompStatus.Complete ? BehaviorStatus.Success : BehaviorStatus.Fail;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
         }
     }
 

@@ -30,7 +30,7 @@ namespace game.ai.scenetree
                     }
                 }
             }
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -22,7 +22,7 @@ namespace game.ai.scenetree
                 throw new UnityException(string.Format("{0} is not IModelEntity", targetObj));
             }
             output.fxTarget = target;
-            GetContext<DefaultContext>(input).status = CompStatus.Success;
+            GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -20,7 +20,7 @@ namespace game.ai.scenetree
             var ctx = GetContext<DefaultContext>(input);
             // Success is set before the lookup, so a missing object still lets the action
             // complete.
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
             var obj = target.InstanceIdToObject<GameObject>();
             if (obj) {
                 GameObjectUtils.SetActive(obj, active);

@@ -24,13 +24,13 @@ namespace game.ai.scenetree
             if (nav && nav.navScene!=null) {
                 nav.navScene.SetJumpPathPolicy(path, dir);
             }
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            return ctx.status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 }

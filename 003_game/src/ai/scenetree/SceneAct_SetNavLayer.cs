@@ -16,7 +16,7 @@ namespace game.ai.scenetree
 			// The cast to short keeps only the low 16 bits in the default unchecked context, so
 			// 70000 becomes 4464.
 			input.host.navLayer = (short)layer;
-			GetContext<DefaultContext>(input).status = CompStatus.succ;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

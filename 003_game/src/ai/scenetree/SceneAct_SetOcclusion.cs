@@ -15,7 +15,7 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<DefaultContext>(input);
             input.host.shaderCollection.main.occlusion = value;
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override pure.behavior.BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

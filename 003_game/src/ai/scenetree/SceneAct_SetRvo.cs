@@ -24,21 +24,21 @@ namespace game.ai.scenetree
 			var status = input.host.physicStatus;
 			// Bits are tested through int casts. An `action` with none of these bits writes back
 			// the status unchanged.
-			if(((int)action & (int)PhysicMode.Gravity) != 0)
+			if(((int)action & (int)PhysicMode.UseGravity) != 0)
 			{
 				status.useGravity = useGravity;
 			}
-			if (((int)action & (int)PhysicMode.Geometry) != 0) {
+			if (((int)action & (int)PhysicMode.UseGeometry) != 0) {
 				status.useGeometry = useGeometry;
 			}
-			if (((int)action & (int)PhysicMode.Rvo) != 0) {
+			if (((int)action & (int)PhysicMode.UseRvo) != 0) {
 				status.useRvo = useRvo;
 			}
-			if (((int)action & (int)PhysicMode.CollideOther) != 0) {
+			if (((int)action & (int)PhysicMode.UseCollide) != 0) {
 				status.useCollide = useCollide;
 			}
 			input.host.physicStatus = status;
-			context.status = CompStatus.succ;
+			context.status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -26,13 +26,13 @@ namespace game.ai.scenetree
             }
             // Success is set whether or not the manager was found, so an id that resolves to
             // nothing changes nothing and raises no error.
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            return ctx.status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
         }
     }
 

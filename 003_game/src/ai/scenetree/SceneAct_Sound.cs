@@ -27,7 +27,7 @@ namespace game.ai.scenetree
                     source.Stop();
                 }
             }
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -18,7 +18,7 @@ namespace game.ai.scenetree
             var ctx = GetContext<DefaultContext>(input);
             // The job instance is not kept in the context, so this action cannot stop it later.
             new PlaySoundJob().Call(input.host, soundPart, asset);
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -36,14 +36,14 @@ namespace game.ai.scenetree
             var ctx = GetContext<Context>(input);
             var source = sound.InstanceIdToObject<AudioSource>();
             if (!source) {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
-            ctx.status = CompStatus.Runing;
+            ctx.status = CompStatus.RUNING;
             ctx.source = source;
             // A zero or tiny duration gets no tween: duration 0 sets the volume to volumn in
             // OnStart, and the first update returns Success.
-            if (duration <= 0.0001f || input.mode == ProcessMode.Offline) {
+            if (duration <= 0.0001f || input.mode == ProcessMode.Quick) {
                 ctx.Stop(volumn);
                 return;
             }
@@ -62,19 +62,19 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Runing) {
-                if (input.mode == ProcessMode.Offline) {
+            if (ctx.status == CompStatus.RUNING) {
+                if (input.mode == ProcessMode.Quick) {
                     ctx.Stop(volumn);
                 } else {
                     // The volume is written before the completion check so the last sample is
                     // applied, and Stop then replaces it with the exact target.
                     ctx.SetVolumn(ctx.tween.Update(input.now));
-                    if (ctx.tween.state == TweenState.Completed) {
+                    if (ctx.tween.state == TweenState.STOPPED) {
                         ctx.Stop(volumn);
                     }
                 }
             }
-            return ctx.status == CompStatus.Runing ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         protected override void OnPause(SceneInput input, SceneOutput output)
@@ -113,7 +113,7 @@ namespace game.ai.scenetree
                 SetVolumn(val);
                 // Dropping the source reference makes any later SetVolumn call do nothing.
                 clear();
-                status = CompStatus.Success;
+                status = CompStatus.COMPLETE;
             }
 
             private void clear()

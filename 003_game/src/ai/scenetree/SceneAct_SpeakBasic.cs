@@ -32,8 +32,8 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (input.mode == ProcessMode.Offline) {
-                ctx.status = CompStatus.Success;
+            if (input.mode == ProcessMode.Quick) {
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             // The pooled list is taken once per context and reused by clearing; Clean returns it
@@ -54,7 +54,7 @@ namespace game.ai.scenetree
                 }
             }
             if (ctx.contents.Count == 0) {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 ctx.duetime = 0;
                 return;
             }
@@ -64,7 +64,7 @@ namespace game.ai.scenetree
             // Due at once, so the first bubble shows on the first update.
             ctx.duetime = input.now;
             ctx.index = 0;
-            ctx.status = CompStatus.Runing;
+            ctx.status = CompStatus.RUNING;
             // Whenever processNext is raised, the next bubble shows without waiting for duetime.
             input.runner.processNext.AddListener(process_next);
         }
@@ -72,15 +72,15 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Runing) {
-                if (input.mode == ProcessMode.Offline) {
-                    ctx.status = CompStatus.Success;
+            if (ctx.status == CompStatus.RUNING) {
+                if (input.mode == ProcessMode.Quick) {
+                    ctx.status = CompStatus.COMPLETE;
                 }
-                if (ctx.status == CompStatus.Runing && input.now >= ctx.duetime) {
+                if (ctx.status == CompStatus.RUNING && input.now >= ctx.duetime) {
                     speak(input, ctx);
                 }
             }
-            return ctx.status == CompStatus.Runing ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         private void process_next(SceneInput input, SceneOutput output)
@@ -96,7 +96,7 @@ namespace game.ai.scenetree
             // bubble stays up for its full time.
             if (ctx.index >= ctx.contents.Count) {
                 input.runner.processNext.RemoveListener(process_next);
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             var bub = ctx.contents[ctx.index];

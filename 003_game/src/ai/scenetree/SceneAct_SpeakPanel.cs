@@ -19,9 +19,9 @@ namespace game.ai.scenetree
             ctx.med = PanelManager.Open(panel, input.host.id, null);
             if (ctx.med != null) {
                 ctx.opened = ctx.med.active;
-                ctx.status = CompStatus.Runing;
+                ctx.status = CompStatus.RUNING;
             } else {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 

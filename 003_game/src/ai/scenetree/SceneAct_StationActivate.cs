@@ -20,7 +20,7 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<DefaultContext>(input);
             BridgeCallLua.ActivateStation(get_station_id(input.host));
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         private int get_station_id(IModelEntity host)
@@ -45,7 +45,7 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            return ctx.status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace game.ai.scenetree
             // show receives only the station id, and the action succeeds as soon as the call
             // returns.
             lua.Get<LuaFunction>("show").Action(get_station_id(input.host));
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         private int get_station_id(IModelEntity host)
@@ -50,7 +50,7 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            return ctx.status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 

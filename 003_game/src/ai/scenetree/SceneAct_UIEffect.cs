@@ -12,7 +12,6 @@ using pure.behavior;
 using pure.database.tree;
 using pure.scene.asset;
 using pure.stateMachine;
-using pure.utils.eventful;
 using pure.utils.memory;
 using System.Collections;
 using UnityEngine;
@@ -27,7 +26,7 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            ctx.status = CompStatus.Working;
+            ctx.status = CompStatus.RUNING;
             ctx.entity = input.host;
             // An empty panel name falls back to EmptyPanel_Main.
             var panelName = string.IsNullOrEmpty(panel) ? "EmptyPanel_Main" : panel;
@@ -42,21 +41,21 @@ namespace game.ai.scenetree
             // quietly without showing any effect.
             if (!AssetUtils.AddressToPath<GameObject>(prefab, out var path))
             {
-                ctx.status = CompStatus.Complete;
+                ctx.status = CompStatus.COMPLETE;
                 yield break;
             }
             var loader = new PrefabLoader();
-            var loading = loader.Load(path, AssetLife.Scene);
+            var loading = loader.Load(path, AssetLife.SceneLife);
             while (loading.MoveNext()) yield return null;
             if (!loader.prefab)
             {
-                ctx.status = CompStatus.Complete;
+                ctx.status = CompStatus.COMPLETE;
                 yield break;
             }
 
             while (!ctx.mediator.active) yield return null;
 
-            ctx.instance = GameObjectPool.Get(loader.prefab, LifeMode.Cache); //避免战斗场景被切掉了资源被破坏掉
+            ctx.instance = GameObjectPool.Get(loader.prefab, LifeMode.LongLife); //避免战斗场景被切掉了资源被破坏掉
             // This runs only after the loop above has seen the mediator active. Parenting with
             // worldPositionStays false keeps the prefab's local layout inside the panel.
             ctx.instance.transform.SetParent(ctx.mediator.transform, false);
@@ -74,19 +73,19 @@ namespace game.ai.scenetree
             while ((ctx.entity.time.time - st) <= duration)
                 yield return null;
 
-            ctx.status = CompStatus.Complete;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Working && ctx.process != null)
+            if (ctx.status == CompStatus.RUNING && ctx.process != null)
             {
-                if (ctx.process.MoveNext()) return BehaviorStatus.Working;
+                if (ctx.process.MoveNext()) return BehaviorStatus.Running;
                 ctx.process = null;
-                ctx.status = CompStatus.Complete;
+                ctx.status = CompStatus.COMPLETE;
             }
-            return ctx.status == CompStatus.Complete ? BehaviorStatus.Success : BehaviorStatus.Working;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         private static bool try_play_fx(GameObject o)

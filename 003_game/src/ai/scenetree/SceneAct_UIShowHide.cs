@@ -14,7 +14,7 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            ctx.status = CompStatus.Complete;
+            ctx.status = CompStatus.COMPLETE;
             MediatorGroup.SetVisible(show);
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -4,7 +4,6 @@
  * Running until Lua invokes the callback, which sets Success.
  */
 using game.mono;
-using game.panel;
 using pure.behavior;
 using pure.database.tree;
 using pure.lua;
@@ -18,7 +17,7 @@ namespace game.ai.scenetree
 		{
 			internal void CallBack()
 			{
-				base.status = CompStatus.Success;
+				base.status = CompStatus.COMPLETE;
 			}
 		}
 
@@ -32,12 +31,12 @@ namespace game.ai.scenetree
 		{
 			Context context = GetContext<Context>(input);
 			LuaManager.Require<XLua.LuaTable>(luaFile).Get<XLua.LuaFunction>(func).Action<string, System.Action>(prefab, context.CallBack);
-			context.status = CompStatus.Running;
+			context.status = CompStatus.RUNING;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
-			if (GetContext<Context>(input).status != CompStatus.Success)
+			if (GetContext<Context>(input).status != CompStatus.COMPLETE)
 			{
 				return BehaviorStatus.Running;
 			}

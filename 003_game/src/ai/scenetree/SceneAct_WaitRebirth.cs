@@ -17,7 +17,7 @@ namespace game.ai.scenetree
             ctx.duetime = 0;
             var aux = input.host.data as Aux_Npc;
             if (aux == null) {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             double dt = aux.rebirthDuration;
@@ -34,16 +34,16 @@ namespace game.ai.scenetree
             // For example, death at 100 with a rebirthDuration of 5 gives a duetime of 105, and
             // the action succeeds on the first update after 105.
             ctx.duetime = delaytime + dt;
-            ctx.status = CompStatus.Runing;
+            ctx.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Runing && input.now > ctx.duetime) {
-                ctx.status = CompStatus.Success;
+            if (ctx.status == CompStatus.RUNING && input.now > ctx.duetime) {
+                ctx.status = CompStatus.COMPLETE;
             }
-            return ctx.status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         private class Context : BTContext

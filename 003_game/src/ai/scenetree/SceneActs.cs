@@ -2,7 +2,7 @@
  * Defines the scene-act nodes that a runner ticks. Each act keeps per-run state in a context
  * fetched from the shared SceneInput, sets up in OnStart and reports through OnUpdate; for most
  * acts, a context status of Ended yields Success and anything else yields Running. Acts check
- * ProcessMode.QuickComplete to end early, but effects already begun in OnStart, such as
+ * ProcessMode.Quick to end early, but effects already begun in OnStart, such as
  * animations, hits and controller swaps, still happen. Contexts release what they hold in Clean,
  * for example detaching props or exiting attack runners. PlayBullet hands each shot to its own
  * ticker, which can outlive the act.
@@ -69,9 +69,9 @@ namespace game.ai.scenetree
             ctx.removeAsExit = removeAsExit;
             ctx.host = input.host;
             // Under QuickComplete no prop is attached at all.
-            if (input.mode == ProcessMode.QuickComplete)
+            if (input.mode == ProcessMode.Quick)
             {
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 
@@ -82,7 +82,7 @@ namespace game.ai.scenetree
             input.host.Attach(o);
 
             ctx.renderer = o;
-            ctx.status = CompStatus.Playing;
+            ctx.status = CompStatus.RUNING;
         }
 
         /// <summary>
@@ -92,12 +92,12 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (input.mode == ProcessMode.QuickComplete)
+            if (input.mode == ProcessMode.Quick)
             {
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
             }
 
-            if (ctx.status != CompStatus.Ended)
+            if (ctx.status != CompStatus.COMPLETE)
             {
                 return BehaviorStatus.Running;
             }
@@ -139,13 +139,13 @@ namespace game.ai.scenetree
         {
             set_anim(input);
             var ctx = GetContext<Context>(input);
-            if (duration.Equals(0f) || input.mode == ProcessMode.QuickComplete)
+            if (duration.Equals(0f) || input.mode == ProcessMode.Quick)
             {
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 
-            ctx.status = CompStatus.Playing;
+            ctx.status = CompStatus.RUNING;
             // Example: now 10.0 and duration 1.5 give duetime 11.5.
             ctx.duetime = input.now + duration;
         }
@@ -160,7 +160,7 @@ namespace game.ai.scenetree
                 return;
             }
 
-            if (actionType == AnimatorActionType.Enum)
+            if (actionType == AnimatorActionType.Play)
             {
                 new AnimatorPlayJob().Call(host, anim);
             }
@@ -177,7 +177,7 @@ namespace game.ai.scenetree
         protected override void OnResume(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Ended)
+            if (ctx.status == CompStatus.COMPLETE)
             {
                 set_anim(input);
             }
@@ -187,17 +187,17 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<Context>(input);
             // The comparison is strict, so a tick at exactly duetime still returns Running.
-            if (ctx.status == CompStatus.Playing && input.now > ctx.duetime)
+            if (ctx.status == CompStatus.RUNING && input.now > ctx.duetime)
             {
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
             }
 
-            if (input.mode == ProcessMode.QuickComplete)
+            if (input.mode == ProcessMode.Quick)
             {
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
             }
 
-            if (ctx.status != CompStatus.Ended)
+            if (ctx.status != CompStatus.COMPLETE)
             {
                 return BehaviorStatus.Running;
             }
@@ -230,7 +230,7 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<DefaultContext>(input);
 
-            ctx.status = CompStatus.Playing;
+            ctx.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
@@ -275,7 +275,7 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            ctx.status = CompStatus.Ended;
+            ctx.status = CompStatus.COMPLETE;
             if (!MachineFileUtils.TryGet(machine, out var machineData))
             {
                 return;
@@ -288,7 +288,7 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<DefaultContext>(input);
 
-            if (ctx.status != CompStatus.Playing)
+            if (ctx.status != CompStatus.RUNING)
             {
                 return BehaviorStatus.Success;
             }
@@ -326,7 +326,7 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            ctx.status = CompStatus.Ended;
+            ctx.status = CompStatus.COMPLETE;
             var en = input.host;
             var host = get_host(input.host);
             en.targets.Clear().Set(TargetType.Follow, host);
@@ -388,7 +388,7 @@ namespace game.ai.scenetree
             get_hit_vo(input.host);
 
             ctx.duetime = input.now + duration;
-            ctx.status = input.mode == ProcessMode.QuickComplete ? CompStatus.Ended : CompStatus.Playing;
+            ctx.status = input.mode == ProcessMode.Quick ? CompStatus.COMPLETE : CompStatus.RUNING;
         }
 
         static void get_hit_vo(IModelEntity en)
@@ -405,22 +405,22 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<Context>(input);
 
-            if (input.mode == ProcessMode.QuickComplete)
+            if (input.mode == ProcessMode.Quick)
             {
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
             }
 
-            if (ctx.status != CompStatus.Playing)
+            if (ctx.status != CompStatus.RUNING)
             {
                 return BehaviorStatus.Success;
             }
 
             if (input.now > ctx.duetime)
             {
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
             }
 
-            if (ctx.status != CompStatus.Ended)
+            if (ctx.status != CompStatus.COMPLETE)
             {
                 return BehaviorStatus.Running;
             }
@@ -437,7 +437,7 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            ctx.status = CompStatus.Ended;
+            ctx.status = CompStatus.COMPLETE;
 
             input.host.MarkWillDispose();
         }
@@ -469,7 +469,7 @@ namespace game.ai.scenetree
             {
                 runner = new firefx.AttackRunner();
                 runner.SetEntity(host).SetVO(vo).Enter();
-                status = CompStatus.Playing;
+                status = CompStatus.RUNING;
             }
 
             /// <summary>
@@ -518,12 +518,12 @@ namespace game.ai.scenetree
                 ctx.fireTime = input.now + interval;
                 ctx.orient = input.host.orientation;
                 ctx.vo.type = machine.vo.FireLocation.AssignPosition;
-                ctx.status = CompStatus.Ready;
+                ctx.status = CompStatus.WAIT;
             }
             else
             {
                 GlobalLogger.Error($"skillId= {skillId} is not a Skill ");
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 
@@ -533,7 +533,7 @@ namespace game.ai.scenetree
 
             // Ready and Playing are checked in the same update, so a shot fired in this tick is
             // also ticked in this tick.
-            if (ctx.status == CompStatus.Ready)
+            if (ctx.status == CompStatus.WAIT)
             {
                 if (input.now > ctx.fireTime)
                 {
@@ -541,7 +541,7 @@ namespace game.ai.scenetree
                 }
             }
 
-            if (ctx.status == CompStatus.Playing)
+            if (ctx.status == CompStatus.RUNING)
             {
                 ctx.runner.Tick(input.now);
                 if (ctx.runner == null || ctx.runner.Done)
@@ -550,7 +550,7 @@ namespace game.ai.scenetree
                 }
             }
 
-            if (ctx.status != CompStatus.Ended)
+            if (ctx.status != CompStatus.COMPLETE)
             {
                 return BehaviorStatus.Running;
             }
@@ -592,11 +592,11 @@ namespace game.ai.scenetree
             if (++ctx.currentLoop < loops || loops == -1)
             {
                 ctx.fireTime = now + interval;
-                ctx.status = CompStatus.Ready;
+                ctx.status = CompStatus.WAIT;
             }
             else
             {
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
     }
@@ -657,19 +657,19 @@ namespace game.ai.scenetree
             ctx.position = ctx.Get();
             ctx.host.LookAt(ctx.position);
 
-            if (input.mode == ProcessMode.QuickComplete)
+            if (input.mode == ProcessMode.Quick)
             {
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 
-            ctx.status = runMode == RunMode.Sync ? CompStatus.Playing : CompStatus.Ended;
+            ctx.status = runMode == RunMode.Forever ? CompStatus.RUNING : CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Playing)
+            if (ctx.status == CompStatus.RUNING)
             {
                 var pos = ctx.Get();
                 // LookAt is called again only when the target has moved, using Unity's approximate
@@ -680,13 +680,13 @@ namespace game.ai.scenetree
                     ctx.position = pos;
                 }
 
-                if (input.mode == ProcessMode.QuickComplete)
+                if (input.mode == ProcessMode.Quick)
                 {
-                    ctx.status = CompStatus.Ended;
+                    ctx.status = CompStatus.COMPLETE;
                 }
             }
 
-            if (ctx.status != CompStatus.Ended)
+            if (ctx.status != CompStatus.COMPLETE)
             {
                 return BehaviorStatus.Running;
             }
@@ -754,7 +754,7 @@ namespace game.ai.scenetree
             System.Collections.IEnumerator load_process()
             {
                 var loader = new PrefabLoader();
-                var e = loader.Load(_asset, AssetLife.Game);
+                var e = loader.Load(_asset, AssetLife.KeepForever);
                 while (e.MoveNext())
                 {
                     yield return null;
@@ -825,29 +825,29 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<Context>(input);
 
-            if (input.mode == ProcessMode.QuickComplete)
+            if (input.mode == ProcessMode.Quick)
             {
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 
-            ctx.status = CompStatus.Playing;
+            ctx.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
             // dueTime starts at 0, so the first update after the start tries to fire immediately.
-            if (ctx.status == CompStatus.Playing && input.mode == ProcessMode.QuickComplete)
+            if (ctx.status == CompStatus.RUNING && input.mode == ProcessMode.Quick)
             {
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
             }
-            else if (ctx.status == CompStatus.Playing && input.now > ctx.dueTime)
+            else if (ctx.status == CompStatus.RUNING && input.now > ctx.dueTime)
             {
                 play_fx(input, ctx);
             }
 
-            if (ctx.status != CompStatus.Ended)
+            if (ctx.status != CompStatus.COMPLETE)
             {
                 return BehaviorStatus.Running;
             }
@@ -875,13 +875,13 @@ namespace game.ai.scenetree
                 ctx.dueTime = input.now + interval;
                 new Runner(prefab, host.position, host.orientation, duration).SetSourceKey(input.root.treeSourceKey)
                     .Start();
-                ctx.status = CompStatus.Playing;
+                ctx.status = CompStatus.RUNING;
             }
             else
             {
                 // After the last shot the act ends on the next due update, one interval later, not
                 // on the update that fired it.
-                ctx.status = CompStatus.Ended;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
     }

@@ -18,7 +18,7 @@ namespace game.ai.scenetree
             ctx.host = input.host;
             ctx.multiplier = new SpeedMuliplier {ceoff = ceoff};
             input.host.Attach(ctx.multiplier);
-            ctx.status = CompStatus.Runing;
+            ctx.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

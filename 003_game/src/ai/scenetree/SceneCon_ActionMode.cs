@@ -17,14 +17,14 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<DefaultContext>(input);
             var isMode = input.host.mode == mode;
-            ctx.status = isMode == value ? CompStatus.Success : CompStatus.Failed;
+            ctx.status = isMode == value ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<DefaultContext>(input);
             // OnUpdate only reports the outcome decided in OnStart.
-            return context.status != CompStatus.Success ? BehaviorStatus.Failed : BehaviorStatus.Success;
+            return context.status != CompStatus.COMPLETE ? BehaviorStatus.Failure : BehaviorStatus.Success;
         }
     }
 }

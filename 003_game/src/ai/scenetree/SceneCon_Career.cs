@@ -16,13 +16,13 @@ namespace game.ai.scenetree
             var context = GetContext<DefaultContext>(input);
             // The value is read through the bridge at start only, so a later change does not alter
             // this step's result.
-            context.status = BridgeCallEntity.careerId == careerId ? CompStatus.Success : CompStatus.Failed;
+            context.status = BridgeCallEntity.careerId == careerId ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<DefaultContext>(input);
-            return context.status != CompStatus.Success ? BehaviorStatus.Failed : BehaviorStatus.Success;
+            return context.status != CompStatus.COMPLETE ? BehaviorStatus.Failure : BehaviorStatus.Success;
         }
     }
 }

@@ -73,36 +73,36 @@ namespace game.ai.scenetree
             var context = GetContext<Context>(input);
             if (!targetObj.TryGet(input.host, out context.target))
             {
-                context.status = CompStatus.Failed;
+                context.status = CompStatus.FAILURE;
                 return;
             }
 
             if (check(context, input.host))
             {
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
             }
             else
             {
                 // Without untilSuccess, the first miss fails. With it, the step waits in Running.
-                context.status = !untilSuccess ? CompStatus.Failed : CompStatus.Running;
+                context.status = !untilSuccess ? CompStatus.FAILURE : CompStatus.RUNING;
             }
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<Context>(input);
-            if (context.status == CompStatus.Running)
+            if (context.status == CompStatus.RUNING)
             {
                 if (check(context, input.host))
                 {
-                    context.status = CompStatus.Success;
+                    context.status = CompStatus.COMPLETE;
                 }
             }
 
             // Running continues until a check passes. This code sets no time limit.
-            return context.status == CompStatus.Success
+            return context.status == CompStatus.COMPLETE
                 ? BehaviorStatus.Success
-                : (context.status == CompStatus.Running ? BehaviorStatus.Running : BehaviorStatus.Failed);
+                : (context.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Failure);
         }
     }
 }

@@ -18,13 +18,13 @@ namespace game.ai.scenetree
             var context = GetContext<DefaultContext>(input);
             // The enum is cast to int, so its numeric values must match the values the bridge
             // returns.
-            context.status = BridgeCallEntity.gender == (int) gender ? CompStatus.Success : CompStatus.Failed;
+            context.status = BridgeCallEntity.gender == (int) gender ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<DefaultContext>(input);
-            return context.status != CompStatus.Success ? BehaviorStatus.Failed : BehaviorStatus.Success;
+            return context.status != CompStatus.COMPLETE ? BehaviorStatus.Failure : BehaviorStatus.Success;
         }
     }
 }

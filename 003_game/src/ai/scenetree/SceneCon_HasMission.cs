@@ -56,7 +56,7 @@ namespace game.ai.scenetree
 
             // The listener is added only while waiting, so a step decided at start never holds
             // one.
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 BridgeLuaMissionManager.AddListener(ctx.OnMissionChange);
             }
@@ -67,19 +67,19 @@ namespace game.ai.scenetree
         {
             if (HasMission(ctx) == compare)
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
             else
             {
                 // Waiting is allowed only in Run mode. In check mode a mismatch fails at once,
                 // even with untilSuccess.
-                if (untilSuccess && mode == ProcessMode.Run)
+                if (untilSuccess && mode == ProcessMode.Normal)
                 {
-                    ctx.status = CompStatus.Running;
+                    ctx.status = CompStatus.RUNING;
                 }
                 else
                 {
-                    ctx.status = CompStatus.Failed;
+                    ctx.status = CompStatus.FAILURE;
                 }
             }
         }
@@ -87,14 +87,14 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 UpdateContext(ctx, input.mode);
             }
 
             // Maps the three context states directly to the behavior result.
-            return ctx.status != CompStatus.Running
-                ? (ctx.status != CompStatus.Success ? BehaviorStatus.Failed : BehaviorStatus.Success)
+            return ctx.status != CompStatus.RUNING
+                ? (ctx.status != CompStatus.COMPLETE ? BehaviorStatus.Failure : BehaviorStatus.Success)
                 : BehaviorStatus.Running;
         }
 

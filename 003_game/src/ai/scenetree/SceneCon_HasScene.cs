@@ -17,7 +17,7 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            ctx.status = check() ? CompStatus.Success : CompStatus.Failed;
+            ctx.status = check() ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
@@ -25,7 +25,7 @@ namespace game.ai.scenetree
             var ctx = GetContext<DefaultContext>(input);
 
             // Any status other than Success, including one never set, reports Failed.
-            return ctx.status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Failed;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
         }
 
 

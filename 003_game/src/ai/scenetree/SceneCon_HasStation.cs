@@ -28,11 +28,11 @@ namespace game.ai.scenetree
             var ctx = GetContext<DefaultContext>(input);
             if (get_result(input.host))
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
 
-            ctx.status = untilSuccess ? CompStatus.Running : CompStatus.Failed;
+            ctx.status = untilSuccess ? CompStatus.RUNING : CompStatus.FAILURE;
         }
 
 
@@ -40,19 +40,19 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<DefaultContext>(input);
 
-            if (ctx.status == CompStatus.Running && get_result(input.host))
+            if (ctx.status == CompStatus.RUNING && get_result(input.host))
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
 
-            if (ctx.status == CompStatus.Success)
+            if (ctx.status == CompStatus.COMPLETE)
             {
                 return BehaviorStatus.Success;
             }
 
             // After a miss, the result depends on untilSuccess: Failed without it, Running with
             // it.
-            return !untilSuccess ? BehaviorStatus.Failed : BehaviorStatus.Running;
+            return !untilSuccess ? BehaviorStatus.Failure : BehaviorStatus.Running;
         }
 
         private bool get_result(IModelEntity en)

@@ -25,14 +25,14 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            ctx.status = check() ? CompStatus.Success : CompStatus.Failed;
+            ctx.status = check() ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
             // OnUpdate never checks again, so a later change in the amount is not seen.
-            return ctx.status == CompStatus.Success ? BehaviorStatus.Success : BehaviorStatus.Failed;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
         }
 
         private bool check()

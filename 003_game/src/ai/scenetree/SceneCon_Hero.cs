@@ -16,13 +16,13 @@ namespace game.ai.scenetree
             var context = GetContext<DefaultContext>(input);
             // The check runs only at start. OnUpdate returns the stored outcome, so a hero change
             // during the step has no effect.
-            context.status = BridgeCallEntity.heroId == heroId ? CompStatus.Success : CompStatus.Failed;
+            context.status = BridgeCallEntity.heroId == heroId ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<DefaultContext>(input);
-            return context.status != CompStatus.Success ? BehaviorStatus.Failed : BehaviorStatus.Success;
+            return context.status != CompStatus.COMPLETE ? BehaviorStatus.Failure : BehaviorStatus.Success;
         }
     }
 }

@@ -23,11 +23,11 @@ namespace game.ai.scenetree
             var ctx = GetContext<DefaultContext>(input);
             if (is_yes(input))
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
             else
             {
-                ctx.status = untilSuccess ? CompStatus.Running : CompStatus.Failed;
+                ctx.status = untilSuccess ? CompStatus.RUNING : CompStatus.FAILURE;
             }
         }
 
@@ -45,9 +45,9 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<DefaultContext>(input);
 
-            if (ctx.status == CompStatus.Running && is_yes(input))
+            if (ctx.status == CompStatus.RUNING && is_yes(input))
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
 
             return ctx.status.Get();

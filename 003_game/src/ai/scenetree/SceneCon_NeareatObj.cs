@@ -39,7 +39,7 @@ namespace game.ai.scenetree
             var en = get_entity(input);
             if (en == null)
             {
-                ctx.status = CompStatus.Running;
+                ctx.status = CompStatus.RUNING;
                 return;
             }
 
@@ -67,19 +67,19 @@ namespace game.ai.scenetree
                 }
             }
 
-            ctx.status = minIndex == index ? CompStatus.Success : CompStatus.Failed;
+            ctx.status = minIndex == index ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 do_check(input, ctx);
             }
 
-            return ctx.status != CompStatus.Success
-                ? (ctx.status != CompStatus.Running ? BehaviorStatus.Failed : BehaviorStatus.Running)
+            return ctx.status != CompStatus.COMPLETE
+                ? (ctx.status != CompStatus.RUNING ? BehaviorStatus.Failure : BehaviorStatus.Running)
                 : BehaviorStatus.Success;
         }
     }

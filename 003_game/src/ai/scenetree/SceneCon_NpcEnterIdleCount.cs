@@ -24,11 +24,11 @@ namespace game.ai.scenetree
             {
                 // The idle count is the left operand: with enterIdleCount 2 and count 3, the test
                 // is 2 Compare 3.
-                ctx.status = npc.enterIdleCount.Compare(count, compare) ? CompStatus.Success : CompStatus.Failed;
+                ctx.status = npc.enterIdleCount.Compare(count, compare) ? CompStatus.COMPLETE : CompStatus.FAILURE;
             }
             else
             {
-                ctx.status = CompStatus.Failed;
+                ctx.status = CompStatus.FAILURE;
             }
         }
 

@@ -55,24 +55,24 @@ namespace game.ai.scenetree
                     throw new ArgumentOutOfRangeException();
             }
 
-            ctx.status = ctx.target != null ? CompStatus.Running : CompStatus.Failed;
+            ctx.status = ctx.target != null ? CompStatus.RUNING : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 // The result is returned without being stored, so each update while Running reads
                 // the stat again.
                 if (!check(ctx))
                 {
-                    return BehaviorStatus.Failed;
+                    return BehaviorStatus.Failure;
                 }
                 return BehaviorStatus.Success;
             }
 
-            return ctx.status != CompStatus.Success ? BehaviorStatus.Failed : BehaviorStatus.Success;
+            return ctx.status != CompStatus.COMPLETE ? BehaviorStatus.Failure : BehaviorStatus.Success;
         }
 
         private bool check(Context ctx)

@@ -16,10 +16,10 @@ namespace game.ai.scenetree
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
-            if (input.mode == ProcessMode.Offline) {
+            if (input.mode == ProcessMode.Quick) {
                 // The status is stored on the context as well as returned, so both agree that the
                 // wait has finished.
-                SetStatus(input,CompStatus.Success);
+                SetStatus(input,CompStatus.COMPLETE);
                 return BehaviorStatus.Success;
             }
             return base.OnUpdate(input, output);

@@ -81,7 +81,7 @@ namespace game.ai.scenetree
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
 			var ctx = GetContext<Context>(input);
-			ctx.status = CompStatus.running;
+			ctx.status = CompStatus.RUNING;
 			// If the host is not an `Aux_Npc` or has no box data, the context is never started,
 			// but the status is already running.
 			if(input.host.data is not Aux_Npc npc) {

@@ -10,10 +10,8 @@ using game.mono.data.npc;
 using pure.behavior;
 using pure.database.tree;
 using pure.scene.asset;
-using pure.scene.nav;
 using pure.stateMachine;
 using pure.utils.debug;
-using pure.utils.main;
 using UnityEngine;
 
 namespace game.ai.scenetree
@@ -92,7 +90,7 @@ namespace game.ai.scenetree
 					host.Detach(pin);
 				}
 			}
-			GetContext<DefaultContext>(input).status = CompStatus.Success;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

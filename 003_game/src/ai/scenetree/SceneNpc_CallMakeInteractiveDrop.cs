@@ -14,7 +14,7 @@ namespace game.ai.scenetree
 
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
-			GetContext<DefaultContext>(input).status = CompStatus.Success;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 			BridgeCallLua.MakeInteractiveDrop(input.host, lootId);
 		}
 

@@ -15,27 +15,27 @@ namespace game.ai.scenetree
 		{
 			internal void callback(bool suc)
 			{
-				base.status = suc ? CompStatus.Success : CompStatus.Failed;
+				base.status = suc ? CompStatus.COMPLETE : CompStatus.FAILURE;
 			}
 		}
 
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
 			var ctx = GetContext<Context>(input);
-			ctx.status = CompStatus.Running;
+			ctx.status = CompStatus.RUNING;
 			BridgeCallLua.CallNpcFunc(input.host, ctx.callback);
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
 			Context ctx = GetContext<Context>(input);
-			if (ctx.status == CompStatus.Running)
+			if (ctx.status == CompStatus.RUNING)
 			{
 				return BehaviorStatus.Running;
 			}
-			if (ctx.status != CompStatus.Success)
+			if (ctx.status != CompStatus.COMPLETE)
 			{
-				return BehaviorStatus.Failed;
+				return BehaviorStatus.Failure;
 			}
 			return BehaviorStatus.Success;
 		}

@@ -13,11 +13,9 @@ using game.physic;
 using pure.behavior;
 using pure.database.tree;
 using pure.physic;
-using pure.physic.agent;
 using pure.utils.animation;
 using pure.utils.debug;
 using pure.utils.mathTools;
-using pure.utils.values;
 using UnityEngine;
 
 namespace game.ai.scenetree
@@ -68,7 +66,7 @@ namespace game.ai.scenetree
             if (!target.TryGet(host, out obj))
             {
                 GlobalLogger.Error(string.Format("No target found at {0} {1}", target.mode, target.id));
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
             Vector3 vector = ((!(obj is GameObject)) ? ((IMovable)(IModelEntity)obj).position : ((GameObject)obj).transform.position);
@@ -79,10 +77,10 @@ namespace game.ai.scenetree
             vector += vector2;
             // In interpolated mode no path is searched: the host is placed on the point and the
             // node completes.
-            if (input.mode == ProcessMode.Interpolated)
+            if (input.mode == ProcessMode.Quick)
             {
                 input.host.MoveTo(vector);
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
                 return;
             }
             context.destiny = vector;
@@ -93,10 +91,10 @@ namespace game.ai.scenetree
                 radius = ((IMovable)host).radius,
                 loopAdd = host.data.pathFindLoopAdd
             };
-            PathFoundResult pathFoundResult = ((IMovable)host).navScene.FindPath(in ctx, out var result);
+            PathFoundResult pathFoundResult = ((IMovable)host).navScene.FindPath(ctx, out var result);
             // Ready is a flag bit, so any result that carries it counts as a usable path in
             // result.
-            if ((pathFoundResult & PathFoundResult.Ready) != 0)
+            if ((pathFoundResult & PathFoundResult.Success) != 0)
             {
                 context.runner = PathRunner_RVO.Get();
                 context.speed.entity = host;
@@ -121,11 +119,11 @@ namespace game.ai.scenetree
                 }
                 context.runner.Set(input.host, context.speed, result);
                 context.runner.Enter();
-                context.status = CompStatus.Running;
+                context.status = CompStatus.RUNING;
             }
             else
             {
-                context.status = CompStatus.Success;
+                context.status = CompStatus.COMPLETE;
             }
         }
 
@@ -169,21 +167,21 @@ namespace game.ai.scenetree
 
         private static void on_complete(Context ctx)
         {
-            ctx.status = CompStatus.Success;
+            ctx.status = CompStatus.COMPLETE;
             ctx.Clear();
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             Context ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 // A switch to interpolated mode mid-walk snaps the host to the stored point
                 // instead of ticking further.
-                if (input.mode == ProcessMode.Interpolated)
+                if (input.mode == ProcessMode.Quick)
                 {
                     input.host.MoveTo(ctx.destiny);
-                    ctx.status = CompStatus.Success;
+                    ctx.status = CompStatus.COMPLETE;
                 }
                 else
                 {
@@ -191,7 +189,7 @@ namespace game.ai.scenetree
                 }
             }
 
-            return ctx.status != CompStatus.Running ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return ctx.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace game.ai.scenetree
 			{
 				input.host.actionCollection.Change(mode, phase, obj);
 			}
-			GetContext<DefaultContext>(input).status = CompStatus.Success;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

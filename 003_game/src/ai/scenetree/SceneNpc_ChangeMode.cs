@@ -14,7 +14,7 @@ namespace game.ai.scenetree
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
 			input.host.mode = mode;
-			GetContext<DefaultContext>(input).status = CompStatus.Success;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

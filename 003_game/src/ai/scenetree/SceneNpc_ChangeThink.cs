@@ -20,7 +20,7 @@ namespace game.ai.scenetree
 
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
-			GetContext<DefaultContext>(input).status = CompStatus.Success;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 			TreeSource<PersonalityRoot> obj = GameObjectUtils.InstanceIdToObject<TreeSource<PersonalityRoot>>(think);
 			if (!obj)
 			{

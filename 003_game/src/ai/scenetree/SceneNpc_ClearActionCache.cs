@@ -17,7 +17,7 @@ namespace game.ai.scenetree
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
 			input.host.actionCollection.RemoveCacheAt(mode, phase);
-			GetContext<DefaultContext>(input).status = CompStatus.Success;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

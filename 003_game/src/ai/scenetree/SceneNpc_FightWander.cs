@@ -85,7 +85,7 @@ namespace game.ai.scenetree
             context.cache = host.physicStatus;
             host.physicStatus = new PhysicStatus(host.physicStatus) { useRvo = true };
             context.entity = host;
-            context.status = CompStatus.Running;
+            context.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
@@ -95,11 +95,11 @@ namespace game.ai.scenetree
             // host alone.
             if (input.now - ctx.startTime > (double)ctx.duration)
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
 
             IModelEntity host = input.host;
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 IModelEntity tg = host.targets.Get(TargetType.Current);
                 if (tg != null)
@@ -152,7 +152,7 @@ namespace game.ai.scenetree
                 host.maxSpeed = ctx.speedSource.Calculate();
             }
 
-            return ctx.status != CompStatus.Running ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return ctx.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 }

@@ -19,14 +19,14 @@ namespace game.ai.scenetree
 		{
 			DefaultContext context = GetContext<DefaultContext>(input);
 			bool flag = input.host.mode == mode;
-			context.status = ((flag == equal) ? CompStatus.Success : CompStatus.Failed);
+			context.status = ((flag == equal) ? CompStatus.COMPLETE : CompStatus.FAILURE);
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
-			if (GetContext<DefaultContext>(input).status != CompStatus.Success)
+			if (GetContext<DefaultContext>(input).status != CompStatus.COMPLETE)
 			{
-				return BehaviorStatus.Failed;
+				return BehaviorStatus.Failure;
 			}
 			return BehaviorStatus.Success;
 		}

@@ -7,7 +7,6 @@ using game.ai.entity;
 using pure.behavior;
 using pure.database.tree;
 using pure.physic;
-using pure.physic.agent;
 using pure.stateMachine;
 using pure.utils.debug;
 
@@ -24,12 +23,12 @@ namespace game.ai.scenetree
 				input.host.MoveTo(aux_Npc.birthPoint);
 			}
 
-			context.status = CompStatus.Success;
+			context.status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
-			if (GetContext<DefaultContext>(input).status != CompStatus.Success)
+			if (GetContext<DefaultContext>(input).status != CompStatus.COMPLETE)
 			{
 				return BehaviorStatus.Running;
 			}

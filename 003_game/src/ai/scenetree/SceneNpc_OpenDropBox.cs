@@ -16,16 +16,16 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             DefaultContext context = GetContext<DefaultContext>(input);
-            context.status = CompStatus.Running;
+            context.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             DefaultContext ctx = GetContext<DefaultContext>(input);
-            if (ctx.status == CompStatus.Running && ((IComplexEntity)input.host).runtimeController != null)
+            if (ctx.status == CompStatus.RUNING && ((IComplexEntity)input.host).runtimeController != null)
             {
                 BridgeCallLua.OpenDropBox(input.host);
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
 
             return ctx.status.Get();

@@ -30,7 +30,7 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             Context ctx = GetContext<Context>(input);
-            LuaManager.TryGet<XLua.LuaTable>(panel, out var ent);
+            LuaManager.TryGet(panel, out var ent);
             XLua.LuaFunction func = ent.Get<XLua.LuaFunction>("show");
             if (waitClose)
             {
@@ -43,19 +43,19 @@ namespace game.ai.scenetree
 
                 ctx.view = PanelManager.GetMediator(p);
                 ctx.alreadyOpen = ctx.view.active;
-                ctx.status = CompStatus.Running;
+                ctx.status = CompStatus.RUNING;
             }
             else
             {
                 func.Action(input.host.id);
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             Context ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Running && waitClose)
+            if (ctx.status == CompStatus.RUNING && waitClose)
             {
                 // alreadyOpen keeps the node from finishing before the panel appears: if the panel
                 // opens a few ticks after show, the node runs until the panel is active once and
@@ -67,11 +67,11 @@ namespace game.ai.scenetree
 
                 if (ctx.alreadyOpen && !ctx.view.active)
                 {
-                    ctx.status = CompStatus.Success;
+                    ctx.status = CompStatus.COMPLETE;
                 }
             }
 
-            return ctx.status != CompStatus.Success ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status != CompStatus.COMPLETE ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
     }
 }

@@ -51,7 +51,7 @@ namespace game.ai.scenetree
             ctx.autoClose = closeOnStop;
             if (ctx.view == null)
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
                 GlobalLogger.Error($"panel {panel} lost");
                 return;
             }
@@ -59,18 +59,18 @@ namespace game.ai.scenetree
             if (waitClose)
             {
                 ctx.alreadyOpen = ctx.view.active;
-                ctx.status = CompStatus.Running;
+                ctx.status = CompStatus.RUNING;
             }
             else
             {
-                ctx.status = CompStatus.Success;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             Context ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Running && waitClose)
+            if (ctx.status == CompStatus.RUNING && waitClose)
             {
                 if (ctx.view.active)
                 {
@@ -82,11 +82,11 @@ namespace game.ai.scenetree
                 // inactive.
                 if (ctx.alreadyOpen && !ctx.view.active)
                 {
-                    ctx.status = CompStatus.Success;
+                    ctx.status = CompStatus.COMPLETE;
                 }
             }
 
-            return ctx.status != CompStatus.Success ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status != CompStatus.COMPLETE ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
     }
 }

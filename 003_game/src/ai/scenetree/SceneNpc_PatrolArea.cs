@@ -17,7 +17,6 @@ using pure.database.tree;
 using pure.stateMachine;
 using pure.utils.animation;
 using pure.utils.debug;
-using pure.utils.main;
 using pure.utils.memory;
 
 namespace game.ai.scenetree
@@ -64,7 +63,7 @@ namespace game.ai.scenetree
 			if (!eventArea_Dll)
 			{
 				GlobalLogger.Error($"{input.host.name}.{this} area {area} lost");
-				context.status = CompStatus.Failed;
+				context.status = CompStatus.FAILURE;
 			}
 			else
 			{
@@ -84,7 +83,7 @@ namespace game.ai.scenetree
 				context.runner.Set(input.host, context.speed).Preset(eventArea_Dll).SetExclude(context.excludes);
 				context.runner.isOnce = true;
 				context.runner.Enter();
-				context.status = CompStatus.Running;
+				context.status = CompStatus.RUNING;
 			}
 		}
 
@@ -110,14 +109,14 @@ namespace game.ai.scenetree
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
 			Context ctx = GetContext<Context>(input);
-			if (ctx.status == CompStatus.Running)
+			if (ctx.status == CompStatus.RUNING)
 			{
 				fetch_speed(input.host, ctx);
 				ctx.runner.Tick(input.now);
 				if (ctx.runner.Done)
 				{
 					ctx.Clear();
-					ctx.status = CompStatus.Success;
+					ctx.status = CompStatus.COMPLETE;
 				}
 			}
 
@@ -125,9 +124,9 @@ namespace game.ai.scenetree
 			// Failed.
 			return ctx.status switch
 			{
-				CompStatus.Running => BehaviorStatus.Running,
-				CompStatus.Success => BehaviorStatus.Success,
-				_ => BehaviorStatus.Failed
+				CompStatus.RUNING => BehaviorStatus.Running,
+				CompStatus.COMPLETE => BehaviorStatus.Success,
+				_ => BehaviorStatus.Failure
 			};
 		}
 

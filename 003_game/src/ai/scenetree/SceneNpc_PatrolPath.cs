@@ -56,7 +56,7 @@ namespace game.ai.scenetree
 			// creates a runner. OnPause and OnResume then skip the null runner.
 			if (!context.waypoints) {
 				pure.utils.debug.GlobalLogger.Error($"{input.host.name}.{this} area {path} lost");
-				context.status = CompStatus.fail;
+				context.status = CompStatus.FAILURE;
 				return;
 			}
 			var host = input.host;
@@ -69,28 +69,28 @@ namespace game.ai.scenetree
 			// The runner moves the host at `context.speed`, whose origin is the idle speed read
 			// just above.
 			context.runner.Set(host, context.speed);
-			context.runner.Preset(context.waypoints, mono.data.PatrolMode.PathOneWay);
+			context.runner.Preset(context.waypoints, PatrolMode.PathOneWay);
 			context.runner.forward = forward;
 			// `isOnce` is set so the walk can end. OnUpdate leaves Running only when `runner.Done`
 			// turns true.
 			context.runner.isOnce = true;
 			context.runner.Enter();
-			context.status = CompStatus.running;
+			context.status = CompStatus.RUNING;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
 			var ctx = GetContext<Context>(input);
-			if (ctx.status == CompStatus.running) {
+			if (ctx.status == CompStatus.RUNING) {
 				ctx.runner.Tick(input.now);
 				if (ctx.runner.Done) {
 					ctx.Clear();
-					ctx.status = CompStatus.succ;
+					ctx.status = CompStatus.COMPLETE;
 				}
 			}
 			// Maps the status: running gives Running, succ gives Success, and anything else (the
 			// lost-path case) gives Fail.
-			return ctx.status == CompStatus.running ? BehaviorStatus.Running : ctx.status == CompStatus.succ ? BehaviorStatus.Success : BehaviorStatus.Fail;
+			return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
 		}
 
 		protected override void OnPause(SceneInput input, SceneOutput output)

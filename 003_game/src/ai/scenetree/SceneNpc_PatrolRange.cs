@@ -67,7 +67,7 @@ namespace game.ai.scenetree
 			context.runner.Preset(radius, referPosition);
 			context.runner.isOnce = true;
 			context.runner.Enter();
-			context.status = CompStatus.running;
+			context.status = CompStatus.RUNING;
 		}
 
 		/// <summary>
@@ -88,16 +88,16 @@ namespace game.ai.scenetree
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
 			var ctx = GetContext<Context>(input);
-			if (ctx.status == CompStatus.running) {
+			if (ctx.status == CompStatus.RUNING) {
 				fetch_speed(input.host, ctx);
 				ctx.runner.Tick(input.now);
 				if (ctx.runner.Done) {
 					ctx.Clear();
-					ctx.status = CompStatus.succ;
+					ctx.status = CompStatus.COMPLETE;
 				}
 			}
 			// This action only reports Running or Success, never Fail.
-			return ctx.status == CompStatus.running ? BehaviorStatus.Running : BehaviorStatus.Success;
+			return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
 		}
 
 		protected override void OnPause(SceneInput input, SceneOutput output)

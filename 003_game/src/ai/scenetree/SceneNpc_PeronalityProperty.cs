@@ -57,7 +57,7 @@ namespace game.ai.scenetree
 			game.lua.BridgeCallLua.SetBatchProperties(input.host.id, table);
 			// Disposed only after the batch call that takes the table.
 			table.Dispose();
-			GetContext<DefaultContext>(input).status = CompStatus.succ;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

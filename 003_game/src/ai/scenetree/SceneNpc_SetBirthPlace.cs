@@ -20,12 +20,12 @@ namespace game.ai.scenetree
 				// Hosts of other data types are left unchanged and the action still succeeds.
 				npc.SetBirthPoint(input.host.position);
 			}
-			ctx.status = CompStatus.succ;
+			ctx.status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
-			return GetContext<DefaultContext>(input).status == CompStatus.succ ? BehaviorStatus.Success : BehaviorStatus.Running;
+			return GetContext<DefaultContext>(input).status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
 		}
 	}
 }

@@ -38,7 +38,7 @@ namespace game.ai.scenetree
 				input.host.visible = visible;
 			}
 
-			GetContext<DefaultContext>(input).status = CompStatus.succ;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -35,7 +35,7 @@ namespace game.ai.scenetree
 				// as it is.
 				nearbyData.range.area = area == -1 ? null : GameObjectUtils.InstanceIdToObject<EventArea_Dll>(area);
 			}
-			GetContext<DefaultContext>(input).status = CompStatus.succ;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

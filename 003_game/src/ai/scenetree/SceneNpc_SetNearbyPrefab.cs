@@ -22,7 +22,7 @@ namespace game.ai.scenetree
 			if (interNpc != null) {
 				interNpc.prefab = prefab;
 			}
-			GetContext<DefaultContext>(input).status = CompStatus.succ;
+			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -68,37 +68,37 @@ namespace game.ai.scenetree
 		{
 			var context = GetContext<Context>(input);
 			// In init mode the skill is not looked up or cast at all.
-			if(input.mode == ProcessMode.init) {
-				context.status = CompStatus.succ;
+			if(input.mode == ProcessMode.Quick) {
+				context.status = CompStatus.COMPLETE;
 				return;
 			}
 			if(BridgeSkillUtils.GetOrCreateTempSkill(skill, out var re)) {
-				context.status = CompStatus.running;
+				context.status = CompStatus.RUNING;
 				context.Start(input.host, re);
 			}
 			else {
-				context.status = CompStatus.fail;
+				context.status = CompStatus.FAILURE;
 			}
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
 			var ctx = GetContext<Context>(input);
-			if (ctx.status == CompStatus.running) {
+			if (ctx.status == CompStatus.RUNING) {
 				// If the mode switches to init while the skill is running, the attack is cut off
 				// and the action reports Success.
-				if(input.mode == ProcessMode.init) {
+				if(input.mode == ProcessMode.Quick) {
 					ctx.Clear();
-					ctx.status = CompStatus.succ;
+					ctx.status = CompStatus.COMPLETE;
 				}
 				else if (!ctx.MoveNext(input.now)) {
-					ctx.status = CompStatus.succ;
+					ctx.status = CompStatus.COMPLETE;
 				}
 
 			}
 			// Maps the status: running gives Running, succ gives Success, and anything else (no
 			// skill VO) gives Fail.
-			return ctx.status == CompStatus.running ? BehaviorStatus.Running : ctx.status == CompStatus.succ ? BehaviorStatus.Success : BehaviorStatus.Fail;
+			return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
 		}
 	}
 }

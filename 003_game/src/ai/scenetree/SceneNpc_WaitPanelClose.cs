@@ -10,7 +10,6 @@ using game.ai.entity;
 using pure.behavior;
 using pure.database.tree;
 using pure.utils.debug;
-using game.uikit;
 using game.mediator;
 
 namespace game.ai.scenetree
@@ -40,20 +39,20 @@ namespace game.ai.scenetree
 			ctx.view = PanelManager.GetMediator(panel);
 			ctx.startTime = input.now;
 			if (ctx.view == null) {
-				ctx.status = CompStatus.succ;
+				ctx.status = CompStatus.COMPLETE;
 				GlobalLogger.Error($"panel {panel} lost");
 			} else {
 				// A panel already open at start counts as opened, so closing it completes the
 				// wait.
 				ctx.alreadyOpen = ctx.view.active;
-				ctx.status = CompStatus.running;
+				ctx.status = CompStatus.RUNING;
 			}
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
 		{
 			var ctx = GetContext<Context>(input);
-			if (ctx.status == CompStatus.running) {
+			if (ctx.status == CompStatus.RUNING) {
 				if (ctx.view.active) {
 					ctx.alreadyOpen = true;
 				}
@@ -66,11 +65,11 @@ namespace game.ai.scenetree
 					}
 				}
 				if (ctx.alreadyOpen && !ctx.view.active) {
-					ctx.status = CompStatus.succ;
+					ctx.status = CompStatus.COMPLETE;
 				}
 			}
 			// This action never reports Fail; any status other than succ reports Running.
-			return ctx.status != CompStatus.succ ? BehaviorStatus.Running : BehaviorStatus.Success;
+			return ctx.status != CompStatus.COMPLETE ? BehaviorStatus.Running : BehaviorStatus.Success;
 		}
 	}
 }

@@ -47,7 +47,7 @@ namespace game.ai.scenetree
                 {
                     // Error is not Working, so OnUpdate reports Success and the tree moves past a
                     // missing NPC instead of waiting on it.
-                    ctx.status = CompStatus.Error;
+                    ctx.status = CompStatus.FAILURE;
                     GlobalLogger.Error($"GameObject :instanceId ={actor} not found");
                     return;
                 }
@@ -60,7 +60,7 @@ namespace game.ai.scenetree
             // it rather than through the local instance.
             ctx.runner = entity.Attach(runner);
             ctx.runner.SetPlot(input.plot);
-            ctx.status = CompStatus.Working;
+            ctx.status = CompStatus.RUNING;
             // This listener is removed in on_complete; until then every advance request from the
             // scene runner is forwarded to this node's runner.
             input.runner.processNext.AddListener(process_next);
@@ -76,7 +76,7 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Working)
+            if (ctx.status == CompStatus.RUNING)
             {
                 SceneActRunnerBase actRunner = ctx.runner;
                 if (actRunner != null)
@@ -87,10 +87,10 @@ namespace game.ai.scenetree
                 else
                 {
                     // Without a runner there is nothing to wait on, so the node ends.
-                    ctx.status = CompStatus.Complete;
+                    ctx.status = CompStatus.COMPLETE;
                 }
             }
-            return ctx.status != CompStatus.Working ? BehaviorStatus.Success : BehaviorStatus.Working;
+            return ctx.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
         protected override void OnPause(SceneInput input, SceneOutput output)
         {
@@ -110,7 +110,7 @@ namespace game.ai.scenetree
         {
             if (input.runner != null)
                 input.runner.processNext.RemoveListener(process_next);
-            ctx.status = CompStatus.Complete;
+            ctx.status = CompStatus.COMPLETE;
             ctx.runner = null;
         }
 

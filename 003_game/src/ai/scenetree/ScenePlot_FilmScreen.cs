@@ -42,7 +42,7 @@ namespace game.ai.scenetree
                 mission.hide();
             }
             var ctx = GetContext<DefaultContext>(input);
-            ctx.status = CompStatus.Complete;
+            ctx.status = CompStatus.COMPLETE;
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {

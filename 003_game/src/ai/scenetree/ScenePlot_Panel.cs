@@ -30,7 +30,7 @@ namespace game.ai.scenetree
             // later.
             if (input.mode == ProcessMode.Quick)
             {
-                ctx.status = CompStatus.Complete;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             var name = string.IsNullOrEmpty(luaFile) ? "PlotSpeakPanel_Mission" : FileTools.GetFileName(luaFile);
@@ -43,7 +43,7 @@ namespace game.ai.scenetree
             if (!plot) throw new Exception("Plot lost");
             ctx.panel.show(plot.plotId, plot.canQuick, plot.canProcess);
             input.runner.processNext.AddListener(process_next);
-            ctx.status = CompStatus.Working;
+            ctx.status = CompStatus.RUNING;
         }
         private void process_next(SceneInput input, SceneOutput output)
         {
@@ -85,7 +85,7 @@ namespace game.ai.scenetree
         }
         private void quick_finish(Context ctx, SceneInput input)
         {
-            ctx.status = CompStatus.Complete;
+            ctx.status = CompStatus.COMPLETE;
             input.runner.processNext.RemoveListener(process_next);
             // Used both for the normal end after the last line and for a skip, so the listener is
             // dropped and the panel hidden in either case.
@@ -94,7 +94,7 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Working)
+            if (ctx.status == CompStatus.RUNING)
             {
                 if (input.mode == ProcessMode.Quick)
                 {
@@ -105,7 +105,7 @@ namespace game.ai.scenetree
                     if (input.now >= ctx.duetime) process_next(input, output);
                 }
             }
-            return ctx.status == CompStatus.Complete ? BehaviorStatus.Success : BehaviorStatus.Working;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         protected override void OnStop(SceneInput input, SceneOutput output)

@@ -29,12 +29,12 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            ctx.status = CompStatus.Working;
+            ctx.status = CompStatus.RUNING;
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<DefaultContext>(input);
-            return ctx.status != CompStatus.Working ? BehaviorStatus.Success : BehaviorStatus.Working;
+            return ctx.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         /// <summary>

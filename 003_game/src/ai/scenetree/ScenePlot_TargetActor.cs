@@ -26,7 +26,7 @@ namespace game.ai.scenetree
             // logged; OnUpdate then reports Success because Error is not Working.
             if(!target.TryGet(input.host, out var o) || !(o is IModelEntity))
             {
-                ctx.status = CompStatus.Error;
+                ctx.status = CompStatus.FAILURE;
                 GlobalLogger.Error($"No Target find at {target.mode} {target.id}");
                 return;
             }
@@ -37,7 +37,7 @@ namespace game.ai.scenetree
             // The runner returned by Attach is kept and driven, so later calls go through it.
             ctx.runner = entity.Attach(runner);
             ctx.runner.SetPlot(input.plot);
-            ctx.status = CompStatus.Working;
+            ctx.status = CompStatus.RUNING;
             input.runner.processNext.AddListener(process_next);
         }
         private void process_next(SceneInput input, SceneOutput output)
@@ -51,7 +51,7 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Working)
+            if (ctx.status == CompStatus.RUNING)
             {
                 SceneActRunnerBase actRunner = ctx.runner;
                 if (actRunner != null)
@@ -63,10 +63,10 @@ namespace game.ai.scenetree
                 }
                 else
                 {
-                    ctx.status = CompStatus.Complete;
+                    ctx.status = CompStatus.COMPLETE;
                 }
             }
-            return ctx.status != CompStatus.Working ? BehaviorStatus.Success : BehaviorStatus.Working;
+            return ctx.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
         protected override void OnPause(SceneInput input, SceneOutput output)
         {
@@ -91,7 +91,7 @@ namespace game.ai.scenetree
         {
             if (input.runner != null)
                 input.runner.processNext.RemoveListener(process_next);
-            ctx.status = CompStatus.Complete;
+            ctx.status = CompStatus.COMPLETE;
             ctx.runner = null;
         }
 

@@ -31,7 +31,7 @@ namespace game.ai.scenetree
                     // A missing target is logged and skipped rather than ending the node. The
                     // Error set here is overwritten below: by Working if any target was attached,
                     // or by Complete if none was.
-                    ctx.status = CompStatus.Error;
+                    ctx.status = CompStatus.FAILURE;
                     var sceneName = SceneManager.current.name;
                     GlobalLogger.Error($"No Target find at {sceneName} {targets[i].mode} {targets[i].id}");
                     continue;
@@ -46,12 +46,12 @@ namespace game.ai.scenetree
             // subscribing.
             if(ctx.runner.Count>0)
             {
-                ctx.status = CompStatus.Working;
+                ctx.status = CompStatus.RUNING;
                 input.runner.processNext.AddListener(process_next);
             }
             else
             {
-                ctx.status = CompStatus.Complete;
+                ctx.status = CompStatus.COMPLETE;
             }
             
         }
@@ -66,7 +66,7 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Working)
+            if (ctx.status == CompStatus.RUNING)
             {
                 // isOver turns true when any runner is not Done. Example: with three runners where
                 // only the second is still busy, it becomes true and the node stays Working.
@@ -85,7 +85,7 @@ namespace game.ai.scenetree
                 }    
                 if(!isOver) on_complete(input, ctx);
             }
-            return ctx.status != CompStatus.Working ? BehaviorStatus.Success : BehaviorStatus.Working;
+            return ctx.status != CompStatus.RUNING ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
         protected override void OnPause(SceneInput input, SceneOutput output)
         {
@@ -114,7 +114,7 @@ namespace game.ai.scenetree
         {
             if (input.runner != null)
                 input.runner.processNext.RemoveListener(process_next);
-            ctx.status = CompStatus.Complete;
+            ctx.status = CompStatus.COMPLETE;
             ctx.runner.Clear();
         }
         protected override void OnStop(SceneInput input, SceneOutput output)

@@ -27,13 +27,13 @@ namespace game.ai.scenetree
             var context = GetContext<Context>(input);
             if (!target.TryGet(input.host, out var x))
             {
-                context.status = CompStatus.Failed;
+                context.status = CompStatus.FAILURE;
                 pure.utils.debug.GlobalLogger.Error($"No Target find at {target.mode} {target.id}");
                 return;
             }
             context.target = x;
             
-            context.status = CompStatus.Running;
+            context.status = CompStatus.RUNING;
             // A duration at or below 0.0001, or quick mode, skips the tween: the end colour is
             // applied at once and the action is already Success when OnUpdate first runs.
             if (duration <= 0.0001f || input.mode == ProcessMode.Quick)
@@ -56,7 +56,7 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 if (input.mode == ProcessMode.Quick)
                 {
@@ -67,13 +67,13 @@ namespace game.ai.scenetree
                     // The sampled colour is applied before the completion check, and Stop then
                     // writes the end colour itself, so the final colour shown is always end.
                     ctx.SetColor(ctx.tween.Update(input.now));
-                    if (ctx.tween.state == TweenState.Completed)
+                    if (ctx.tween.state == TweenState.STOPPED)
                     {
                         ctx.Stop(end);
                     }
                 }
             }
-            return ctx.status == CompStatus.Running ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         protected override void OnPause(SceneInput input, SceneOutput output)
@@ -105,7 +105,7 @@ namespace game.ai.scenetree
             {
                 SetColor(color);
                 clear();
-                status = CompStatus.Success;
+                status = CompStatus.COMPLETE;
             }
 
             private void clear()

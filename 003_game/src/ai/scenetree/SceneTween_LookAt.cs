@@ -115,7 +115,7 @@ namespace game.ai.scenetree
             {
                 SetProgress(1);
                 clear();
-                status = CompStatus.Success;
+                status = CompStatus.COMPLETE;
             }
 
             #endregion
@@ -136,7 +136,7 @@ namespace game.ai.scenetree
             Context ctx = GetContext<Context>(input);
 
             // With forHost set, the scene's follow target turns instead of this tree's host.
-            IModelEntity entity = forHost ? SceneCenter.followTarget : input.host;
+            IModelEntity entity = forHost ? (IModelEntity)SceneCenter.followTarget : input.host;
 
             object target_obj;
             Vector3 target_position;
@@ -147,14 +147,14 @@ namespace game.ai.scenetree
                 throw new System.Exception($"{this.target} target is null");
             }
 
-            ctx.status = CompStatus.Active;
+            ctx.status = CompStatus.RUNING;
 
             var orient_end = VectorMath.CalcOrientV2(VectorMath.ToVec2(target_position - entity.position).normalized);
 
             ctx.Cache(entity, orient_end, instant);
 
             // A near-zero duration or immediate mode ends here, already facing the target.
-            if (duration <= 0.0001f || input.mode == ProcessMode.Immediate)
+            if (duration <= 0.0001f || input.mode == ProcessMode.Quick)
             {
                 ctx.Stop();
                 return;
@@ -194,9 +194,9 @@ namespace game.ai.scenetree
             Context ctx = GetContext<Context>(input);
 
             // 完成动画然后停止
-            if (ctx.status == CompStatus.Active)
+            if (ctx.status == CompStatus.RUNING)
             {
-                if (input.mode == ProcessMode.Immediate)
+                if (input.mode == ProcessMode.Quick)
                 {
                     ctx.Stop();
                 }
@@ -205,7 +205,7 @@ namespace game.ai.scenetree
                     // Stop always lands on factor 1, the facing angle, whatever wrap mode the
                     // loops used.
                     ctx.SetProgress(ctx.tween.Update(input.now));
-                    if (ctx.tween.state == TweenState.Complete)
+                    if (ctx.tween.state == TweenState.STOPPED)
                     {
                         ctx.Stop();
                     }
@@ -214,7 +214,7 @@ namespace game.ai.scenetree
 
 
             // Success also covers a context that never became Active.
-            return ctx.status == CompStatus.Active ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         protected override void OnPause(SceneInput input, SceneOutput output)

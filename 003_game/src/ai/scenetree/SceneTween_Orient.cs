@@ -115,7 +115,7 @@ namespace game.ai.scenetree
                     _physic = null;
                 }
                 clear();
-                status = CompStatus.Success;
+                status = CompStatus.COMPLETE;
             }
 
             #endregion
@@ -134,16 +134,16 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             Context ctx = GetContext<Context>(input);
-            IModelEntity entity = forHost ? SceneCenter.followTarget : input.host;
+            IModelEntity entity = forHost ? (IModelEntity)SceneCenter.followTarget : input.host;
             // With isOffset set, the end is relative to the current orientation: 90 plus an orient
             // of 45 gives 135. Otherwise orient is absolute.
             var target_ori = isOffset ? entity.orientation + orient : orient;
             ctx.Cache(entity, target_ori, instant);
 
-            ctx.status = CompStatus.Active;
+            ctx.status = CompStatus.RUNING;
 
             // A near-zero duration or immediate mode applies the end orientation at once.
-            if (duration <= 0.0001f || input.mode == ProcessMode.Immediate)
+            if (duration <= 0.0001f || input.mode == ProcessMode.Quick)
             {
                 ctx.Stop();
                 return;
@@ -164,9 +164,9 @@ namespace game.ai.scenetree
             Context ctx = GetContext<Context>(input);
 
             // 完成動畫然後停止
-            if (ctx.status == CompStatus.Active)
+            if (ctx.status == CompStatus.RUNING)
             {
-                if (input.mode  == ProcessMode.Immediate)
+                if (input.mode  == ProcessMode.Quick)
                 {
                     ctx.Stop();
                 }
@@ -175,14 +175,14 @@ namespace game.ai.scenetree
                     // Stop always lands on factor 1 whatever the wrap mode, so the end orientation
                     // is exact.
                     ctx.SetProgress(ctx.tween.Update(input.now));
-                    if (ctx.tween.state == TweenState.Complete)
+                    if (ctx.tween.state == TweenState.STOPPED)
                     {
                         ctx.Stop();
                     }
                 }
             }
 
-            return ctx.status == CompStatus.Active ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         protected override void OnPause(SceneInput input, SceneOutput output)

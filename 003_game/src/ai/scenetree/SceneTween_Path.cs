@@ -97,7 +97,7 @@ namespace game.ai.scenetree
             {
                 MoveTo(pos);
                 clear();
-                status = CompStatus.Success;
+                status = CompStatus.COMPLETE;
             }
 
             /// <summary>
@@ -136,7 +136,7 @@ namespace game.ai.scenetree
             // path holds a Unity instance id of a PathWayPoint_Dll object.
             PathWayPoint_Dll mono = GameObjectUtils.InstanceIdToObject<PathWayPoint_Dll>(path);
             if (!mono || mono.paths.Count == 0) return;
-            var entity = forHost ? SceneCenter.followTarget : input.host;
+            var entity = forHost ? (IModelEntity)SceneCenter.followTarget : input.host;
 
             // The end point is the tail when head2Tail is set, otherwise the head. The same flag
             // orders the waypoints below.
@@ -144,13 +144,13 @@ namespace game.ai.scenetree
             ctx.dst = dstPos;
             // Saved before switching physics off, so clear can put it back.
             ctx.physicStatus = entity.physicStatus;
-            entity.physicStatus = PhysicStatus.None;
+            entity.physicStatus = PhysicMode.None;
 
             ctx.entity = entity;
             ctx.direction = direction;
-            ctx.status = CompStatus.Active;
+            ctx.status = CompStatus.RUNING;
 
-            if (duration <= 0.0001f || input.mode == ProcessMode.Immediate)
+            if (duration <= 0.0001f || input.mode == ProcessMode.Quick)
             {
                 ctx.Stop(dstPos);
                 return;
@@ -180,9 +180,9 @@ namespace game.ai.scenetree
         {
             Context ctx = GetContext<Context>(input);
 
-            if (ctx.status == CompStatus.Active)
+            if (ctx.status == CompStatus.RUNING)
             {
-                if (input.mode == ProcessMode.Immediate)
+                if (input.mode == ProcessMode.Quick)
                 {
                     // Immediate mode and completion both land exactly on the chosen end point.
                     ctx.Stop(ctx.dst);
@@ -190,13 +190,13 @@ namespace game.ai.scenetree
                 else
                 {
                     ctx.MoveTo(ctx.tween.Update(input.now));
-                    if (ctx.tween.state == TweenState.Complete)
+                    if (ctx.tween.state == TweenState.STOPPED)
                     {
                         ctx.Stop(ctx.dst);
                     }
                 }
             }
-            return ctx.status == CompStatus.Active ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         protected override void OnPause(SceneInput input, SceneOutput output)

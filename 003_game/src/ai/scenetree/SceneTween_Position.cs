@@ -49,7 +49,7 @@ namespace game.ai.scenetree
             {
                 MoveTo(pos);
                 clear();
-                status = CompStatus.Success;
+                status = CompStatus.COMPLETE;
             }
 
             void clear()
@@ -74,16 +74,16 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             Context ctx = GetContext<Context>(input);
-            var entity = forHost ? SceneCenter.followTarget : input.host;
+            var entity = forHost ? (IModelEntity)SceneCenter.followTarget : input.host;
 
             // relative adds to the current local position: (1,0,2) plus a translate of (0,3,0)
             // gives (1,3,2).
             var val = relative ? entity.localPosition + translate : translate;
             ctx.entity = entity;
             ctx.dst = val;
-            ctx.status = CompStatus.Active;
+            ctx.status = CompStatus.RUNING;
             // A near-zero duration or immediate mode moves at once and ends with Success.
-            if (duration <= 0.0001f || input.mode == ProcessMode.Immediate)
+            if (duration <= 0.0001f || input.mode == ProcessMode.Quick)
             {
                 ctx.Stop(val);
                 return;
@@ -104,9 +104,9 @@ namespace game.ai.scenetree
         {
             Context ctx = GetContext<Context>(input);
 
-            if (ctx.status == CompStatus.Active)
+            if (ctx.status == CompStatus.RUNING)
             {
-                if (input.mode == ProcessMode.Immediate)
+                if (input.mode == ProcessMode.Quick)
                 {
                     // Finishing always lands on dst, whatever the wrap mode.
                     ctx.Stop(ctx.dst);
@@ -114,13 +114,13 @@ namespace game.ai.scenetree
                 else
                 {
                     ctx.MoveTo(ctx.tween.Update(input.now));
-                    if (ctx.tween.state == TweenState.Complete)
+                    if (ctx.tween.state == TweenState.STOPPED)
                     {
                         ctx.Stop(ctx.dst);
                     }
                 }
             }
-            return ctx.status == CompStatus.Active ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         protected override void OnPause(SceneInput input, SceneOutput output)

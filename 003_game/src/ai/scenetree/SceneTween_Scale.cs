@@ -46,7 +46,7 @@ namespace game.ai.scenetree
             {
                 SetScale(val);
                 clear();
-                status = CompStatus.Success;
+                status = CompStatus.COMPLETE;
             }
 
             void clear()
@@ -72,12 +72,12 @@ namespace game.ai.scenetree
         {
             Context ctx = GetContext<Context>(input);
 
-            IModelEntity entity = forHost ? SceneCenter.followTarget : input.host;
+            IModelEntity entity = forHost ? (IModelEntity)SceneCenter.followTarget : input.host;
 
             ctx.entity = entity;
-            ctx.status = CompStatus.Active;
+            ctx.status = CompStatus.RUNING;
             // A near-zero duration or immediate mode sets the final scale at once.
-            if (duration <= 0.0001f || input.mode == ProcessMode.Immediate)
+            if (duration <= 0.0001f || input.mode == ProcessMode.Quick)
             {
                 ctx.Stop(scale);
                 return;
@@ -97,9 +97,9 @@ namespace game.ai.scenetree
         {
             Context ctx = GetContext<Context>(input);
 
-            if (ctx.status == CompStatus.Active)
+            if (ctx.status == CompStatus.RUNING)
             {
-                if (input.mode == ProcessMode.Immediate)
+                if (input.mode == ProcessMode.Quick)
                 {
                     // Finishing always sets exactly scale, whatever the wrap mode.
                     ctx.Stop(scale);
@@ -107,14 +107,14 @@ namespace game.ai.scenetree
                 else
                 {
                     ctx.SetScale(ctx.tween.Update(input.now));
-                    if (ctx.tween.state == TweenState.Complete)
+                    if (ctx.tween.state == TweenState.STOPPED)
                     {
                         ctx.Stop(scale);
                     }
                 }
             }
 
-            return ctx.status == CompStatus.Active ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         protected override void OnPause(SceneInput input, SceneOutput output)

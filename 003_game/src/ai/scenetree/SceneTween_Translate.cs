@@ -73,7 +73,7 @@ namespace game.ai.scenetree
             {
                 MoveTo(pos);
                 clear();
-                status = CompStatus.Success;
+                status = CompStatus.COMPLETE;
             }
 
             void clear()
@@ -104,14 +104,14 @@ namespace game.ai.scenetree
             // missing destination fails without a log.
             if (!srcObj.TryGet(input.host, out ctx.runner))
             {
-                ctx.status = CompStatus.Failure;
+                ctx.status = CompStatus.FAILURE;
                 GlobalLogger.Error("no target found");
                 return;
             }
 
             if (!dstObj.TryGet(input.host, out object dst))
             {
-                ctx.status = CompStatus.Failure;
+                ctx.status = CompStatus.FAILURE;
                 return;
             }
 
@@ -122,7 +122,7 @@ namespace game.ai.scenetree
             
             // dst is kept so that finishing lands exactly on the destination.
             ctx.dst = to;
-            if (duration <= 0.0001f || input.mode == ProcessMode.Immediate)
+            if (duration <= 0.0001f || input.mode == ProcessMode.Quick)
             {
                 ctx.Stop(to);
                 return;
@@ -137,29 +137,29 @@ namespace game.ai.scenetree
                 .Play(input.now);
             // Active is set only once the tween plays. The failure branches leave Failure, and the
             // immediate branch leaves Success from Stop.
-            ctx.status = CompStatus.Active;
+            ctx.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             Context ctx = GetContext<Context>(input);
 
-            if (ctx.status == CompStatus.Active)
+            if (ctx.status == CompStatus.RUNING)
             {
-                if (input.mode == ProcessMode.Immediate)
+                if (input.mode == ProcessMode.Quick)
                 {
                     ctx.Stop(ctx.dst);
                 }
                 else
                 {
                     ctx.MoveTo(ctx.tween.Update(input.now));
-                    if (ctx.tween.state == TweenState.Complete)
+                    if (ctx.tween.state == TweenState.STOPPED)
                     {
                         ctx.Stop(ctx.dst);
                     }
                 }
             }
-            return ctx.status == CompStatus.Active ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         protected override void OnPause(SceneInput input, SceneOutput output)

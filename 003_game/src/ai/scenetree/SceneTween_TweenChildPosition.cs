@@ -47,7 +47,7 @@ namespace game.ai.scenetree
             {
                 MoveTo(v);
                 clear();
-                status = CompStatus.Success;
+                status = CompStatus.COMPLETE;
             }
 
             void clear()
@@ -80,7 +80,7 @@ namespace game.ai.scenetree
             if (child == null)
             {
                 GlobalLogger.Error($"{entity.name} modelRenderer lost");
-                ctx.status = CompStatus.Failure;
+                ctx.status = CompStatus.FAILURE;
                 return;
             }
 
@@ -97,7 +97,7 @@ namespace game.ai.scenetree
             ctx.target = child;
             ctx.dst = val;
 
-            if (duration <= 0.0001f || input.mode == ProcessMode.Immediate)
+            if (duration <= 0.0001f || input.mode == ProcessMode.Quick)
             {
                 ctx.Stop(val);
                 return;
@@ -111,7 +111,7 @@ namespace game.ai.scenetree
                 .Play(input.now);
             
             // Active only once playing. The immediate branch has already returned with Success.
-            ctx.status = CompStatus.Active;
+            ctx.status = CompStatus.RUNING;
 
 
             
@@ -121,22 +121,22 @@ namespace game.ai.scenetree
         {
             Context ctx = GetContext<Context>(input);
 
-            if (ctx.status == CompStatus.Active)
+            if (ctx.status == CompStatus.RUNING)
             {
-                if (input.mode == ProcessMode.Immediate)
+                if (input.mode == ProcessMode.Quick)
                 {
                     ctx.Stop(ctx.dst);
                 }
                 else
                 {
                     ctx.MoveTo(ctx.tween.Update(input.now));
-                    if (ctx.tween.state == TweenState.Complete)
+                    if (ctx.tween.state == TweenState.STOPPED)
                     {
                         ctx.Stop(ctx.dst);
                     }
                 }
             }
-            return ctx.status == CompStatus.Active ? BehaviorStatus.Running : BehaviorStatus.Success;
+            return ctx.status == CompStatus.RUNING ? BehaviorStatus.Running : BehaviorStatus.Success;
         }
 
         protected override void OnPause(SceneInput input, SceneOutput output)

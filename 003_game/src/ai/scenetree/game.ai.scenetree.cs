@@ -3,7 +3,7 @@
  * GetContext, set that state up in OnStart and advance it in OnUpdate against input.now.
  * Context.Clean undoes or finishes each node's effect when the tree discards the context. Timed
  * nodes interpolate a shader value, colour, ratio or position from a start value to an end value,
- * and ProcessMode.Immediately jumps straight to the end. Prefab nodes step a loader enumerator
+ * and ProcessMode.Quick jumps straight to the end. Prefab nodes step a loader enumerator
  * once per update until the asset is ready, then hold a reference-counted attachment on the host
  * until the host becomes inactive.
  */
@@ -69,7 +69,7 @@ public sealed class SceneAct_CollidePlant : SceneActBase {
    /// </summary>
    protected override void OnStart( SceneInput input, SceneOutput output ) {
       var c = GetContext< Context >( input );
-      c.status = CompStatus.Running;
+      c.status = CompStatus.RUNING;
       c.plant  = GameObjectUtils.InstanceIdToObject< PlantGroup_Dll >( plant );
       if ( !c.plant ) {
          Debug.LogError( $"no plant found at {plant}" );
@@ -86,9 +86,9 @@ public sealed class SceneAct_CollidePlant : SceneActBase {
    protected override BehaviorStatus OnUpdate( SceneInput input, SceneOutput output ) {
       var c = GetContext< Context >( input );
       if ( !input.host.active ) {
-         c.status = CompStatus.Complete;
+         c.status = CompStatus.COMPLETE;
       }
-      return ( c.status == CompStatus.Complete ) ? BehaviorStatus.Complete : BehaviorStatus.Running;
+      return ( c.status == CompStatus.COMPLETE ) ? BehaviorStatus.Success : BehaviorStatus.Running;
    }
 }
 
@@ -132,8 +132,8 @@ public sealed class SceneAct_Dissovle : SceneActBase {
    protected override void OnStart( SceneInput input , SceneOutput output ) {
       var c = GetContext< Context >( input );
       //immediately stop
-      if ( input.mode == ProcessMode.Immediately ) {
-         c.status = CompStatus.Complete;
+      if ( input.mode == ProcessMode.Quick ) {
+         c.status = CompStatus.COMPLETE;
          return;
       }
 
@@ -150,30 +150,30 @@ public sealed class SceneAct_Dissovle : SceneActBase {
       if ( duration <= 0 ) {
          duration = 0.1f;
       }
-      c.status = CompStatus.Running;
+      c.status = CompStatus.RUNING;
    }
 
    protected override BehaviorStatus OnUpdate( SceneInput input , SceneOutput output ) {
       var c = GetContext< Context >( input );
-      if ( c.status == CompStatus.Running ) {
+      if ( c.status == CompStatus.RUNING ) {
          // For example, with duration 2 and 0.5 s elapsed, perc is 0.25, so a show sets the
          // threshold to Lerp(1, 0, 0.25) = 0.75.
          var perc = ( ( float ) ( input.now - c.startTime ) / duration );
          // Once past 1, the last lerp step is skipped; Clear writes threshold 0 and turns the
          // keyword off instead.
-         if ( perc > 1 || input.mode == ProcessMode.Immediately ) {
-            c.status = CompStatus.Complete;
+         if ( perc > 1 || input.mode == ProcessMode.Quick ) {
+            c.status = CompStatus.COMPLETE;
             perc     = 1;
          }
-         if ( c.status == CompStatus.Complete ) {
+         if ( c.status == CompStatus.COMPLETE ) {
             c.Clear();
-            return BehaviorStatus.Complete;
+            return BehaviorStatus.Success;
          } else {
             var floatJob = default( SetShaderPropertyFloatJob );
             floatJob.Call( input.host , ShaderProperty.DissolveThreshold , Mathf.Lerp( c.range.x , c.range.y , perc ) );
          }
       }
-      return ( c.status == CompStatus.Running ) ? BehaviorStatus.Running : BehaviorStatus.Complete;
+      return ( c.status == CompStatus.RUNING ) ? BehaviorStatus.Running : BehaviorStatus.Success;
    }
 }
 
@@ -199,7 +199,7 @@ public sealed class SceneAct_GroundColor : SceneActBase {
       internal void Stop( Color color ) {
          SetColor( color );
          clear();
-         status = CompStatus.Complete;
+         status = CompStatus.COMPLETE;
       }
 
       private void clear() {
@@ -226,13 +226,13 @@ public sealed class SceneAct_GroundColor : SceneActBase {
       // touching any layer.
       var  i = GameObjectUtils.InstanceIdToObject< IsoLayer_Dll >( ground );
       if ( !i ) {
-         c.status = CompStatus.Complete;
+         c.status = CompStatus.COMPLETE;
          return;
       }
       c.layer = i;
-      c.status = CompStatus.Running;
+      c.status = CompStatus.RUNING;
       // Durations under 0.0001 count as instant, so the colour is applied in one step.
-      if ( duration < 0.0001f || input.mode == ProcessMode.Immediately ) {
+      if ( duration < 0.0001f || input.mode == ProcessMode.Quick ) {
          c.Stop( color );
          return;
       }
@@ -248,20 +248,20 @@ public sealed class SceneAct_GroundColor : SceneActBase {
 
    protected override BehaviorStatus OnUpdate( SceneInput input , SceneOutput output ) {
       var c = GetContext< Context >( input );
-      if ( c.status == CompStatus.Running ) {
-         if ( input.mode == ProcessMode.Immediately ) {
+      if ( c.status == CompStatus.RUNING ) {
+         if ( input.mode == ProcessMode.Quick ) {
             c.Stop( color );
          } else {
             // The tween is sampled with absolute time; when it reports STOP, Stop rewrites the
             // exact target colour as the final value.
             var u = c.tween.Update( input.now );
             c.SetColor( u );
-            if ( c.tween.state == TweenState.STOP ) {
+            if ( c.tween.state == TweenState.STOPPED ) {
                c.Stop( color );
             }
          }
       }
-      return ( c.status == CompStatus.Running ) ? BehaviorStatus.Running : BehaviorStatus.Complete;
+      return ( c.status == CompStatus.RUNING ) ? BehaviorStatus.Running : BehaviorStatus.Success;
    }
 
    /// <summary>
@@ -319,12 +319,12 @@ public sealed class SceneAct_SetFootEffect : SceneActBase {
    /// </summary>
    private IEnumerator tryload( IModelEntity host , Context ctx ) {
       var loader = new PrefabLoader();
-      var succ   = loader.Read( prefab , AssetLife.Scene );
+      var succ   = loader.Read( prefab , AssetLife.SceneLife );
       while ( succ.MoveNext() ) {
          yield return null;
       }
       if ( !loader.prefab ) {
-         ctx.status = CompStatus.Complete;
+         ctx.status = CompStatus.COMPLETE;
          yield break;
       }
       var attach = host.GetAttach< Aux_FootEffectRenderer >() ?? host.Attach( new Aux_FootEffectRenderer() );
@@ -334,7 +334,7 @@ public sealed class SceneAct_SetFootEffect : SceneActBase {
 
    protected override void OnStart( SceneInput input , SceneOutput output ) {
       var c    = GetContext< Context >( input );
-      c.status  = CompStatus.Running;
+      c.status  = CompStatus.RUNING;
       c.loading = tryload( input.host , c );
    }
 
@@ -350,14 +350,14 @@ public sealed class SceneAct_SetFootEffect : SceneActBase {
       }
       // The status may already be Complete after a failed load; otherwise the effect stays until
       // the host goes inactive, and then the reference is released.
-      if ( c.status == CompStatus.Running ) {
+      if ( c.status == CompStatus.RUNING ) {
          //exit
          if ( !input.host.active ) {
             c.Clear();
-            c.status = CompStatus.Complete;
+            c.status = CompStatus.COMPLETE;
          }
       }
-      return ( c.status == CompStatus.Complete ) ? BehaviorStatus.Complete : BehaviorStatus.Running;
+      return ( c.status == CompStatus.COMPLETE ) ? BehaviorStatus.Success : BehaviorStatus.Running;
    }
 }
 
@@ -387,23 +387,23 @@ public sealed class SceneAct_SetFootPrint : SceneActBase {
    /// </summary>
    private IEnumerator tryload( IModelEntity host , Context ctx ) {
       var loader = new PrefabLoader();
-      var succ   = loader.Read( prefab , AssetLife.Scene );
+      var succ   = loader.Read( prefab , AssetLife.SceneLife );
       while ( succ.MoveNext() ) {
          yield return null;
       }
       if ( !loader.prefab ) {
-         ctx.status = CompStatus.Complete;
+         ctx.status = CompStatus.COMPLETE;
          yield break;
       }
       var attach = host.GetAttach< Aux_FootPrintRender >() ?? host.Attach( new Aux_FootPrintRender() );
       ctx.counter = attach.Add( loader.prefab );
       ctx.counter.Use();
-      ctx.status = CompStatus.Running;
+      ctx.status = CompStatus.RUNING;
    }
 
    protected override void OnStart( SceneInput input , SceneOutput output ) {
       var c    = GetContext< Context >( input );
-      c.status  = CompStatus.Running;
+      c.status  = CompStatus.RUNING;
       c.loading = tryload( input.host , c );
    }
 
@@ -419,14 +419,14 @@ public sealed class SceneAct_SetFootPrint : SceneActBase {
       if ( c.loading != null ) {
          return BehaviorStatus.Running;
       }
-      if ( c.status == CompStatus.Running ) {
+      if ( c.status == CompStatus.RUNING ) {
          //exit
          if ( !input.host.active ) {
             c.Clear();
-            c.status = CompStatus.Complete;
+            c.status = CompStatus.COMPLETE;
          }
       }
-      return ( c.status == CompStatus.Complete ) ? BehaviorStatus.Complete : BehaviorStatus.Running;
+      return ( c.status == CompStatus.COMPLETE ) ? BehaviorStatus.Success : BehaviorStatus.Running;
    }
 }
 
@@ -458,12 +458,12 @@ public sealed class SceneAct_SetScratch : SceneActBase {
 
    private IEnumerator add_scratch( IModelEntity host , Context ctx ) {
       var loader = new PrefabLoader();
-      var succ   = loader.Read( prefab , AssetLife.Scene );
+      var succ   = loader.Read( prefab , AssetLife.SceneLife );
       while ( succ.MoveNext() ) {
          yield return null;
       }
       if ( !loader.prefab ) {
-         ctx.status = CompStatus.Complete;
+         ctx.status = CompStatus.COMPLETE;
          yield break;
       }
       var attach = host.GetAttach< Aux_ScratchRenderer >() ?? host.Attach( new Aux_ScratchRenderer() );
@@ -478,7 +478,7 @@ public sealed class SceneAct_SetScratch : SceneActBase {
    protected override void OnStart( SceneInput input , SceneOutput output ) {
       var c = GetContext< Context >( input );
       c.loading = add_scratch( input.host , c );
-      c.status  = CompStatus.Running;
+      c.status  = CompStatus.RUNING;
    }
 
    /// <summary>
@@ -493,14 +493,14 @@ public sealed class SceneAct_SetScratch : SceneActBase {
       if ( c.loading != null ) {
          return BehaviorStatus.Running;
       }
-      if ( c.status == CompStatus.Running ) {
+      if ( c.status == CompStatus.RUNING ) {
          //exit
          if ( !input.host.active ) {
             c.Clear();
-            c.status = CompStatus.Complete;
+            c.status = CompStatus.COMPLETE;
          }
       }
-      return ( c.status == CompStatus.Complete ) ? BehaviorStatus.Complete : BehaviorStatus.Running;
+      return ( c.status == CompStatus.COMPLETE ) ? BehaviorStatus.Success : BehaviorStatus.Running;
    }
 }
 
@@ -532,7 +532,7 @@ public sealed class SceneAct_SetShadow : SceneActBase {
 
       var job = default( SetShadowCastJob );
       job.Call( input.host , value ? ShadowCastingMode.On : ShadowCastingMode.Off );
-      c.status = CompStatus.Running;
+      c.status = CompStatus.RUNING;
    }
 
    /// <summary>
@@ -562,7 +562,7 @@ public class SceneFx_ColorMatrix : SceneActBase {
       internal void Stop( Vector4 matrix ) {
          SetColor( matrix );
          clear();
-         status = CompStatus.Complete;
+         status = CompStatus.COMPLETE;
       }
 
       /// <summary>
@@ -595,7 +595,7 @@ public class SceneFx_ColorMatrix : SceneActBase {
       if ( !ctx.fx ) {
          GlobalLogger.Error( $"{camera} is not a PostFx_Color" );
          // Abort is any non-Running status, so OnUpdate still reports this node as Complete.
-         ctx.status = CompStatus.Abort;
+         ctx.status = CompStatus.FAILURE;
          return;
       }
 
@@ -608,9 +608,9 @@ public class SceneFx_ColorMatrix : SceneActBase {
       // enabled.
       ctx.endActive = ( Vector4 ) color != Vector4.zero;
 
-      ctx.status = CompStatus.Running;
+      ctx.status = CompStatus.RUNING;
 
-      if ( duration <= 0.0001f || input.mode == ProcessMode.Immediately ) {
+      if ( duration <= 0.0001f || input.mode == ProcessMode.Quick ) {
          ctx.Stop( ( Vector4 ) color );
          return;
       }
@@ -627,18 +627,18 @@ public class SceneFx_ColorMatrix : SceneActBase {
 
    protected override BehaviorStatus OnUpdate( SceneInput input , SceneOutput output ) {
       var c = GetContext< Contex >( input );
-      if ( c.status == CompStatus.Running ) {
-         if ( input.mode == ProcessMode.Immediately ) {
+      if ( c.status == CompStatus.RUNING ) {
+         if ( input.mode == ProcessMode.Quick ) {
             c.Stop( ( Vector4 ) color );
          } else {
             var u = c.tween.Update( input.now );
             c.SetColor( u );
-            if ( c.tween.state == TweenState.STOP ) {
+            if ( c.tween.state == TweenState.STOPPED ) {
                c.Stop( ( Vector4 ) color );
             }
          }
       }
-      return ( c.status == CompStatus.Running ) ? BehaviorStatus.Running : BehaviorStatus.Complete;
+      return ( c.status == CompStatus.RUNING ) ? BehaviorStatus.Running : BehaviorStatus.Success;
    }
 }
 
@@ -660,7 +660,7 @@ public class SceneFx_DisperTile : SceneActBase {
       internal void Stop( float end ) {
          SetRatio( end );
          clear();
-         status = CompStatus.Complete;
+         status = CompStatus.COMPLETE;
       }
 
       /// <summary>
@@ -692,7 +692,7 @@ public class SceneFx_DisperTile : SceneActBase {
       ctx.fx = GameObjectUtils.InstanceIdToObject< IsoDisper_Dll >( layer );
       if ( !ctx.fx ) {
          GlobalLogger.Error( $"{layer} is not a IsoDisper" );
-         ctx.status = CompStatus.Complete;
+         ctx.status = CompStatus.COMPLETE;
          return;
       }
       // The object is activated for the duration of the run whatever activeAtEnd says; activeAtEnd
@@ -700,8 +700,8 @@ public class SceneFx_DisperTile : SceneActBase {
       GameObjectUtils.SetActive( ctx.fx.gameObject , true );
 
       ctx.endActive = activeAtEnd;
-      ctx.status    = CompStatus.Running;
-      if ( duration <= 0.0001f || input.mode == ProcessMode.Immediately ) {
+      ctx.status    = CompStatus.RUNING;
+      if ( duration <= 0.0001f || input.mode == ProcessMode.Quick ) {
          ctx.Stop( value.y );
          return;
       }
@@ -717,18 +717,18 @@ public class SceneFx_DisperTile : SceneActBase {
 
    protected override BehaviorStatus OnUpdate( SceneInput input , SceneOutput output ) {
       var c = GetContext< Contex >( input );
-      if ( c.status == CompStatus.Running ) {
-         if ( input.mode == ProcessMode.Immediately ) {
+      if ( c.status == CompStatus.RUNING ) {
+         if ( input.mode == ProcessMode.Quick ) {
             c.Stop( value.y );
          } else {
             var u = c.tween.Update( input.now );
             c.SetRatio( u );
-            if ( c.tween.state == TweenState.STOP ) {
+            if ( c.tween.state == TweenState.STOPPED ) {
                c.Stop( value.y );
             }
          }
       }
-      return ( c.status == CompStatus.Running ) ? BehaviorStatus.Running : BehaviorStatus.Complete;
+      return ( c.status == CompStatus.RUNING ) ? BehaviorStatus.Running : BehaviorStatus.Success;
    }
 }
 
@@ -799,14 +799,14 @@ public sealed class SceneAct_CurveMove : SceneActBase {
       c.curve = GameObjectUtils.InstanceIdToObject< CurveData_Dll >( curve );
       if ( !c.curve ) {
          GlobalLogger.Error( "no curve found at: " + curve );
-         c.status = CompStatus.Complete;
+         c.status = CompStatus.COMPLETE;
          return;
       }
       // The target is resolved to a position; failure completes the node without moving or
       // changing physics.
       var dest          = new DestinyLocation( target , 0f , false );
       if ( !dest.FindPosition( input , out var v, out _ ) ) {
-         c.status = CompStatus.Complete;
+         c.status = CompStatus.COMPLETE;
          return;
       }
       var entity = input.host;
@@ -839,14 +839,14 @@ public sealed class SceneAct_CurveMove : SceneActBase {
       // Physics is switched to NONE during the move after saving the old status, which clear
       // restores at the end or on Clean.
       c.rvo      = entity.physicStatus;
-      entity.physicStatus = PhysicStatus.NONE;
+      entity.physicStatus = PhysicMode.None;
       c.start             = input.now;
-      c.status            = CompStatus.Running;
+      c.status            = CompStatus.RUNING;
    }
 
    protected override BehaviorStatus OnUpdate( SceneInput input , SceneOutput output ) {
       var c = GetContext< Context >( input );
-      if ( c.status == CompStatus.Running ) {
+      if ( c.status == CompStatus.RUNING ) {
          // Durations are clamped to at least 0.001 on the node field, which keeps the division
          // below finite.
          if ( duration < 0.001f ) {
@@ -858,10 +858,10 @@ public sealed class SceneAct_CurveMove : SceneActBase {
          //trace position
 
          if ( c.Update( s ) ) {
-            c.status = CompStatus.Complete;
+            c.status = CompStatus.COMPLETE;
          }
       }
-      return ( c.status == CompStatus.Running ) ? BehaviorStatus.Running : BehaviorStatus.Complete;
+      return ( c.status == CompStatus.RUNING ) ? BehaviorStatus.Running : BehaviorStatus.Success;
    }
 }
 

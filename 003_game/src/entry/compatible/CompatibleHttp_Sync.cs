@@ -24,7 +24,7 @@ namespace game.entry.compatible
 
         public string url;
         public object args;
-        public FormType type = FormType.JSON;
+        public FormType type = FormType.Json;
 
         public bool error { get; private set; }
 
@@ -142,7 +142,7 @@ namespace game.entry.compatible
             if ( node == null )
                 return ZeroBuffer<byte>.Buffer;
 
-            if (type == FormType.JSON)
+            if (type == FormType.Json)
             {
                 web.ContentType = "application/json";
                 return Encoding.UTF8.GetBytes(node.ToString());

@@ -121,8 +121,8 @@ namespace game.entry.mark
             Req_Json request = new Req_Json
             {
                 url = $"{url}?t={SystemTime.GetTimeStamp()}",
-                method = HttpMethod.POST,
-                formType = FormType.JSON,
+                method = HttpMethod.Post,
+                formType = FormType.Json,
                 form = args
             };
             Req_Json req = AssetDB.loader.Load(request);

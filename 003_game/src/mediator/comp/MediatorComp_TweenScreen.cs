@@ -136,7 +136,7 @@ namespace game.mediator.comp
                 return;
             }
             _on = value;
-            var em = (UIAnimation_Dll.Mode)(_on? UIAnimation_Dll.Mode.TweenAlphaOut : UIAnimation_Dll.Mode.TweenAlphaIn);
+            var em = (UIAnimation_Dll.Mode)(_on? UIAnimation_Dll.Mode.ExistScreen : UIAnimation_Dll.Mode.EnterScreen);
             mediator.PlayTween(em);
         }
 

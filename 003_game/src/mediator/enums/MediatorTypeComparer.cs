@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using game.scene;
-using pure.utils.file;
 
 namespace game.mediator.enums
 {

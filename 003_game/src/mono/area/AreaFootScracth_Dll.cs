@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using game.ai.entity;
+using game.physic;
 using game.ai.entity.foot;
 using game.mono.data;
 using pure.assetdb;

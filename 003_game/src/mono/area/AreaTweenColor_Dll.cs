@@ -1,4 +1,5 @@
 using game.ai.entity;
+using game.physic;
 using game.manager;
 using JetBrains.Annotations;
 using pure.utils.material;

@@ -5,7 +5,6 @@ using pure.assetdb;
 using pure.utils.debug;
 using pure.utils.mathTools;
 using pure.utils.memory;
-using pure.utils.mono;
 using pure.utils.polygen;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -88,7 +88,7 @@ namespace game.mono.avatar
         /// most 15 materials.
         /// </summary>
         private static readonly TextureArea[]         s_areas  = new TextureArea[15];
-        private static readonly IRectPack             s_packer = new CppRectPack(START_SIZE, START_SIZE);
+        private static readonly IRectPack             s_packer = new RectPack(START_SIZE, START_SIZE);
         private readonly        int                   _id;
         private                 int                   _referenceCount;
         private                 bool                  _disposed;
@@ -152,8 +152,8 @@ namespace game.mono.avatar
             _slots = new mat_slot[size];
             for (var i = 0; i < materials.Count; i++)
             {
-                var material = materials[i];
                 var area     = s_areas[i];
+                var material = materials[area.id];
                 // Areas the packer did not place get no slot and no copied texture.
                 if (area.status == 0) continue;
 
@@ -221,7 +221,7 @@ namespace game.mono.avatar
         /// </summary>
         private static unsafe bool try_pack(IRectPack pack, int size)
         {
-            CppRectPack.Sort(s_areas, size, RectPackMethod.Area);
+            RectPack.Sort(s_areas, size, RectPackMethod.Area);
             fixed (TextureArea* list = s_areas)
             {
                 var i = 0;

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using game.ai.entity;
-using game.data.record;
 using JetBrains.Annotations;
 using pure.scene.asset;
 using pure.utils.atlaspack;
 using pure.utils.memory;
 using UnityEngine;
-using pure.game.logic;
 
 namespace game.mono.avatar
 {
@@ -278,7 +276,7 @@ namespace game.mono.avatar
             }
         }
 
-        private static readonly IRectPack pack = new CppRectPack(1024, 104, 0);
+        private static readonly IRectPack pack = new RectPack(1024, 104, 0);
         private static readonly TextureArea[] test = new TextureArea[1];
 
 

@@ -12,10 +12,8 @@ using pure.assetdb;
 using pure.refactor;
 using pure.utils.fileTools;
 using pure.utils.mathTools;
-using pure.utils.stateMachine;
 using UnityEngine;
 using XLua;
-using Physics = pure.utils.physics.Physics;
 
 namespace game.mono.data
 {

@@ -1,5 +1,4 @@
 using game.ai.auxliliary;
-using SimpleLang.Calc.Function;
 using UnityEngine;
 
 namespace game.mono.data

@@ -1,7 +1,6 @@
 using pure.lua;
 using System;
 using pure.utils.json;
-using SimpleLang.Calc.Function;
 using UnityEngine;
 
 namespace game.mono.data

@@ -4,7 +4,6 @@ using game.mono.data.npc;
 using game.mono.mono;
 using game.physic;
 using pure.database;
-using pure.utils.exception;
 using pure.utils.memory;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using game.appboot;
 using pure.assetdb;
 using game.physic;
 using pure.utils.mathTools;
@@ -8,7 +7,6 @@ using System.Collections.Generic;
 using pure.database;
 using pure.refactor;
 using game.manager;
-using pure.scene.serialize_struct;
 using game.mono.mono;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using pure.database;
 using pure.utils.debug;
 using pure.utils.mathTools;
 using pure.utils.memory;
-using pure.utils.mesh;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -4,7 +4,6 @@ using game.mono.mono;
 using game.scene;
 using pure.utils.material;
 using pure.utils.mathTools;
-using pure.utils.mesh;
 using UnityEngine;
 using UnityEngine.Rendering;
 

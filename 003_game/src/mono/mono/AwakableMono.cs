@@ -1,6 +1,4 @@
 using game.mono.interfaces;
-using game.mono.utils;
-using pure.utils.callbacks;
 using UnityEngine;
 
 namespace game.mono.mono {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using XLua;
 using UnityEngine;
 using pure.refactor;
-using game.ui.render;
 using pure.utils.mathTools;
 using game.manager;
 

@@ -33,7 +33,7 @@ namespace game.mono.mono
         [Asset(typeof(Sprite))]
         public string mapAsset;
         private string _mapIcon;
-        [ComponentGUID(ComponentGUIDAttribute.Mode.Runtime)]
+        [ComponentGUID(ComponentGUIDAttribute.Mode.Long)]
         // ReSharper disable once InconsistentNaming
         public long id;
         public NearbyData nearbyData = null;

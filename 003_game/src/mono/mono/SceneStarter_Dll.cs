@@ -6,21 +6,17 @@
  * the tree reports Done.
  */
 using System.Collections.Generic;
-using game.ai.data;
 using game.ai.entity;
 using game.ai.scenetree;
-using game.end;
 using game.manager;
 using game.mono.ai;
 using game.mono.data.npc;
 using game.mono.isometric;
-using game.utils;
 using pure.refactor;
 using pure.scene;
 using pure.ticker;
 using pure.utils.events;
 using pure.utils.memory;
-using pure.utils.pools;
 using UnityEngine;
 
 namespace game.mono.mono

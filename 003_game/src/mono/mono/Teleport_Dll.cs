@@ -9,10 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
-using game.ai.component;
-using game.ai.data;
 using game.ai.entity;
-using game.ai.manager;
 using game.ai.scenetree;
 using game.manager;
 using game.mono.ai;

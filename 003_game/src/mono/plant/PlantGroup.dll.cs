@@ -8,7 +8,6 @@ namespace game.mono.plant
     using game.mono.area;
     using game.mono.mono;
     using game.physic;
-    using pure.core.singleton;
     using pure.database;
     using pure.physic;
     using pure.ticker;
@@ -18,8 +17,6 @@ namespace game.mono.plant
     using pure.utils.mathTools;
     using pure.utils.task;
     using Random = System.Random;
-    using pure.utils.extend;
-    using pure.utils.unity.extend;
     using UnityEngine;
     using UnityEngine.Rendering;
 

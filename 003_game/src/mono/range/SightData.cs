@@ -4,7 +4,6 @@ using game.ai.entity;
 using game.manager;
 using game.mono.data;
 using game.physic;
-using game.utils.loader;
 using JetBrains.Annotations;
 using pure.lua;
 using pure.refactor;

@@ -1,6 +1,5 @@
 using System.Collections;
 using game.manager;
-using pure.exts;
 using UnityEngine;
 
 namespace game.mono.screen

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using game.mono.mono;
-using pure.patterns;
 using UnityEngine;
 
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using game.mono.assets;
 using UnityEngine;
 using UnityEngine.Rendering;
 

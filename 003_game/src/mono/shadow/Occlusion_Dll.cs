@@ -1,7 +1,6 @@
 namespace game.mono.shadow
 {
 	using game.manager;
-	using game.skill;
 	using System.Runtime.CompilerServices;
 	using UnityEngine;
 	using UnityEngine.SceneManagement;

@@ -6,7 +6,6 @@ namespace game.mono.shadow
 	using game.scene;
     using pure.assetdb;
 	using pure.database;
-	using pure.events;
 	using pure.physic;
     using pure.refactor;
     using pure.steer;

@@ -1,6 +1,5 @@
 using System;
 using game.manager;
-using pure.exts;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

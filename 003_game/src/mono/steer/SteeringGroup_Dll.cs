@@ -12,6 +12,7 @@ namespace game.mono.steer
 	using UnityEngine;
 	using UnityEngine.Rendering;
 	using UnityEngine.SceneManagement;
+	using SteeringSeek = pure.steer.SteeringSeek;
 
 	/// <summary>
 	/// A leader wanders inside leadRange around the followed character. Boids seek the leader and

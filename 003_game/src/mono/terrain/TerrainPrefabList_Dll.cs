@@ -3,7 +3,6 @@ namespace game.mono.terrain
 	using pure.assetdb;
 	using pure.database;
 	using pure.physic;
-	using pure.shortcut;
 	using pure.steer;
 	using pure.utils.debug;
 	using pure.utils.memory;

@@ -1,7 +1,6 @@
 namespace game.mono.terrain
 {
 	using pure.database;
-	using pure.shortcut;
 	using pure.steer;
 	using UnityEngine;
 	using UnityEngine.Rendering;

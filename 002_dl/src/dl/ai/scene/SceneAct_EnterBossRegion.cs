@@ -2,7 +2,6 @@ using dl.ai.lua;
 using game.ai.entity;
 using game.ai.machine;
 using game.ai.scenetree;
-using game.character;
 using game.lua;
 using game.manager;
 using game.mono;

@@ -28,5 +28,11 @@ namespace dl.ai.scene
             c.status = CompStatus.Running;
             c.start = input.now;
         }
+
+        protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
+        {
+            var c = GetContext<Context>(input);
+            return input.now - c.start >= fallDuration ? BehaviorStatus.Success : BehaviorStatus.Running;
+        }
     }
 }

@@ -1,4 +1,3 @@
-using dl.entity.label;
 using game.ai.scenetree;
 using pure;
 using pure.behavior;

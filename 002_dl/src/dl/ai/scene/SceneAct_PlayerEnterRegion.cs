@@ -1,7 +1,6 @@
 using dl.ai.lua;
 using game.ai.machine;
 using game.ai.scenetree;
-using game.character;
 using game.lua;
 using game.manager;
 using game.mono;

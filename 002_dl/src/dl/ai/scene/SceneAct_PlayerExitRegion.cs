@@ -1,6 +1,5 @@
 using dl.ai.lua;
 using game.ai.scenetree;
-using game.character;
 using game.lua;
 using game.manager;
 using game.mono;

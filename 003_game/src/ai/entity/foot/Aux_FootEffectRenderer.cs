@@ -1,5 +1,3 @@
-using pure.animation;
-using pure.animation.playable;
 using pure.assetdb;
 using pure.database;
 using pure.scene.asset;
@@ -124,7 +122,7 @@ namespace game.ai.entity.foot
                 var effect = _effects[i];
                 if(effect.available && effect.prefab)
                 {
-                    var instance = GameObjectPool.Get(effect.prefab, LifeMode.Scenario);
+                    var instance = GameObjectPool.Get(effect.prefab, LifeMode.SceneLife);
                     GameObjectUtils.SetActive(instance, true);
                     instance.transform.position = _entity.position;
                     instance.transform.eulerAngles = new Vector3(0, _entity.orientation, 0);

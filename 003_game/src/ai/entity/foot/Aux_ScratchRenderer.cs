@@ -23,7 +23,7 @@ namespace game.ai.entity.foot
             internal foot_slot(GameObject go)
             {
                 prefab = go;
-                var instance = GameObjectPool.Get(go, LifeMode.Scenario);
+                var instance = GameObjectPool.Get(go, LifeMode.SceneLife);
                 instance.transform.SetParent(SceneCenter.rootTransform, true);
                 GameObjectUtils.SetActive(instance, true);
                 _foot = instance.GetComponent<Scratch_Dll>();

@@ -2,7 +2,6 @@ using System;
 using game.ai.entity;
 using pure.database;
 using pure.database.kv;
-using pure.database.token;
 
 namespace game.ai.machine.vo
 {

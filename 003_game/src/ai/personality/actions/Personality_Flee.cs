@@ -16,7 +16,7 @@ namespace game.ai.personality.actions
 
         protected override void OnStart(PersonalityInput input, PersonalityOutput output)
         {
-            GetContext<DefaultContext>(input).status = CompStatus.Enter;
+            GetContext<DefaultContext>(input).status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(PersonalityInput input, PersonalityOutput output)

@@ -158,7 +158,7 @@ namespace game.ai.personality.condition
                 input.message = message;
                 return BehaviorStatus.Success;
             }            
-            return BehaviorStatus.Fail;
+            return BehaviorStatus.Failure;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace game.ai.personality.condition
         protected override BehaviorStatus OnUpdate(PersonalityInput input, PersonalityOutput output)
         {
             if (input.host.mode != action)
-                return BehaviorStatus.Fail;         
+                return BehaviorStatus.Failure;         
             return BehaviorStatus.Success;
         }
     }

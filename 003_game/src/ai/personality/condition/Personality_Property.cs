@@ -30,7 +30,7 @@ namespace game.ai.personality.condition
 
         protected override void OnStart(PersonalityInput input, PersonalityOutput output)
         {
-            GetContext<DefaultContext>(input).status = CompStatus.Enter;
+            GetContext<DefaultContext>(input).status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(PersonalityInput input, PersonalityOutput output)
@@ -47,7 +47,7 @@ namespace game.ai.personality.condition
                 me = targetType == ActionTarget.ActivePart ? message.sideA : message.sideB;
             }
             if (me == null || !me.active)
-                return BehaviorStatus.Fail;
+                return BehaviorStatus.Failure;
 
             // While chaos is set, the stat is never checked: a random value under 0.5 succeeds,
             // and anything else fails.
@@ -59,7 +59,7 @@ namespace game.ai.personality.condition
             else if (me.propertyCollection.Get(propertyId).Compare(value, compare))
                 return BehaviorStatus.Success;
 
-            return BehaviorStatus.Fail;
+            return BehaviorStatus.Failure;
         }
     }
 }

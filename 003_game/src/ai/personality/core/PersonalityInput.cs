@@ -65,7 +65,7 @@ namespace game.ai.personality.core
         #region PersonalityContext Interfaces
         public BtWorkData workData { get; set; }
 
-        public ProcessMode mode => ProcessMode.Unscaled;
+        public ProcessMode mode => ProcessMode.Normal;
 
         public void Reset()
         {

@@ -2,13 +2,11 @@
  * Lets an NPC choose one of the alarm messages sent to it. The node gathers the messages, tries
  * the nearest callers first and runs its children on each message until one succeeds.
  */
-using game.ai.accident.witness;
 using game.ai.personality.core;
-using game.role;
 using pure.behavior;
+using pure.database;
 using pure.ticker;
 using pure.utils.memory;
-using rd;
 using UnityEngine;
 
 namespace game.ai.personality.each
@@ -18,7 +16,7 @@ namespace game.ai.personality.each
         protected override void OnStart(PersonalityInput input, PersonalityOutput output)
         {
             // Marks this node's context as in progress when it starts.
-            base.GetContext<DefaultContext>(input).status = pure.database.tree.CompStatus.Process;
+            base.GetContext<DefaultContext>(input).status = pure.database.tree.CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(PersonalityInput input, PersonalityOutput output)

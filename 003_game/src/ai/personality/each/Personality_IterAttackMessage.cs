@@ -45,7 +45,7 @@ namespace game.ai.personality.each
         }
         protected override void OnStart(PersonalityInput input, PersonalityOutput output)
         {
-            GetContext<DefaultContext>(input).status = CompStatus.Enter;
+            GetContext<DefaultContext>(input).status = CompStatus.RUNING;
         }
         protected override BehaviorStatus OnUpdate(PersonalityInput input, PersonalityOutput output)
         {
@@ -86,7 +86,7 @@ namespace game.ai.personality.each
                         }
                     }
                 }
-                return BehaviorStatus.Fail;
+                return BehaviorStatus.Failure;
             }
         }
     }

@@ -39,7 +39,7 @@ namespace game.ai.personality.each
         }
         protected override void OnStart(PersonalityInput input, PersonalityOutput output)
         {
-            GetContext<DefaultContext>(input).status = CompStatus.Enter;
+            GetContext<DefaultContext>(input).status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(PersonalityInput input, PersonalityOutput output)
@@ -56,7 +56,7 @@ namespace game.ai.personality.each
                     s_compare.pos = input.host.position;
                     arr.Sort(s_compare);
                 }
-                return IterTargets(arr, input, output) ? BehaviorStatus.Success : BehaviorStatus.Fail;
+                return IterTargets(arr, input, output) ? BehaviorStatus.Success : BehaviorStatus.Failure;
             }
         }
 

@@ -43,14 +43,14 @@ namespace game.ai.personality.each
 
         protected override void OnStart(PersonalityInput input, PersonalityOutput output)
         {
-            GetContext<DefaultContext>(input).status = CompStatus.Enter;
+            GetContext<DefaultContext>(input).status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(PersonalityInput input, PersonalityOutput output)
         {
             var aoi = SceneCenter.aoi;
             if (aoi == null)
-                return BehaviorStatus.Fail;
+                return BehaviorStatus.Failure;
 
             using (var array = default(RecycleListVO<IModelEntity>))
             {
@@ -80,7 +80,7 @@ namespace game.ai.personality.each
                 try
                 {
                     return iterator_target(arr, input, output) ?
-                         BehaviorStatus.Success : BehaviorStatus.Fail;
+                         BehaviorStatus.Success : BehaviorStatus.Failure;
                 }
                 finally
                 {

@@ -68,7 +68,7 @@ namespace game.mono.data.npc
             return false;
         }
         
-        [ComponentGUID(ComponentGUIDAttribute.Mode.AUTO)]
+        [ComponentGUID(ComponentGUIDAttribute.Mode.Long)]
         public long id; 
         
         // 注入 活动方式 ， 决定了渲染方式

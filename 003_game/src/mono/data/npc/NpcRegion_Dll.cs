@@ -109,7 +109,7 @@ namespace game.mono.data.npc
         
         public int regionId = -1;
         
-        [ComponentGUID(ComponentGUIDAttribute.Mode.AUTO)]
+        [ComponentGUID(ComponentGUIDAttribute.Mode.Long)]
         public long id;
         
         public MapStyle[] mapStyles = new MapStyle[0];

@@ -1,5 +1,5 @@
-using game.mono.fow.core;
 using UnityEngine;
+using game.mono.fow.core;
 
 namespace game.mono.fow.calc
 {

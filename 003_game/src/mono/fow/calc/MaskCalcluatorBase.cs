@@ -1,5 +1,4 @@
 using System;
-using game.mono.fow.misc;
 
 namespace game.mono.fow.calc
 {

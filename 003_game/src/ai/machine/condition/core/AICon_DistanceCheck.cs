@@ -1,10 +1,8 @@
 using System;
 using game.ai.entity;
-using pure.assetUtils.comp;
 using pure.database.kv;
 using pure.stateMachine;
 using pure.stateMachine.machine;
-using pure.utils.common;
 using pure.utils.enumeration;
 using pure.utils.mathTools;
 

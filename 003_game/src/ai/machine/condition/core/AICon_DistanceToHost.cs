@@ -1,9 +1,7 @@
 using game.ai.entity;
 using game.manager;
-using pure.assetUtils.comp;
 using pure.stateMachine;
 using pure.stateMachine.machine;
-using pure.utils.common;
 using pure.utils.enumeration;
 using pure.utils.mathTools;
 

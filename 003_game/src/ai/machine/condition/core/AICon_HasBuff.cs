@@ -1,5 +1,4 @@
 using game.ai.entity;
-using game.buff;
 using game.mono.data;
 using pure.stateMachine.machine;
 

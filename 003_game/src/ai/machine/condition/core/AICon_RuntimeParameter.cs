@@ -1,8 +1,6 @@
 using game.ai.entity;
-using pure.database.token;
 using pure.stateMachine;
 using pure.stateMachine.machine;
-using pure.utils.common;
 using pure.utils.enumeration;
 using pure.utils.mathTools;
 

@@ -2,7 +2,6 @@ using game.ai.entity;
 using game.manager;
 using pure.stateMachine;
 using pure.stateMachine.machine;
-using pure.utils.common;
 
 namespace game.ai.machine.condition.core
 {

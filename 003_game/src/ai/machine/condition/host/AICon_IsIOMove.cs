@@ -1,6 +1,5 @@
 using game.ai.entity;
 using pure.database.kv;
-using pure.database.token;
 using pure.stateMachine.machine;
 using pure.utils.input;
 

@@ -1,0 +1,9 @@
+using System;
+
+namespace pure.database.kv
+{
+    [Serializable]
+    public struct UnionValue
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using pure.ticker;
+
+namespace pure.stateMachine
+{
+    public interface IAuxGlobalTick : IAuxiliary, ITicker
+    {
+    }
+}

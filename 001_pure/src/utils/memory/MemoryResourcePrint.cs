@@ -1,0 +1,7 @@
+namespace pure.utils.memory
+{
+    public static class MemoryResourcePrint
+    {
+        public static bool unloading;
+    }
+}

@@ -1,0 +1,8 @@
+using pure.ui;
+
+namespace mono.ui.elements
+{
+    public sealed class ScrollView : ScrollRect_Dll
+    {
+    }
+}

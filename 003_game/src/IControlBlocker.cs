@@ -1,0 +1,9 @@
+using game.scene;
+
+namespace game
+{
+    public interface IControlBlocker
+    {
+        SceneSpecialMode sceneMode { get; }
+    }
+}

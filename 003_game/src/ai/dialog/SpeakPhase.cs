@@ -1,0 +1,6 @@
+namespace game.ai.dialog
+{
+    public enum SpeakPhase
+    {
+    }
+}

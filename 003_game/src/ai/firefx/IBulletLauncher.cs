@@ -1,0 +1,8 @@
+using game.ai.entity;
+
+namespace game.ai.firefx
+{
+    public interface IBulletLauncher : IRotatable
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace game.ai.personality.condition
+{
+    public enum ActionTarget
+    {
+        Self,
+        ActivePart,
+        PassivePart,
+    }
+}

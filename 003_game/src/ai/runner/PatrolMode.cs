@@ -1,0 +1,9 @@
+namespace game.ai.runner
+{
+    public enum PatrolMode
+    {
+        EventArea,
+        Round,
+        PathOneWay,
+    }
+}

@@ -1,0 +1,8 @@
+namespace game.ai.scenetree
+{
+    public enum SpeakOrder
+    {
+        Sequence,
+        Random,
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using pure.assetdb;
+
+namespace game.asset
+{
+    public interface IAnimClipInfo
+    {
+        string GetClipName();
+        int GetAnimKey();
+        string GetFile();
+        IList<AssetPtr> GetFollows();
+    }
+}

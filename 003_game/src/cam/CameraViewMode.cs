@@ -1,0 +1,9 @@
+namespace game.cam
+{
+    public enum CameraViewMode
+    {
+        BIRD,
+        TPS,
+        FPS,
+    }
+}

@@ -1,0 +1,7 @@
+namespace game.central
+{
+    public enum AppAbi
+    {
+        Android,
+    }
+}

@@ -1,0 +1,9 @@
+using pure.assetdb;
+
+namespace game.entry
+{
+    public static class GameHotConst
+    {
+        public static VersionData current { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using XLua;
+
+namespace game.lua
+{
+    [CSharpCallLua]
+    public interface IEpisode
+    {
+        void onQuickComplete();
+        string prefab { get; }
+        float duration { get; }
+        bool precast { get; }
+    }
+}

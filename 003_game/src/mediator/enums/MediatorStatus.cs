@@ -1,0 +1,10 @@
+namespace game.mediator.enums
+{
+    public enum MediatorStatus
+    {
+        UnActive,
+        Loading,
+        Active,
+        Paused
+    }
+}

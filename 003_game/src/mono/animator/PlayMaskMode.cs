@@ -1,0 +1,13 @@
+using System;
+
+namespace game.mono.animator
+{
+    [Flags]
+    public enum PlayMaskMode
+    {
+        None = 0,
+        NewSource = 1,
+        Loop = 2,
+        StopAtEnd = 4,
+    }
+}

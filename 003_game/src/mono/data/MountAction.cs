@@ -1,0 +1,9 @@
+namespace game.mono.data
+{
+    public enum MountAction
+    {
+        OnMount,
+        OffMount,
+        ByPass,
+    }
+}

@@ -1,0 +1,7 @@
+namespace game.mono.data.npc
+{
+    public enum NpcItemType
+    {
+        Property,
+    }
+}

@@ -1,0 +1,7 @@
+namespace game.mono.interfaces
+{
+    public interface IAwaker
+    {
+        void OnSceneStart();
+    }
+}

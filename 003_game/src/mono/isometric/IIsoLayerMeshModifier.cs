@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace game.mono.isometric {
+public interface IIsoLayerMeshModifier {
+    Mesh ModifyMesh(Mesh mesh);
+}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace game.mono.isometric
+{
+    [Flags]
+    public enum RenderReplaceMethod
+    {
+        RawBackground = 1,
+        Water = 2,
+    }
+}

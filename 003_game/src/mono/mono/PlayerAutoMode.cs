@@ -1,0 +1,8 @@
+namespace game.mono.mono
+{
+    public enum PlayerAutoMode
+    {
+        Manual,
+        Automatic,
+    }
+}

@@ -1,0 +1,9 @@
+namespace game.mono.range
+{
+    public enum NpcRangeUsage
+    {
+        Chase,
+        CallHelp,
+        Investigate,
+    }
+}

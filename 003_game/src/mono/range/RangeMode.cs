@@ -1,0 +1,8 @@
+namespace game.mono.range
+{
+    public enum RangeMode
+    {
+        Round,
+        Area,
+    }
+}

@@ -1,0 +1,9 @@
+namespace game.mono.range
+{
+    public enum SightShape
+    {
+        Round,
+        Sector,
+        Line,
+    }
+}

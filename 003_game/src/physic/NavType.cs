@@ -1,0 +1,8 @@
+namespace game.physic
+{
+    public enum NavType
+    {
+        Static,
+        Dynamic,
+    }
+}

@@ -1,0 +1,8 @@
+namespace game.scene
+{
+    public enum SceneEventType
+    {
+        Empty,
+        Loaded,
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using pure.physic;
+using pure.utils.animation;
+using UnityEngine;
+using Xunit;
+
+public class NavTests
+{
+    static readonly List<string> s_logs = new List<string>();
+    static readonly CppLogCallback s_logger = (s, type) => { lock (s_logs) s_logs.Add(s); };
+
+    [Fact]
+    public void Scene_bytes_give_a_native_scene_that_answers_heights_and_logs_through_the_logger()
+    {
+        NavDll.Start(s_logger);
+        var rect = new Rect();
+        IntPtr scene;
+        unsafe
+        {
+            var data = new byte[] { 1, 2, 3 };
+            fixed (byte* p = data) scene = NavDll.nav_init_scene(p, data.Length, ref rect);
+        }
+        Assert.NotEqual(IntPtr.Zero, scene);
+        Assert.True(rect.width > 0 && rect.height > 0);
+        var pos = new cpp_vector3 { x = 3, y = 7, z = 4 };
+        Assert.Equal(0, NavDll.nav_get_height(scene, ref pos));
+        Assert.Equal(0f, pos.y);
+        lock (s_logs) Assert.Contains(s_logs, l => l.Contains("scene"));
+    }
+
+    [Fact]
+    public void Animator_hashes_come_from_the_native_hash()
+    {
+        Assert.Equal(AnimatorType.GetHash("isRunning"), AnimatorType.IsRunning);
+        Assert.NotEqual(AnimatorType.IsRunning, AnimatorType.IsDead);
+        Assert.Equal(NavDll.AnimHash("isDead"), AnimatorType.IsDead);
+    }
+}
+
+public class SteeringTests
+{
+    class Agent : pure.steer.ISteerEntity
+    {
+        public Vector3 position => Vector3.zero;
+        public Vector3 velocity => new Vector3(1, 0, 0);
+        public float maxSpeed => 10;
+    }
+
+    [Theory]
+    [InlineData(10f, 9f)]
+    [InlineData(2f, 4f)]
+    public void Seek_wants_full_speed_outside_the_slow_radius_and_scales_inside(float target, float expected)
+    {
+        var seek = new pure.steer.SteeringSeek { entity = new Agent(), slow = 4 };
+        var force = seek.Calc(new Vector3(target, 0, 0));
+        Assert.Equal(expected, force.x, 4);
+        Assert.Equal(0f, force.z, 4);
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Net;
+using System.Text;
+using System.Threading;
+using pure.assetdb;
+using pure.net;
+using Xunit;
+
+[Collection("engine")]
+public class NetTests : IDisposable
+{
+    readonly HttpListener _http = new HttpListener();
+    readonly string _root;
+    int _hits;
+
+    public NetTests()
+    {
+        var port = new Random().Next(20000, 60000);
+        _root = $"http://127.0.0.1:{port}/";
+        _http.Prefixes.Add(_root);
+        _http.Start();
+        new Thread(serve) { IsBackground = true }.Start();
+    }
+
+    void serve()
+    {
+        try
+        {
+            while (_http.IsListening)
+            {
+                var ctx = _http.GetContext();
+                Interlocked.Increment(ref _hits);
+                Thread.Sleep(50);
+                var ok = ctx.Request.Url.AbsolutePath == "/cfg.json";
+                ctx.Response.StatusCode = ok ? 200 : 404;
+                var body = Encoding.UTF8.GetBytes(ok ? "{\"name\":\"pure\",\"n\":3}" : "none");
+                ctx.Response.ContentType = "application/json; charset=utf-8";
+                ctx.Response.ContentLength64 = body.Length;
+                ctx.Response.OutputStream.Write(body, 0, body.Length);
+                ctx.Response.Close();
+            }
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    public void Dispose()
+    {
+        _http.Close();
+    }
+
+    [Fact]
+    public void Json_request_through_the_loader_queue_is_shared_and_parsed()
+    {
+        Engine.Start();
+        int calls = 0;
+        var req = AssetDB.loader.Load<pure.utils.json.JsonNode, Req_Json>(new Req_Json { url = _root + "cfg.json" }, r => calls++, true);
+        var same = AssetDB.loader.Load(new Req_Json { url = _root + "cfg.json" });
+        Assert.Same(req, same);
+        Assert.True(Engine.FramesUntil(() => req.isDone));
+        Assert.False(req.error);
+        Assert.Equal(LoadResult.OK, req.result);
+        Assert.Equal("pure", (string)req.asset["name"]);
+        Assert.Equal(1, calls);
+        Assert.Equal(1, _hits);
+    }
+
+    [Fact]
+    public void Missing_file_ends_the_request_as_an_error_with_its_callback()
+    {
+        Engine.Start();
+        Req_Bytes done = null;
+        var req = AssetDB.loader.Load<byte[], Req_Bytes>(new Req_Bytes { url = _root + "lost.bytes" }, r => done = r, true);
+        Assert.True(Engine.FramesUntil(() => req.isDone));
+        Assert.True(req.error);
+        Assert.Equal(LoadResult.Error, req.result);
+        Assert.Same(req, done);
+    }
+}

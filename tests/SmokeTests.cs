@@ -1,7 +1,0 @@
-using Xunit;
-
-public class SmokeTests
-{
-    [Fact]
-    public void Builds() { Assert.True(true); }
-}
