@@ -57,7 +57,7 @@ return function(e) return debug.traceback(tostring(e), 2) end
             _state = new KeraLua.Lua(true);
             L = _state.Handle;
             lock (s_envs) s_envs[L] = this;
-            translator = new ObjectTranslator(this);
+            translator = new WrapPusher(this);
             load(Encoding.UTF8.GetBytes(INIT), "init");
             foreach (var f in ObjectTranslator.callbacks) LuaAPI.lua_pushcclosure(L, f, 0);
             if (LuaAPI.lua_pcall(L, 9, 1, 0) != 0) ThrowExceptionFromError(0);

@@ -39,8 +39,9 @@ public class DataTests
 
     [Theory]
     [InlineData("{\"a\":1")]
-    [InlineData("[1,2")]
-    public void Json_rejects_unclosed_text(string text)
+    [InlineData("{\"a\":1} x")]
+    [InlineData("{a:1}")]
+    public void Json_rejects_unclosed_trailing_or_unquoted_text(string text)
     {
         Assert.ThrowsAny<Exception>(() => Json.Parse(text));
     }

@@ -71,7 +71,7 @@ public class MachineTests
     }
 
     [Theory]
-    [InlineData(true, "B")]
+    [InlineData(true, "A>B")]
     [InlineData(false, "")]
     public void Decoded_controller_runs_on_entity_and_priority_blocks_unforced_transition(bool force, string moves)
     {
@@ -81,7 +81,7 @@ public class MachineTests
         var hero = new Hero();
         hero.runtimeController.ChangeSource(cpx);
         var seen = new List<string>();
-        hero.AddListener(0, (from, to) => seen.Add(to));
+        hero.AddListener(0, (from, to) => seen.Add(from + ">" + to));
         hero.Tick(1);
         hero.Tick(2);
         Assert.Equal(moves, string.Join(",", seen));

@@ -135,6 +135,19 @@ namespace pure.database.kv
             value = _values[i];
         }
 
+        private static readonly Stack<HashMap<K, V>> s_pool = new Stack<HashMap<K, V>>();
+
+        public static HashMap<K, V> Get()
+        {
+            return s_pool.Count > 0 ? s_pool.Pop() : new HashMap<K, V>();
+        }
+
+        public static void Back(HashMap<K, V> map)
+        {
+            map.Clear();
+            s_pool.Push(map);
+        }
+
         public void Add(K key, V value)
         {
             _index.Add(key, _keys.Count);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace pure.database
@@ -6,7 +7,7 @@ namespace pure.database
     /// <summary>
     /// Queue holding at most max items; enqueuing into a full queue drops the oldest.
     /// </summary>
-    public class RepeatQueue<T>
+    public class RepeatQueue<T> : IEnumerable<T>
     {
         private readonly LinkedList<T> _items = new LinkedList<T>();
         private readonly int _max;
@@ -47,6 +48,16 @@ namespace pure.database
         public void Clear()
         {
             _items.Clear();
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            return _items.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 }

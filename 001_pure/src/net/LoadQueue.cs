@@ -24,7 +24,7 @@ namespace pure.net
         public TReq Load<TReq>(TReq req, bool immediate = false) where TReq : Request
         {
             Request rhs;
-            if ((_waiting.TryGet(req, out rhs) || _running.TryGet(req, out rhs)) && rhs is TReq share)
+            if ((_waiting.TryGet(req, out rhs) || _running.TryGet(req, out rhs)) && req.ShareRequest(rhs) && rhs is TReq share)
                 return share;
             _waiting.Add(req);
             if (immediate)

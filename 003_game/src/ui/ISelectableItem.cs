@@ -56,7 +56,7 @@ namespace game.ui
 		/// <summary>
 		/// autoDispose decides whether removal also disposes the item.
 		/// </summary>
-		void RemoveFromParent(bool autoDispose);
+		void RemoveFromParent(bool autoDispose = true);
 
 		void DrawNow();
 

@@ -58,6 +58,37 @@ namespace game.ui
             }
         }
 
+        /// <summary>
+        /// Puts the model under world on the portrait layer (23) and starts its IPortraitAct
+        /// components.
+        /// </summary>
+        public void SetModel(GameObject model)
+        {
+            RemoveAllChildren();
+            model.transform.SetParent(world, false);
+            UpdateLayer(23);
+            _actions = model.GetComponents<IPortraitAct>();
+            for (int i = 0; i < _actions.Length; ++i)
+                _actions[i].StartAction(model, world);
+        }
+
+        /// <summary>
+        /// Fits the render camera to the portrait's screen area (Cut/CutAndScale crop, Scale
+        /// scales) using the model's PortraitSetting_Dll, then renders the space.
+        /// </summary>
+        public void DoRender(Camera renderCamera, Camera canvasCamera, Vector2 pixelViewport)
+        {
+            if (!world || world.childCount == 0) return;
+            var setting = world.GetComponentInChildren<PortraitSetting_Dll>();
+            if (!setting) return;
+            renderCamera.clearFlags = _portrait.clearFlag;
+            if (_portrait.renderMode == UIPortrait_Dll.Mode.Scale)
+                SpaceUtils.Scale(renderCamera, _rectTransform, setting);
+            else
+                SpaceUtils.Crop(renderCamera, _rectTransform, pixelViewport, setting, _portrait.renderMode == UIPortrait_Dll.Mode.CutAndScale);
+            renderCamera.Render();
+        }
+
         private void KillActions()
         {
             if (_actions != null)

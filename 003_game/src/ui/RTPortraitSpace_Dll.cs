@@ -44,7 +44,7 @@ namespace game.ui
                 else
                 {
                     Perspective_LH.ViewLH(cameraSetting.fieldOfView, w / h,
-                        cameraSetting.nearClipPlane, cameraSetting.farClipPlane, ref m);
+                        cameraSetting.nearClipPlane, cameraSetting.farClipPlane, out m);
                     t = cameraSetting.viewPort.y / s.height;
                 }
 

@@ -35,7 +35,7 @@ namespace game.ui
             float near = data.nearClipPlane;
             float far = data.farClipPlane;
             float sui_screen_aspect = width / height;
-            Perspective_LH.ViewLH(data.fieldOfView, sui_screen_aspect, near, far, ref m1);
+            Perspective_LH.ViewLH(data.fieldOfView, sui_screen_aspect, near, far, out m1);
 
             // fit cube size
             var screen = data.size;
@@ -76,7 +76,7 @@ namespace game.ui
             float width = suiRect.width;
             float near = data.nearClipPlane;
             float far = data.farClipPlane;
-            Perspective_LH.ViewLH((data.fieldOfView), width / height, near, far, ref m1);
+            Perspective_LH.ViewLH((data.fieldOfView), width / height, near, far, out m1);
             // For example, height 360, viewPort 720 and size height 400 give 2 × 1.8 = 3.6.
             float change = 1f * (port.height / height) * ((port.height / data.size.height));
             

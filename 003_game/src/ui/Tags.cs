@@ -467,7 +467,7 @@ namespace game.ui {
 			pure.assetdb.IconType T;
 			// Only an icon registered as MOVIE is loaded. Anything else counts as ready at once
 			// and shows nothing.
-			_asset_ok = pure.assetdb.IconUtils.TryGet(_name, out _file, out T) && T == pure.assetdb.IconType.MOVIE;
+			_asset_ok = pure.assetdb.IconUtils.TryGet(_name, out _file, out T) && T == pure.assetdb.IconType.Movie;
 
 			return true;
 		}

@@ -2,6 +2,7 @@ using pure.lang;
 using pure.refactor;
 using pure.ui;
 using pure.utils;
+using pure.utils.task;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -125,6 +125,11 @@ namespace UnityEngine
                 RecalculateBounds();
         }
 
+        public void SetIndices(List<int> indices, MeshTopology topology, int submesh, bool calculateBounds)
+        {
+            SetIndices(indices.ToArray(), topology, submesh, calculateBounds);
+        }
+
         public void SetIndices(int[] indices, MeshTopology topology, int submesh)
         {
             m_Indices.Clear();

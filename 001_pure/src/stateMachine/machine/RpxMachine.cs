@@ -160,6 +160,7 @@ namespace pure.stateMachine.machine
             // string for a missing side.
             var prev = this.currentState;
             var preCpx = prev?.source;
+            var fname = prev?.stateName ?? string.Empty;
             this.exit_current();
             this.currentState = state;
             if (this.currentState != null)
@@ -177,7 +178,6 @@ namespace pure.stateMachine.machine
             if (preCpx != null)
                 preCpx.BackPool(prev);
 
-            var fname = prev?.stateName ?? string.Empty;
             var tname = state?.stateName ?? string.Empty;
             _events.Invoke(fname, tname);
         }

@@ -22,7 +22,7 @@ namespace pure.utils.fileTools
         /// <summary>
         /// The name without folders or extension: "ui/icons/a.png" gives "a".
         /// </summary>
-        public static string GetFileName(string file)
+        public static string GetFileName(this string file)
         {
             return Path.GetFileNameWithoutExtension(file);
         }

@@ -6,6 +6,22 @@ namespace pure.utils.material
 {
     public static class RendererExtensions
     {
+        /// <summary>
+        /// Sets the tint colour where the shader has one, otherwise the main colour.
+        /// </summary>
+        public static void SetColor(this Material material, Color color)
+        {
+            material.SetColor(material.HasProperty(ShaderProperty.TintColor) ? ShaderProperty.TintColor : ShaderProperty.Color, color);
+        }
+
+        /// <summary>
+        /// A copy of material with the same shader, properties and keywords.
+        /// </summary>
+        public static Material CreateMaterial(this Material material)
+        {
+            return new Material(material);
+        }
+
         public static void SetColor(this IList<Renderer> renderers, int key, Color color)
         {
             for (var i = 0; i < renderers.Count; i++)

@@ -34,7 +34,7 @@ namespace pure.utils.mathTools
         /// <summary>
         /// v turned a quarter turn counter-clockwise.
         /// </summary>
-        public static Vector2 GetPerp(Vector2 v)
+        public static Vector2 GetPerp(this Vector2 v)
         {
             return new Vector2(-v.y, v.x);
         }
@@ -77,6 +77,22 @@ namespace pure.utils.mathTools
             var a = Mathf.Round(Mathf.Atan2(v.x, v.z) * Mathf.Rad2Deg / step) * step * Mathf.Deg2Rad;
             var len = new Vector2(v.x, v.z).magnitude;
             return new Vector3(Mathf.Sin(a) * len, v.y, Mathf.Cos(a) * len);
+        }
+
+        /// <summary>
+        /// Scratch corners shared by callers that fill and read them within one call.
+        /// </summary>
+        public static readonly Vector3[] verts = new Vector3[4];
+
+        /// <summary>
+        /// True when point lies on the xz plane within radius of center and within halfAngle
+        /// degrees of the orientation orient.
+        /// </summary>
+        public static bool InSector(Vector3 point, ref readonly Vector3 center, float orient, float halfAngle, float radius)
+        {
+            var d = (point - center).ToVec2();
+            if (d.sqrMagnitude > radius * radius) return false;
+            return d.sqrMagnitude == 0 || Mathf.Abs(Mathf.DeltaAngle(orient, CalcOrientV2(d))) <= halfAngle;
         }
 
         public static float CalcOrientation(this Vector3 v)

@@ -54,6 +54,32 @@ namespace pure.utils.memory
             for (int i = 0; i < t.childCount; i++) SetLayerRecusive(t.GetChild(i), layer);
         }
 
+        /// <summary>
+        /// Destroys o at once; a transform stands for its whole object.
+        /// </summary>
+        public static void DestroyImmediate(this Object o)
+        {
+            Object.DestroyImmediate(o is Transform t ? t.gameObject : o);
+        }
+
+        public static void RemoveAllChildren(this Transform t)
+        {
+            for (var i = t.childCount - 1; i >= 0; i--) Object.DestroyImmediate(t.GetChild(i).gameObject);
+        }
+
+        /// <summary>
+        /// Gives dst the clip and playback settings of src.
+        /// </summary>
+        public static void CopyTo(this AudioSource src, AudioSource dst)
+        {
+            dst.clip = src.clip;
+            dst.outputAudioMixerGroup = src.outputAudioMixerGroup;
+            dst.loop = src.loop;
+            dst.playOnAwake = src.playOnAwake;
+            dst.volume = src.volume;
+            dst.priority = src.priority;
+        }
+
         public static T FindBone<T>(GameObject root, string bone) where T : Component
         {
             foreach (var c in root.GetComponentsInChildren<T>(true))

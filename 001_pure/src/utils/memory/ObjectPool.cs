@@ -77,6 +77,7 @@ namespace pure.utils.memory
     /// </summary>
     public class RecycleList<T> : List<T>, IDisposable
     {
+        public List<T> list => this;
         public void Dispose() { Clear(); }
     }
 

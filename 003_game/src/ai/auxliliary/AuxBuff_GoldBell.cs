@@ -107,7 +107,7 @@ namespace game.ai.auxliliary
         public void OnHit(HitPhase phase, ref HitContext ctx)
         {
             // Acts only at the end phase of a hit. Attackers outside the sight are not blocked.
-            if (phase != HitPhase.End) { return; }
+            if (phase != HitPhase.OnDamage) { return; }
 
            
             if (!_sight.InSight(entity, ctx.attacker, SightWork.Hit)) { return; }

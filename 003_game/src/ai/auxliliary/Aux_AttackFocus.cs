@@ -38,7 +38,7 @@ namespace game.ai.auxliliary {
                         _self = null;
 
                     } else if (_active && !_self) {
-                        GameObject go = GameObjectPool.Get(_prefab, LifeMode.normal);
+                        GameObject go = GameObjectPool.Get(_prefab, LifeMode.SceneLife);
                         _self = go.transform;
                         GameObjectUtils.SetActive(go, true);
 
@@ -64,7 +64,7 @@ namespace game.ai.auxliliary {
                         _self = null;
 
                     } else if (_active && !_self) {
-                        GameObject go = GameObjectPool.Get(_prefab, LifeMode.normal);
+                        GameObject go = GameObjectPool.Get(_prefab, LifeMode.SceneLife);
                         _self = go.transform;
                         GameObjectUtils.SetActive(go, true);
 

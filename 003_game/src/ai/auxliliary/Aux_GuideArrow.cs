@@ -87,7 +87,7 @@ namespace game.ai.auxliliary {
                 return;
             }
 
-            if (_hasnext && _entity.movement == Movement.Stationary){
+            if (_hasnext && _entity.movement == Movement.Run){
                 GameObjectUtils.SetActive(_obj, true);
                 Vector3 offset = _next - _entity.position;
                 // An offset under 0.1 units (0.01 squared) keeps the last orientation rather than
@@ -111,7 +111,7 @@ namespace game.ai.auxliliary {
         /// </summary>
         private System.Collections.IEnumerator load_process () {
             PrefabLoader loader = new PrefabLoader();
-            System.Collections.IEnumerator e = loader.Load(_prefab, AssetLife.level);
+            System.Collections.IEnumerator e = loader.Load(_prefab, AssetLife.SceneLife);
             while (e.MoveNext()) {
                 yield return null;
             }
@@ -119,7 +119,7 @@ namespace game.ai.auxliliary {
                 throw new Exception("Guide arrow prefab lost");
             }
             GameObject prefab = loader.prefab;
-            _obj = GameObjectPool.Get(prefab, LifeMode.normal);
+            _obj = GameObjectPool.Get(prefab, LifeMode.SceneLife);
             _transform = _obj.transform;
             _obj.name = "__GUIDE_ARROW__";
             GameObject mod;

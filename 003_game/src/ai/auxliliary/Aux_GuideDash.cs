@@ -55,7 +55,7 @@ namespace game.ai.auxliliary {
             _retryInterval = interval;
             _retryThreshold = threshold;
             _retryAngle = angle;
-            _interpolator.pathType = EasePathType.Linear;
+            _interpolator.pathType = EasePathType.LINE;
 
         }
 
@@ -167,7 +167,7 @@ namespace game.ai.auxliliary {
             // Example: a path of 10.5 with _distance 2 gives count 5. Mid markers go at 4/5, 3/5,
             // 2/5 and 1/5 of the path, placed from the destination backward.
             int count = (int) (_interpolator.totalDistance / _distance);
-            GameObject head = GameObjectPool.Get(_endPrefab, LifeMode.normal);
+            GameObject head = GameObjectPool.Get(_endPrefab, LifeMode.SceneLife);
             GameObjectUtils.SetActive(head, true);
             // The end marker goes at _destiny, not at the path's last waypoint.
             head.transform.position = _destiny;
@@ -176,7 +176,7 @@ namespace game.ai.auxliliary {
             GameObject prev = head;
             for (int i = count - 1; i >= 1; i--) {
                 var target = _interpolator.Interpolate((float) i / count);
-                head = GameObjectPool.Get(_midePrefab, LifeMode.normal);
+                head = GameObjectPool.Get(_midePrefab, LifeMode.SceneLife);
                 GameObjectUtils.SetActive(head, true);
                 head.transform.position = target;
                 _marks.Add(new land_mark {go = head});

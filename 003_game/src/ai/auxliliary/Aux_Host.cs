@@ -1,5 +1,6 @@
 using game.ai.entity;
 using game.lua;
+using game.manager;
 using game.mono.data;
 using game.mono.mono;
 
@@ -117,7 +118,7 @@ namespace game.ai.auxliliary {
         /// </summary>
         public Relation GetRalationTo (IModelEntity target) {
             if (null == target || !target.active) {
-                return Relation.Disable;
+                return default(Relation);
             }
             if ((target.entityType & EntityType.Npc) != 0) {
                 NpcType type = target.npcType;
@@ -125,7 +126,7 @@ namespace game.ai.auxliliary {
                     return Relation.Enemy;
                 }
                 if ((type & NpcType.Npc) == 0) {
-                    return Relation.Disable;
+                    return default(Relation);
                 }
                 return target.relation;
             } else if (target != _entity) {

@@ -129,13 +129,13 @@ namespace game.ai.auxliliary
         private IEnumerator read_locater()
         {
             PrefabLoader loader = new PrefabLoader();
-            var ie = loader.Read(_vo.prefab, AssetLife.Scene);
+            var ie = loader.Read(_vo.prefab, AssetLife.SceneLife);
             while (ie.MoveNext()) { yield return null; }
            
             var prefab = loader.prefab;
             if (prefab)
             {
-              var  obj = GameObjectPool.Get(prefab, LifeMode.Long);
+              var  obj = GameObjectPool.Get(prefab, LifeMode.LongLife);
                 GameObjectUtils.SetActive(obj, true);
                 var play = obj.GetComponent<pure.scene.asset.FxBulletPrefab_Dll>();
                 if (play)

@@ -112,7 +112,7 @@ namespace game.ai.machine
             // call_help leaves null when no one is found.
             var finished = true;
             foreach (var msg in ctx.messages)
-                if (msg.status == Message.MsgState.normal)
+                if (msg.status == MessageEvent.Status.Idle)
                 {
                     finished = false;
                     break;

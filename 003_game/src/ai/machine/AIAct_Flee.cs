@@ -8,6 +8,7 @@ using game.ai.entity;
 using game.ai.personality;
 using game.ai.personality.task;
 using game.ai.runner;
+using game.mono.data;
 using game.mono.mono;
 using pure.behavior;
 using pure.database.tree;

@@ -46,7 +46,7 @@ namespace game.ai.machine {
 
             void IAuxiliary.SetEntity(IEntity entity) { this._entity = (IModelEntity) entity; }
 
-            void IAuxiliary.Enter() { _reader = _def.prefab.Read<GameObject>(AssetLife.ForTime(10)); }
+            void IAuxiliary.Enter() { _reader = AssetUtils.Read<GameObject>(_def.prefab, AssetLife.SceneLife); }
 
             void IAuxiliary.Exit() { }
 

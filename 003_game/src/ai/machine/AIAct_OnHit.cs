@@ -5,6 +5,7 @@
  * an early break; after a break the collection is cleared.
  */
 using game.ai.entity;
+using game.mono.data;
 using pure.behavior;
 using pure.database.tree;
 using pure.physic;

@@ -22,8 +22,8 @@ namespace game.ai.machine {
             if (show) PanelManager.Open(panel, null, null);
             else PanelManager.Close(panel);
             switch (runMode) {
-                case RunMode.Normal: ctx.status = CompStatus.RUNING; break;
-                case RunMode.Immediate: ctx.status = CompStatus.COMPLETE; break;
+                case RunMode.Forever: ctx.status = CompStatus.RUNING; break;
+                case RunMode.Once: ctx.status = CompStatus.COMPLETE; break;
                 default: throw new ArgumentOutOfRangeException();
             }
         }

@@ -45,7 +45,7 @@ namespace game.ai.machine {
                     source = vo.start, destiny = vo.destiny, radius = radius, loopAdd = model.data.pathFindLoopAdd
                 };
                 var status = scene.FindPath(context, out var nodeDataArrays);
-                if (status.HasPath()) controller.blackboard.Set(AIMachineParameter.BB_PATH_INFO, nodeDataArrays);
+                if ((status & PathFoundResult.Success) != 0) controller.blackboard.Set(AIMachineParameter.BB_PATH_INFO, nodeDataArrays);
             }
             catch (System.Exception e) {
                 GlobalLogger.Error(e);

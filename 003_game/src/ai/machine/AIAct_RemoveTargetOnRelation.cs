@@ -47,7 +47,7 @@ namespace game.ai.machine
             var model = input.GetEntity<IModelEntity>();
             // Unknow stays when the slot is empty, and check then returns at once because target
             // is null.
-            ctx.relation = Relation.Unknow;
+            ctx.relation = default(Relation);
             ctx.target = model.targets.Get(type);
             if (ctx.target != null)
             {

@@ -115,7 +115,7 @@ namespace game.ai.machine
         {
             OperationVO io;
             if (!model.operation.TryGet(OperationCode.Move,out io)) return;
-            bool moving = (io.io & IOAction.INT_PRESS) != 0;
+            bool moving = (io.io & IOAction.Hold) != 0;
             if (moving)
             {
                 if (!ctx.moving)
@@ -129,7 +129,7 @@ namespace game.ai.machine
                 // This branch runs only on the frame right after a press ends. A click is handled
                 // as a click, no input bits reset the mode to 0, and any other bits write mode 3
                 // with the current point.
-                if ((io.io & IOAction.INT_CLICK) != 0) on_click(io, model, input);
+                if ((io.io & IOAction.Click) != 0) on_click(io, model, input);
                 else if(io.io == 0)
                 {
                     input.GetParam().SetInt(AIMachineParameter.MOVE_MODE,0);
@@ -205,7 +205,7 @@ namespace game.ai.machine
             bool moving;
             if(model.operation.TryGet(OperationCode.Move,out OperationVO io))
             {
-                moving = (io.io & IOAction.INT_PRESS) != 0;
+                moving = (io.io & IOAction.Hold) != 0;
                 if (moving)
                 {
                     if (!ctx.moving)
@@ -286,7 +286,7 @@ namespace game.ai.machine
             if(!self.operation.TryGet(OperationCode.Move, out OperationVO io)) return;
 
             // Only click frames are handled; presses and holds do nothing here.
-            if((io.io & IOAction.INT_CLICK) == 0) return;
+            if((io.io & IOAction.Click) == 0) return;
             
             IModelEntity undermouse = raycast_undermouse(self);
             RpxController rc = input.control;

@@ -197,7 +197,7 @@ namespace game.ai.machine
                         MoveRunner_Path3D runner = MoveRunner_Path3D.Get();
                         runner.updateAnim = false;
                         runner.Set(entity, _speed);
-                        runner.Preset(waypoint.GetWaypoints(),now);
+                        runner.Preset(waypoint.GetWaypoints(),now,0);
 
                         runner.Enter();
                         _runner = runner;
@@ -269,7 +269,7 @@ namespace game.ai.machine
                     entity.navScene.FindPath(context, out NavCppPath[] paths);
                 // Needs the Finded flag and at least one segment; otherwise path and stall timers
                 // stay as they were.
-                if ((result & PathFoundResult.Finded) == 0 || paths.Length == 0)
+                if ((result & PathFoundResult.Success) == 0 || paths.Length == 0)
                     return false;
                 if(_task != null) _task.paths = paths;
                 _path = paths;
@@ -324,12 +324,12 @@ namespace game.ai.machine
             private IEnumerator load()
             {
                 PrefabLoader loader = new PrefabLoader();
-                var e = loader.Load(prefab,AssetLife.Scene);
+                var e = loader.Load(prefab,AssetLife.SceneLife);
                 while (e.MoveNext()) yield return null;
                 GameObject template = loader.prefab;
                 // A failed load leaves no marker.
                 if(!template) yield break;
-                _go = GameObjectPool.Get(template,LifeMode.TimeCost);
+                _go = GameObjectPool.Get(template,LifeMode.SceneLife);
                 _go.transform.SetParent(SceneCenter.rootTransform);
                 IPhysicScene scene = _entity.navScene;
                 _go.transform.position = scene.GetSurface(dst);

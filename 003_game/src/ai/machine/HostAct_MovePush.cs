@@ -66,7 +66,7 @@ namespace game.ai.machine
             Context ctx = GetContext<Context>(input);
             ctx.status = CompStatus.RUNING;
             ctx.runner.SetEntity(model, model.speed)
-                .SetUpdateAnimator()
+                .SetUpdateAnimator(true)
                 .SetGetDestinyCallBack(get_destiny)
                 .Enter();
         }

@@ -119,7 +119,7 @@ namespace game.ai.machine
                 // A search that is not flagged DONE, or one that yields no segments, ends the
                 // action with SUCCESS rather than FAILURE.
                 PathFoundResult result = _model.navScene.FindPath(context, out var pths);
-                if ((result & PathFoundResult.DONE) == 0
+                if ((result & PathFoundResult.Success) == 0
                     || pths.Length == 0)
                 {
                     status = CompStatus.COMPLETE;

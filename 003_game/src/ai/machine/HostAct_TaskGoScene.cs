@@ -9,6 +9,7 @@ using game.ai.entity;
 using game.manager;
 using game.mono;
 using game.mono.mono;
+using game.mono.range;
 using game.physic;
 using game.scene;
 using pure.behavior;
@@ -139,7 +140,7 @@ namespace game.ai.machine
         /// </summary>
         private static bool in_range(IModelEntity entity, Teleport_Dll tel)
         {
-            if (tel.range.mode != RangeMode.Rect)
+            if (tel.range.mode != RangeMode.Round)
             {
                 return tel.InArea(entity.position);
             }

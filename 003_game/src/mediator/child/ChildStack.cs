@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using pure.utils.debug;
+using pure.utils.events;
 using pure.utils.memory;
 using UnityEngine;
 using pure.ui;

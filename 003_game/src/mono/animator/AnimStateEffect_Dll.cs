@@ -48,7 +48,7 @@ namespace game.mono.animator
             {
                 // Spawned from a pool. The instance is not tracked, so exiting the state does not
                 // stop it.
-                var go = prefab.Get(LifeMode.SpawnReturn);
+                var go = prefab.Get(LifeMode.SceneLife);
                 var fxp = go.GetComponent<FxBulletPrefab_Dll>();
                 if (fxp)
                 {

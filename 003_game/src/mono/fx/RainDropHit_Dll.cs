@@ -94,7 +94,7 @@ namespace game.mono.fx
 				RaycastHit hit = new RaycastHit();
 				// On a miss, the drop stays in Wait and tries again on the next frame.
 				if (UnityEngine.Physics.Raycast(new Ray(start, dir), out hit, maxDistance, int.MinValue)) {
-					var go = pure.utils.memory.GameObjectPool.Get(prefab, pure.utils.memory.LifeMode.DestoryWhenSceneChanged);
+					var go = pure.utils.memory.GameObjectPool.Get(prefab, pure.utils.memory.LifeMode.SceneLife);
 
 					pure.utils.memory.GameObjectUtils.SetActive(go,true);
 

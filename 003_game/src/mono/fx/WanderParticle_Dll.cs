@@ -136,7 +136,7 @@ namespace game.mono.fx {
             internal void Start() {
                 var layer = setting.gameObject.layer;
 
-                _player = GameObjectPool.Get(setting.prefab, LifeMode.TEMPORARY).transform;
+                _player = GameObjectPool.Get(setting.prefab, LifeMode.SceneLife).transform;
                 _player.SetParent(this.setting._container);
                 _player.localPosition = Vector3.zero;
                 

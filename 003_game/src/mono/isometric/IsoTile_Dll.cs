@@ -53,7 +53,7 @@ namespace game.mono.isometric
             if (fullTransparent != value)
             {
                 fullTransparent = value;
-                Invalidate(InvalidateType.Shared);
+                Invalidate(InvalidateType.Material);
             }
 
             return this;
@@ -64,7 +64,7 @@ namespace game.mono.isometric
             if (_textureURL != value)
             {
                 _textureURL = value;
-                Invalidate(InvalidateType.Shared);
+                Invalidate(InvalidateType.Material);
             }
 
             return this;
@@ -75,7 +75,7 @@ namespace game.mono.isometric
             if (_textureSize != value)
             {
                 _textureSize = value;
-                Invalidate(InvalidateType.Geometry);
+                Invalidate(InvalidateType.Position);
             }
 
             return this;
@@ -90,7 +90,7 @@ namespace game.mono.isometric
                 if (_filter)
                     _filter.mesh = _mesh;
 
-                Invalidate(InvalidateType.UV);
+                Invalidate(InvalidateType.Mesh);
             }
 
             return this;
@@ -104,7 +104,7 @@ namespace game.mono.isometric
                 col = c;
                 row = r;
 
-                Invalidate(InvalidateType.Geometry);
+                Invalidate(InvalidateType.Position);
             }
 
             return this;
@@ -163,7 +163,7 @@ namespace game.mono.isometric
                 }
             }
 
-            Invalidate(InvalidateType.Shared);
+            Invalidate(InvalidateType.Material);
 
             return this;
         }
@@ -191,13 +191,13 @@ namespace game.mono.isometric
         /// </summary>
         protected override void Draw()
         {
-            if (IsInvalidate(InvalidateType.UV))
+            if (IsInvalidate(InvalidateType.Mesh))
                 draw_mesh();
 
-            if (IsInvalidate(InvalidateType.Geometry))
+            if (IsInvalidate(InvalidateType.Position))
                 update_position();
 
-            if (IsInvalidate(InvalidateType.Shared))
+            if (IsInvalidate(InvalidateType.Material))
             {
                 draw_style();
                 Invalidate(InvalidateType.Visible, false);
@@ -279,7 +279,7 @@ namespace game.mono.isometric
 
             if (_readTextureImmediatorly)
             {
-                var task = asset.Read(AssetLife.UnUsed);
+                var task = asset.Read(AssetLife.RemoveImmediatorly);
 
                 while (!task.isDone)
                     yield return null;
@@ -289,7 +289,7 @@ namespace game.mono.isometric
             }
             else
             {
-                var task = asset.Load(AssetLife.UnUsed);
+                var task = asset.Load(AssetLife.RemoveImmediatorly);
 
                 while (!task.isDone)
                     yield return null;

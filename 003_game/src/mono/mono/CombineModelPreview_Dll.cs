@@ -45,7 +45,7 @@ namespace game.mono.mono
             {
                 _mainBone = value;
                 // Any change to the parts marks the avatar for rebuild in the next draw.
-                Invalidate(InvalidateType.Avatar);
+                Invalidate(InvalidateType.Prefab);
             }
         }
 
@@ -55,7 +55,7 @@ namespace game.mono.mono
             set
             {
                 _avatars = value;
-                Invalidate(InvalidateType.Avatar);
+                Invalidate(InvalidateType.Prefab);
             }
         }
 
@@ -103,7 +103,7 @@ namespace game.mono.mono
             if (_animator.ContainsKey(anim))
                 _animator[anim] = val;
             else _animator.Add(anim, val);
-            Invalidate(InvalidateType.Animator);
+            Invalidate(InvalidateType.State);
         }
 
         public void ChangeRenderer(RenderSlot[] slots)
@@ -132,7 +132,7 @@ namespace game.mono.mono
 
             if (isDirty)
             {
-                Invalidate(InvalidateType.Avatar);
+                Invalidate(InvalidateType.Prefab);
                 // Stops the running skill, because the model it ran on is about to be rebuilt.
                 Play(-1);
             }
@@ -175,7 +175,7 @@ namespace game.mono.mono
                 if (_mainBone == null)
                     return false;
                 // False while no model is built or an avatar rebuild is pending.
-                return _runtime && !IsInvalidate(InvalidateType.Avatar);
+                return _runtime && !IsInvalidate(InvalidateType.Prefab);
             }
         }
 
@@ -183,10 +183,10 @@ namespace game.mono.mono
         {
             // A new avatar means bone parts and animator parameters must be reapplied too. Both
             // are marked without scheduling another draw.
-            if (IsInvalidate(InvalidateType.Avatar))
+            if (IsInvalidate(InvalidateType.Prefab))
             {
                 Invalidate(InvalidateType.Style, false);
-                Invalidate(InvalidateType.Animator, false);
+                Invalidate(InvalidateType.State, false);
             }
 
             if (IsInvalidate(InvalidateType.Style))
@@ -196,7 +196,7 @@ namespace game.mono.mono
         private void draw_style()
         {
             // Stops a build still in progress, so two builds never run against the same combiners.
-            StopCoroutine(_building);
+            StopCoroutine((Coroutine) _building);
             _building = build_process();
         }
 
@@ -204,8 +204,8 @@ namespace game.mono.mono
         {
             // The flags are read now because the cache is cleared once Draw returns, before the
             // coroutine gets to them.
-            return StartCoroutine(build_process(IsInvalidate(InvalidateType.Avatar), IsInvalidate(InvalidateType.Style),
-                IsInvalidate(InvalidateType.Animator)));
+            return StartCoroutine(build_process(IsInvalidate(InvalidateType.Prefab), IsInvalidate(InvalidateType.Style),
+                IsInvalidate(InvalidateType.State)));
         }
 
         private System.Collections.IEnumerator build_process(bool rebuildAvatar, bool rebuildBone, bool update_anim)

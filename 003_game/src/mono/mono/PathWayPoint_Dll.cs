@@ -69,7 +69,7 @@ namespace game.mono.mono
 
         public Vector3[] GetWaypoint3D(bool head, EasePathType t)
         {
-            if(t != EasePathType.Linear)
+            if(t != EasePathType.LINE)
             {
                 return get_curve(head);
             }

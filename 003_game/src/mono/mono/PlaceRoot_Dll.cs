@@ -28,7 +28,7 @@ namespace game.mono.mono
         [EnumFlag]
         public SceneType sceneType;
         public GameObject enterPoint;
-        public PhysicMode pmode = PhysicMode.EASY | PhysicMode.ACTOR;
+        public PhysicMode pmode = PhysicMode.UseGeometry | PhysicMode.UseCollide;
         public bool isDefault;
         public MachineConfig[] machineConfigs = new MachineConfig[0];
 

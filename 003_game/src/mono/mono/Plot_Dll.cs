@@ -107,7 +107,7 @@ namespace game.mono.mono
         private IEnumerator play_go(IComplexEntity entity, SceneActRoot src, ILuaActionCallBack call)
         {
             // A non-NONE mode registers this plot as a scene locker until its runner finishes.
-            if(mode != SceneSpecialMode.NONE)
+            if(mode != SceneSpecialMode.None)
             {
                 SceneManager.AddLocker(this);
             }
@@ -130,7 +130,7 @@ namespace game.mono.mono
                 runner_map.Remove(plotId);
             }
             entity.Detach(runner);
-            if (mode != SceneSpecialMode.NONE)
+            if (mode != SceneSpecialMode.None)
             {
                 SceneManager.RemoveLocker(this);
             }

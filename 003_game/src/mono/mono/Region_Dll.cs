@@ -161,11 +161,11 @@ namespace game.mono.mono
         {
             private readonly MapStyle _style;
 
-            public map_icon(MapStyle st, Region_Dll region, ISceneObject en, MapContainer_Dll con, int moduleId) : base(en, con, moduleId: moduleId)
+            public map_icon(MapStyle st, Region_Dll region, ISceneObject en, MapContainer_Dll con, int moduleId) : base(en, con, false, moduleId: moduleId)
             {
                 this._style = st;
                 // The pooled instance starts inactive. UpdateNow switches it on and off by range.
-                var inst = pure.utils.memory.GameObjectPool.Get(st.prefab, pure.utils.memory.LifeMode.NoneRecycle);
+                var inst = pure.utils.memory.GameObjectPool.Get(st.prefab, pure.utils.memory.LifeMode.SceneLife);
                 transform = inst.GetComponent<RectTransform>();
                 var limg = inst.GetComponentInChildren<LangImage_Dll>();
                 if (limg)

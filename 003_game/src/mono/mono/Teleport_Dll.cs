@@ -427,7 +427,7 @@ namespace game.mono.mono
             {
                 _teleport = tel;
                 _style = st;
-                var go = GameObjectPool.Get(st.prefab, LifeMode.Scene);
+                var go = GameObjectPool.Get(st.prefab, LifeMode.SceneLife);
                 go.SetActive(false);
                 transform = go.GetComponent<RectTransform>();
                 transform.name = tel.name;

@@ -232,7 +232,7 @@ namespace game.mono.range {
       var halfAngle = sight.angle;
       var r = sight.radius + a.radius + b.radius;
       // angle is the full opening, and half of it is passed on.
-      return VectorMath.InSector(b.pos, ref a.pos, a.orient + sight.rotate,
+      return VectorMath.InSector(b.pos, in a.pos, a.orient + sight.rotate,
         halfAngle * 0.5f, r);
     }
 

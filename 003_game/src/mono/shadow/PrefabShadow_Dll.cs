@@ -42,7 +42,7 @@ namespace game.mono.shadow
 				yield break;
 			}
 			PrefabLoader		loader = new PrefabLoader();
-			IEnumerator			e = loader.Load(prefab, AssetLife.Forever);
+			IEnumerator			e = loader.Load(prefab, AssetLife.KeepForever);
 			while(e.MoveNext())
 			{
 				yield return null;
@@ -51,7 +51,7 @@ namespace game.mono.shadow
 			{
 				yield break;
 			}
-			_shadow = GameObjectPool.Get(loader.prefab, LifeMode.OneUsed);
+			_shadow = GameObjectPool.Get(loader.prefab, LifeMode.SceneLife);
 			_shadow.transform.SetParent(SceneCenter.rootTransform);
 			// The "role" child is optional; if it exists, it is stretched by the light's
 			// elevation.

@@ -83,7 +83,7 @@ namespace game.mono.steer
 			}
 			internal void Start(Transform root)
 			{
-				_go = GameObjectPool.Get(setting.prefab, LifeMode.OneUsed);
+				_go = GameObjectPool.Get(setting.prefab, LifeMode.SceneLife);
 				_go.transform.SetParent(root);
 				_go.transform.position = position;
 				Animator animator = _go.GetComponentInChildren<Animator>();

@@ -1,5 +1,6 @@
 namespace game.mono.terrain
 {
+	using game.manager;
 	using pure.assetdb;
 	using pure.database;
 	using pure.physic;
@@ -158,7 +159,7 @@ namespace game.mono.terrain
 			private IEnumerator load()
 			{	
 				PrefabLoader	loader = new PrefabLoader();
-				IEnumerator		e = loader.Load(prefab, AssetLife.Forever);
+				IEnumerator		e = loader.Load(prefab, AssetLife.KeepForever);
 				while(e.MoveNext())
 				{
 					yield return null;

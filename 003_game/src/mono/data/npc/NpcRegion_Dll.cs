@@ -86,7 +86,7 @@ namespace game.mono.data.npc
             {
                 _style = st;
                 
-                var obj = GameObjectPool.Get(st.prefab , LifeMode.Retent) ;
+                var obj = GameObjectPool.Get(st.prefab , LifeMode.LongLife) ;
                 transform = obj.GetComponent<RectTransform>();
 
                 // The sprite name comes from the region's mapAsset file name.
