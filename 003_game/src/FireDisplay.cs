@@ -8,7 +8,9 @@ namespace game
             {
                 Fight,
 
-                Demo
+                Demo,
+
+                Low
             }
 
             /// <summary>

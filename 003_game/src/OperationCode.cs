@@ -19,6 +19,7 @@ namespace game
                 Fire, //施法
                 Locate, //锁定
                 LocateEnd, //锁定完成
+                Dash,
             }
         }
     }

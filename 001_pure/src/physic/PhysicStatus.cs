@@ -6,6 +6,11 @@ namespace pure.physic
 
         public static readonly PhysicStatus None = default;
 
+        public PhysicStatus(PhysicStatus v)
+        {
+            _mode = v._mode;
+        }
+
         public bool useGravity { get => has(PhysicMode.UseGravity); set => set(PhysicMode.UseGravity, value); }
         public bool useGeometry { get => has(PhysicMode.UseGeometry); set => set(PhysicMode.UseGeometry, value); }
         public bool useCollide { get => has(PhysicMode.UseCollide); set => set(PhysicMode.UseCollide, value); }

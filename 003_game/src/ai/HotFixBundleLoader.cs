@@ -151,7 +151,7 @@ namespace game.ai
             }
 
             // Marking the storage as remote makes load_remote fetch again on the next attempt.
-            _asset.storge = AssetStorge.AssetBundle;
+            _asset.storge = AssetStorge.Remote;
         }
         
         private IEnumerator load_remote()
@@ -161,7 +161,7 @@ namespace game.ai
             {
                 yield break;
             }
-            if (_asset.storge != AssetStorge.AssetBundle)
+            if (_asset.storge != AssetStorge.Remote)
             {
                 yield break;
             }
@@ -192,14 +192,14 @@ namespace game.ai
         private IEnumerator load_local()
         {
             // Reaching here with the storage still remote logs and stops without changing _err.
-            if (_asset.storge == AssetStorge.AssetBundle)
+            if (_asset.storge == AssetStorge.Remote)
             {
                 GlobalLogger.Error("should not happend : " + _asset.file + " still remote?");
                 yield break;
             }
 
             // Hash-named cache entries get the same suffix that force_remote deletes.
-            var file = (_asset.storge == AssetStorge.CacheWithHashName)
+            var file = (_asset.storge == AssetStorge.Persist)
                 ? $"{_asset.fileURL}.{_asset.hashCode}"
                 : _asset.fileURL;
             var req = AssetBundle.LoadFromFileAsync(file);

@@ -9,6 +9,7 @@ using pure.database;
 using pure.utils.debug;
 using pure.utils.memory;
 using pure.utils.mathTools;
+using pure.ui;
 using Object = UnityEngine.Object;
 
 namespace game.ui

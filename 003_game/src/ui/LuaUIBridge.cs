@@ -54,7 +54,7 @@ namespace game.ui {
             // Starts square at w×w. Each failed pass quadruples the height, e.g. 8, 32, 128, and
             // resets every area's status to Ongoing for the retry.
             int h = w;
-            using (var pack = new CppRectPack(w, h)) {
+            using (var pack = new RectPack(w, h)) {
                 pack.method = (RectPackMethod) method;
                 for (int k = 0;; ++k) {
                     if (pack.Pack(areas))

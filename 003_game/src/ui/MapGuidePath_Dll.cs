@@ -199,8 +199,8 @@ namespace game.ui
 				loopAdd = target.data.pathFindLoopAdd
 			};
 
-			var result = scene.FindPath(in context, out _paths);
-			if ((result & PathFindError.NullPoint) != 0) {
+			var result = scene.FindPath(context, out _paths);
+			if ((result & PathFoundResult.Failure) != 0) {
 				SetVerticesDirty();
 				_prevTime = now;	
 				return;

@@ -256,8 +256,8 @@ namespace game.ui {
       var matches = colorReg.Matches(val);
       for (var i = 0; i < matches.Count; i++) {
         var m = matches[i];
-        if (m.Groups.Count == 2 && ColorUtils.TryGetColor(m.Groups[1].Value, out var ret)) {
-          var cc = $"<color=#{ret}>";
+        if (m.Groups.Count == 2 && TextColor.TryGetColor(m.Groups[1].Value, out var ret)) {
+          var cc = $"<color={TextColor.Color2Hex(ret)}>";
           val = val.Replace(m.Groups[0].Value, cc);
         }
       }

@@ -116,7 +116,7 @@ namespace game.ui
 
             RemoveAllChildren();
             if (world)
-                world.gameObject.DestroyImmediate();
+                GameObjectUtils.DestroyImmediate(world.gameObject);
         }
     }
 }

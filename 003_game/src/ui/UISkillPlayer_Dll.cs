@@ -97,7 +97,7 @@ namespace game.ui
             }.Set(env);
 
             var vo = new AttackVO(new UIFireSource(_skill), true, AttackVoInfoType.SimpleInfo);
-            _runner.SetVO(vo);
+            _runner.SetVO(vo, 0);
             _runner.completeEvent.AddListener(on_fire_complete);
         }
 

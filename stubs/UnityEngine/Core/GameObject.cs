@@ -47,6 +47,11 @@ namespace UnityEngine
             get { return m_transform; }
         }
 
+        public GameObject gameObject
+        {
+            get { return this; }
+        }
+
         public int layer { get; set; }
 
         public SceneManagement.Scene scene { get; internal set; }

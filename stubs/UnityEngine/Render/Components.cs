@@ -17,8 +17,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
 
         internal override Mesh boundsMesh
         {
@@ -114,12 +112,6 @@ namespace UnityEngine
         {
             get { return (GradientColorKey[])m_ColorKeys.Clone(); }
             set { m_ColorKeys = (GradientColorKey[])value.Clone(); }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set { m_AlphaKeys = (GradientAlphaKey[])value.Clone(); }
         }
 
         static float Sample<T>(T[] keys, float time, System.Func<T, float> at, System.Func<T, float> val)

@@ -29,5 +29,18 @@ namespace pure.utils.color
             Color32 c = color;
             return c.r << 24 | c.g << 16 | c.b << 8 | c.a;
         }
+
+        /// <summary>
+        /// "RRGGBBAA" without '#', the form StringToColor reads back.
+        /// </summary>
+        public static string ColorToString(Color color)
+        {
+            return ColorToInt(color).ToString("X8");
+        }
+
+        public static Color StringToColor(string value)
+        {
+            return value.Html2Color();
+        }
     }
 }

@@ -34,5 +34,7 @@ namespace pure.utils.mathTools
             }
             return (long)h;
         }
+
+        public static long GeneratHash64() { return GenerateInt64(); }
     }
 }

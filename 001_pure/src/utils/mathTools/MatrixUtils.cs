@@ -39,5 +39,14 @@ namespace pure.utils.mathTools
         {
             m = Matrix4x4.TRS(pivot, Quaternion.Euler(euler), Vector3.one) * Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * m;
         }
+
+        /// <summary>
+        /// Turns rect about its centre by rotate degrees.
+        /// </summary>
+        public static Matrix4x4 BuildGradientBox(Rect rect, float rotate)
+        {
+            Vector3 c = rect.center;
+            return Matrix4x4.TRS(c, Quaternion.Euler(0, 0, rotate), Vector3.one) * Matrix4x4.TRS(-c, Quaternion.identity, Vector3.one);
+        }
     }
 }

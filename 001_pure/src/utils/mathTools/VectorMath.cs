@@ -83,6 +83,7 @@ namespace pure.utils.mathTools
         /// Scratch corners shared by callers that fill and read them within one call.
         /// </summary>
         public static readonly Vector3[] verts = new Vector3[4];
+        public static readonly UIVertex[] vertex = new UIVertex[4];
 
         /// <summary>
         /// True when point lies on the xz plane within radius of center and within halfAngle
@@ -158,6 +159,24 @@ namespace pure.utils.mathTools
         {
             var v = cam.WorldToViewportPoint(position);
             return v.z > 0 && v.x >= 0 && v.x <= 1 && v.y >= 0 && v.y <= 1;
+        }
+
+        public static readonly Vector2[] uvs = new Vector2[4];
+
+        /// <summary>
+        /// The world position as a local point of rect seen through uiCam (null for overlay);
+        /// false when it is behind worldCam.
+        /// </summary>
+        public static bool TryWorldToUI(Vector3 position, Camera worldCam, RectTransform rect, out Vector2 anchor)
+        {
+            return TryWorldToUI(position, worldCam, rect, null, out anchor);
+        }
+
+        public static bool TryWorldToUI(Vector3 position, Camera worldCam, RectTransform rect, Camera uiCam, out Vector2 anchor)
+        {
+            var screen = worldCam.WorldToScreenPoint(position);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, screen, uiCam, out anchor);
+            return screen.z > 0;
         }
     }
 }

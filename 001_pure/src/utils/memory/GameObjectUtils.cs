@@ -62,6 +62,11 @@ namespace pure.utils.memory
             Object.DestroyImmediate(o is Transform t ? t.gameObject : o);
         }
 
+        public static GameObject Instantiate(GameObject prefab)
+        {
+            return Object.Instantiate(prefab);
+        }
+
         public static void RemoveAllChildren(this Transform t)
         {
             for (var i = t.childCount - 1; i >= 0; i--) Object.DestroyImmediate(t.GetChild(i).gameObject);
@@ -173,7 +178,7 @@ namespace pure.utils.memory
             }
             GameObject go = null;
             while (!go && stack.Count > 0) go = stack.Pop();
-            if (!go) go = Object.Instantiate(prefab);
+            if (!go) go = Object.Instantiate(prefab).AddComponent<GameObjectPoolInfo>().gameObject;
             go.transform.SetParent(null, false);
             s_used[go] = new KeyValuePair<GameObject, LifeMode>(prefab, mode);
             s_modes[prefab] = mode;
@@ -195,6 +200,11 @@ namespace pure.utils.memory
             }
             prefab = null;
             return false;
+        }
+
+        public static bool isUsingPrefab(GameObject go, GameObject prefab)
+        {
+            return s_used.TryGetValue(go, out var src) && src.Key == prefab;
         }
 
         public static void Back(this GameObject go)
@@ -228,5 +238,13 @@ namespace pure.utils.memory
                 if (pair.Value.Key == prefab && pair.Key) return true;
             return false;
         }
+    }
+
+    /// <summary>
+    /// Put on every instance the pool makes; autoLayer off asks users to leave its layer alone.
+    /// </summary>
+    public class GameObjectPoolInfo : MonoBehaviour
+    {
+        public bool autoLayer = true;
     }
 }

@@ -86,5 +86,33 @@ namespace pure.utils.polygen
             var a = vertices[t.a].ToVec2();
             return Math.Abs(VectorMath.Cross(vertices[t.b].ToVec2() - a, vertices[t.c].ToVec2() - a)) * 0.5f;
         }
+
+        /// <summary>
+        /// Clips subject by the convex polygon clip into result (Sutherland-Hodgman); true when
+        /// the overlap has an area.
+        /// </summary>
+        public static bool Overlap(IList<Vector2> subject, IList<Vector2> clip, IList<Vector2> result)
+        {
+            result.Clear();
+            var input = new List<Vector2>(subject);
+            float area = 0;
+            for (int i = 0, n = clip.Count; i < n; i++)
+                area += VectorMath.Cross(clip[i], clip[(i + 1) % n]);
+            for (int i = 0, n = clip.Count; i < n && input.Count > 0; i++)
+            {
+                Vector2 a = clip[i], b = clip[(i + 1) % n];
+                var output = new List<Vector2>();
+                for (int j = 0, m = input.Count; j < m; j++)
+                {
+                    Vector2 p = input[j], q = input[(j + 1) % m];
+                    float dp = VectorMath.Cross(b - a, p - a) * area, dq = VectorMath.Cross(b - a, q - a) * area;
+                    if (dp >= 0) output.Add(p);
+                    if ((dp >= 0) != (dq >= 0)) output.Add(p + (q - p) * (dp / (dp - dq)));
+                }
+                input = output;
+            }
+            foreach (var p in input) result.Add(p);
+            return result.Count >= 3;
+        }
     }
 }

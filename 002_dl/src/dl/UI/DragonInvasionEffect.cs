@@ -34,7 +34,7 @@ namespace dl.ui
             if (string.IsNullOrEmpty(prefab)) yield break;
 
             var loader = new PrefabLoader();
-            var e = loader.Load(prefab, AssetLife.Big);
+            var e = loader.Load(prefab, AssetLife.SceneLife);
             while (e.MoveNext()) yield return null;
             if (!loader.prefab) yield break;
 
@@ -78,7 +78,7 @@ namespace dl.ui
             if (string.IsNullOrEmpty(asset)) yield break;
             
             var loader = new PrefabLoader();
-            var e = loader.Load(asset, AssetLife.Big);
+            var e = loader.Load(asset, AssetLife.SceneLife);
             while (e.MoveNext()) yield return null;
             if (!loader.prefab) yield break;
 

@@ -107,7 +107,7 @@ namespace dl.ui
         private IEnumerator load_process()
         {
             var loader = new PrefabLoader();
-            var e= loader.Load(_skin,AssetLife.Big);
+            var e= loader.Load(_skin,AssetLife.SceneLife);
             while (e.MoveNext()) yield return null;
             if (!loader.prefab) yield break;
 

@@ -13,7 +13,7 @@ namespace dl.UI
     public class GridLayout_AverageExtra : GridLayoutCore
     {
         private int size = 1;
-        public GridPositionPolicy policy = GridPositionPolicy.Col;
+        public GridPositionPolicy policy = GridPositionPolicy.ColumnFirst;
         public Vector2 itemInterval = Vector2.zero; // 设置“列±行”宽度
         private Vector2 _cellSize = new Vector2(0, 0); // 单元格大小
         private RectTransform _rectTransform;
@@ -24,7 +24,7 @@ namespace dl.UI
         /// </summary>
         private static void CalcItemRowColumn(GridLayout_AverageExtra layout, int index, out int col, out int row)
         {
-            if (layout.policy == GridPositionPolicy.Col)
+            if (layout.policy == GridPositionPolicy.ColumnFirst)
             {
                 col = index;
                 row = 0;
@@ -51,7 +51,7 @@ namespace dl.UI
             var rowOrCol = pane.length;
             int totalCol;
             int totalRow;
-            if (policy == GridPositionPolicy.Col)
+            if (policy == GridPositionPolicy.ColumnFirst)
             {
                 totalCol = rowOrCol;
                 totalRow = 1;
@@ -85,7 +85,7 @@ namespace dl.UI
             if (item is SelectableItemBase selectableItemBase)
             {
                 var rectTransform = selectableItemBase.GetComponent<RectTransform>();
-                if (policy == GridPositionPolicy.Col)
+                if (policy == GridPositionPolicy.ColumnFirst)
                     _cellSize.y = rectTransform.sizeDelta.y;
                 else
                     _cellSize.x = rectTransform.sizeDelta.x;

@@ -136,7 +136,7 @@ namespace dl.UI
             Vector2 localPos=default;
             for (var i = 0; i < dataLen; i++)
             {
-                control.TryWorld2Map(_interpolator.Interpolate(i / (float) dataLen), ref localPos);
+                control.TryWorld2Map(_interpolator.Interpolate(i / (float) dataLen), out localPos);
                 _vertics[i] = localPos + pivot;
             }
             SetVerticesDirty();
@@ -179,7 +179,7 @@ namespace dl.UI
             _nowPos = _cart.position;
             var mapPos = default(Vector2); // 3d->ui坐标
             // If the cart can't be mapped this frame, the current progress is kept.
-            if (!control.TryWorld2Map(_nowPos, ref mapPos))
+            if (!control.TryWorld2Map(_nowPos, out mapPos))
             {
                 return _index;
             }

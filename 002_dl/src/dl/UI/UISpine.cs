@@ -107,7 +107,7 @@ namespace dl.UI
         private IEnumerator play_spine()
         {
             // Each Play takes a new pooled instance. OnDisable or disableOnComplete returns it.
-            _fx = GameObjectPool.Get(prefab, LifeMode.TempUI);
+            _fx = GameObjectPool.Get(prefab, LifeMode.SceneLife);
 
             //将特效Copy到容器
             _fx.transform.SetParent(_container, false);

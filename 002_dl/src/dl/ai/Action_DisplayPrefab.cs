@@ -54,7 +54,7 @@ namespace dl.ai
             IEnumerator load()
             {
                 var loader = new PrefabLoader();
-                var process = loader.Load(vo.prefab, AssetLife.Level2);
+                var process = loader.Load(vo.prefab, AssetLife.SceneLife);
                 while (process.MoveNext())
                     yield return null;
                 // If the prefab fails to load, the auxiliary still waits until duetime and then
@@ -62,7 +62,7 @@ namespace dl.ai
                 if (!loader.prefab)
                     yield break;
 
-                _go = GameObjectPool.Get(loader.prefab, LifeMode.Common);
+                _go = GameObjectPool.Get(loader.prefab, LifeMode.SceneLife);
                 _go.transform.SetParent(global::game.manager.SceneCenter.root.transform);
                 _go.transform.position = vo.position;
                 _go.SetActive(true);

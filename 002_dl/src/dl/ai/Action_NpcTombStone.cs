@@ -71,13 +71,13 @@ namespace dl.ai
             IEnumerator load()
             {
                 var loader = new PrefabLoader();
-                var process = loader.Load(vo.prefab, AssetLife.Level2);
+                var process = loader.Load(vo.prefab, AssetLife.SceneLife);
                 while (process.MoveNext())
                     yield return null;
                 if (!loader.prefab)
                     yield break;
 
-                _go = GameObjectPool.Get(loader.prefab, LifeMode.Common);
+                _go = GameObjectPool.Get(loader.prefab, LifeMode.SceneLife);
                 
                 _go.transform.SetParent(global::game.manager.SceneCenter.root.transform);
                 _go.transform.position = _position;
@@ -88,7 +88,7 @@ namespace dl.ai
                 {
                     // The same loader is reused for the label. If the label fails to load, the
                     // stone stays without a label.
-                    process = loader.Load(vo.label, AssetLife.Level2);
+                    process = loader.Load(vo.label, AssetLife.SceneLife);
                     while (process.MoveNext())
                         yield return null;
                     if (!loader.prefab)

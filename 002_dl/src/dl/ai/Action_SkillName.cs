@@ -72,13 +72,13 @@ namespace dl.ai
             IEnumerator load()
             {
                 var loader = new PrefabLoader();
-                var process = loader.Load(_vo.prefab, AssetLife.Level2);
+                var process = loader.Load(_vo.prefab, AssetLife.SceneLife);
                 while (process.MoveNext())
                     yield return null;
                 if (!loader.prefab)
                     yield break;
 
-                _go = GameObjectPool.Get(loader.prefab, LifeMode.Common);
+                _go = GameObjectPool.Get(loader.prefab, LifeMode.SceneLife);
                 // worldPositionStays is false, so the prefab keeps its own local layout under the
                 // "Base" UI layer.
                 _go.transform.SetParent(CanvasManager.uiGroup.GetLayerByName("Base").transform, false);

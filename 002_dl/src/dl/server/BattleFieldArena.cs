@@ -37,10 +37,10 @@ namespace dl.server
             var now = BridgeCallLua.GetSystemTime();
             if (now < _startTime)
             {
-                relation = Relation.Neutral;
+                relation = (Relation) 0;
                 return true;
             }
-            relation = Relation.Hostile;
+            relation = Relation.Enemy;
             return true;
         }
 

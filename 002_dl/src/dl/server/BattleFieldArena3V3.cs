@@ -1,3 +1,4 @@
+using dl.lua;
 using game.ai.entity;
 using game.manager;
 using UnityEngine;
@@ -8,7 +9,7 @@ namespace dl.server
     {
         bool ISceneRelationModifier.GetRelation(IModelEntity a, IModelEntity b, out Relation relation)
         {
-            relation = Relation.Neutral;
+            relation = (Relation) 0;
             // Only relations seen from the followed entity are decided. Other pairs return false
             // with Neutral.
             if (a != SceneCenter.followTarget) return false;
@@ -25,10 +26,10 @@ namespace dl.server
             // other players are Hostile.
             if (BridgeRelationExtra.Get3v3SameSide(b.id))
             {
-                relation = Relation.Friendly;
+                relation = Relation.Ally;
                 return true;
             }
-            relation = Relation.Hostile;
+            relation = Relation.Enemy;
             return true;
         }
 

@@ -82,7 +82,7 @@ namespace dl.server
         /// </summary>
         bool ISceneRelationModifier.GetRelation(IModelEntity a, IModelEntity b, out Relation relation)
         {
-            relation = Relation.Neutral;
+            relation = (Relation) 0;
             if (a != SceneCenter.followTarget) return false;
             if (b == a)
             {
@@ -91,7 +91,7 @@ namespace dl.server
             }
 
             if (b == null || b.entityType != EntityType.Player) return false;
-            relation = Relation.Friendly;
+            relation = Relation.Ally;
             return true;
         }
     }

@@ -150,8 +150,8 @@ namespace mono.boss
                 // between the host and the boss.
                 var cfg = new Range_Data()
                 {
-                    mode = RangeMode.Point,
-                    radius = size == MapSize.big ? 1000 : 25,
+                    mode = RangeMode.Round,
+                    radius = size == MapSize.Big ? 1000 : 25,
                 };
 
                 return new MapStyle()
@@ -170,8 +170,8 @@ namespace mono.boss
             /// </summary>
             public IMapIcon Create(MapContainer_Dll map, ISceneObject en)
             {
-                styles[0] = create_style(MapSize.big);
-                styles[1] = create_style(MapSize.small);
+                styles[0] = create_style(MapSize.Big);
+                styles[1] = create_style(MapSize.Small);
 
                 MapSize type = map.sizeType;
 
@@ -255,7 +255,7 @@ namespace mono.boss
                 _gen = gen;
                 // The object passed in as prefab acts as a template, and each icon gets its own
                 // pooled copy.
-                var go = GameObjectPool.Get(st.prefab, LifeMode.ByTime);
+                var go = GameObjectPool.Get(st.prefab, LifeMode.SceneLife);
                 transform = go.GetComponent<RectTransform>();
                 transform.SetParent(con.transform, false);
                 var tt = transform.GetComponentInChildren<PText_Dll>();
@@ -354,7 +354,7 @@ namespace mono.boss
                 }
 
                 var loader = new PrefabLoader();
-                var life = loader.Load(np.icon.file, AssetLife.Forever);
+                var life = loader.Load(np.icon.file, AssetLife.KeepForever);
                 while (life.MoveNext())
                 {
                     yield return null;
@@ -367,7 +367,7 @@ namespace mono.boss
 
                 // The pooled instance, not the loaded asset, is kept as the template for map
                 // icons.
-                var go = GameObjectPool.Get(loader.prefab, LifeMode.ByTime);
+                var go = GameObjectPool.Get(loader.prefab, LifeMode.SceneLife);
                 _icons.Add(np.icon.file, go);
             }
 

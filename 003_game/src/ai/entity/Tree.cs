@@ -84,6 +84,7 @@ namespace game.ai.entity
         Region = 64,
         NpcRegion = 128,
         Temp = 256,
+        EMapIcon = 512,
     }
 
     public enum EventType

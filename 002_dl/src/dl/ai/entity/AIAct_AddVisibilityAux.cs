@@ -16,7 +16,7 @@ namespace dl.ai.entity
         {
             var host = input.GetEntity<IModelEntity>();
             var c = GetContext<RpxZero>(input);
-            c.status = CompStatus.Done;
+            c.status = CompStatus.COMPLETE;
             var aux = new Aux_Visibility();
             host.Attach(aux);
         }

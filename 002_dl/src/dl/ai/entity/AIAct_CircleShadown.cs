@@ -18,7 +18,7 @@ namespace dl.ai.entity
         {
             var host = input.GetEntity<IModelEntity>();
             var c = GetContext<RpxZero>(input);
-            c.status = CompStatus.Done;
+            c.status = CompStatus.COMPLETE;
             var shown = host.GetAttach<CircleShadowRenderer>();
             if (shown == null)
             {

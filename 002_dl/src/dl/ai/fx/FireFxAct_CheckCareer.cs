@@ -20,9 +20,9 @@ namespace dl.ai.fx
         protected override void OnStart(FireFxInput input, FireFxOutput output)
         {
             var c = GetContext<DefaultContext>(input);
-            c.status = CompStatus.Done;
+            c.status = CompStatus.COMPLETE;
             var src = input.host.data.careerId == careerId;
-            c.status = src == value ? CompStatus.Done : CompStatus.Inherit;
+            c.status = src == value ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
         protected override BehaviorStatus OnUpdate(FireFxInput input, FireFxOutput output)

@@ -21,7 +21,7 @@ namespace dl.ai.fx
         {
             var c = GetContext<DefaultContext>(input);
             // Done is set first, so every early return still completes the node.
-            c.status = CompStatus.Done;
+            c.status = CompStatus.COMPLETE;
             if (input.ctrl.enirorment.display == FireDisplay.Low)
             {
                 return;

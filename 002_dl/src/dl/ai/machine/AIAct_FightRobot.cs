@@ -12,7 +12,7 @@ namespace dl.ai.machine
     {
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
-             base.GetContext<RpxProgress>(input).status = CompStatus.Done;
+             base.GetContext<RpxProgress>(input).status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)

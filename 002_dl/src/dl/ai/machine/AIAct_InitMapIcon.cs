@@ -27,7 +27,7 @@ namespace dl.ai.machine
 
         protected override void OnStart(CpxInput input, CpxOutput output)
         {
-             base.GetContext<RpxZero>(input).status = CompStatus.Done;
+             base.GetContext<RpxZero>(input).status = CompStatus.COMPLETE;
              input.GetEntity<IModelEntity>().Attach(new aux_reader(this));
         }
 
@@ -57,7 +57,7 @@ namespace dl.ai.machine
             /// </summary>
             void IAuxiliary.Enter()
             {
-                _reader = AssetUtils.Load<GameObject>(_def.prefab, AssetLife.Scene);
+                _reader = AssetUtils.Load<GameObject>(_def.prefab, AssetLife.SceneLife);
             }
 
             void IAuxiliary.Exit()
@@ -78,10 +78,10 @@ namespace dl.ai.machine
                     var style = new MapStyle
                     {
                         prefab = o,
-                        mapType = MapSize.Common,
+                        mapType = MapSize.Big | MapSize.Small,
                         range = new Range_Data
                         {
-                            mode = RangeMode.Circle,
+                            mode = RangeMode.Round,
                             radius = 9999,
                         },
                     };

@@ -25,13 +25,13 @@ namespace dl.ai.scene
             // Reports the resolved NPC's id to Lua and succeeds in the same call, so the first
             // update already returns Success.
             BridgeLuaFieldManager.EnterBoss(npc.InstanceIdToObject<NpcPrefab_Dll>().id);
-            context.status = CompStatus.Succ;
+            context.status = CompStatus.COMPLETE;
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<DefaultContext>(input);
             // Running is returned only if OnStart did not mark the context as succeeded.
-            return context.status == CompStatus.Succ ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return context.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
 
         }
     }

@@ -16,12 +16,12 @@ namespace dl.ai.scene
         {
             var context = GetContext<DefaultContext>(input);
             BridgeLuaFieldManager.EnterSecure();
-            context.status = CompStatus.Succ;
+            context.status = CompStatus.COMPLETE;
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<DefaultContext>(input);
-            return context.status == CompStatus.Succ ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return context.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
 
         }
     }

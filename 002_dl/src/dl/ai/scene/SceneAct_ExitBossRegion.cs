@@ -19,12 +19,12 @@ namespace dl.ai.scene
             // The same npc instance-id lookup as the boss-region enter action, but reported
             // through ExitBoss.
             BridgeLuaFieldManager.ExitBoss(npc.InstanceIdToObject<NpcPrefab_Dll>().id);
-            context.status = CompStatus.Succ;
+            context.status = CompStatus.COMPLETE;
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<DefaultContext>(input);
-            return context.status == CompStatus.Succ ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return context.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
 
         }
     }

@@ -25,7 +25,7 @@ namespace dl.ai.scene
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var c = GetContext<Context>(input);
-            c.status = CompStatus.Running;
+            c.status = CompStatus.RUNING;
             c.start = input.now;
         }
 

@@ -19,13 +19,13 @@ namespace dl.ai.scene
             
             // Passes pool, content and prefab straight through. The node succeeds whatever the
             // call shows.
-            LogManager.Log(pool, content, prefab);
-            context.status = CompStatus.Succ;
+            LogManager.Log(pool, content, prefab, null);
+            context.status = CompStatus.COMPLETE;
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<DefaultContext>(input);
-            return context.status == CompStatus.Succ ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return context.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
 
         }
     }

@@ -48,12 +48,12 @@ namespace dl.ai.scene
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var context = GetContext<Context>(input);
-            context.status = CompStatus.Ready;
+            context.status = CompStatus.RUNING;
             // With now at 50 and duration 5, due is 55, and tick sees runtime from 0 up to just
             // under 5.
             context.due = input.now + duration;
             context.start = input.now;
-            context.lua = lua.Require<LuaTable>();
+            context.lua = LuaManager.Require<LuaTable>(lua);
 
             // If the module does not load, the action still runs for duration with no callbacks.
             if (context.lua)
@@ -71,7 +71,7 @@ namespace dl.ai.scene
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<Context>(input);
-            if (context.status == CompStatus.Ready)
+            if (context.status == CompStatus.RUNING)
             {
                 var host = SceneCenter.followTarget as IModelEntity;
                 if (host != null)
@@ -81,18 +81,18 @@ namespace dl.ai.scene
                     // frame of its break frame ends collection early. No close call is made on
                     // this path.
                     if (host!=null && 
-                        (host.operation.TryGet(OperationCode.Attack, out operation)
-                        || host.operation.TryGet(OperationCode.Skill, out operation) 
-                        || host.mode == ActionMode.DIE
-                        || MathF.Abs(host.hitCollection.breakFrame - host.frame)<=1))
+                        (host.operation.TryGet(OperationCode.Fire, out operation)
+                        || host.operation.TryGet(OperationCode.Fire, out operation) 
+                        || host.mode == ActionMode.Dead
+                        || MathF.Abs(host.hitCollection.breakFrame - host.time.frame)<=1))
                     {
-                        context.status = CompStatus.Succ;
+                        context.status = CompStatus.COMPLETE;
                     }
                 }
             }
             
 
-            if (context.status == CompStatus.Ready)
+            if (context.status == CompStatus.RUNING)
             {
                 var runtime = input.now - context.start;
                 if (input.now < context.due)
@@ -103,7 +103,7 @@ namespace dl.ai.scene
                 else
                 {
                     // On timeout, close gets the host id, while OnStop calls it with 0.
-                    context.status = CompStatus.Succ;
+                    context.status = CompStatus.COMPLETE;
                     if(context.close)
                         context.close.Action(context.lua, input.host.id);
                 }

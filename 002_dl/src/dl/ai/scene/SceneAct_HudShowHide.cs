@@ -1,3 +1,4 @@
+using dl.entity.label;
 using game.ai.scenetree;
 using pure;
 using pure.behavior;
@@ -18,7 +19,7 @@ namespace dl.ai.scene
             var context = GetContext<Context>(input);
 
             // Stays Ready until at least one HudLabel with a transform is found.
-            context.status = CompStatus.Ready;
+            context.status = CompStatus.WAIT;
 
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
@@ -37,15 +38,15 @@ namespace dl.ai.scene
                         // Every label with a transform is toggled, and finding any one is enough
                         // for success.
                         x.transform.gameObject.SetActive(show);
-                        context.status = CompStatus.Succ;
+                        context.status = CompStatus.COMPLETE;
                     }
                 }
             }
-            if (context.status == CompStatus.Succ)
+            if (context.status == CompStatus.COMPLETE)
             {
                 return BehaviorStatus.Success;
             }
-            return BehaviorStatus.Evaluate;
+            return BehaviorStatus.Running;
         }
     }
 }

@@ -12,12 +12,12 @@ namespace dl.ai.scene
     {
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
-            GetContext<DefaultContext>(input).status = CompStatus.Done;
+            GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
-            return GetContext<DefaultContext>(input).status == CompStatus.Done ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return GetContext<DefaultContext>(input).status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 }

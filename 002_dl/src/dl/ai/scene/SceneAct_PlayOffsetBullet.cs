@@ -85,7 +85,7 @@ namespace dl.ai.scene
             private IEnumerator load_process()
             {
                 var loader = new PrefabLoader();
-                var life = AssetLife.Scene;
+                var life = AssetLife.SceneLife;
                 var e = loader.Load(_asset, life);
                 while (e.MoveNext())
                 {
@@ -100,7 +100,7 @@ namespace dl.ai.scene
                     yield break;
                 }
 
-                var go = GameObjectPool.Get(loader.prefab,LifeMode.Scene);
+                var go = GameObjectPool.Get(loader.prefab,LifeMode.SceneLife);
                 GameObjectUtils.SetActive(go, true);
                 go.transform.position = _position;
                 go.transform.eulerAngles = _euler;
@@ -167,23 +167,23 @@ namespace dl.ai.scene
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (input.mode == ProcessMode.Interrupt)
+            if (input.mode == ProcessMode.Quick)
             {
-                ctx.status = CompStatus.Done;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Running &&
-                input.mode == ProcessMode.Interrupt)
+            if (ctx.status == CompStatus.RUNING &&
+                input.mode == ProcessMode.Quick)
             {
-                ctx.status = CompStatus.Done;
+                ctx.status = CompStatus.COMPLETE;
             }
-            else if (ctx.status == CompStatus.Running &&
+            else if (ctx.status == CompStatus.RUNING &&
                 input.now > ctx.dueTime)
             {
                 play_fx(input, ctx);
@@ -191,7 +191,7 @@ namespace dl.ai.scene
 
             // Failure is returned while the node is still running; Success is returned only once
             // it is Done.
-            return ctx.status == CompStatus.Done ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
         }
 
         private void play_fx(SceneInput input, Context ctx)
@@ -200,7 +200,7 @@ namespace dl.ai.scene
             // interrupt.
             if (ctx.currentLoop >= loops && loops != -1)
             {
-                ctx.status = CompStatus.Done;
+                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             var entity = input.host;
@@ -218,7 +218,7 @@ namespace dl.ai.scene
             // keeps returning early.
             ctx.dueTime = input.now + interval;
             new Runner(prefab, ctx.firePosition, entity.orientation, duration).SetSourceKey(input.root.treeSourceKey).Start();
-            ctx.status =CompStatus.Running;
+            ctx.status =CompStatus.RUNING;
         }
     }
 }

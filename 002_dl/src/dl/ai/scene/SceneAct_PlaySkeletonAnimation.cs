@@ -69,7 +69,7 @@ namespace dl.ai.scene
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             context = GetContext<Context>(input);
-            context.status = CompStatus.Running;
+            context.status = CompStatus.RUNING;
             // An empty panel name falls back to "EmptyPanel_Main".
             string fixPanel = string.IsNullOrEmpty(panel) ? "EmptyPanel_Main" : panel;
             context.mediator = PanelManager.Open(fixPanel);
@@ -80,11 +80,11 @@ namespace dl.ai.scene
         {
             if (string.IsNullOrEmpty(prefab))
             {
-                ctx.status = CompStatus.Done;
+                ctx.status = CompStatus.COMPLETE;
                 yield break;
             }
             var loader = new pure.assetdb.PrefabLoader();
-            var e = loader.Load(prefab, AssetLife.Scene);
+            var e = loader.Load(prefab, AssetLife.SceneLife);
             while (e.MoveNext())
             {
                 yield return null;
@@ -92,7 +92,7 @@ namespace dl.ai.scene
 
             if (!loader.prefab)
             {
-                ctx.status = CompStatus.Done;
+                ctx.status = CompStatus.COMPLETE;
                 yield break;
             }
 
@@ -103,7 +103,7 @@ namespace dl.ai.scene
                 yield return null;
             }
 
-            ctx.instance = GameObjectPool.Get(loader.prefab, LifeMode.Scene);
+            ctx.instance = GameObjectPool.Get(loader.prefab, LifeMode.SceneLife);
             // Passing false keeps the prefab's local position, rotation and scale, so its layout
             // is relative to the panel.
             ctx.instance.transform.SetParent(ctx.mediator.transform, false);
@@ -119,14 +119,14 @@ namespace dl.ai.scene
                     yield return null;
                 }
                 _sg.AnimationState.SetEmptyAnimation(0, 0);
-                ctx.status = CompStatus.Done;
+                ctx.status = CompStatus.COMPLETE;
             }
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 if (ctx.process != null && !ctx.process.MoveNext())
                 {
@@ -134,7 +134,7 @@ namespace dl.ai.scene
                 }
             }
 
-            return ctx.status == CompStatus.Done ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace dl.ai.scene
             {
                 _loopTime = 0;
                 _sg.AnimationState.SetEmptyAnimation(track.TrackIndex, track.MixDuration);
-                context.status = CompStatus.Done;
+                context.status = CompStatus.COMPLETE;
             }  
         }
 

@@ -27,7 +27,7 @@ namespace dl.ai.scene
             {
                 // Lua is notified before any pending go-to-region task is completed.
                 BridgeLuaFieldManager.PlayerEnterRegion(reg.id);
-                context.status = CompStatus.Succ;
+                context.status = CompStatus.COMPLETE;
 
                 // Only the task returned by Peek is checked, and it is completed and removed only
                 // when its regionId matches.
@@ -39,12 +39,12 @@ namespace dl.ai.scene
                 }
             }
             else
-                context.status = CompStatus.Fail;
+                context.status = CompStatus.FAILURE;
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<DefaultContext>(input);
-            return context.status == CompStatus.Succ ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return context.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
 
         }
     }

@@ -26,16 +26,16 @@ namespace dl.ai.scene
             if (reg != null)
             {
                 BridgeLuaFieldManager.PlayerExitRegion(reg.id);
-                context.status = CompStatus.Succ;
+                context.status = CompStatus.COMPLETE;
             }
             else
-                context.status = CompStatus.Fail;
+                context.status = CompStatus.FAILURE;
 
         }
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var context = GetContext<DefaultContext>(input);
-            return context.status == CompStatus.Succ ? BehaviorStatus.Success : BehaviorStatus.Running;
+            return context.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
 
         }
     }

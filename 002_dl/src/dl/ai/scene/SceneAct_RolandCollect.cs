@@ -69,7 +69,7 @@ namespace dl.ai.scene
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            ctx.status = CompStatus.Running;
+            ctx.status = CompStatus.RUNING;
             // due is set only here, so the phase length counts from OnStart even when the
             // displayed start time is reset later.
             ctx.due = input.now + duration;
@@ -93,24 +93,24 @@ namespace dl.ai.scene
         {
             var ctx = GetContext<Context>(input);
             OperationVO operation = default;
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 var followTargetEntity = SceneCenter.followTarget as IModelEntity;
                 // Any one of these conditions ends the phase without OnUpdate calling close.
                 if (followTargetEntity != null && (
-                    followTargetEntity.operation.TryGet(OperationCode.Attack, ref operation) ||
-                    followTargetEntity.operation.TryGet(OperationCode.Dash, ref operation) ||
-                    followTargetEntity.mode == ActionMode.Die||
+                    followTargetEntity.operation.TryGet(OperationCode.Fire, out operation) ||
+                    followTargetEntity.operation.TryGet(OperationCode.Dash, out operation) ||
+                    followTargetEntity.mode == ActionMode.Dead||
                     MathF.Abs(followTargetEntity.hitCollection.breakFrame - followTargetEntity.time.frame) <= 1))       //时停期间存在帧数差
                 {
-                    ctx.status = CompStatus.Done;
+                    ctx.status = CompStatus.COMPLETE;
                 }
             }
 
             // While the settlement panel is not shown for this host, start follows now, so the
             // offset passed to tick stays at zero. Example: duration 5 started at 10 and shown
             // from 12 ends at 15, after tick offsets of up to about 3.
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 //结算时间面板
                 if (!RolandThroneBridge.ShowCollect(input.host.id))
@@ -120,7 +120,7 @@ namespace dl.ai.scene
                 var offset = input.now - ctx.start;
                 if (input.now >= ctx.due)
                 {
-                    ctx.status = CompStatus.Done;
+                    ctx.status = CompStatus.COMPLETE;
                     if (ctx.close)
                     {
                         var bridge = RolandThroneBridge.instance;

@@ -34,27 +34,27 @@ namespace dl.ai.scene
             ctx.view = PanelManager.Close(panel,input.host.id);
             if (ctx.view == null)
             {
-                ctx.status = CompStatus.Done;
+                ctx.status = CompStatus.COMPLETE;
                 GlobalLogger.Error(string.Format("panel {0} lost",panel));
                 return;
             }       
-            ctx.status = CompStatus.Done;
+            ctx.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            if (ctx.status == CompStatus.Running)
+            if (ctx.status == CompStatus.RUNING)
             {
                 if (!ctx.view.active)
                 {
                     ctx.alreadyClose = true;
-                    ctx.status =CompStatus.Done;
+                    ctx.status =CompStatus.COMPLETE;
                 }
             }
 
             // Success once Done, Failure otherwise.
-            return ctx.status == CompStatus.Done ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace dl.ai.scene
         {
             input.host.DetachAll<CircleShadowRenderer>();
             var context = GetContext<DefaultContext>(input);
-            context.status = CompStatus.Done;
+            context.status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -15,7 +15,7 @@ namespace dl.ai.scene
 
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
-            GetContext<DefaultContext>(input).status = CompStatus.Done;
+            GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -63,26 +63,26 @@ namespace dl.ai.scene
 
             
             c.startTime = input.now;
-            c.status = CompStatus.Running;
+            c.status = CompStatus.RUNING;
         }
 
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var c = GetContext<Context>(input);
 
-            if (c.status == CompStatus.Running)
+            if (c.status == CompStatus.RUNING)
             {
                 // The comparison is strictly greater, so with time 0 the panel hides on the first
                 // update after the clock has moved past the start.
                 if (input.now - c.startTime > time)
                 {
                     c.panel.hide();
-                    c.status = CompStatus.Done;
+                    c.status = CompStatus.COMPLETE;
                 }
             }
 
             // Failure is reported while the announcement is still showing.
-            return c.status == CompStatus.Done ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            return c.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
         }
     }
 }

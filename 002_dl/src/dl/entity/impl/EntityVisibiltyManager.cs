@@ -52,7 +52,7 @@ namespace dl.entity.impl
 
             foreach (var b in s_hide_bones)
             {
-                entity.shaderCollection.SetMask(RoleBone.Hash(b), hide? RenderMask.Hide : RenderMask.Off);
+                entity.shaderCollection.SetMask(RoleBone.Hash(b), hide? RenderMask.Masked : RenderMask.None);
             }
         }
 
@@ -86,9 +86,9 @@ namespace dl.entity.impl
                 // Pets follow the HideModel bit, not HideMonster, and their whole mask is replaced
                 // rather than per-bone masks.
                 if ((s_setting & display_setting.HideModel) != 0)
-                    entity.shaderCollection.mask = RenderMask.Hide;
+                    entity.shaderCollection.mask = RenderMask.Masked;
                 else
-                    entity.shaderCollection.mask = RenderMask.Off;
+                    entity.shaderCollection.mask = RenderMask.None;
             }
         }
 
@@ -97,9 +97,9 @@ namespace dl.entity.impl
             foreach (var entity in list)
             {
                 if ((s_setting & display_setting.HideMonster) != 0)
-                    entity.shaderCollection.mask = RenderMask.Hide;
+                    entity.shaderCollection.mask = RenderMask.Masked;
                 else
-                    entity.shaderCollection.mask = RenderMask.Off;
+                    entity.shaderCollection.mask = RenderMask.None;
             }
         }
         static float s_nextUpdateTime = 0;
@@ -130,11 +130,11 @@ namespace dl.entity.impl
                 {
                     s_players.Add(model);
                 }
-                if (model.entityType.HasFlag(EntityType.NonePlayer) && model.npcType.HasFlag(NpcType.Summoned))
+                if (model.entityType.HasFlag(EntityType.Npc) && model.npcType.HasFlag(NpcType.Pet))
                 {
                     s_pets.Add(model);
                 }
-                if (model.entityType.HasFlag(EntityType.NonePlayer) && model.npcType.HasFlag(NpcType.Normal))
+                if (model.entityType.HasFlag(EntityType.Npc) && model.npcType.HasFlag(NpcType.Npc))
                 {
                     s_monsters.Add(model);
                 }

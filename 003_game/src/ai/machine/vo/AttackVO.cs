@@ -83,7 +83,7 @@ namespace game.ai.machine.vo
             fireMode = (FireMode)source.fireMode;
             
             // Other info types leave fxlist null.
-            if (smode == AttackVoInfoType.FireVO)
+            if (smode == AttackVoInfoType.FullInfo)
             {
                 bulletEliminator = source.getBuffProperty(6) > 0;
                   

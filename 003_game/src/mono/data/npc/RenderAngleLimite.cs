@@ -10,5 +10,6 @@ namespace game.mono.data.npc
         public bool mirror;
         public float mirrorSector;
         public bool faceCamera;
+        public float faceCameraOffsetY;
     }
 }

@@ -37,16 +37,16 @@ namespace game.ai.machine.condition.core
             {
                 case ValueCompareType.Less:
                     return x < distance;
-                case ValueCompareType.LessAndEqual:
+                case ValueCompareType.LessEqual:
                     return x <= distance;
                 // Equal and NonEqual test exact float equality with no tolerance.
                 case ValueCompareType.Equal:
                     return x.Equals(distance);
-                case ValueCompareType.GreaterAndEqual:
+                case ValueCompareType.GreatEqual:
                     return x >= distance;
-                case ValueCompareType.Greater:
+                case ValueCompareType.Great:
                     return x > distance;
-                case ValueCompareType.NonEqual:
+                case ValueCompareType.NotEqual:
                     return !x.Equals(distance);
                 default:
                     // A compare value outside the listed cases throws.

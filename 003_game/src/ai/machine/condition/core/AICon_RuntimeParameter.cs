@@ -29,7 +29,7 @@ namespace game.ai.machine.condition.core
             var value       = targetPropertySection.Get(paramType);
             // Ratio mode divides by a second property: 30 over 120 gives 0.25, which then passes
             // Less against a targetValue of 0.3.
-            if (valueType == ValueMethod.Ratio)
+            if (valueType == ValueMethod.Percent)
             {
                 var denominatorSection = model.propertyCollection;
                 var denominator        = denominatorSection.Get(denominatorType);
