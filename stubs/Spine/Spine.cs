@@ -69,7 +69,7 @@ namespace Spine.Unity
             get { return m_State ?? (m_State = new AnimationState()); }
         }
 
-        protected virtual void Update()
+        void Update()
         {
             AnimationState.Update(Time.deltaTime * timeScale);
         }

@@ -534,7 +534,8 @@ namespace XLua
                 {
                     all = e.Types.Where(x => x != null).ToArray();
                 }
-                var b = all.FirstOrDefault(x => t.IsAssignableFrom(x) && typeof(LuaBase).IsAssignableFrom(x));
+                // The bridge of the interface itself before one of a derived interface (IPlotPanel, IPlotSpeakPanel).
+                var b = all.Where(x => t.IsAssignableFrom(x) && typeof(LuaBase).IsAssignableFrom(x)).OrderBy(x => x.GetInterfaces().Length).FirstOrDefault();
                 if (b != null && (m = b.GetMethod("__Create", BindingFlags.Public | BindingFlags.Static)) != null) break;
             }
             if (m == null) throw new InvalidCastException("no bridge for " + t);

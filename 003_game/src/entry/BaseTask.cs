@@ -16,7 +16,7 @@ namespace game.entry
             }
             using (new EntryPrint(this))
             {
-                for (IEnumerator e = this.Run(); e.MoveNext();)
+                for (IEnumerator e = Nest(this.Run()); e.MoveNext();)
                 {
                     yield return null;
                 }
@@ -24,6 +24,18 @@ namespace game.entry
         }
 
         protected abstract IEnumerator Run();
+
+        // Runs the enumerators a step yields inside it, as an engine coroutine does.
+        internal static IEnumerator Nest(IEnumerator e)
+        {
+            while (e.MoveNext())
+            {
+                if (e.Current is IEnumerator sub)
+                    for (var s = Nest(sub); s.MoveNext();) yield return null;
+                else
+                    yield return null;
+            }
+        }
 
         public int indent { get; set; }
 

@@ -10,6 +10,15 @@ namespace game.mediator
         static readonly Dictionary<MediatorType, Func<MediatorCore>> baseFactory =
             new Dictionary<MediatorType, Func<MediatorCore>>(new MediatorTypeComparer());
 
+        static MediatorFactory()
+        {
+            Add<BaseMediator>(MediatorType.Base);
+            Add<FreeMediator>(MediatorType.Free);
+            Add<CoverMediator>(MediatorType.Cover);
+            Add<ChildMediator>(MediatorType.Child);
+            Add<TempMediator>(MediatorType.Temporary);
+        }
+
         public static void Add<T>(MediatorType type) where T : MediatorCore, new()
         {
             // A second registration for the same type throws, because Dictionary.Add rejects

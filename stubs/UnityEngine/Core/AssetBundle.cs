@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AssetBundle read from a file or bytes (no content decoding)
+// Stand-in for the Unity engine: AssetBundle read from a file or bytes (no content decoding; assets built by code are added by path with AddContent and served by any loaded bundle)
 using System.Collections.Generic;
 using System.IO;
 
@@ -7,6 +7,7 @@ namespace UnityEngine
     public sealed class AssetBundle : Object
     {
         static readonly List<AssetBundle> s_loaded = new List<AssetBundle>();
+        static readonly Dictionary<string, Object> s_content = new Dictionary<string, Object>();
         byte[] m_bytes;
 
         internal static AssetBundle Open(string name, byte[] bytes)
@@ -36,9 +37,14 @@ namespace UnityEngine
             return s_loaded.ToArray();
         }
 
+        public static void AddContent(string name, Object asset)
+        {
+            s_content[name] = asset;
+        }
+
         public T LoadAsset<T>(string name) where T : Object
         {
-            return null;
+            return s_content.TryGetValue(name, out var o) ? o as T : null;
         }
 
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object

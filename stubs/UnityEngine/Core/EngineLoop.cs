@@ -27,7 +27,8 @@ namespace UnityEngine
             OnDisable,
             OnDestroy,
             OnApplicationQuit,
-            OnRectTransformDimensionsChange
+            OnRectTransformDimensionsChange,
+            OnTransformChildrenChanged
         }
 
         static readonly List<GameObject> s_objects = new List<GameObject>();
@@ -75,6 +76,7 @@ namespace UnityEngine
             foreach (var m in s_behaviours.ToArray())
                 if (m.m_enableCalled && m.m_started)
                     Call(m, Msg.LateUpdate);
+            UI.CanvasUpdateRegistry.PerformUpdate();
             Step(Phase.EndOfFrame);
             foreach (var d in s_destroys.ToArray())
                 if (d.Value <= Time.time)
@@ -211,9 +213,19 @@ namespace UnityEngine
 
         internal static void DimensionsChanged(GameObject go)
         {
+            Send(go, Msg.OnRectTransformDimensionsChange);
+        }
+
+        internal static void ChildrenChanged(GameObject go)
+        {
+            Send(go, Msg.OnTransformChildrenChanged);
+        }
+
+        static void Send(GameObject go, Msg msg)
+        {
             foreach (var c in go.m_components.ToArray())
                 if (c is MonoBehaviour m && m.m_enableCalled)
-                    Call(m, Msg.OnRectTransformDimensionsChange);
+                    Call(m, msg);
         }
 
         internal static void Retire(Component c)

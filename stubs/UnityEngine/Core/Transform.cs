@@ -73,10 +73,15 @@ namespace UnityEngine
 
         internal void SetParentRaw(Transform p, int index)
         {
-            m_parent?.m_children.Remove(this);
+            var old = m_parent;
+            old?.m_children.Remove(this);
             m_parent = p;
             if (p != null)
                 p.m_children.Insert(index < 0 ? p.m_children.Count : index, this);
+            if (old != null && old != p && old.m_gameObject != null)
+                EngineLoop.ChildrenChanged(old.m_gameObject);
+            if (p != null && p.m_gameObject != null)
+                EngineLoop.ChildrenChanged(p.m_gameObject);
         }
 
         public int GetSiblingIndex()

@@ -101,11 +101,11 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void SetLayoutHorizontal()
+        public void SetLayoutHorizontal()
         {
         }
 
-        public virtual void SetLayoutVertical()
+        public void SetLayoutVertical()
         {
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Graphic (a dirty graphic rebuilds its mesh through OnPopulateMesh at LateUpdate) and CanvasUpdateRegistry
+// Stand-in for the Unity engine: Graphic (a dirty graphic rebuilds its mesh through OnPopulateMesh after LateUpdate, when the loop sends willRenderCanvases) and CanvasUpdateRegistry
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -110,7 +110,7 @@ namespace UnityEngine.UI
         public void UnregisterDirtyLayoutCallback(UnityEngine.Events.UnityAction action) { m_OnDirtyLayoutCallback -= action; }
         public void RegisterDirtyVerticesCallback(UnityEngine.Events.UnityAction action) { m_OnDirtyVertsCallback += action; }
 
-        public virtual void SetLayoutDirty()
+        public void SetLayoutDirty()
         {
             if (rectTransform != null)
                 LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
@@ -213,29 +213,17 @@ namespace UnityEngine.UI
     {
         static readonly List<Graphic> s_Dirty = new List<Graphic>();
         static readonly List<RectTransform> s_Layouts = new List<RectTransform>();
-        static Updater s_Updater;
 
         internal static void RegisterLayout(RectTransform rect)
         {
             if (rect != null && !s_Layouts.Contains(rect))
                 s_Layouts.Add(rect);
-            EnsureUpdater();
         }
 
         internal static void RegisterGraphic(Graphic graphic)
         {
             if (!s_Dirty.Contains(graphic))
                 s_Dirty.Add(graphic);
-            EnsureUpdater();
-        }
-
-        static void EnsureUpdater()
-        {
-            if (s_Updater)
-                return;
-            var go = new GameObject("CanvasUpdateRegistry") { hideFlags = HideFlags.HideAndDontSave };
-            Object.DontDestroyOnLoad(go);
-            s_Updater = go.AddComponent<Updater>();
         }
 
         static bool s_RebuildingLayout;
@@ -259,14 +247,6 @@ namespace UnityEngine.UI
             foreach (var g in dirty)
                 if (g && g.IsActive())
                     g.Rebuild(CanvasUpdate.PreRender);
-        }
-
-        sealed class Updater : MonoBehaviour
-        {
-            void LateUpdate()
-            {
-                PerformUpdate();
-            }
         }
     }
 }

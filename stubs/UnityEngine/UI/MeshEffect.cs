@@ -44,7 +44,7 @@ namespace UnityEngine.UI
                 graphic.SetVerticesDirty();
         }
 
-        public virtual void ModifyMesh(Mesh mesh)
+        public void ModifyMesh(Mesh mesh)
         {
         }
 

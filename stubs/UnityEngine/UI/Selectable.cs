@@ -24,7 +24,7 @@ namespace UnityEngine.UI
 
         protected SelectionState currentSelectionState { get; private set; }
 
-        public virtual void Select()
+        public void Select()
         {
             if (EventSystem.current)
                 EventSystem.current.SetSelectedGameObject(gameObject);
@@ -47,7 +47,7 @@ namespace UnityEngine.UI
                 DoStateTransition(IsInteractable() ? SelectionState.Normal : SelectionState.Disabled, false);
         }
 
-        public virtual void OnPointerEnter(PointerEventData eventData)
+        public void OnPointerEnter(PointerEventData eventData)
         {
             DoStateTransition(IsInteractable() ? SelectionState.Highlighted : SelectionState.Disabled, false);
         }

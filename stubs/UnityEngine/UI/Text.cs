@@ -181,7 +181,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual string text
+        public string text
         {
             get { return m_Text; }
             set
@@ -300,13 +300,13 @@ namespace UnityEngine.UI
             m_DisableFontTextureRebuiltCallback = false;
         }
 
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-        public virtual float minWidth { get { return 0f; } }
-        public virtual float minHeight { get { return 0f; } }
-        public virtual float flexibleWidth { get { return -1f; } }
-        public virtual float flexibleHeight { get { return -1f; } }
-        public virtual int layoutPriority { get { return 0; } }
+        public void CalculateLayoutInputHorizontal() { }
+        public void CalculateLayoutInputVertical() { }
+        public float minWidth { get { return 0f; } }
+        public float minHeight { get { return 0f; } }
+        public float flexibleWidth { get { return -1f; } }
+        public float flexibleHeight { get { return -1f; } }
+        public int layoutPriority { get { return 0; } }
 
         public virtual float preferredWidth
         {

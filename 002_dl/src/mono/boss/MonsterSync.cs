@@ -303,7 +303,7 @@ namespace mono.boss
         private Dictionary<string, GameObject> _icons = new Dictionary<string, GameObject>();
         private long _mask;
 
-        private static mono.data.NpcPrefab get_defininition(GameObject go)
+        private static global::mono.data.NpcPrefab get_defininition(GameObject go)
         {
             if (!go)
             {

@@ -4,6 +4,7 @@ using game.ai.entity;
 using JetBrains.Annotations;
 using pure.scene.asset;
 using pure.utils.atlaspack;
+using pure.utils.material;
 using pure.utils.memory;
 using UnityEngine;
 
@@ -160,10 +161,25 @@ namespace game.mono.avatar
 
         private void fill_condition(RenderSlot main, AvatarPart part)
         {
+            conditions[0] = new SkinVariantCondition { name = "enhance", value = part.slot.variant };
+            conditions[1] = new SkinVariantCondition { name = "lod", value = _lod };
+            conditions[2] = new SkinVariantCondition { name = "main", value = main.variant };
         }
 
         internal void Collect(List<AvatarPart> infos, RenderSlot main)
         {
+            s_units.Clear();
+            pack.Reset(1024, 1024);
+            for (var i = 0; i < infos.Count; i++)
+            {
+                var part = infos[i];
+                // Parts without a mesh are dropped; parts that don't fit this atlas wait for the next instance.
+                if (part.avatar && part.avatar.mesh && !try_push(part, main)) continue;
+                infos.RemoveAt(i--);
+            }
+
+            if (s_units.Count > 0) batch();
+            s_units.Clear();
         }
 
         private static void replace_shader(Material m)
@@ -284,7 +300,25 @@ namespace game.mono.avatar
         private bool try_push(AvatarPart part, RenderSlot main)
         {
             fill_condition(main, part);
-            return false;
+            var mats = part.avatar.TryGet(conditions, out var sk) ? sk.materials : part.avatar.materials;
+            if (mats.Length == 0 || s_units.Count >= 15) return s_units.Count == 0;
+            var mat = mats[0];
+            var tex = mat.HasProperty(ShaderProperty.MainTex) ? mat.GetTexture(ShaderProperty.MainTex) : null;
+            if (tex)
+            {
+                test[0] = new TextureArea { width = tex.width, height = tex.height };
+                // Pack reports true when the area did not fit; the first unit always goes in.
+                if (pack.Pack(test) && s_units.Count > 0) return false;
+            }
+
+            if (!_mainMat)
+            {
+                _mainMat = mat;
+                _mainShader = mat.shader;
+            }
+
+            s_units.Add(new Unit(mat, part.avatar.mesh));
+            return true;
         }
 
         /// <summary>

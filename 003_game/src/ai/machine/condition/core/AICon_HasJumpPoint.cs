@@ -30,7 +30,9 @@ namespace game.ai.machine.condition.core
             }
             var tmp = check_jump_point(model, ctx.control.blackboard);
             // True only once some call has flagged a changed path and a path exists.
-            return tmp != null && tmp.triggerChange && tmp.pathfinder != null;
+            var found = tmp != null && tmp.triggerChange && tmp.pathfinder != null;
+            if (found) ctx.control.blackboard.Set(AIMachineParameter.BB_JUMP_POINT, tmp.pathfinder);
+            return found;
         }
 
         private jump_vo check_jump_point(IModelEntity model, Blackboard bb)

@@ -1,0 +1,20 @@
+using game.mono.ai;
+
+namespace mono.ai
+{
+    public sealed class MachineAsset : MachineAsset_Dll
+    {
+    }
+
+    public sealed class MachineData : MachineData_Dll
+    {
+    }
+
+    public sealed class FireFxAsset : FireFxAsset_Dll
+    {
+    }
+
+    public sealed class FireFxData : FireFxData_Dll
+    {
+    }
+}

@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using game.ai.dialog;
+using game.ai.entity;
+using game.ai.machine;
+using game.ai.scenetree;
+using game.manager;
+using game.mono.ai;
+using game.scene;
+using pure.database.tree;
+using pure.lua;
+using pure.refactor.serialize;
+using pure.stateMachine.machine;
+using pure.utils.mathTools;
+using UnityEngine;
+using Xunit;
+
+// Tree bytes in the layout Bin2Tree reads: string table block, then node blocks.
+sealed class TreeBytes
+{
+    readonly List<string> _strings = new List<string>();
+
+    int S(string s)
+    {
+        var i = _strings.IndexOf(s);
+        if (i < 0) { _strings.Add(s); i = _strings.Count - 1; }
+        return i;
+    }
+
+    static ByteWriter Child(Action<ByteWriter> fill)
+    {
+        var w = new ByteWriter();
+        fill(w);
+        return w;
+    }
+
+    // fields: name followed by a value writer; values are int, float, bool or string.
+    public ByteWriter Node(Type t, object[] fields, params ByteWriter[] children)
+    {
+        return Child(w =>
+        {
+            w.WriteInt(GUID.GetHashCode(t.FullName));
+            w.WriteChild(Child(f =>
+            {
+                for (var i = 0; i < fields.Length; i += 2)
+                {
+                    f.WriteInt(S((string)fields[i]));
+                    var v = fields[i + 1];
+                    f.WriteChild(Child(b =>
+                    {
+                        if (v is int n) b.WriteInt(n);
+                        else if (v is float x) b.WriteFloat(x);
+                        else if (v is bool o) b.WriteByte((byte)(o ? 1 : 0));
+                        else b.WriteInt(S((string)v));
+                    }));
+                }
+            }));
+            w.WriteInt(children.Length);
+            foreach (var c in children) w.WriteChild(c);
+        });
+    }
+
+    public byte[] Tree(ByteWriter root)
+    {
+        return Child(w => { w.WriteChild(Child(s => { foreach (var x in _strings) s.WriteString(x); })); w.WriteChild(root); }).ToBuffer();
+    }
+
+    // What the engine's serializer fills in a TreeData_Dll component.
+    public static void Serialize<T>(TreeData_Dll<T> c, byte[] data) where T : TreeCore
+    {
+        var t = typeof(TreeData_Dll<T>);
+        t.GetField("_data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, data);
+        t.GetField("_contentHash", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, data.Length * 31 + data[data.Length - 1]);
+    }
+}
+
+[Collection("engine")]
+public class PlotTests
+{
+    static double s_now = 1000;
+
+    static void Ready()
+    {
+        Engine.Start();
+        LuaManager.Init();
+        SceneManager.ready = true;
+    }
+
+    static CharacterEntity Hero(long id)
+    {
+        var e = new CharacterEntity { id = id };
+        EntityManager.Add(e);
+        e.Initialize();
+        return e;
+    }
+
+    static bool Frames(Func<bool> done)
+    {
+        return Engine.FramesUntil(() =>
+        {
+            EntityManager.Update(s_now += 0.05);
+            return done();
+        });
+    }
+
+    [Fact]
+    public void Plot_played_from_lua_runs_its_tree_to_the_end_and_calls_back()
+    {
+        Ready();
+        var hero = Hero(6101);
+        SceneCenter.followTarget = hero;
+        var door = new GameObject("door");
+        var tb = new TreeBytes();
+        var data = tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
+            tb.Node(typeof(SceneComposite_Sequence), new object[0],
+                tb.Node(typeof(SceneDeco_Wait), new object[] { "duration", 0.2f }),
+                tb.Node(typeof(SceneAct_SetGameObjectActive), new object[] { "target", door.GetInstanceID(), "active", false }))));
+        var go = new GameObject("plot");
+        go.SetActive(false);
+        var acts = go.AddComponent<mono.ai.SceneActData>();
+        TreeBytes.Serialize(acts, data);
+        var plot = go.AddComponent<mono.scene.Plot>();
+        plot.plotId = 61;
+        plot.action = acts;
+        go.SetActive(true);
+
+        LuaManager.luaState.DoString("plot_done = false\n" +
+            "plot_started = CS.game.lua.BridgeLuaMissionManager.PlayPlot(61, {onComplete = function() plot_done = true end, Dispose = function() end})");
+        var g = LuaManager.luaState.Global;
+        Assert.True(g.Get<bool>("plot_started"));
+        Assert.True(door.activeSelf);
+        Assert.True(Frames(() => g.Get<bool>("plot_done")));
+        Assert.False(door.activeSelf);
+        Assert.True(plot.Done());
+        EntityManager.Remove(hero);
+        SceneCenter.followTarget = null;
+    }
+
+    [Fact]
+    public void Dialog_tree_reaches_lua_as_its_table()
+    {
+        Ready();
+        var npc = Hero(6102);
+        var tb = new TreeBytes();
+        var data = tb.Tree(tb.Node(typeof(DialogRoot), new object[0],
+            tb.Node(typeof(Dialog_Group), new object[] { "langKey", 11, "weight", 2f },
+                tb.Node(typeof(Dialog_Content), new object[] { "langKey", 12, "heroId", -1, "audio", "snd/hello.mp3" }),
+                tb.Node(typeof(Dialog_Button), new object[] { "phase", 1 }))));
+        var dialog = new GameObject("npc").AddComponent<mono.ai.NpcDialogData>();
+        TreeBytes.Serialize(dialog, data);
+        npc.Attach(dialog);
+
+        LuaManager.luaState.DoString("local d = CS.game.lua.BridgeCallEntity.GetDialog(6102)\n" +
+            "local g = d[1]\n" +
+            "dialog_seen = g.langKey .. ':' .. g.weight .. ':' .. g.children[1].cmd .. ':' .. g.children[1].langKey .. ':' .. g.children[1].audio .. ':' .. tostring(g.children[1].heroId) .. ':' .. g.children[2].cmd .. ':' .. g.children[2].phase");
+        Assert.Equal("11:2.0:content:12:hello:nil:button:1", LuaManager.luaState.Global.Get<string>("dialog_seen"));
+        EntityManager.Remove(npc);
+    }
+
+    [Fact]
+    public void Server_transform_pushed_from_lua_moves_the_entity_it_names()
+    {
+        Ready();
+        var cpx = CpxDecoder.DecodeSingle(MachineNodeTests.OneActionMachine(typeof(AIAct_FollowPosition), "type", (int)EntityType.Npc));
+        var npc = Hero(6103);
+        npc.runtimeController.ChangeSource(cpx);
+        EntityManager.Update(s_now += 0.05);
+        Assert.NotNull(npc.operation.receiver);
+
+        LuaManager.luaState.DoString("local a = CS.game.ai.client.Action_Transform()\n" +
+            "a.id = 6103; a.frame = 5; a.position = CS.UnityEngine.Vector3(3, 0, 4)\n" +
+            "a:Execute()");
+        var start = Vector3.Distance(npc.position, new Vector3(3, 0, 4));
+        Assert.True(Frames(() => Vector3.Distance(npc.position, new Vector3(3, 0, 4)) < start * 0.5f));
+        EntityManager.Remove(npc);
+    }
+}
