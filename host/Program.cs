@@ -32,11 +32,14 @@ public static class Program
         {
             var prefab = new GameObject(Path.GetFileName(p));
             prefab.SetActive(false);
+            if (p.EndsWith("PreloadPanel"))
+                foreach (var sub in new[] { "sub_0", "sub_2" })
+                    new GameObject(sub).transform.SetParent(prefab.transform, false);
             AssetBundle.AddContent($"Assets/Res/Prelogin/{p}.prefab", prefab);
         }
         var layers = go.AddComponent<LayerSetting_Dll.Runtime>();
         layers.canvas = new Canvas[3];
-        string[][] groups = { new[] { "Group_Scene", "Hud" }, new[] { "Group_UI", "Bottom", "Middle", "Top" }, new[] { "Group_Space", "World" } };
+        string[][] groups = { new[] { "Group_Scene", "Hud", "FloatText" }, new[] { "Group_UI", "Base", "Bottom", "Middle", "Top" }, new[] { "Group_Space", "World" } };
         for (int i = 0; i < groups.Length; i++)
         {
             var c = new GameObject(groups[i][0], typeof(RectTransform));

@@ -1,4 +1,4 @@
-// Replacement for the xLua runtime: C#/Lua value conversion and reflection access from Lua to C# objects
+// Replacement for the xLua runtime: C#/Lua value conversion and reflection access from Lua to C# objects (overloads marked [BlackList] are tried last)
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -230,7 +230,7 @@ namespace XLua
             m ??= isStatic ? type.GetNestedType(name) : null;
             if (m == null)
             {
-                var list = type.GetMethods(flags).Where(x => x.Name == name && !x.IsGenericMethodDefinition).ToArray<MethodBase>();
+                var list = type.GetMethods(flags).Where(x => x.Name == name && !x.IsGenericMethodDefinition).OrderBy(x => x.IsDefined(typeof(BlackListAttribute), false)).ToArray<MethodBase>();
                 if (list.Length > 0)
                 {
                     LuaAPI.lua_getfield(L, LuaAPI.LUA_REGISTRYINDEX, "xlua_wrap");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using game.ai.entity;
 using game.ai.machine;
 using game.manager;
@@ -18,15 +19,30 @@ public class MachineNodeTests
         return w;
     }
 
-    // Controller "npc" with one machine whose only state "A" runs one action of type node with int field "mode".
+    // Controller "npc" with one machine whose only state "A" runs one action of type node with the given int field.
     internal static byte[] OneActionMachine(Type node, string field, int value)
     {
-        var strings = Child(w => { foreach (var s in new[] { "npc", "Any", "A", field }) w.WriteString(s); });
+        return OneActionMachine(node, (field, (w, pool) => w.WriteInt(value)));
+    }
+
+    // Fields are (name, value writer); the writer gets the string table for string values.
+    internal static byte[] OneActionMachine(Type node, params (string name, Action<ByteWriter, List<string>> write)[] fields)
+    {
+        var pool = new List<string> { "npc", "Any", "A" };
+        var block = Child(f =>
+        {
+            foreach (var (name, write) in fields)
+            {
+                pool.Add(name);
+                f.WriteInt(pool.Count - 1);
+                f.WriteChild(Child(v => write(v, pool)));
+            }
+        });
         var action = Child(w =>
         {
             w.WriteInt(GUID.GetHashCode(node.FullName));
             w.WriteLong(7);
-            w.WriteChild(Child(f => { f.WriteInt(3); f.WriteChild(Child(v => v.WriteInt(value))); }));
+            w.WriteChild(block);
             w.WriteInt(0);
         });
         var state = Child(w =>
@@ -44,13 +60,20 @@ public class MachineNodeTests
             w.WriteInt(0);
         });
         var controller = Child(w => { w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteChild(machine); });
+        var strings = Child(w => { foreach (var s in pool) w.WriteString(s); });
         return Child(w => { w.WriteChild(strings); w.WriteChild(controller); }).ToBuffer();
     }
 
     [Fact]
-    public void Decoded_game_action_runs_on_an_entity_ticked_by_the_entity_manager()
+    public void Every_game_node_decodes_by_its_code_and_a_decoded_action_runs_on_an_entity_ticked_by_the_entity_manager()
     {
         World.Ready();
+        foreach (var t in typeof(CpxAction).Assembly.GetTypes())
+        {
+            if (t.IsAbstract || t.ContainsGenericParameters || !typeof(CpxCore).IsAssignableFrom(t)) continue;
+            var code = GUID.GetHashCode(t.FullName);
+            Assert.Equal(t, ((object)CpxMachineFactory.GetAction(code) ?? CpxMachineFactory.GetCondition(code))?.GetType());
+        }
         var cpx = CpxDecoder.DecodeSingle(OneActionMachine(typeof(AIAct_SetMode), "mode", (int)ActionMode.Run));
         var npc = new CharacterEntity { id = 9001 };
         npc.runtimeController.ChangeSource(cpx);
@@ -58,6 +81,7 @@ public class MachineNodeTests
         npc.Initialize();
         EntityManager.Update(1);
         EntityManager.Remove(npc);
+        World.Leave();
         Assert.Equal(ActionMode.Run, npc.mode);
     }
 }

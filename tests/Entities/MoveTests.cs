@@ -32,6 +32,7 @@ public class MoveTests
         var seen = new List<CharacterEntity>();
         SceneCenter.aoi.GetObjectInArea(new Rect(5, 4, 2, 2), seen);
         EntityManager.Remove(npc);
+        World.Leave();
         Assert.True(runner.Done);
         Assert.Equal(dst, npc.position);
         Assert.Contains(npc, seen);

@@ -51,6 +51,7 @@ public class ThinkTests
         var task = npc.thinkCollection.Think(ThinkPhase.Idle, 3);
         EntityManager.Remove(npc);
         EntityManager.Remove(player);
+        World.Leave();
         Assert.Equal(ActionMode.Flee, task.type);
     }
 }

@@ -2,13 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using game.ai.dialog;
+using game.ai.auxliliary;
+using game.ai.client;
 using game.ai.entity;
+using game.ai.firefx;
 using game.ai.machine;
 using game.ai.scenetree;
 using game.manager;
 using game.mono.ai;
+using game.mono.data;
 using game.scene;
+using pure.assetdb;
 using pure.database.tree;
+using pure.utils.fileTools;
+using HashCode = pure.utils.mathTools.HashCode;
 using pure.lua;
 using pure.refactor.serialize;
 using pure.stateMachine.machine;
@@ -61,6 +68,13 @@ sealed class TreeBytes
         });
     }
 
+    // An old-format tree file (TreePackageExpired): string table, then (name, tree) entries.
+    public byte[] Package(string name, ByteWriter root)
+    {
+        var n = S(name);
+        return Child(w => { w.WriteChild(Child(s => { foreach (var x in _strings) s.WriteString(x); })); w.WriteChild(Child(l => { l.WriteInt(n); l.WriteChild(root); })); }).ToBuffer();
+    }
+
     public byte[] Tree(ByteWriter root)
     {
         return Child(w => { w.WriteChild(Child(s => { foreach (var x in _strings) s.WriteString(x); })); w.WriteChild(root); }).ToBuffer();
@@ -84,6 +98,8 @@ public class PlotTests
     {
         Engine.Start();
         LuaManager.Init();
+        LuaManager.luaState.DoString("local nop = function() end\n" +
+            "package.loaded.buff_bridge = package.loaded.buff_bridge or {setBuffMode = nop, setSightMask = nop, setSlotLock = nop}");
         SceneManager.ready = true;
     }
 
@@ -99,7 +115,8 @@ public class PlotTests
     {
         return Engine.FramesUntil(() =>
         {
-            EntityManager.Update(s_now += 0.05);
+            EntityManager.mainThread.Execute(s_now += 0.05);
+            EntityManager.Update(s_now);
             return done();
         });
     }
@@ -110,15 +127,14 @@ public class PlotTests
         Ready();
         var hero = Hero(6101);
         SceneCenter.followTarget = hero;
-        var door = new GameObject("door");
         var tb = new TreeBytes();
         var data = tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
             tb.Node(typeof(SceneComposite_Sequence), new object[0],
                 tb.Node(typeof(SceneDeco_Wait), new object[] { "duration", 0.2f }),
-                tb.Node(typeof(SceneAct_SetGameObjectActive), new object[] { "target", door.GetInstanceID(), "active", false }))));
+                tb.Node(typeof(SceneNpc_ChangeMode), new object[] { "mode", (int)ActionMode.Walk }))));
         var go = new GameObject("plot");
         go.SetActive(false);
-        var acts = go.AddComponent<mono.ai.SceneActData>();
+        var acts = go.AddComponent<mono.data.SceneActData>();
         TreeBytes.Serialize(acts, data);
         var plot = go.AddComponent<mono.scene.Plot>();
         plot.plotId = 61;
@@ -129,9 +145,9 @@ public class PlotTests
             "plot_started = CS.game.lua.BridgeLuaMissionManager.PlayPlot(61, {onComplete = function() plot_done = true end, Dispose = function() end})");
         var g = LuaManager.luaState.Global;
         Assert.True(g.Get<bool>("plot_started"));
-        Assert.True(door.activeSelf);
+        Assert.NotEqual(ActionMode.Walk, hero.mode);
         Assert.True(Frames(() => g.Get<bool>("plot_done")));
-        Assert.False(door.activeSelf);
+        Assert.Equal(ActionMode.Walk, hero.mode);
         Assert.True(plot.Done());
         EntityManager.Remove(hero);
         SceneCenter.followTarget = null;
@@ -174,5 +190,49 @@ public class PlotTests
         var start = Vector3.Distance(npc.position, new Vector3(3, 0, 4));
         Assert.True(Frames(() => Vector3.Distance(npc.position, new Vector3(3, 0, 4)) < start * 0.5f));
         EntityManager.Remove(npc);
+    }
+
+    [Fact]
+    public void Skill_played_from_lua_emits_a_bullet_whose_hit_table_reaches_lua()
+    {
+        Ready();
+        World.Ready();
+        var tb = new TreeBytes();
+        var file = tb.Package("shot", tb.Node(typeof(FireFxRoot), new object[0],
+            tb.Node(typeof(BulletEmitter_Normal), new object[] { "numParticle", 1, "maxDistance", 5f, "destinyMode", (int)BulletPositionMode.Target },
+                tb.Node(typeof(BulletAct_Fly), new object[] { "speed", 5f, "useMaxDistance", true, "maxDistance", 3f }),
+                tb.Node(typeof(FirefxComposite_Sequence), new object[0],
+                    tb.Node(typeof(BulletAct_Collide), new object[] { "radius", 2f, "mode", (int)Relation.Enemy, "maxCount", 1 }),
+                    tb.Node(typeof(FireFxHit_IterTargets), new object[0])))));
+        var tree = new Asset_Tree { file = "tree/fx.bytes", storge = AssetStorge.Persist, fileSize = file.Length, hashCode = HashCode.Parse(FileHash.ComputeMD5(file)) };
+        FileTools.WriteFile($"{FileTools.persistentCachePath}/tree/fx.bytes.{tree.hashCode}", ByteArrayTools.Zip(file, 0, file.Length));
+        tree.Read();
+        var db = new AssetDB();
+        db.Add(AssetType.Tree, tree);
+        var prev = AssetDB.instance;
+        AssetDB.SetInstance(db);
+        var host = Hero(6104);
+        host.Attach(new Aux_RelationNpc());
+        host.Attach(new Aux_ServerData());
+        host.relation = Relation.Ally;
+        var target = Hero(6105);
+        target.Attach(new Aux_ServerData());
+        target.relation = Relation.Enemy;
+        host.MoveTo(new Vector3(5, 0, 5));
+        target.MoveTo(new Vector3(6.1f, 0, 5));
+        EntityManager.Update(s_now += 0.05);
+
+        LuaManager.luaState.DoString("local nop = function() end\n" +
+            "package.loaded.skill_bridge = setmetatable({fight = function(t) hit = t.hostId .. '>' .. t.targetId end}, {__index = function() return nop end})\n" +
+            "hit = nil\n" +
+            "CS.game.lua.BridgeCallBuff.PlaySkill(6104, 6105, {uuid = 1, minRange = 0, maxRange = 5, animSpeed = 1, fireRangeMul = 1, locateMode = 0, skillId = 77, typeSkillId = 7, fireMode = 0, cd = 1, fxlist = {'shot'},\n" +
+            "  getBuffProperty = function() return 0 end, canBreak = function() return 0 end, setStyle = nop})");
+        var g = LuaManager.luaState.Global;
+        Assert.NotNull(host.GetAttach<Aux_Skill>());
+        Assert.True(Frames(() => g.Get<string>("hit") != null));
+        Assert.Equal("6104>6105", g.Get<string>("hit"));
+        AssetDB.SetInstance(prev);
+        EntityManager.Remove(host);
+        EntityManager.Remove(target);
     }
 }

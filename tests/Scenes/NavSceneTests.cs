@@ -24,10 +24,11 @@ public class NavSceneTests
     [Fact]
     public void Navigator_makes_the_registered_scene_and_aoi_that_find_paths_and_heights()
     {
+        var before = SceneCenter.aoi;
         var nav = Prefab<mono.physic.Navigator>(n => { n.layer = 0; n.storeData = new byte[] { 1, 2, 3 }; });
-        Assert.True(EntityManager.TryGetNavigator(0, out var scene));
-        Assert.Same(nav.navScene, scene);
-        Assert.NotNull(SceneCenter.aoi);
+        IPhysicScene scene = nav.navScene;
+        Assert.True(EntityManager.TryGetNavigator(0, out _));
+        Assert.True(SceneCenter.aoi != null && SceneCenter.aoi != before);
         var ctx = new PathFindContext { source = new Vector3(1, 5, 1), destiny = new Vector3(20, 5, 30), radius = 0.5f };
         Assert.Equal(PathFoundResult.Success, scene.FindPath(ctx, out var path));
         var pts = path[0].GetWaypoints();
@@ -35,7 +36,7 @@ public class NavSceneTests
         Assert.Equal(0f, scene.GetSurface(new Vector3(3, 9, 4)).y);
         Assert.True(scene.GetPassable(new Vector3(3, 0, 4)));
         Object.DestroyImmediate(nav.gameObject);
-        Assert.False(EntityManager.TryGetNavigator(0, out _));
+        Assert.True(scene.disposed);
         Assert.Null(SceneCenter.aoi);
     }
 

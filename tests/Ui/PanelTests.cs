@@ -1,4 +1,5 @@
 using System.IO;
+using game.ai.client;
 using game.ai.entity;
 using game.manager;
 using game.mediator;
@@ -7,6 +8,7 @@ using game.mediator.setting;
 using game.ui;
 using mono.ui.elements;
 using pure.database.tree;
+using pure.lua;
 using pure.ui;
 using UnityEngine;
 using Xunit;
@@ -21,7 +23,7 @@ public class PanelTests
         var view = UiWorld.Prefab("Assets/Res/UI/Shop.prefab", "ShopView", typeof(PPanel_Dll.Runtime));
         UiWorld.Child(view, "Title", typeof(PText));
         var label = UiWorld.Child(view, "Gold", typeof(UILabel)).GetComponent<UILabel>();
-        label.prefab = UiWorld.Child(view, "GoldText", typeof(PText));
+        label.prefab = UiWorld.Child(UiWorld.templates, "GoldText", typeof(PText));
         File.WriteAllText(Path.Combine(UiWorld.luaDir, "ShopPanel.lua"),
             "local P = {}\nfunction P.create() local o = {} for k, v in pairs(P) do o[k] = v end return o end\n" +
             "function P:onInit(med) self.med = med end\n" +
@@ -50,6 +52,39 @@ public class PanelTests
         Assert.False(PanelManager.IsPanelOpen("Shop"));
     }
 
+    [Fact]
+    public void Lua_view_api_fills_a_pane_from_a_list_and_relays_clicks()
+    {
+        UiWorld.Ready();
+        var view = UiWorld.Prefab("Assets/Res/UI/Bag.prefab", "BagView", typeof(PPanel_Dll.Runtime));
+        UiWorld.Child(view, "Sort", typeof(PClickable_Dll.Runtime));
+        var pane = UiWorld.Child(view, "List", typeof(ItemPane), typeof(GridLayoutAlign)).GetComponent<ItemPane>();
+        var cell = UiWorld.Child(UiWorld.templates, "Cell");
+        UiWorld.Child(cell, "Name", typeof(PText));
+        typeof(ItemPane_Dll).GetField("_skinList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(pane, new[] { cell });
+        File.WriteAllText(Path.Combine(UiWorld.luaDir, "BagPanel.lua"),
+            "local P = {}\nfunction P.create() local o = {} for k, v in pairs(P) do o[k] = v end return o end\n" +
+            "function P:onInit(med) self.med = med end\n" +
+            "function P:onShow() local s = self\n" +
+            "  s.med:AddListener('Sort', CS.pure.ui.UIEventType.Click, function(n) s.sorted = n end)\n" +
+            "  s.med:SetPaneFactory('List', {draw = function(t, item, data) item:SetString('Name', data.name) end})\n" +
+            "  s.med:SetList('List', {{name = 'apple'}, {name = 'pear'}}, false) end\nreturn P");
+        var t = new UiWorld.Tree();
+        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(t.Bytes(t.Node(typeof(PanelSetting_Root), new object[0],
+            t.Node(typeof(PanelSetting_Module), new object[] { "module", "bag" },
+                t.Node(typeof(PanelSetting_Panel), new object[] { "mediatorName", "Bag", "mediatorType", MediatorType.Free, "layer", "Base", "prefab", "Assets/Res/UI/Bag.prefab" },
+                    t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", "BagPanel" }))))), "PanelManager"));
+
+        var med = PanelManager.Open("Bag");
+        Assert.True(Engine.FramesUntil(() => med.active && med.FindChild("List").GetComponentsInChildren<PText>().Length == 2));
+        var names = med.FindChild("List").GetComponentsInChildren<PText>();
+        Assert.Equal(new[] { "apple", "pear" }, new[] { names[0].text, names[1].text });
+        med.FindChild("Sort").GetComponent<PClickable_Dll>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+        Assert.Equal("Sort", med.controller.Get<string>("sorted"));
+        PanelManager.Close("Bag");
+        Assert.True(Engine.FramesUntil(() => !med.active));
+    }
+
     class Hud : IHud
     {
         public float depth { get; set; }
@@ -60,39 +95,70 @@ public class PanelTests
     public void Huds_are_ordered_as_siblings_by_depth_each_post_tick()
     {
         UiWorld.Ready();
-        HotfixTicker.Start();
-        HudManager.layer = CanvasManager.sceneGroup.GetChildAt(0);
-        var huds = new[] { 5f, 1f, 3f };
-        var list = new Hud[3];
-        for (int i = 0; i < 3; i++)
+        UiWorld.WithHotfixTicker(() =>
         {
-            list[i] = new Hud { depth = huds[i], transform = (RectTransform)new GameObject("hud" + i, typeof(RectTransform)).transform };
-            list[i].transform.SetParent(HudManager.panel, false);
-            HudManager.Show(list[i]);
-        }
-        Assert.True(Engine.FramesUntil(() => list[1].transform.GetSiblingIndex() == 0));
-        Assert.Equal(1, list[2].transform.GetSiblingIndex());
-        Assert.Equal(2, list[0].transform.GetSiblingIndex());
-        foreach (var h in list)
-        {
-            HudManager.Hide(h);
-            Object.DestroyImmediate(h.transform.gameObject);
-        }
+            HudManager.layer = CanvasManager.sceneGroup.GetChildAt(0);
+            var huds = new[] { 5f, 1f, 3f };
+            var list = new Hud[3];
+            for (int i = 0; i < 3; i++)
+            {
+                list[i] = new Hud { depth = huds[i], transform = (RectTransform)new GameObject("hud" + i, typeof(RectTransform)).transform };
+                list[i].transform.SetParent(HudManager.panel, false);
+                HudManager.Show(list[i]);
+            }
+            Assert.True(Engine.FramesUntil(() => list[1].transform.GetSiblingIndex() == 0));
+            Assert.Equal(1, list[2].transform.GetSiblingIndex());
+            Assert.Equal(2, list[0].transform.GetSiblingIndex());
+            foreach (var h in list)
+            {
+                HudManager.Hide(h);
+                Object.DestroyImmediate(h.transform.gameObject);
+            }
+        });
     }
 
     [Fact]
     public void Toast_shows_its_text_on_the_ui_root_at_the_reference_then_goes_back_to_the_pool_on_clear()
     {
         UiWorld.Ready();
-        HotfixTicker.Start();
-        var prefab = UiWorld.Prefab("Assets/Res/UI/Toast.prefab", "Toast");
-        UiWorld.Child(prefab, "Text", typeof(PText));
-        LogManager.Log(7, "Saved", "Assets/Res/UI/Toast.prefab", new Vector2(10, 20));
-        Transform toast = null;
-        Assert.True(Engine.FramesUntil(() => (toast = CanvasManager.uiRoot.Find("Toast(Clone)")) && toast.gameObject.activeSelf));
-        Assert.Equal("Saved", toast.GetComponentInChildren<PText>().text);
-        Assert.Equal(new Vector2(10, 20), ((RectTransform)toast).anchoredPosition);
-        LogManager.Clear();
-        Assert.False(toast.gameObject.activeInHierarchy);
+        UiWorld.WithHotfixTicker(() =>
+        {
+            var prefab = UiWorld.Prefab("Assets/Res/UI/Toast.prefab", "Toast");
+            UiWorld.Child(prefab, "Text", typeof(PText));
+            LogManager.Log(7, "Saved", "Assets/Res/UI/Toast.prefab", new Vector2(10, 20));
+            Transform toast = null;
+            Assert.True(Engine.FramesUntil(() => (toast = CanvasManager.uiRoot.Find("Toast(Clone)")) && toast.gameObject.activeSelf));
+            Assert.Equal("Saved", toast.GetComponentInChildren<PText>().text);
+            Assert.Equal(new Vector2(10, 20), ((RectTransform)toast).anchoredPosition);
+            LogManager.Clear();
+            Assert.False(toast.gameObject.activeInHierarchy);
+        });
+    }
+
+    [Fact]
+    public void Lua_fly_text_puts_its_style_and_value_on_the_float_text_layer_then_pools_them()
+    {
+        UiWorld.Ready();
+        UiWorld.WithHotfixTicker(() =>
+        {
+            var cam = new GameObject("cam").AddComponent<Camera>();
+            cam.transform.position = new Vector3(0, 0, -10);
+            SceneCenter.mainCamera = cam;
+            UiWorld.Prefab("Assets/Res/UI/Fly/Style.prefab", "Style", typeof(PBloodText));
+            UiWorld.Prefab("Assets/Res/UI/Fly/Num.prefab", "Num", typeof(PText));
+            LuaManager.luaState.DoString("CS.game.lua.BridgeCallEntity.Create(9101) CS.game.lua.BridgeCallEntity.Create(9102)");
+            EntityManager.Find<LuaEntity>(9102).Attach(new Aux_ServerData());
+            LuaManager.luaState.DoString("CS.game.ui.FlyTextManager.Fly(9101, 9102, {style = 'Assets/Res/UI/Fly/Style.prefab', " +
+                "list = {{style = 'Assets/Res/UI/Fly/Num.prefab', valueType = 2, value = '-42'}}})");
+            var layer = CanvasManager.sceneGroup.GetLayerByName("FloatText").transform;
+            Transform fly = null;
+            Assert.True(Engine.FramesUntil(() => (fly = layer.Find("Style(Clone)")) && fly.gameObject.activeSelf));
+            Assert.Equal("-42", fly.Find("Num(Clone)").GetComponent<PText>().text);
+            Assert.True(Engine.FramesUntil(() => !fly.gameObject.activeInHierarchy));
+            EntityManager.Remove(EntityManager.Find<LuaEntity>(9101));
+            EntityManager.Remove(EntityManager.Find<LuaEntity>(9102));
+            Object.DestroyImmediate(cam.gameObject);
+            SceneCenter.mainCamera = null;
+        });
     }
 }

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using game.manager;
 using game.mediator;
 using pure.assetdb;
 using pure.lua;
 using pure.refactor.serialize;
+using pure.ticker;
 using pure.ui;
 using pure.utils.mathTools;
 using UnityEngine;
@@ -16,7 +18,7 @@ static class UiWorld
     static bool s_ready;
     static AssetDB s_db;
     public static readonly string luaDir = Path.Combine(Engine.root, "lua");
-    static GameObject s_templates;
+    public static GameObject templates { get; private set; }
 
     public static void Ready()
     {
@@ -32,8 +34,8 @@ static class UiWorld
             Directory.CreateDirectory(luaDir);
             LuaManager.Init();
             LuaManager.luaState.DoString("package.path = [[" + luaDir.Replace('\\', '/') + "/?.lua]]");
-            s_templates = new GameObject("templates");
-            s_templates.SetActive(false);
+            templates = new GameObject("templates");
+            templates.SetActive(false);
             s_db = new AssetDB { versionCode = 1 };
             var bundle = new Asset_Bundle { file = "ui/views.ab", storge = AssetStorge.Stream };
             s_db.Add(AssetType.Bundle, bundle);
@@ -44,6 +46,29 @@ static class UiWorld
         {
             AssetDB.SetInstance(s_db);
             AssetUtils.ResetAddressBook();
+        }
+    }
+
+    static Action s_logic, s_post, s_late;
+
+    // Runs body with the game's frame callbacks (HotfixTicker) installed, then puts back what was there,
+    // so other tests don't get the game's ticks.
+    public static void WithHotfixTicker(Action body)
+    {
+        var saved = (GameTicker.logicCallback, GameTicker.postCallback, GameTicker.lateCallback);
+        if (s_post == null)
+        {
+            HotfixTicker.Start();
+            (s_logic, s_post, s_late) = (GameTicker.logicCallback, GameTicker.postCallback, GameTicker.lateCallback);
+        }
+        (GameTicker.logicCallback, GameTicker.postCallback, GameTicker.lateCallback) = (s_logic, s_post, s_late);
+        try
+        {
+            body();
+        }
+        finally
+        {
+            (GameTicker.logicCallback, GameTicker.postCallback, GameTicker.lateCallback) = saved;
         }
     }
 
@@ -60,7 +85,7 @@ static class UiWorld
     public static GameObject Prefab(string file, string name, params Type[] components)
     {
         var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(s_templates.transform, false);
+        go.transform.SetParent(templates.transform, false);
         foreach (var c in components) go.AddComponent(c);
         s_db.Add(AssetType.Prefab, new Asset_Prefab { file = file, bundleName = "ui/views.ab" });
         AssetBundle.AddContent(file, go);

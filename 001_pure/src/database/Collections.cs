@@ -106,7 +106,7 @@ namespace pure.database.kv
 
         public V this[K key]
         {
-            get { return _values[_index[key]]; }
+            get { return _index.TryGetValue(key, out var i) ? _values[i] : default(V); }
             set
             {
                 int i;

@@ -21,6 +21,7 @@ namespace pure.physic
         /// SetLogLevel registers again every time.
         /// </summary>
         private static bool s_started = false;
+        private static CppLogCallback s_logger;
 
         [DllImport(DLL, CallingConvention = CallingConvention.Cdecl)]
         static extern int nav_set_logger(CppLogCallback d, int logLevel);
@@ -245,7 +246,7 @@ namespace pure.physic
             }
 
             s_started = true;
-            nav_set_logger(logger, logLevel);
+            nav_set_logger(s_logger = logger, logLevel);
         }
 
         /// <summary>
@@ -253,7 +254,7 @@ namespace pure.physic
         /// </summary>
         public static void SetLogLevel(int logLevel)
         {
-            nav_set_logger(new CppLogCallback(print_string), logLevel);
+            nav_set_logger(s_logger = new CppLogCallback(print_string), logLevel);
         }
     }
 

@@ -33,7 +33,7 @@ namespace game.scene
 
         private ISceneData _sceneData;
         /// <summary>
-        /// Sets the state machine source before the load data. Throws if the machine is unknown or
+        /// Sets the load data before the state machine source. Throws if the machine is unknown or
         /// the scene file is empty.
         /// </summary>
         public void InitData(ISceneData data,SceneEntity prev)
@@ -45,7 +45,6 @@ namespace game.scene
             if (!MachineFileUtils.TryGet(machine,out var c)) {
                 throw new Exception($"{machine} lost");
             }
-            runtimeController.ChangeSource(c);
 
             // Global Unity settings, applied on every scene init: 16 MB async upload buffer and an
             // 8 ms upload slice per frame.
@@ -58,6 +57,8 @@ namespace game.scene
             // Keeps the extension, e.g. ".../scene_none_output.unity" gives
             // "scene_none_output.unity".
             name = System.IO.Path.GetFileName(loadData.scene);
+            // The machine enters its first act at once, so it is set after the load data.
+            runtimeController.ChangeSource(c);
             // Added to the ticker last, after all data is in place; do_dispose removes it again.
             GameTicker.sceneTicker.Add(this);
         }

@@ -83,7 +83,7 @@ namespace UnityEngine
             if (now == m_activeInHierarchy)
                 return;
             m_activeInHierarchy = now;
-            bool wake = now && !m_awoken;
+            bool wake = now;
             m_awoken |= wake;
             foreach (var c in m_components.ToArray())
             {
@@ -125,7 +125,7 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(componentType))
                 return componentType.IsInstanceOfType(m_transform) ? m_transform : ReplaceTransform(componentType);
             var c = Create(componentType);
-            if (m_awoken)
+            if (m_activeInHierarchy)
             {
                 EngineLoop.Awake(c);
                 if (c is Behaviour b)

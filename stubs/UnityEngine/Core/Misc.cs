@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: small enums, SystemInfo, Screen, FormerlySerializedAs, Scene, FloatComparer, MonoPInvokeCallback
+// Stand-in for the Unity engine: small enums, SystemInfo, Screen, FormerlySerializedAs, Scene and SceneManager, FloatComparer, MonoPInvokeCallback
 using System;
 using System.Collections.Generic;
 

@@ -425,7 +425,7 @@ namespace game.ai.firefx
                 }
             }
 
-            return BehaviorStatus.Success;
+            return BehaviorStatus.Running;
         }
 
         /// <summary>

@@ -2,10 +2,6 @@ using game.mono.ai;
 
 namespace mono.ai
 {
-    public sealed class SceneActData : SceneActData_Dll
-    {
-    }
-
     public sealed class NpcDialogData : NpcDialogData_Dll
     {
     }

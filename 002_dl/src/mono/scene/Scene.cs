@@ -1,0 +1,65 @@
+using game.mono.mono;
+using pure.scene;
+
+namespace mono.scene
+{
+    public sealed class SceneTicker : SceneTicker_Dll
+    {
+    }
+
+    public sealed class SceneStarter : SceneStarter_Dll
+    {
+    }
+
+    public sealed class PlaceRoot : PlaceRoot_Dll
+    {
+    }
+
+    public sealed class SceneRoot : SceneRoot_Dll
+    {
+    }
+
+    public sealed class PlaceAutoModeSetting : PlaceAutoModeSetting_Dll
+    {
+    }
+
+    public sealed class Region : Region_Dll
+    {
+    }
+
+    public sealed class Teleport : Teleport_Dll
+    {
+    }
+
+    public sealed class SaveArea : SaveArea_Dll
+    {
+    }
+
+    public sealed class WorldBossArea : WorldBossArea_Dll
+    {
+    }
+
+    public sealed class RenderSettingCache : RenderSettingCache_Dll
+    {
+    }
+
+    public sealed class FogProbe : FogProbe_Dll
+    {
+    }
+
+    public sealed class ReflectCamera : ReflectCamera_Dll
+    {
+    }
+
+    public sealed class EntityTicker : EntityTicker_Dll
+    {
+    }
+
+    public sealed class CombineModelPreview : CombineModelPreview_Dll
+    {
+    }
+
+    public sealed class InstanceIdCollection : InstanceIdCollection_Dll
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using game.tutor;
+
+namespace mono.tutor
+{
+    public sealed class TutorRegButton : TutorRegButton_Dll
+    {
+    }
+}

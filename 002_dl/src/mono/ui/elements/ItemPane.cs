@@ -1,0 +1,8 @@
+using game.ui;
+
+namespace mono.ui.elements
+{
+    public sealed class ItemPane : ItemPane_Dll
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using game.ui;
+
+namespace mono.ui.elements
+{
+    public sealed class PBloodText : PBloodText_Dll
+    {
+    }
+}

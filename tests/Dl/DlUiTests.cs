@@ -1,0 +1,74 @@
+using System.IO;
+using dl.UI;
+using game.mediator;
+using game.mediator.enums;
+using game.mediator.setting;
+using game.ui;
+using pure.database.tree;
+using pure.ui;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("engine")]
+public class DlUiTests
+{
+    [Fact]
+    public void Panel_lua_greys_a_button_and_fades_a_group_through_the_renderer()
+    {
+        UiWorld.Ready();
+        var view = UiWorld.Prefab("Assets/Res/UI/DlGray.prefab", "DlGrayView", typeof(PPanel_Dll.Runtime));
+        var buy = UiWorld.Child(view, "Buy", typeof(GrayButton));
+        buy.GetComponent<GrayButton>().components = new GrayComponent[0];
+        UiWorld.Child(buy, "Btn", typeof(Selectable));
+        var fade = UiWorld.Child(view, "Fade", typeof(UITransparent));
+        UiWorld.Child(fade, "Icon", typeof(Image));
+        File.WriteAllText(Path.Combine(UiWorld.luaDir, "DlGrayPanel.lua"),
+            "local P = {}\nfunction P.create() local o = {} for k, v in pairs(P) do o[k] = v end return o end\n" +
+            "function P:onInit(med) self.med = med end\n" +
+            "function P:onShow(obj) self.med:SetBool('Buy', false); self.med:SetFloat('Fade', 0.5) end\nreturn P");
+        var t = new UiWorld.Tree();
+        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(t.Bytes(t.Node(typeof(PanelSetting_Root), new object[0],
+            t.Node(typeof(PanelSetting_Module), new object[] { "module", "dlgray" },
+                t.Node(typeof(PanelSetting_Panel), new object[] { "mediatorName", "DlGray", "mediatorType", MediatorType.Base, "layer", "Top", "prefab", "Assets/Res/UI/DlGray.prefab" },
+                    t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", "DlGrayPanel", "showPhase", ShowHidePhase.BeforeFade }))))), "PanelManager"));
+
+        var med = PanelManager.Open("DlGray", "x");
+        Assert.True(Engine.FramesUntil(() => med.active && !med.FindChild("Buy").GetComponent<GrayButton>().GetValue()));
+        Assert.False(med.FindChild("Buy").GetComponentInChildren<Selectable>().interactable);
+        Assert.Equal(0.5f, med.FindChild("Fade").GetComponentInChildren<Image>().color.a);
+        PanelManager.Close("DlGray");
+        Assert.True(Engine.FramesUntil(() => !med.active));
+    }
+
+    [Fact]
+    public void Boss_mask_from_lua_puts_the_boss_on_the_map_and_follows_its_death()
+    {
+        UiWorld.Ready();
+        UiWorld.Prefab("Assets/Res/UI/BossIcon.prefab", "BossIcon");
+        var boss = new GameObject("boss");
+        boss.transform.position = new Vector3(4, 0, 6);
+        boss.AddComponent<mono.data.NpcPrefab>().id = 8801;
+        var go = new GameObject("sync");
+        go.SetActive(false);
+        go.AddComponent<mono.boss.MonsterSync>().group = new[] { new mono.boss.MonsterSync.NpcGroup { npcInstance = boss, npcName = "Boss", icon = new pure.assetdb.AssetPtr { file = "Assets/Res/UI/BossIcon.prefab" } } };
+        go.SetActive(true);
+        var added = new System.Collections.Generic.List<game.ai.entity.ISceneObject>();
+        MapManager.OnEntityChanged onChange = (en, act) => { if (act == (int)MapManager.Action.Add) added.Add(en); };
+        MapManager.AddListener(onChange);
+        pure.lua.LuaManager.luaState.DoString("CS.mono.boss.BridgeMonsterSync.SetMask(2)");
+        Assert.True(Engine.FramesUntil(() => added.Count > 0));
+        var icon = added[0];
+        var alive = icon.GetType().GetProperty("isAlive");
+        var dead = !(bool)alive.GetValue(icon);
+        pure.lua.LuaManager.luaState.DoString("CS.mono.boss.BridgeMonsterSync.SetMask(0)");
+        MapManager.RemoveListener(onChange);
+        MapManager.Remove(icon);
+        Object.DestroyImmediate(go);
+        Assert.True(dead);
+        Assert.True((bool)alive.GetValue(icon));
+        Assert.Single(added);
+        Assert.Equal(game.ai.entity.EntityType.EMapIcon, icon.entityType);
+        Assert.Equal(new Vector3(4, 0, 6), icon.position);
+    }
+}

@@ -1,0 +1,181 @@
+using System.Collections.Generic;
+using game.ai.entity;
+using game.mono.area;
+using game.ai.machine;
+using game.ai.scenetree;
+using game.lua;
+using game.manager;
+using game.mono.data;
+using game.mono.mono;
+using game.mono.range;
+using game.physic;
+using mono.area;
+using mono.data;
+using mono.scene;
+using pure.utils.polygen;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class MonoTests
+{
+    // Engine frames with the game's frame callbacks (HotfixTicker: entity manager and its main thread) as at the start.
+    static bool Frames(System.Func<bool> done, int timeoutMs = 5000)
+    {
+        var ok = false;
+        UiWorld.WithHotfixTicker(() => ok = Engine.FramesUntil(done, timeoutMs));
+        return ok;
+    }
+
+    // An NPC placed in the scene as its prefab would be, registered at scene start and made from Lua.
+    static IModelEntity Spawn(long id, Vector3 at, byte[] machineData, System.Action<NpcInstance> place = null)
+    {
+        World.Ready();
+        var go = new GameObject("npc_" + id);
+        go.transform.position = at;
+        var npc = go.AddComponent<NpcInstance>();
+        npc.id = id;
+        npc.npcData = go.AddComponent<NpcData>();
+        npc.npcData.npcId = 501;
+        npc.physicData = go.AddComponent<PhysicData>();
+        if (machineData != null)
+        {
+            npc.machineData = go.AddComponent<mono.ai.MachineData>();
+            ((mono.ai.MachineData)npc.machineData).data = machineData;
+        }
+        place?.Invoke(npc);
+        npc.OnSceneStart();
+        BridgeCallEntity.CreateNpcInstance(id);
+        return npc.entity;
+    }
+
+    [Fact]
+    public void Npc_placed_from_data_is_spawned_from_lua_and_ticks_its_machine()
+    {
+        var entity = Spawn(0x7701, new Vector3(3, 0, 3), MachineNodeTests.OneActionMachine(typeof(AIAct_SetMode), "mode", (int)ActionMode.Run));
+        Assert.NotNull(entity);
+        var ran = Frames(() => entity.mode == ActionMode.Run);
+        EntityManager.Remove(entity);
+        Assert.Equal(new Vector3(3, 0, 3), entity.position);
+        Assert.True(ran);
+    }
+
+    [Fact]
+    public void Event_area_ticked_by_its_scene_ticker_runs_its_area_action_for_an_npc_entering_and_reports_it_leaving()
+    {
+        var place = new GameObject("place");
+        place.AddComponent<SceneTicker>();
+        var go = new GameObject("area");
+        go.SetActive(false);
+        go.transform.SetParent(place.transform, false);
+        Area(go, 0, 0);
+        var invoke = go.AddComponent<EventAreaInvoke>();
+        invoke.detectInView = false;
+        invoke.detectFrame = 1;
+        var seen = new List<bool>();
+        invoke.AddListener((m, enter) => { if (((IModelEntity)m).id == 0x7702) seen.Add(enter); });
+        var tb = new TreeBytes();
+        TreeBytes.Serialize(go.AddComponent<mono.data.SceneActData>(), tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
+            tb.Node(typeof(SceneAct_SetNavLayer), new object[] { "layer", 5 }))));
+        go.AddComponent<AreaAction>().invoker = invoke;
+        go.SetActive(true);
+        var npc = Spawn(0x7702, new Vector3(2, 0, 2), null);
+        var entered = Frames(() => seen.Count == 1 && npc.navLayer == 5);
+        npc.MoveTo(new Vector3(8, 0, 8));
+        var left = Frames(() => seen.Count == 2);
+        EntityManager.Remove(npc);
+        Object.DestroyImmediate(place);
+        Assert.True(entered && left);
+        Assert.Equal(new[] { true, false }, seen);
+    }
+
+    [Fact]
+    public void Scene_starter_runs_its_start_up_tree_once_the_followed_npc_exists()
+    {
+        var place = new GameObject("place");
+        place.SetActive(false);
+        place.AddComponent<PlaceRoot>();
+        var tb = new TreeBytes();
+        var acts = place.AddComponent<mono.data.SceneActData>();
+        TreeBytes.Serialize(acts, tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
+            tb.Node(typeof(SceneAct_SetNavLayer), new object[] { "layer", 5 }))));
+        place.AddComponent<SceneStarter>().action = acts;
+        place.SetActive(true);
+        var starter = SceneCenter.root.GetComponent<SceneStarter_Dll>();
+        starter.StartAction();
+        var hero = Spawn(0x7703, Vector3.zero, null);
+        SceneCenter.followTarget = hero;
+        var ran = Frames(() => hero.navLayer == 5);
+        SceneCenter.followTarget = null;
+        EntityManager.Remove(hero);
+        Object.DestroyImmediate(place);
+        Assert.True(ran);
+    }
+
+    [Fact]
+    public void Sector_sight_over_the_scene_aoi_finds_the_npc_ahead_and_not_the_one_behind()
+    {
+        var viewer = Spawn(0x7704, new Vector3(30, 0, 30), null);
+        var ahead = Spawn(0x7705, new Vector3(30, 0, 33), null);
+        var behind = Spawn(0x7706, new Vector3(30, 0, 27), null);
+        Frames(() => false, 50);
+        var found = new List<IModelEntity>();
+        new SightData(SightShape.Sector, 5, 90).GetInsight(new SightSearch { aoi = SceneCenter.aoi, agent = SightAgent.Agent(viewer), work = SightWork.CanSee }, found);
+        foreach (var e in new[] { viewer, ahead, behind }) EntityManager.Remove(e);
+        Assert.Contains(ahead, found);
+        Assert.DoesNotContain(behind, found);
+    }
+
+    [Fact]
+    public void Npc_flees_to_a_random_point_of_an_escape_area_far_enough_from_the_threat()
+    {
+        var near = Area(new GameObject("near"), 40, 40);
+        var far = Area(new GameObject("far"), 60, 40);
+        var npc = Spawn(0x7707, new Vector3(41, 0, 41), null, n =>
+        {
+            n.escapeGroup = n.gameObject.AddComponent<EscapeGroup>();
+            n.escapeGroup.areas = new EventArea_Dll[] { near, far };
+        });
+        var group = npc.GetAttach<Aux_Npc>().escapeGroup;
+        EntityManager.Remove(npc);
+        Assert.True(group.TryGetEscapePosition(npc.position, 10, out var at));
+        Assert.True(far.InRange(at));
+        Assert.False(group.TryGetEscapePosition(npc.position, 40, out _));
+    }
+
+    [Fact]
+    public void Weather_under_the_scene_ticker_blends_the_scene_light_to_the_picked_weather()
+    {
+        var place = new GameObject("place");
+        place.AddComponent<SceneTicker>();
+        var sun = new GameObject("sun").AddComponent<Light>();
+        sun.color = Color.white;
+        var go = new GameObject("weather");
+        go.SetActive(false);
+        go.transform.SetParent(place.transform, false);
+        var weather = go.AddComponent<mono.fx.WeatherManager>();
+        weather.levels = new[] { new game.mono.fx.WeatherManager_Dll.Weather { light = Color.white, weight = 0 }, new game.mono.fx.WeatherManager_Dll.Weather { light = Color.red } };
+        weather.lights = new[] { new game.mono.fx.WeatherManager_Dll.LightCurve { light = sun, mode = game.mono.fx.WeatherManager_Dll.UpdateMode.RandomWeather } };
+        weather.updateMode = game.mono.fx.WeatherManager_Dll.UpdateMode.RandomWeather;
+        weather.duration = 0.05f;
+        weather.cameraFollow = new Transform[0];
+        go.SetActive(true);
+        var red = Frames(() => sun.color == Color.red);
+        Object.DestroyImmediate(place);
+        Assert.True(red);
+    }
+
+    static EventArea Area(GameObject go, float x, float z)
+    {
+        var area = go.AddComponent<EventArea>();
+        area.contours = new[] { V(x, z), V(x + 4, z), V(x + 4, z + 4), V(x, z + 4) };
+        area.triangles = new[] { new Triangle { a = 0, b = 1, c = 2 }, new Triangle { a = 0, b = 2, c = 3 } };
+        area.bounds = new Rect(x, z, 4, 4);
+        return area;
+    }
+
+    static Vertex V(float x, float z)
+    {
+        return new Vertex { x = x, z = z };
+    }
+}

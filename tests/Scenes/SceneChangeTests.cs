@@ -1,0 +1,86 @@
+using System;
+using game.scene;
+using pure.assetdb;
+using pure.lua;
+using pure.refactor.serialize;
+using pure.stateMachine.machine;
+using pure.ticker;
+using pure.utils.fileTools;
+using pure.utils.mathTools;
+using XLua;
+using Xunit;
+using HashCode = pure.utils.mathTools.HashCode;
+
+[Collection("engine")]
+public class SceneChangeTests
+{
+    static ByteWriter Child(Action<ByteWriter> fill)
+    {
+        var w = new ByteWriter();
+        fill(w);
+        return w;
+    }
+
+    // One machine "scene_test": a chain of states, one scene act each; a state that ends its act
+    // moves on at its end, one whose act keeps running moves on at its next run check.
+    static byte[] SceneMachine(params (Type act, CpxTransition.CheckMode next)[] acts)
+    {
+        var strings = Child(w => { foreach (var s in new[] { "scene_test", "Any", "act" }) w.WriteString(s); });
+        var machine = Child(w =>
+        {
+            w.WriteLong(1);
+            w.WriteChild(Child(a => { a.WriteInt(1); a.WriteInt(0); a.WriteInt(0); }));
+            w.WriteInt(acts.Length);
+            for (var i = 0; i < acts.Length; i++)
+            {
+                var (act, next) = acts[i];
+                var last = i == acts.Length - 1;
+                w.WriteChild(Child(st =>
+                {
+                    st.WriteInt(0);
+                    st.WriteInt(2);
+                    st.WriteInt(0);
+                    st.WriteInt(last ? 0 : 1);
+                    if (!last) st.WriteChild(Child(t => { t.WriteInt((int)next); t.WriteInt(i + 1); t.WriteByte(1); t.WriteByte(0); t.WriteByte(0); t.WriteInt(0); }));
+                    st.WriteInt(1);
+                    st.WriteByte(0);
+                    st.WriteInt(1);
+                    st.WriteChild(Child(c => { c.WriteInt(GUID.GetHashCode(act.FullName)); c.WriteLong(i); c.WriteChild(new ByteWriter()); c.WriteInt(0); }));
+                }));
+            }
+            w.WriteInt(0);
+            w.WriteInt(0);
+        });
+        var controller = Child(w => { w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteChild(machine); });
+        return Child(w => { w.WriteChild(strings); w.WriteChild(Child(p => p.WriteChild(controller))); }).ToBuffer();
+    }
+
+    [Fact]
+    public void Lua_scene_data_runs_the_scene_machine_acts_to_a_loaded_and_started_scene()
+    {
+        Engine.Start();
+        var bytes = SceneMachine((typeof(SceneAct_LoadScene), CpxTransition.CheckMode.End), (typeof(SceneAct_CallLoaded), CpxTransition.CheckMode.Run), (typeof(SceneAct_CallStart), 0));
+        var hash = HashCode.Parse(FileHash.ComputeMD5(bytes));
+        FileTools.WriteFile($"{FileTools.persistentCachePath}/machine/scene.bytes.{hash}", ByteArrayTools.Zip(bytes, 0, bytes.Length));
+        var am = new Asset_Machine { file = "machine/scene.bytes", storge = AssetStorge.Persist, hashCode = hash };
+        am.Read();
+        var db = new AssetDB();
+        db.Add(AssetType.Machine, am);
+        db.Add(AssetType.Scene, new Asset_Scene { file = "Assets/Scenes/place_7.unity", bundleName = "" });
+        AssetDB.SetInstance(db);
+
+        LuaManager.Init();
+        var lua = LuaManager.luaState;
+        lua.DoString("package.loaded.SceneManager = {onSceneLoaded = function() scene_loaded = true end, onSceneStarted = function() scene_started = true end}\n" +
+                     "package.loaded.bridge_notify = {notify_start = function() notified = true end}");
+        var data = lua.DoString<LuaTable>("return {id = 1, placeId = 7, sceneType = 1, file = 'Assets/Scenes/place_7.unity', machine = 'scene_test'}").Cast<ISceneData>();
+
+        var scene = SceneManager.ChangeScene(data);
+        Assert.Equal(7, scene.placeId);
+        Assert.True(Engine.FramesUntil(() => lua.Global.Get<bool>("scene_started")));
+        Assert.True(SceneManager.ready);
+        Assert.True(lua.Global.Get<bool>("scene_loaded") && lua.Global.Get<bool>("notified"));
+        Assert.True(UnityEngine.SceneManagement.SceneManager.GetSceneByPath("Assets/Scenes/place_7.unity").isLoaded);
+        scene.Dispose();
+    }
+}
