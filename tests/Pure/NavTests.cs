@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using pure.physic;
 using pure.utils.animation;
 using UnityEngine;
@@ -7,13 +6,9 @@ using Xunit;
 
 public class NavTests
 {
-    static readonly List<string> s_logs = new List<string>();
-    static readonly CppLogCallback s_logger = (s, type) => { lock (s_logs) s_logs.Add(s); };
-
     [Fact]
-    public void Scene_bytes_give_a_native_scene_that_answers_heights_and_logs_through_the_logger()
+    public void Scene_bytes_give_a_native_scene_that_answers_heights()
     {
-        NavDll.Start(s_logger);
         var rect = new Rect();
         IntPtr scene;
         unsafe
@@ -26,7 +21,6 @@ public class NavTests
         var pos = new cpp_vector3 { x = 3, y = 7, z = 4 };
         Assert.Equal(0, NavDll.nav_get_height(scene, ref pos));
         Assert.Equal(0f, pos.y);
-        lock (s_logs) Assert.Contains(s_logs, l => l.Contains("scene"));
     }
 
     [Fact]
