@@ -11,8 +11,6 @@ namespace Spine
         public string AnimationName { get; internal set; }
         public bool Loop { get; internal set; }
         public float MixDuration { get; set; }
-        public float AnimationEnd { get; internal set; }
-        public float TrackTime { get; internal set; }
         internal int m_Loops;
     }
 
@@ -42,10 +40,9 @@ namespace Spine
         {
             foreach (var e in new List<TrackEntry>(m_Tracks.Values))
             {
-                e.TrackTime += delta;
                 if (e.AnimationName == "<empty>")
                     continue;
-                int loops = e.AnimationEnd > 0f ? (int)(e.TrackTime / e.AnimationEnd) : e.m_Loops + 1;
+                int loops = e.m_Loops + 1;
                 if (loops > e.m_Loops && (e.Loop || e.m_Loops == 0))
                 {
                     e.m_Loops = loops;

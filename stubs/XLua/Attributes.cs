@@ -10,11 +10,8 @@ namespace XLua
 
     public class LuaCallCSharpAttribute : Attribute
     {
-        public GenFlag Flag { get; }
-
         public LuaCallCSharpAttribute(GenFlag flag = GenFlag.No)
         {
-            Flag = flag;
         }
     }
 

@@ -47,6 +47,20 @@ namespace XLua
             return top;
         }
 
+        public T Cast<T>()
+        {
+            var L = luaEnv.L;
+            var top = push(L);
+            try
+            {
+                return (T) luaEnv.translator.GetObject(L, -1, typeof(T));
+            }
+            finally
+            {
+                LuaAPI.lua_settop(L, top);
+            }
+        }
+
         public static implicit operator bool(LuaBase b)
         {
             return b is not null && !b.disposed;

@@ -98,11 +98,6 @@ namespace XLua.LuaDLL
 
         public static int xluaL_loadbuffer(IntPtr L, byte* buff, int size, string name) => luaL_loadbufferx(L, buff, (UIntPtr) size, name, null);
 
-        public static int xluaL_loadbuffer(IntPtr L, byte[] buff, int size, string name)
-        {
-            fixed (byte* p = buff) return xluaL_loadbuffer(L, p, size, name);
-        }
-
         // Raised as a C# exception: the callback guard turns it into a Lua error, so no longjmp crosses managed frames.
         public static int luaL_error(IntPtr L, string message) => throw new LuaException(message);
 

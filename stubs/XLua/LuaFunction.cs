@@ -184,20 +184,6 @@ namespace XLua
             }
         }
 
-        public T Cast<T>()
-        {
-            var L = luaEnv.L;
-            var top = push(L);
-            try
-            {
-                return (T) luaEnv.translator.GetObject(L, -1, typeof(T));
-            }
-            finally
-            {
-                LuaAPI.lua_settop(L, top);
-            }
-        }
-
         public override string ToString()
         {
             return "function :" + luaReference;

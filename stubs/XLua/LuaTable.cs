@@ -1,7 +1,5 @@
 // Replacement for the xLua runtime: C# handle on a Lua table
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using LuaAPI = XLua.LuaDLL.Lua;
 
 namespace XLua
@@ -120,27 +118,6 @@ namespace XLua
                     }
                     LuaAPI.lua_pop(L, 1);
                 }
-            }
-            finally
-            {
-                LuaAPI.lua_settop(L, top);
-            }
-        }
-
-        public IEnumerable GetKeys()
-        {
-            var keys = new List<object>();
-            ForEach<object, object>((k, v) => keys.Add(k));
-            return keys;
-        }
-
-        public T Cast<T>()
-        {
-            var L = luaEnv.L;
-            var top = push(L);
-            try
-            {
-                return (T) luaEnv.translator.GetObject(L, -1, typeof(T));
             }
             finally
             {

@@ -27,8 +27,8 @@ public class DlUiTests
             "local P = {}\nfunction P.create() local o = {} for k, v in pairs(P) do o[k] = v end return o end\n" +
             "function P:onInit(med) self.med = med end\n" +
             "function P:onShow(obj) self.med:SetBool('Buy', false); self.med:SetFloat('Fade', 0.5) end\nreturn P");
-        var t = new UiWorld.Tree();
-        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(t.Bytes(t.Node(typeof(PanelSetting_Root), new object[0],
+        var t = new TreeBytes();
+        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(t.Tree(t.Node(typeof(PanelSetting_Root), new object[0],
             t.Node(typeof(PanelSetting_Module), new object[] { "module", "dlgray" },
                 t.Node(typeof(PanelSetting_Panel), new object[] { "mediatorName", "DlGray", "mediatorType", MediatorType.Base, "layer", "Top", "prefab", "Assets/Res/UI/DlGray.prefab" },
                     t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", "DlGrayPanel", "showPhase", ShowHidePhase.BeforeFade }))))), "PanelManager"));

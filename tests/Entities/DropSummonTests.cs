@@ -8,13 +8,6 @@ using Xunit;
 [Collection("engine")]
 public class DropSummonTests
 {
-    static bool Frames(System.Func<bool> done)
-    {
-        var ok = false;
-        UiWorld.WithHotfixTicker(() => ok = Engine.FramesUntil(done));
-        return ok;
-    }
-
     [Fact]
     public void Lua_drop_data_loads_its_prefab_and_lands_a_drop_entity_at_its_destination()
     {
@@ -26,7 +19,7 @@ public class DropSummonTests
             " src = CS.UnityEngine.Vector3(1, 0, 1), dst = CS.UnityEngine.Vector3(4, 0, 5), begtime = -1, duetime = 30, dropType = 0, variant = 0," +
             " overdue = function() return false end, canPick = function() return true end, isPicked = function() return false end})");
         LuaEntity drop = null;
-        var landed = Frames(() => (drop = EntityManager.Find<LuaEntity>(9101)) != null && drop.data is Aux_Drop);
+        var landed = UiWorld.Frames(() => (drop = EntityManager.Find<LuaEntity>(9101)) != null && drop.data is Aux_Drop);
         if (drop != null) EntityManager.Remove(drop);
         Assert.True(landed);
         Assert.Equal(new Vector3(4, 0, 5), drop.position);
@@ -46,7 +39,7 @@ public class DropSummonTests
             "CS.game.lua.BridgeCallEntity.CreateSummon(9102, {id = 9103, prefab = 'Assets/Res/Npc/Imp.prefab', duetime = 0})");
         var host = EntityManager.Find<LuaEntity>(9102);
         IModelEntity npc = null;
-        var ran = Frames(() => (npc = EntityManager.Find<IModelEntity>(9103)) != null && npc.mode == ActionMode.Run);
+        var ran = UiWorld.Frames(() => (npc = EntityManager.Find<IModelEntity>(9103)) != null && npc.mode == ActionMode.Run);
         var follows = ran ? npc.targets.GetSlot(TargetType.Follow).entity : null;
         if (npc != null) EntityManager.Remove(npc);
         EntityManager.Remove(host);

@@ -8,17 +8,11 @@ using pure.refactor.serialize;
 using pure.stateMachine.machine;
 using pure.utils.mathTools;
 using Xunit;
+using static TreeBytes;
 
 [Collection("engine")]
 public class MachineNodeTests
 {
-    static ByteWriter Child(Action<ByteWriter> fill)
-    {
-        var w = new ByteWriter();
-        fill(w);
-        return w;
-    }
-
     // Controller "npc" with one machine whose only state "A" runs one action of type node with the given int field.
     internal static byte[] OneActionMachine(Type node, string field, int value)
     {

@@ -19,14 +19,6 @@ using Xunit;
 [Collection("engine")]
 public class MonoTests
 {
-    // Engine frames with the game's frame callbacks (HotfixTicker: entity manager and its main thread) as at the start.
-    static bool Frames(System.Func<bool> done, int timeoutMs = 5000)
-    {
-        var ok = false;
-        UiWorld.WithHotfixTicker(() => ok = Engine.FramesUntil(done, timeoutMs));
-        return ok;
-    }
-
     // An NPC placed in the scene as its prefab would be, registered at scene start and made from Lua.
     static IModelEntity Spawn(long id, Vector3 at, byte[] machineData, System.Action<NpcInstance> place = null)
     {
@@ -54,7 +46,7 @@ public class MonoTests
     {
         var entity = Spawn(0x7701, new Vector3(3, 0, 3), MachineNodeTests.OneActionMachine(typeof(AIAct_SetMode), "mode", (int)ActionMode.Run));
         Assert.NotNull(entity);
-        var ran = Frames(() => entity.mode == ActionMode.Run);
+        var ran = UiWorld.Frames(() => entity.mode == ActionMode.Run);
         EntityManager.Remove(entity);
         Assert.Equal(new Vector3(3, 0, 3), entity.position);
         Assert.True(ran);
@@ -80,9 +72,9 @@ public class MonoTests
         go.AddComponent<AreaAction>().invoker = invoke;
         go.SetActive(true);
         var npc = Spawn(0x7702, new Vector3(2, 0, 2), null);
-        var entered = Frames(() => seen.Count == 1 && npc.navLayer == 5);
+        var entered = UiWorld.Frames(() => seen.Count == 1 && npc.navLayer == 5);
         npc.MoveTo(new Vector3(8, 0, 8));
-        var left = Frames(() => seen.Count == 2);
+        var left = UiWorld.Frames(() => seen.Count == 2);
         EntityManager.Remove(npc);
         Object.DestroyImmediate(place);
         Assert.True(entered && left);
@@ -105,7 +97,7 @@ public class MonoTests
         starter.StartAction();
         var hero = Spawn(0x7703, Vector3.zero, null);
         SceneCenter.followTarget = hero;
-        var ran = Frames(() => hero.navLayer == 5);
+        var ran = UiWorld.Frames(() => hero.navLayer == 5);
         SceneCenter.followTarget = null;
         EntityManager.Remove(hero);
         Object.DestroyImmediate(place);
@@ -118,7 +110,7 @@ public class MonoTests
         var viewer = Spawn(0x7704, new Vector3(30, 0, 30), null);
         var ahead = Spawn(0x7705, new Vector3(30, 0, 33), null);
         var behind = Spawn(0x7706, new Vector3(30, 0, 27), null);
-        Frames(() => false, 50);
+        UiWorld.Frames(() => false, 50);
         var found = new List<IModelEntity>();
         new SightData(SightShape.Sector, 5, 90).GetInsight(new SightSearch { aoi = SceneCenter.aoi, agent = SightAgent.Agent(viewer), work = SightWork.CanSee }, found);
         foreach (var e in new[] { viewer, ahead, behind }) EntityManager.Remove(e);
@@ -160,7 +152,7 @@ public class MonoTests
         weather.duration = 0.05f;
         weather.cameraFollow = new Transform[0];
         go.SetActive(true);
-        var red = Frames(() => sun.color == Color.red);
+        var red = UiWorld.Frames(() => sun.color == Color.red);
         Object.DestroyImmediate(place);
         Assert.True(red);
     }

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
 using game.ai.dialog;
 using game.ai.auxliliary;
 using game.ai.client;
@@ -13,7 +11,6 @@ using game.mono.ai;
 using game.mono.data;
 using game.scene;
 using pure.assetdb;
-using pure.database.tree;
 using pure.utils.fileTools;
 using HashCode = pure.utils.mathTools.HashCode;
 using pure.lua;
@@ -22,72 +19,6 @@ using pure.stateMachine.machine;
 using pure.utils.mathTools;
 using UnityEngine;
 using Xunit;
-
-// Tree bytes in the layout Bin2Tree reads: string table block, then node blocks.
-sealed class TreeBytes
-{
-    readonly List<string> _strings = new List<string>();
-
-    int S(string s)
-    {
-        var i = _strings.IndexOf(s);
-        if (i < 0) { _strings.Add(s); i = _strings.Count - 1; }
-        return i;
-    }
-
-    static ByteWriter Child(Action<ByteWriter> fill)
-    {
-        var w = new ByteWriter();
-        fill(w);
-        return w;
-    }
-
-    // fields: name followed by a value writer; values are int, float, bool or string.
-    public ByteWriter Node(Type t, object[] fields, params ByteWriter[] children)
-    {
-        return Child(w =>
-        {
-            w.WriteInt(GUID.GetHashCode(t.FullName));
-            w.WriteChild(Child(f =>
-            {
-                for (var i = 0; i < fields.Length; i += 2)
-                {
-                    f.WriteInt(S((string)fields[i]));
-                    var v = fields[i + 1];
-                    f.WriteChild(Child(b =>
-                    {
-                        if (v is int n) b.WriteInt(n);
-                        else if (v is float x) b.WriteFloat(x);
-                        else if (v is bool o) b.WriteByte((byte)(o ? 1 : 0));
-                        else b.WriteInt(S((string)v));
-                    }));
-                }
-            }));
-            w.WriteInt(children.Length);
-            foreach (var c in children) w.WriteChild(c);
-        });
-    }
-
-    // An old-format tree file (TreePackageExpired): string table, then (name, tree) entries.
-    public byte[] Package(string name, ByteWriter root)
-    {
-        var n = S(name);
-        return Child(w => { w.WriteChild(Child(s => { foreach (var x in _strings) s.WriteString(x); })); w.WriteChild(Child(l => { l.WriteInt(n); l.WriteChild(root); })); }).ToBuffer();
-    }
-
-    public byte[] Tree(ByteWriter root)
-    {
-        return Child(w => { w.WriteChild(Child(s => { foreach (var x in _strings) s.WriteString(x); })); w.WriteChild(root); }).ToBuffer();
-    }
-
-    // What the engine's serializer fills in a TreeData_Dll component.
-    public static void Serialize<T>(TreeData_Dll<T> c, byte[] data) where T : TreeCore
-    {
-        var t = typeof(TreeData_Dll<T>);
-        t.GetField("_data", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, data);
-        t.GetField("_contentHash", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, data.Length * 31 + data[data.Length - 1]);
-    }
-}
 
 [Collection("engine")]
 public class PlotTests

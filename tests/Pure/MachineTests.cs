@@ -3,6 +3,7 @@ using pure.refactor.serialize;
 using pure.stateMachine.core;
 using pure.stateMachine.machine;
 using Xunit;
+using static TreeBytes;
 
 public class MachineTests
 {
@@ -14,13 +15,6 @@ public class MachineTests
     }
 
     // Strings: 0 "hero", 1 "Any", 2 "A", 3 "B", 4 "speed".
-    static ByteWriter Child(System.Action<ByteWriter> fill)
-    {
-        var w = new ByteWriter();
-        fill(w);
-        return w;
-    }
-
     static ByteWriter State(int name, int priority, bool useStatePriority, ByteWriter[] transitions)
     {
         return Child(w =>

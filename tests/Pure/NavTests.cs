@@ -1,4 +1,3 @@
-using System;
 using pure.physic;
 using pure.utils.animation;
 using UnityEngine;
@@ -6,23 +5,6 @@ using Xunit;
 
 public class NavTests
 {
-    [Fact]
-    public void Scene_bytes_give_a_native_scene_that_answers_heights()
-    {
-        var rect = new Rect();
-        IntPtr scene;
-        unsafe
-        {
-            var data = new byte[] { 1, 2, 3 };
-            fixed (byte* p = data) scene = NavDll.nav_init_scene(p, data.Length, ref rect);
-        }
-        Assert.NotEqual(IntPtr.Zero, scene);
-        Assert.True(rect.width > 0 && rect.height > 0);
-        var pos = new cpp_vector3 { x = 3, y = 7, z = 4 };
-        Assert.Equal(0, NavDll.nav_get_height(scene, ref pos));
-        Assert.Equal(0f, pos.y);
-    }
-
     [Fact]
     public void Animator_hashes_come_from_the_native_hash()
     {

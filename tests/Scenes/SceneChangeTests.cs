@@ -9,18 +9,12 @@ using pure.utils.fileTools;
 using pure.utils.mathTools;
 using XLua;
 using Xunit;
+using static TreeBytes;
 using HashCode = pure.utils.mathTools.HashCode;
 
 [Collection("engine")]
 public class SceneChangeTests
 {
-    static ByteWriter Child(Action<ByteWriter> fill)
-    {
-        var w = new ByteWriter();
-        fill(w);
-        return w;
-    }
-
     // One machine "scene_test": a chain of states, one scene act each; a state that ends its act
     // moves on at its end, one whose act keeps running moves on at its next run check.
     static byte[] SceneMachine(params (Type act, CpxTransition.CheckMode next)[] acts)

@@ -29,8 +29,8 @@ public class PanelTests
             "function P:onInit(med) self.med = med end\n" +
             "function P:onShow(obj) self.med:SetString('Title', obj); self.med:SetString('Gold', '120'); self.title = self.med:GetString('Title') end\n" +
             "function P:onHide() self.hidden = true end\nreturn P");
-        var t = new UiWorld.Tree();
-        var bytes = t.Bytes(t.Node(typeof(PanelSetting_Root), new object[0],
+        var t = new TreeBytes();
+        var bytes = t.Tree(t.Node(typeof(PanelSetting_Root), new object[0],
             t.Node(typeof(PanelSetting_Module), new object[] { "module", "shop" },
                 t.Node(typeof(PanelSetting_Panel), new object[] { "mediatorName", "Shop", "mediatorType", MediatorType.Base, "layer", "Top", "prefab", "Assets/Res/UI/Shop.prefab" },
                     t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", "ShopPanel", "showPhase", ShowHidePhase.BeforeFade })))));
@@ -69,8 +69,8 @@ public class PanelTests
             "  s.med:AddListener('Sort', CS.pure.ui.UIEventType.Click, function(n) s.sorted = n end)\n" +
             "  s.med:SetPaneFactory('List', {draw = function(t, item, data) item:SetString('Name', data.name) end})\n" +
             "  s.med:SetList('List', {{name = 'apple'}, {name = 'pear'}}, false) end\nreturn P");
-        var t = new UiWorld.Tree();
-        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(t.Bytes(t.Node(typeof(PanelSetting_Root), new object[0],
+        var t = new TreeBytes();
+        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(t.Tree(t.Node(typeof(PanelSetting_Root), new object[0],
             t.Node(typeof(PanelSetting_Module), new object[] { "module", "bag" },
                 t.Node(typeof(PanelSetting_Panel), new object[] { "mediatorName", "Bag", "mediatorType", MediatorType.Free, "layer", "Base", "prefab", "Assets/Res/UI/Bag.prefab" },
                     t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", "BagPanel" }))))), "PanelManager"));

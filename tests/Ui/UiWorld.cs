@@ -1,14 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using game.manager;
 using game.mediator;
 using pure.assetdb;
 using pure.lua;
-using pure.refactor.serialize;
 using pure.ticker;
 using pure.ui;
-using pure.utils.mathTools;
 using UnityEngine;
 
 // The UI as the start sets it up: canvas groups from a LayerSetting, the Lua env, and code-built prefabs
@@ -72,6 +69,14 @@ static class UiWorld
         }
     }
 
+    // Engine frames with the game's frame callbacks (HotfixTicker: entity manager and its main thread) as at the start.
+    public static bool Frames(Func<bool> done, int timeoutMs = 5000)
+    {
+        var ok = false;
+        WithHotfixTicker(() => ok = Engine.FramesUntil(done, timeoutMs));
+        return ok;
+    }
+
     static Canvas Group(GameObject root, string name, params string[] layers)
     {
         var go = new GameObject(name, typeof(RectTransform));
@@ -84,9 +89,7 @@ static class UiWorld
     // A prefab built by code, kept under an inactive holder and registered where the loader looks.
     public static GameObject Prefab(string file, string name, params Type[] components)
     {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(templates.transform, false);
-        foreach (var c in components) go.AddComponent(c);
+        var go = Child(templates, name, components);
         s_db.Add(AssetType.Prefab, new Asset_Prefab { file = file, bundleName = "ui/views.ab" });
         AssetBundle.AddContent(file, go);
         return go;
@@ -98,52 +101,5 @@ static class UiWorld
         go.transform.SetParent(parent.transform, false);
         foreach (var c in components) go.AddComponent(c);
         return go;
-    }
-
-    // Tree bytes in Bin2Tree's format: string table, then nodes of (code, fields, children).
-    public class Tree
-    {
-        readonly List<string> _strings = new List<string>();
-
-        int S(string s)
-        {
-            var i = _strings.IndexOf(s);
-            if (i < 0) { _strings.Add(s); i = _strings.Count - 1; }
-            return i;
-        }
-
-        public ByteWriter Node(Type t, object[] fields, params ByteWriter[] children)
-        {
-            var w = new ByteWriter();
-            w.WriteInt(GUID.GetHashCode(t.FullName));
-            var block = new ByteWriter();
-            for (int i = 0; i < fields.Length; i += 2)
-            {
-                block.WriteInt(S((string)fields[i]));
-                var v = new ByteWriter();
-                switch (fields[i + 1])
-                {
-                    case string s: v.WriteInt(S(s)); break;
-                    case bool b: v.WriteByte((byte)(b ? 1 : 0)); break;
-                    case float f: v.WriteFloat(f); break;
-                    default: v.WriteInt(Convert.ToInt32(fields[i + 1])); break;
-                }
-                block.WriteChild(v);
-            }
-            w.WriteChild(block);
-            w.WriteInt(children.Length);
-            foreach (var c in children) w.WriteChild(c);
-            return w;
-        }
-
-        public byte[] Bytes(ByteWriter root)
-        {
-            var strings = new ByteWriter();
-            foreach (var s in _strings) strings.WriteString(s);
-            var w = new ByteWriter();
-            w.WriteChild(strings);
-            w.WriteChild(root);
-            return w.ToBuffer();
-        }
     }
 }

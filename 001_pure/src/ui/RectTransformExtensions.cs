@@ -18,12 +18,22 @@ namespace pure.ui
 
         public static Rect GetScreenBounds(this RectTransform t)
         {
-            var cam = canvas_camera(t);
+            return bounds(t, null, canvas_camera(t));
+        }
+
+        public static Rect GetBounds(this RectTransform t, RectTransform relative = null)
+        {
+            return bounds(t, relative, null);
+        }
+
+        private static Rect bounds(RectTransform t, RectTransform relative, Camera cam)
+        {
             var r = t.rect;
             Vector2 min = new Vector2(float.MaxValue, float.MaxValue), max = -min;
             for (int i = 0; i < 4; i++)
             {
                 var p = t.TransformPoint(new Vector3((i & 1) == 0 ? r.xMin : r.xMax, (i & 2) == 0 ? r.yMin : r.yMax));
+                if (relative) p = relative.InverseTransformPoint(p);
                 Vector2 s = cam ? cam.WorldToScreenPoint(p) : p;
                 min = Vector2.Min(min, s);
                 max = Vector2.Max(max, s);

@@ -1,12 +1,6 @@
 // Stand-in for the Unity engine: Application (paths set by EngineLoop.Configure, quit, log callbacks)
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        LinuxPlayer = 13,
-        Android = 11
-    }
-
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -22,11 +16,6 @@ namespace UnityEngine
         public static string persistentDataPath { get; internal set; } = "Persistent";
 
         public static string temporaryCachePath { get; internal set; } = "Temp";
-
-        public static RuntimePlatform platform
-        {
-            get { return RuntimePlatform.LinuxPlayer; }
-        }
 
         public static bool isPlaying
         {

@@ -137,36 +137,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !m_predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return m_predicate(); }
-        }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         volatile bool m_isDone;

@@ -55,17 +55,5 @@ namespace UnityEngine
         {
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
         }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-                Write(LogType.Assert, "Assertion failed", Environment.StackTrace);
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-                Write(LogType.Assert, message?.ToString() ?? "Null", Environment.StackTrace);
-        }
     }
 }

@@ -265,24 +265,6 @@ namespace UnityEngine
             return default;
         }
 
-        public static GameObject Find(string name)
-        {
-            var path = name.TrimStart('/');
-            int slash = path.IndexOf('/');
-            foreach (GameObject go in EngineLoop.AllObjects(typeof(GameObject)))
-            {
-                if (slash < 0 && go.name == path)
-                    return go;
-                if (slash > 0 && go.m_transform.parent == null && go.name == path.Substring(0, slash))
-                {
-                    var t = go.m_transform.Find(path.Substring(slash + 1));
-                    if (t != null && t.gameObject.m_activeInHierarchy)
-                        return t.gameObject;
-                }
-            }
-            return null;
-        }
-
         internal override void DestroyNow()
         {
             if (m_destroyed)

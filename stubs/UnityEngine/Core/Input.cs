@@ -4,8 +4,7 @@ namespace UnityEngine
     public enum TouchType
     {
         Direct = 0,
-        Indirect = 1,
-        Stylus = 2
+        Indirect = 1
     }
 
     public struct Touch

@@ -26,8 +26,7 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         static readonly HttpClient s_client = new HttpClient();
@@ -38,14 +37,8 @@ namespace UnityEngine.Networking
 
         public UnityWebRequest(string url, string method)
         {
-            this.url = url;
-            this.method = method;
             m_message = new HttpRequestMessage(new HttpMethod(method), url);
         }
-
-        public string url { get; }
-
-        public string method { get; }
 
         public DownloadHandler downloadHandler { get; set; }
 
@@ -75,7 +68,7 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             if (m_body != null)
             {
                 m_message.Content = new ByteArrayContent(m_body);
@@ -131,7 +124,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public static class UnityWebRequestAssetBundle

@@ -97,13 +97,6 @@ namespace UnityEngine
         {
         }
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (var o in EngineLoop.AllObjects(typeof(T)))
-                return (T)o;
-            return null;
-        }
-
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var list = new List<T>();
@@ -115,11 +108,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Clone(original, null, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Clone(original, parent, false);
         }
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
@@ -200,7 +188,6 @@ namespace UnityEngine
         NotEditable = 8,
         DontSaveInEditor = 4,
         DontSaveInBuild = 16,
-        DontSave = 52,
-        HideAndDontSave = 61
+        DontSave = 52
     }
 }

@@ -183,11 +183,6 @@ namespace UnityEngine
             get { return rotation * new Vector3(0, 1, 0); }
         }
 
-        public Vector3 right
-        {
-            get { return rotation * new Vector3(1, 0, 0); }
-        }
-
         public Matrix4x4 localToWorldMatrix
         {
             get

@@ -29,16 +29,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static float Max(params float[] values)
-        {
-            if (values.Length == 0)
-                return 0f;
-            float m = values[0];
-            foreach (var v in values)
-                m = v > m ? v : m;
-            return m;
-        }
-
         public static int Max(int a, int b) { return a > b ? a : b; }
         public static float Max(float a, float b) { return a > b ? a : b; }
         public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }

@@ -9,8 +9,7 @@ namespace UnityEngine
         Default = 0,
         Once = 1,
         Clamp = 1,
-        Loop = 2,
-        ClampForever = 8
+        Loop = 2
     }
 
     public enum PlayMode

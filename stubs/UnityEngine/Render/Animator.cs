@@ -61,7 +61,6 @@ namespace UnityEngine
             return m_Values.TryGetValue(id, out var v) ? v : 0f;
         }
 
-        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }

@@ -67,7 +67,6 @@ namespace UnityEngine
         public bool cull { get; set; }
 
         public Color GetColor() { return m_Color; }
-        public void SetColor(Color color) { m_Color = color; }
         public void SetAlpha(float alpha) { m_Color.a = alpha; }
         public void SetMesh(Mesh mesh) { this.mesh = mesh; }
         public void SetMaterial(Material material, int index) { this.material = material; }

@@ -56,7 +56,6 @@ namespace UnityEngine
         public Material material { get; set; }
         public int ignoreLayers { get; set; }
         public float aspectRatio { get; set; } = 1f;
-        public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 10f;
         public float nearClipPlane { get; set; } = 0.1f;
         public float farClipPlane { get; set; } = 100f;
@@ -140,8 +139,7 @@ namespace UnityEngine
     {
         Skybox = 1,
         SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
+        Depth = 3
     }
 
     public enum DepthTextureMode
@@ -153,23 +151,17 @@ namespace UnityEngine
 
     public enum FogMode
     {
-        Linear = 1,
-        Exponential = 2,
         ExponentialSquared = 3
     }
 
     public enum RenderMode
     {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
+        ScreenSpaceOverlay = 0
     }
 
     public enum AnimatorCullingMode
     {
-        AlwaysAnimate = 0,
-        CullUpdateTransforms = 1,
-        CullCompletely = 2
+        AlwaysAnimate = 0
     }
 
     public struct CombineInstance
@@ -211,15 +203,12 @@ namespace UnityEngine.Rendering
 
     public enum AmbientMode
     {
-        Skybox = 0,
-        Trilight = 1,
-        Flat = 3
+        Skybox = 0
     }
 
     public enum DefaultReflectionMode
     {
-        Skybox = 0,
-        Custom = 1
+        Skybox = 0
     }
 
     public enum CameraEvent
@@ -233,8 +222,6 @@ namespace UnityEngine.Rendering
 
     public enum BuiltinRenderTextureType
     {
-        CurrentActive = 1,
-        CameraTarget = 2,
         Depth = 3
     }
 

@@ -19,10 +19,6 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count, MaterialPropertyBlock properties, Rendering.ShadowCastingMode castShadows, bool receiveShadows)
-        {
-        }
-
         public static void ExecuteCommandBuffer(Rendering.CommandBuffer buffer)
         {
         }

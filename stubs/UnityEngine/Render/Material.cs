@@ -22,7 +22,6 @@ namespace UnityEngine
         public static void SetGlobalMatrix(string name, Matrix4x4 value) { s_Globals[PropertyToID(name)] = value; }
         public static void SetGlobalVector(string name, Vector4 value) { s_Globals[PropertyToID(name)] = value; }
         public static void SetGlobalTexture(int nameID, Texture value) { s_Globals[nameID] = value; }
-        public static void SetGlobalTexture(string name, Texture value) { s_Globals[PropertyToID(name)] = value; }
 
         public static Shader Find(string name)
         {

@@ -80,19 +80,9 @@ namespace UnityEngine
             m_Colors.AddRange(inColors);
         }
 
-        public void SetColors(Color32[] inColors)
-        {
-            SetColors(new List<Color32>(inColors));
-        }
-
         public void SetColors(List<Color> inColors)
         {
             SetColors(inColors.ConvertAll(c => (Color32)c));
-        }
-
-        public void SetColors(Color[] inColors)
-        {
-            SetColors(new List<Color>(inColors).ConvertAll(c => (Color32)c));
         }
 
         public void SetUVs(int channel, List<Vector4> uvs)
@@ -105,12 +95,6 @@ namespace UnityEngine
         public void SetUVs(int channel, List<Vector3> uvs) { SetUVs(channel, uvs.ConvertAll(v => (Vector4)v)); }
         public void SetUVs(int channel, Vector2[] uvs) { SetUVs(channel, new List<Vector2>(uvs)); }
         public void SetUVs(int channel, Vector4[] uvs) { SetUVs(channel, new List<Vector4>(uvs)); }
-
-        public void GetUVs(int channel, List<Vector2> uvs)
-        {
-            uvs.Clear();
-            uvs.AddRange(m_UVs[channel].ConvertAll(v => (Vector2)v));
-        }
 
         public void GetUVs(int channel, List<Vector4> uvs)
         {

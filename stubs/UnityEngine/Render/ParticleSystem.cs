@@ -12,11 +12,6 @@ namespace UnityEngine
             get { return new MainModule(this); }
         }
 
-        public void Play()
-        {
-            Play(true);
-        }
-
         public void Play(bool withChildren)
         {
             foreach (var p in withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this })

@@ -11,15 +11,12 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
+        Bilinear = 1
     }
 
     public enum RenderTextureReadWrite
     {
-        Default = 0,
-        Linear = 1,
-        sRGB = 2
+        Default = 0
     }
 
     public enum RenderTextureMemoryless

@@ -13,8 +13,7 @@ namespace UnityEngine.UI
         public enum MovementType
         {
             Unrestricted = 0,
-            Elastic = 1,
-            Clamped = 2
+            Elastic = 1
         }
 
         public enum ScrollbarVisibility
@@ -115,9 +114,7 @@ namespace UnityEngine.UI
         public enum Direction
         {
             LeftToRight = 0,
-            RightToLeft = 1,
-            BottomToTop = 2,
-            TopToBottom = 3
+            BottomToTop = 2
         }
 
         public Direction direction { get; set; }
@@ -129,7 +126,6 @@ namespace UnityEngine.UI
         {
             LeftToRight = 0,
             RightToLeft = 1,
-            BottomToTop = 2,
             TopToBottom = 3
         }
 

@@ -22,8 +22,6 @@ namespace UnityEngine.UI
             set { m_Interactable = value; }
         }
 
-        protected SelectionState currentSelectionState { get; private set; }
-
         public void Select()
         {
             if (EventSystem.current)
@@ -47,11 +45,6 @@ namespace UnityEngine.UI
                 DoStateTransition(IsInteractable() ? SelectionState.Normal : SelectionState.Disabled, false);
         }
 
-        public void OnPointerEnter(PointerEventData eventData)
-        {
-            DoStateTransition(IsInteractable() ? SelectionState.Highlighted : SelectionState.Disabled, false);
-        }
-
         public virtual void OnPointerExit(PointerEventData eventData)
         {
             DoStateTransition(IsInteractable() ? SelectionState.Normal : SelectionState.Disabled, false);
@@ -59,7 +52,6 @@ namespace UnityEngine.UI
 
         protected virtual void DoStateTransition(SelectionState state, bool instant)
         {
-            currentSelectionState = state;
         }
     }
 }

@@ -213,42 +213,12 @@ namespace UnityEngine.UI
             }
         }
 
-        public float lineSpacing
-        {
-            get { return m_LineSpacing; }
-            set
-            {
-                m_LineSpacing = value;
-                SetVerticesDirty();
-            }
-        }
-
         public TextAnchor alignment
         {
             get { return m_Alignment; }
             set
             {
                 m_Alignment = value;
-                SetVerticesDirty();
-            }
-        }
-
-        public HorizontalWrapMode horizontalOverflow
-        {
-            get { return m_HorizontalOverflow; }
-            set
-            {
-                m_HorizontalOverflow = value;
-                SetVerticesDirty();
-            }
-        }
-
-        public VerticalWrapMode verticalOverflow
-        {
-            get { return m_VerticalOverflow; }
-            set
-            {
-                m_VerticalOverflow = value;
                 SetVerticesDirty();
             }
         }

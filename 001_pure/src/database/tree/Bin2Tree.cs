@@ -63,19 +63,13 @@ namespace pure.database.tree
             return map;
         }
 
-        internal static string ReadString(IByteReader bytes, IList<string> stringPool)
-        {
-            var i = bytes.ReadInt();
-            return i < 0 ? null : stringPool[i];
-        }
-
         internal static void ReadFields(object target, IByteReader bytes, IList<string> stringPool)
         {
             var block = bytes.ReadChild();
             var type = target.GetType();
             while (block.byteAvailable > 0)
             {
-                var field = type.GetField(ReadString(block, stringPool), BindingFlags.Public | BindingFlags.Instance);
+                var field = type.GetField(ByteArrayTools.ReadString(block, stringPool), BindingFlags.Public | BindingFlags.Instance);
                 var value = block.ReadChild();
                 if (field != null && !field.IsInitOnly)
                 {
@@ -90,7 +84,7 @@ namespace pure.database.tree
             if (t == typeof(int)) return r.ReadInt();
             if (t == typeof(float)) return r.ReadFloat();
             if (t == typeof(bool)) return r.ReadBool();
-            if (t == typeof(string)) return ReadString(r, pool);
+            if (t == typeof(string)) return ByteArrayTools.ReadString(r, pool);
             if (t == typeof(long)) return r.ReadLong();
             if (t == typeof(double)) return r.ReadDouble();
             if (t == typeof(byte)) return r.ReadByte();

@@ -67,7 +67,7 @@ namespace pure.database.tree
             var list = reader.ReadChild();
             while (list.byteAvailable > 0)
             {
-                var name = Bin2Tree.ReadString(list, stringPool);
+                var name = ByteArrayTools.ReadString(list, stringPool);
                 trees[name] = ReadTree(list.ReadChild(), stringPool);
             }
             return this;
@@ -94,7 +94,7 @@ namespace pure.database.tree
             var list = reader.ReadChild();
             while (list.byteAvailable > 0)
             {
-                var name = Bin2Tree.ReadString(list, stringPool);
+                var name = ByteArrayTools.ReadString(list, stringPool);
                 _index[name] = new KeyValuePair<int, int>(list.ReadInt(), list.ReadInt());
             }
             return this;

@@ -27,12 +27,12 @@ namespace pure.stateMachine.machine
 
         public void ReadByte(IByteReader bytes, IList<string> stringPool)
         {
-            id = Bin2Tree.ReadString(bytes, stringPool);
+            id = ByteArrayTools.ReadString(bytes, stringPool);
             parameters = new CpxParameter[bytes.ReadInt()];
             for (var i = 0; i < parameters.Length; i++)
             {
                 // Names are hashed here, the same way callers build their keys.
-                parameters[i] = new CpxParameter { nameHash = Bin2Tree.ReadString(bytes, stringPool).GetHashCode(), defaultValue = bytes.ReadFloat() };
+                parameters[i] = new CpxParameter { nameHash = ByteArrayTools.ReadString(bytes, stringPool).GetHashCode(), defaultValue = bytes.ReadFloat() };
             }
             machines = new CpxMachine[bytes.ReadInt()];
             for (var i = 0; i < machines.Length; i++)
@@ -110,7 +110,7 @@ namespace pure.stateMachine.machine
 
         internal virtual void ReadByte(IByteReader bytes, IList<string> stringPool, string file)
         {
-            stateName = Bin2Tree.ReadString(bytes, stringPool);
+            stateName = ByteArrayTools.ReadString(bytes, stringPool);
             forcastPriority = priority = bytes.ReadInt();
             transitions = new CpxTransition[bytes.ReadInt()];
             for (var i = 0; i < transitions.Length; i++)

@@ -50,10 +50,7 @@ namespace pure.utils.mathTools
 
         public static float SqrDistanceToSegment(Vector2 p, Vector2 a, Vector2 b)
         {
-            var ab = b - a;
-            var sqr = ab.sqrMagnitude;
-            var t = sqr > 0 ? Mathf.Clamp01(Dot(p - a, ab) / sqr) : 0;
-            return (a + ab * t - p).sqrMagnitude;
+            return (NearestToSegment(p, a, b) - (Vector3) p).sqrMagnitude;
         }
 
         public static Vector3 ToVec3(this Vector2 v)

@@ -9,12 +9,4 @@ namespace mono.ai
     public sealed class MachineData : MachineData_Dll
     {
     }
-
-    public sealed class FireFxAsset : FireFxAsset_Dll
-    {
-    }
-
-    public sealed class FireFxData : FireFxData_Dll
-    {
-    }
 }

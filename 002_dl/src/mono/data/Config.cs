@@ -11,10 +11,6 @@ namespace mono.data
     {
     }
 
-    public sealed class NpcCart : NpcCart_Dll
-    {
-    }
-
     public sealed class NpcRegion : NpcRegion_Dll
     {
     }
@@ -23,19 +19,11 @@ namespace mono.data
     {
     }
 
-    public sealed class AnimatorStarter : AnimatorStarter_Dll
-    {
-    }
-
     public sealed class CurveData : CurveData_Dll
     {
     }
 
     public sealed class DropData : DropData_Dll
-    {
-    }
-
-    public sealed class HostSenseData : HostSenseData_Dll
     {
     }
 

@@ -1,5 +1,4 @@
 using game.mono.mono;
-using pure.scene;
 
 namespace mono.scene
 {
@@ -15,10 +14,6 @@ namespace mono.scene
     {
     }
 
-    public sealed class SceneRoot : SceneRoot_Dll
-    {
-    }
-
     public sealed class PlaceAutoModeSetting : PlaceAutoModeSetting_Dll
     {
     }
@@ -31,23 +26,7 @@ namespace mono.scene
     {
     }
 
-    public sealed class SaveArea : SaveArea_Dll
-    {
-    }
-
     public sealed class WorldBossArea : WorldBossArea_Dll
-    {
-    }
-
-    public sealed class RenderSettingCache : RenderSettingCache_Dll
-    {
-    }
-
-    public sealed class FogProbe : FogProbe_Dll
-    {
-    }
-
-    public sealed class ReflectCamera : ReflectCamera_Dll
     {
     }
 
@@ -56,10 +35,6 @@ namespace mono.scene
     }
 
     public sealed class CombineModelPreview : CombineModelPreview_Dll
-    {
-    }
-
-    public sealed class InstanceIdCollection : InstanceIdCollection_Dll
     {
     }
 }

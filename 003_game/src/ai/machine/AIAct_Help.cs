@@ -1,5 +1,6 @@
 /*
- * Holds interval and threshold settings for a help action that has no behaviour of its own.
+ * Walks the helper to its caller, re-aimed every interval seconds, and within threshold sets it on
+ * the wanted entity.
  */
 using System;
 using game.ai.entity;

@@ -5,7 +5,6 @@ namespace game.mono.animator
     [Flags]
     public enum PlayMaskMode
     {
-        None = 0,
         NewSource = 1,
         Loop = 2,
         StopAtEnd = 4,

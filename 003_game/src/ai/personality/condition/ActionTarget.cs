@@ -4,6 +4,5 @@ namespace game.ai.personality.condition
     {
         Self,
         ActivePart,
-        PassivePart,
     }
 }

@@ -30,11 +30,6 @@ namespace game.mono.fow.core
 
         public bool IsObstacle(int x, int y) => inside(x, y) && _obstacles[y * width + x];
 
-        public void SetObstacle(int x, int y, bool value)
-        {
-            if (inside(x, y)) _obstacles[y * width + x] = value;
-        }
-
         public bool IsInvisible(int x, int y) => !inside(x, y) || _invisible[y * width + x];
 
         public void SetInvisible(int x, int y, bool value)

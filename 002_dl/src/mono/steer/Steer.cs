@@ -1,8 +1,0 @@
-using game.mono.steer;
-
-namespace mono.steer
-{
-    public sealed class SteeringGroup : SteeringGroup_Dll
-    {
-    }
-}

@@ -1,8 +1,0 @@
-using game.tutor;
-
-namespace mono.tutor
-{
-    public sealed class TutorRegTab : TutorRegTab_Dll
-    {
-    }
-}
