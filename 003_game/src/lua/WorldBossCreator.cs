@@ -80,8 +80,34 @@ namespace game.lua
         }
 
 
+        /// <summary>
+        /// Registers the creator, makes the boss when it is not made yet and places it at a random
+        /// point of its area. With a BecomeVisible act the boss starts hidden and inactive and the
+        /// act's tree reveals it while this creator ticks; otherwise it shows at once in Idle.
+        /// </summary>
         private void do_start()
         {
+            bossMap[_npcId] = this;
+            _instance.Make();
+            var entity = _instance.entity;
+            if (entity != null)
+            {
+                entity.MoveTo(_area.area.GetRandomPosition());
+                if (entity.actionCollection.TryGet(ActionType.BecomeVisible, ActionPhase.Normal, out var si) && si.root != null)
+                {
+                    entity.visible = false;
+                    entity.mode = ActionMode.InActivate;
+                    _tree = new SceneActRunner_Normal(si.root);
+                    _tree.SetEntity(entity);
+                    _tree.Enter();
+                }
+                else
+                {
+                    entity.visible = true;
+                    entity.mode = ActionMode.Idle;
+                }
+            }
+            EntityManager.mainThread.Add(this);
         }
 
         /// <summary>

@@ -155,7 +155,7 @@ namespace game.ai.entity
 		/// </summary>
 		public static void Init(IModelEntity host, SceneIOType io)
 		{
-			// Both variants share the single static events instance.
+			// The variants share the single static events instance.
 			switch (io)
 			{
 				//移动版
@@ -165,6 +165,9 @@ namespace game.ai.entity
 				//点击交互版
 				case SceneIOType.ClickScene:
 					host.io = new AuxIO_PhoneSceneClick(events);
+					break;
+				case SceneIOType.Win:
+					host.io = new AuxIO_Win(events);
 					break;
 				default:
 					throw new ArgumentOutOfRangeException("io", io, null);

@@ -7,5 +7,6 @@ namespace game.ai.entity
         /// </summary>
         Default = 0,
         ClickScene,
+        Win,
     }
 }
