@@ -49,15 +49,18 @@ namespace XLua
 
         public T Cast<T>()
         {
-            var L = luaEnv.L;
-            var top = push(L);
-            try
+            lock (luaEnv.luaEnvLock)
             {
-                return (T) luaEnv.translator.GetObject(L, -1, typeof(T));
-            }
-            finally
-            {
-                LuaAPI.lua_settop(L, top);
+                var L = luaEnv.L;
+                var top = push(L);
+                try
+                {
+                    return (T) luaEnv.translator.GetObject(L, -1, typeof(T));
+                }
+                finally
+                {
+                    LuaAPI.lua_settop(L, top);
+                }
             }
         }
 

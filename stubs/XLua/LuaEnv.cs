@@ -1,4 +1,4 @@
-// Replacement for the xLua runtime: the Lua state (KeraLua's Lua 5.4) with chunk running, references and GC
+// Replacement for the xLua runtime: the Lua state (KeraLua's Lua 5.4) with chunk running, references and GC; calls into the state hold luaEnvLock, as the generated bridges do
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -83,9 +83,12 @@ return function(e) return debug.traceback(tostring(e), 2) end
 
         public object[] DoString(byte[] chunk, string chunkName = "chunk")
         {
-            load(chunk, chunkName);
-            using (var f = new LuaFunction(LuaAPI.luaL_ref(L), this))
-                return f.Call();
+            lock (luaEnvLock)
+            {
+                load(chunk, chunkName);
+                using (var f = new LuaFunction(LuaAPI.luaL_ref(L), this))
+                    return f.Call();
+            }
         }
 
         public object[] DoString(string chunk, string chunkName = "chunk")
@@ -95,15 +98,21 @@ return function(e) return debug.traceback(tostring(e), 2) end
 
         public T DoString<T>(string chunk, string chunkName = "chunk")
         {
-            load(Encoding.UTF8.GetBytes(chunk), chunkName);
-            using (var f = new LuaFunction(LuaAPI.luaL_ref(L), this))
-                return f.Func<T>();
+            lock (luaEnvLock)
+            {
+                load(Encoding.UTF8.GetBytes(chunk), chunkName);
+                using (var f = new LuaFunction(LuaAPI.luaL_ref(L), this))
+                    return f.Func<T>();
+            }
         }
 
         public LuaTable NewTable()
         {
-            LuaAPI.lua_createtable(L, 0, 0);
-            return new LuaTable(LuaAPI.luaL_ref(L), this);
+            lock (luaEnvLock)
+            {
+                LuaAPI.lua_createtable(L, 0, 0);
+                return new LuaTable(LuaAPI.luaL_ref(L), this);
+            }
         }
 
         public void ThrowExceptionFromError(int oldTop)
@@ -117,20 +126,26 @@ return function(e) return debug.traceback(tostring(e), 2) end
         internal void ReleaseReference(int reference, bool now)
         {
             if (disposed) return;
-            if (now) LuaAPI.lua_unref(L, reference);
+            if (now) lock (luaEnvLock) LuaAPI.lua_unref(L, reference);
             else _released.Enqueue(reference);
         }
 
         public void Tick()
         {
-            while (_released.TryDequeue(out var r))
-                if (!disposed) LuaAPI.lua_unref(L, r);
+            lock (luaEnvLock)
+            {
+                while (_released.TryDequeue(out var r))
+                    if (!disposed) LuaAPI.lua_unref(L, r);
+            }
         }
 
         public void FullGc()
         {
-            Tick();
-            LuaAPI.lua_gc(L, 2, 0);
+            lock (luaEnvLock)
+            {
+                Tick();
+                LuaAPI.lua_gc(L, 2, 0);
+            }
         }
 
         public void Dispose()

@@ -50,137 +50,179 @@ namespace XLua
 
         public void Action()
         {
-            var top = begin(out var L, out _);
-            end(L, top, 0);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out _);
+                end(L, top, 0);
+            }
         }
 
         public void Action<T1>(T1 a1)
         {
-            var top = begin(out var L, out var t);
-            t.PushByType(L, a1);
-            end(L, top, 1);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out var t);
+                t.PushByType(L, a1);
+                end(L, top, 1);
+            }
         }
 
         public void Action<T1, T2>(T1 a1, T2 a2)
         {
-            var top = begin(out var L, out var t);
-            t.PushByType(L, a1);
-            t.PushByType(L, a2);
-            end(L, top, 2);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out var t);
+                t.PushByType(L, a1);
+                t.PushByType(L, a2);
+                end(L, top, 2);
+            }
         }
 
         public void Action<T1, T2, T3>(T1 a1, T2 a2, T3 a3)
         {
-            var top = begin(out var L, out var t);
-            t.PushByType(L, a1);
-            t.PushByType(L, a2);
-            t.PushByType(L, a3);
-            end(L, top, 3);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out var t);
+                t.PushByType(L, a1);
+                t.PushByType(L, a2);
+                t.PushByType(L, a3);
+                end(L, top, 3);
+            }
         }
 
         public void Action<T1, T2, T3, T4>(T1 a1, T2 a2, T3 a3, T4 a4)
         {
-            var top = begin(out var L, out var t);
-            t.PushByType(L, a1);
-            t.PushByType(L, a2);
-            t.PushByType(L, a3);
-            t.PushByType(L, a4);
-            end(L, top, 4);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out var t);
+                t.PushByType(L, a1);
+                t.PushByType(L, a2);
+                t.PushByType(L, a3);
+                t.PushByType(L, a4);
+                end(L, top, 4);
+            }
         }
 
         public void Action<T1, T2, T3, T4, T5>(T1 a1, T2 a2, T3 a3, T4 a4, T5 a5)
         {
-            var top = begin(out var L, out var t);
-            t.PushByType(L, a1);
-            t.PushByType(L, a2);
-            t.PushByType(L, a3);
-            t.PushByType(L, a4);
-            t.PushByType(L, a5);
-            end(L, top, 5);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out var t);
+                t.PushByType(L, a1);
+                t.PushByType(L, a2);
+                t.PushByType(L, a3);
+                t.PushByType(L, a4);
+                t.PushByType(L, a5);
+                end(L, top, 5);
+            }
         }
 
         public void Action<T1, T2, T3, T4, T5, T6>(T1 a1, T2 a2, T3 a3, T4 a4, T5 a5, T6 a6)
         {
-            var top = begin(out var L, out var t);
-            t.PushByType(L, a1);
-            t.PushByType(L, a2);
-            t.PushByType(L, a3);
-            t.PushByType(L, a4);
-            t.PushByType(L, a5);
-            t.PushByType(L, a6);
-            end(L, top, 6);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out var t);
+                t.PushByType(L, a1);
+                t.PushByType(L, a2);
+                t.PushByType(L, a3);
+                t.PushByType(L, a4);
+                t.PushByType(L, a5);
+                t.PushByType(L, a6);
+                end(L, top, 6);
+            }
         }
 
         public TResult Func<TResult>()
         {
-            var top = begin(out var L, out _);
-            return result<TResult>(L, top, 0);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out _);
+                return result<TResult>(L, top, 0);
+            }
         }
 
         public TResult Func<T1, TResult>(T1 a1)
         {
-            var top = begin(out var L, out var t);
-            t.PushByType(L, a1);
-            return result<TResult>(L, top, 1);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out var t);
+                t.PushByType(L, a1);
+                return result<TResult>(L, top, 1);
+            }
         }
 
         public TResult Func<T1, T2, TResult>(T1 a1, T2 a2)
         {
-            var top = begin(out var L, out var t);
-            t.PushByType(L, a1);
-            t.PushByType(L, a2);
-            return result<TResult>(L, top, 2);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out var t);
+                t.PushByType(L, a1);
+                t.PushByType(L, a2);
+                return result<TResult>(L, top, 2);
+            }
         }
 
         public TResult Func<T1, T2, T3, TResult>(T1 a1, T2 a2, T3 a3)
         {
-            var top = begin(out var L, out var t);
-            t.PushByType(L, a1);
-            t.PushByType(L, a2);
-            t.PushByType(L, a3);
-            return result<TResult>(L, top, 3);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out var t);
+                t.PushByType(L, a1);
+                t.PushByType(L, a2);
+                t.PushByType(L, a3);
+                return result<TResult>(L, top, 3);
+            }
         }
 
         public TResult Func<T1, T2, T3, T4, TResult>(T1 a1, T2 a2, T3 a3, T4 a4)
         {
-            var top = begin(out var L, out var t);
-            t.PushByType(L, a1);
-            t.PushByType(L, a2);
-            t.PushByType(L, a3);
-            t.PushByType(L, a4);
-            return result<TResult>(L, top, 4);
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out var t);
+                t.PushByType(L, a1);
+                t.PushByType(L, a2);
+                t.PushByType(L, a3);
+                t.PushByType(L, a4);
+                return result<TResult>(L, top, 4);
+            }
         }
 
         // All results, converted as for an object target.
         public object[] Call(params object[] args)
         {
-            var top = begin(out var L, out var t);
-            foreach (var a in args) t.PushAny(L, a);
-            call(L, top, args.Length, -1);
-            var list = new List<object>();
-            for (int i = top + 2, n = LuaAPI.lua_gettop(L); i <= n; i++) list.Add(t.GetObject(L, i, typeof(object)));
-            LuaAPI.lua_settop(L, top);
-            return list.ToArray();
+            lock (luaEnv.luaEnvLock)
+            {
+                var top = begin(out var L, out var t);
+                foreach (var a in args) t.PushAny(L, a);
+                call(L, top, args.Length, -1);
+                var list = new List<object>();
+                for (int i = top + 2, n = LuaAPI.lua_gettop(L); i <= n; i++) list.Add(t.GetObject(L, i, typeof(object)));
+                LuaAPI.lua_settop(L, top);
+                return list.ToArray();
+            }
         }
 
         // Body of the delegates made by ObjectTranslator.
         internal object invoke(object[] args, Type returnType)
         {
-            var top = begin(out var L, out var t);
-            foreach (var a in args) t.PushAny(L, a);
-            if (returnType == typeof(void))
+            lock (luaEnv.luaEnvLock)
             {
-                end(L, top, args.Length);
-                return null;
-            }
-            call(L, top, args.Length, 1);
-            try
-            {
-                return t.GetObject(L, -1, returnType);
-            }
-            finally
-            {
-                LuaAPI.lua_settop(L, top);
+                var top = begin(out var L, out var t);
+                foreach (var a in args) t.PushAny(L, a);
+                if (returnType == typeof(void))
+                {
+                    end(L, top, args.Length);
+                    return null;
+                }
+                call(L, top, args.Length, 1);
+                try
+                {
+                    return t.GetObject(L, -1, returnType);
+                }
+                finally
+                {
+                    LuaAPI.lua_settop(L, top);
+                }
             }
         }
 

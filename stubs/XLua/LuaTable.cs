@@ -33,15 +33,18 @@ namespace XLua
 
         public void Get<TKey, TValue>(TKey key, out TValue value)
         {
-            var L = luaEnv.L;
-            var top = fetch(L, key);
-            try
+            lock (luaEnv.luaEnvLock)
             {
-                luaEnv.translator.Get(L, -1, out value);
-            }
-            finally
-            {
-                LuaAPI.lua_settop(L, top);
+                var L = luaEnv.L;
+                var top = fetch(L, key);
+                try
+                {
+                    luaEnv.translator.Get(L, -1, out value);
+                }
+                finally
+                {
+                    LuaAPI.lua_settop(L, top);
+                }
             }
         }
 
@@ -53,38 +56,47 @@ namespace XLua
         // False when the value is nil or cannot become TValue.
         public bool TryGet<TKey, TValue>(TKey key, out TValue value)
         {
-            var L = luaEnv.L;
-            var top = fetch(L, key);
-            try
+            lock (luaEnv.luaEnvLock)
             {
-                value = default;
-                if (LuaAPI.lua_type(L, -1) <= LuaAPI.LUA_TNIL || !luaEnv.translator.Compatible(L, -1, typeof(TValue))) return false;
-                luaEnv.translator.Get(L, -1, out value);
-                return true;
-            }
-            finally
-            {
-                LuaAPI.lua_settop(L, top);
+                var L = luaEnv.L;
+                var top = fetch(L, key);
+                try
+                {
+                    value = default;
+                    if (LuaAPI.lua_type(L, -1) <= LuaAPI.LUA_TNIL || !luaEnv.translator.Compatible(L, -1, typeof(TValue))) return false;
+                    luaEnv.translator.Get(L, -1, out value);
+                    return true;
+                }
+                finally
+                {
+                    LuaAPI.lua_settop(L, top);
+                }
             }
         }
 
         public bool ContainsKey<TKey>(TKey key)
         {
-            var L = luaEnv.L;
-            var top = fetch(L, key);
-            var r = LuaAPI.lua_type(L, -1) > LuaAPI.LUA_TNIL;
-            LuaAPI.lua_settop(L, top);
-            return r;
+            lock (luaEnv.luaEnvLock)
+            {
+                var L = luaEnv.L;
+                var top = fetch(L, key);
+                var r = LuaAPI.lua_type(L, -1) > LuaAPI.LUA_TNIL;
+                LuaAPI.lua_settop(L, top);
+                return r;
+            }
         }
 
         public void Set<TKey, TValue>(TKey key, TValue value)
         {
-            var L = luaEnv.L;
-            var top = push(L);
-            luaEnv.translator.PushByType(L, key);
-            luaEnv.translator.PushByType(L, value);
-            if (LuaAPI.xlua_psettable(L, -3) != 0) luaEnv.ThrowExceptionFromError(top);
-            LuaAPI.lua_settop(L, top);
+            lock (luaEnv.luaEnvLock)
+            {
+                var L = luaEnv.L;
+                var top = push(L);
+                luaEnv.translator.PushByType(L, key);
+                luaEnv.translator.PushByType(L, value);
+                if (LuaAPI.xlua_psettable(L, -3) != 0) luaEnv.ThrowExceptionFromError(top);
+                LuaAPI.lua_settop(L, top);
+            }
         }
 
         public int Length
@@ -102,26 +114,29 @@ namespace XLua
         // Raw traversal; pairs whose key or value cannot become TKey/TValue are skipped.
         public void ForEach<TKey, TValue>(Action<TKey, TValue> action)
         {
-            var L = luaEnv.L;
-            var t = luaEnv.translator;
-            var top = push(L);
-            try
+            lock (luaEnv.luaEnvLock)
             {
-                LuaAPI.lua_pushnil(L);
-                while (LuaAPI.lua_next(L, -2) != 0)
+                var L = luaEnv.L;
+                var t = luaEnv.translator;
+                var top = push(L);
+                try
                 {
-                    if (t.Compatible(L, -2, typeof(TKey)) && t.Compatible(L, -1, typeof(TValue)))
+                    LuaAPI.lua_pushnil(L);
+                    while (LuaAPI.lua_next(L, -2) != 0)
                     {
-                        t.Get(L, -2, out TKey k);
-                        t.Get(L, -1, out TValue v);
-                        action(k, v);
+                        if (t.Compatible(L, -2, typeof(TKey)) && t.Compatible(L, -1, typeof(TValue)))
+                        {
+                            t.Get(L, -2, out TKey k);
+                            t.Get(L, -1, out TValue v);
+                            action(k, v);
+                        }
+                        LuaAPI.lua_pop(L, 1);
                     }
-                    LuaAPI.lua_pop(L, 1);
                 }
-            }
-            finally
-            {
-                LuaAPI.lua_settop(L, top);
+                finally
+                {
+                    LuaAPI.lua_settop(L, top);
+                }
             }
         }
 
