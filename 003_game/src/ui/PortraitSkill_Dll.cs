@@ -43,6 +43,7 @@ namespace game.ui
         protected virtual void Update()
         {
             _heap.Execute(SystemTime.GetTime());
+            _fireControl?.Tick(SystemTime.GetTime());
         }
 
         private TickerHeap _heap = new TickerHeap();
