@@ -37,6 +37,7 @@ public static class Program
                     new GameObject(sub).transform.SetParent(prefab.transform, false);
             AssetBundle.AddContent($"Assets/Res/Prelogin/{p}.prefab", prefab);
         }
+        go.AddComponent<AudioSource>();
         var layers = go.AddComponent<LayerSetting_Dll.Runtime>();
         layers.canvas = new Canvas[3];
         string[][] groups = { new[] { "Group_Scene", "Hud", "FloatText" }, new[] { "Group_UI", "Base", "Bottom", "Middle", "Top" }, new[] { "Group_Space", "World" } };
