@@ -21,7 +21,7 @@ public static class Program
         EngineLoop.Run(frames);
     }
 
-    // The scene: the canvas groups with their layers, the arguments set on the start object, and the
+    // The scene: the canvas groups with their layers, the native reply object, the arguments set on the start object, and the
     // content of the shipped bundles (blank placeholders for the art, the configure data).
     public static GameArguments Scene(GameObject go)
     {
@@ -38,7 +38,8 @@ public static class Program
             AssetBundle.AddContent($"Assets/Res/Prelogin/{p}.prefab", prefab);
         }
         go.AddComponent<AudioSource>();
-        var layers = go.AddComponent<LayerSetting_Dll.Runtime>();
+        new GameObject("NativeBridge").AddComponent<mono.native.NativeBridge>();
+        var layers = go.AddComponent<mono.ui.LayerSetting>();
         layers.canvas = new Canvas[3];
         string[][] groups = { new[] { "Group_Scene", "Hud", "FloatText" }, new[] { "Group_UI", "Base", "Bottom", "Middle", "Top" }, new[] { "Group_Space", "World" } };
         for (int i = 0; i < groups.Length; i++)

@@ -17,7 +17,7 @@ public class DlUiTests
     public void Panel_lua_greys_a_button_and_fades_a_group_through_the_renderer()
     {
         UiWorld.Ready();
-        var view = UiWorld.Prefab("Assets/Res/UI/DlGray.prefab", "DlGrayView", typeof(PPanel_Dll.Runtime));
+        var view = UiWorld.Prefab("Assets/Res/UI/DlGray.prefab", "DlGrayView", typeof(mono.ui.PPanel));
         var buy = UiWorld.Child(view, "Buy", typeof(GrayButton));
         buy.GetComponent<GrayButton>().components = new GrayComponent[0];
         UiWorld.Child(buy, "Btn", typeof(Selectable));

@@ -10,16 +10,12 @@ using HashCode = pure.utils.mathTools.HashCode;
 [Collection("engine")]
 public class UiTests
 {
-    class PolyImage : PPolyImage_Dll
-    {
-    }
-
     [Fact]
     public void Round_poly_image_mesh_is_built_on_the_frame_and_emptied_without_sprite()
     {
         Engine.Start();
         var go = new GameObject("poly", typeof(RectTransform));
-        var img = go.AddComponent<PolyImage>();
+        var img = go.AddComponent<mono.ui.PPolyImage>();
         img.rectTransform.sizeDelta = new Vector2(100, 100);
         img.sprite = Sprite.Create(new Texture2D(64, 64, TextureFormat.ARGB32, false), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
         img.shape = ImageShape.Round;

@@ -20,7 +20,7 @@ public class PanelTests
     public void Panel_opens_by_name_with_its_lua_sets_and_reads_widgets_draws_and_closes()
     {
         UiWorld.Ready();
-        var view = UiWorld.Prefab("Assets/Res/UI/Shop.prefab", "ShopView", typeof(PPanel_Dll.Runtime));
+        var view = UiWorld.Prefab("Assets/Res/UI/Shop.prefab", "ShopView", typeof(mono.ui.PPanel));
         UiWorld.Child(view, "Title", typeof(PText));
         var label = UiWorld.Child(view, "Gold", typeof(UILabel)).GetComponent<UILabel>();
         label.prefab = UiWorld.Child(UiWorld.templates, "GoldText", typeof(PText));
@@ -56,7 +56,7 @@ public class PanelTests
     public void Lua_view_api_fills_a_pane_from_a_list_and_relays_clicks()
     {
         UiWorld.Ready();
-        var view = UiWorld.Prefab("Assets/Res/UI/Bag.prefab", "BagView", typeof(PPanel_Dll.Runtime));
+        var view = UiWorld.Prefab("Assets/Res/UI/Bag.prefab", "BagView", typeof(mono.ui.PPanel));
         UiWorld.Child(view, "Sort", typeof(PClickable_Dll.Runtime));
         var pane = UiWorld.Child(view, "List", typeof(ItemPane), typeof(GridLayoutAlign)).GetComponent<ItemPane>();
         var cell = UiWorld.Child(UiWorld.templates, "Cell");

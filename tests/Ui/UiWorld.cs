@@ -24,7 +24,7 @@ static class UiWorld
         {
             s_ready = true;
             var root = new GameObject("UIRoot", typeof(RectTransform));
-            var setting = root.AddComponent<LayerSetting_Dll.Runtime>();
+            var setting = root.AddComponent<mono.ui.LayerSetting>();
             root.AddComponent<AudioSource>();
             setting.canvas = new[] { Group(root, "Group_Scene", "Hud", "FloatText"), Group(root, "Group_UI", "Base", "Top") };
             CanvasManager.Init(setting);

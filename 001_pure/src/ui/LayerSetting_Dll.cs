@@ -8,9 +8,5 @@ namespace pure.ui
     public abstract class LayerSetting_Dll : MonoBehaviour
     {
         public Canvas[] canvas = new Canvas[0];
-
-        public sealed class Runtime : LayerSetting_Dll
-        {
-        }
     }
 }

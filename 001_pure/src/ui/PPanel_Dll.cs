@@ -10,9 +10,6 @@ namespace pure.ui
         /// </summary>
         public Component[] multiLangList = new Component[] { };
 
-        public sealed class Runtime : PPanel_Dll {
-        }
-
         string IUIElement.name {
             get { return name; }
         }

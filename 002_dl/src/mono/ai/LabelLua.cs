@@ -1,0 +1,8 @@
+using game.ai.entity;
+
+namespace mono.ai
+{
+    public sealed class LabelLua : LabelLua_Dll
+    {
+    }
+}

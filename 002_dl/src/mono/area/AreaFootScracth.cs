@@ -1,0 +1,8 @@
+using game.mono.area;
+
+namespace mono.area
+{
+    public sealed class AreaFootScracth : AreaFootScracth_Dll
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using game.mono.area;
+
+namespace mono.area
+{
+    public sealed class AreaSkillTrigger : AreaSkillTrigger_Dll
+    {
+    }
+}

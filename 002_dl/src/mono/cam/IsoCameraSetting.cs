@@ -1,0 +1,8 @@
+using game.cam;
+
+namespace mono.cam
+{
+    public sealed class IsoCameraSetting : IsoCameraSetting_Dll
+    {
+    }
+}

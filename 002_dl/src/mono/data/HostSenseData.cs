@@ -1,0 +1,8 @@
+using game.mono.data;
+
+namespace mono.data
+{
+    public sealed class HostSenseData : HostSenseData_Dll
+    {
+    }
+}

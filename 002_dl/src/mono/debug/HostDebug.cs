@@ -1,0 +1,8 @@
+using game.debug;
+
+namespace mono.debug
+{
+    public sealed class HostDebug : HostDebug_Dll
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using game.mono.isomono;
+
+namespace mono.isomono
+{
+    public sealed class AreaPlaneRenderer : AreaPlaneRenderer_Dll
+    {
+    }
+}

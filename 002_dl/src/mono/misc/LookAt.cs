@@ -1,0 +1,8 @@
+using game.mono.misc;
+
+namespace mono.misc
+{
+    public sealed class LookAt : LookAt_Dll
+    {
+    }
+}

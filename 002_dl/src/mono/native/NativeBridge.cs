@@ -1,0 +1,8 @@
+using pure.native;
+
+namespace mono.native
+{
+    public sealed class NativeBridge : NativeBridge_Dll
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using game.physic;
+
+namespace mono.physic
+{
+    public sealed class NaviMesh : NaviMesh_Dll
+    {
+    }
+}

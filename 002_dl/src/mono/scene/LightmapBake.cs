@@ -1,0 +1,8 @@
+using pure.scene;
+
+namespace mono.scene
+{
+    public sealed class LightmapBake : LightmapBake_Dll
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using game.mono.steer;
+
+namespace mono.steer
+{
+    public sealed class SteeringGroup : SteeringGroup_Dll
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using game.tutor;
+
+namespace mono.tutor
+{
+    public sealed class TutorRegTab : TutorRegTab_Dll
+    {
+    }
+}
