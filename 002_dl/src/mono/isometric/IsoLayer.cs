@@ -7,7 +7,7 @@ namespace mono.isometric
     {
         protected override IsoTile_Dll CreateBlock(int row, int col)
         {
-            return new GameObject($"{row}_{col}").AddComponent<IsoTile>();
+            return new GameObject($"{row}_{col}", typeof(MeshFilter), typeof(MeshRenderer)).AddComponent<IsoTile>();
         }
     }
 }
