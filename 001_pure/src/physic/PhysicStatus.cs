@@ -1,36 +1,102 @@
 namespace pure.physic
 {
-    public struct PhysicStatus
-    {
-        private PhysicMode _mode;
+	/// <summary>
+	/// Value type: setting flags on a copy leaves the original unchanged.
+	/// </summary>
+	public struct PhysicStatus
+	{
+		private PhysicMode _mode;
 
-        public static readonly PhysicStatus None = default;
+		public static readonly PhysicStatus None = new PhysicStatus(PhysicMode.None);
 
-        public PhysicStatus(PhysicStatus v)
-        {
-            _mode = v._mode;
-        }
+		public static implicit operator PhysicMode(PhysicStatus v)
+		{
+			return v._mode;
+		}
 
-        public bool useGravity { get => has(PhysicMode.UseGravity); set => set(PhysicMode.UseGravity, value); }
-        public bool useGeometry { get => has(PhysicMode.UseGeometry); set => set(PhysicMode.UseGeometry, value); }
-        public bool useCollide { get => has(PhysicMode.UseCollide); set => set(PhysicMode.UseCollide, value); }
-        public bool useRvo { get => has(PhysicMode.UseRvo); set => set(PhysicMode.UseRvo, value); }
+		public static implicit operator PhysicStatus(PhysicMode v)
+		{
+			return new PhysicStatus(v);
+		}
 
-        private bool has(PhysicMode m)
-        {
-            return (_mode & m) != 0;
-        }
+		public static implicit operator short(PhysicStatus v)
+		{
+			return (short) v._mode;
+		}
 
-        private void set(PhysicMode m, bool on)
-        {
-            _mode = on ? _mode | m : _mode & ~m;
-        }
+		public static implicit operator int(PhysicStatus v)
+		{
+			return (int) v._mode;
+		}
 
-        public static implicit operator PhysicStatus(PhysicMode m) => new PhysicStatus { _mode = m };
-        public static implicit operator PhysicStatus(int v) => new PhysicStatus { _mode = (PhysicMode)v };
-        public static explicit operator PhysicMode(PhysicStatus s) => s._mode;
-        public static explicit operator int(PhysicStatus s) => (int)s._mode;
-        public static bool operator ==(PhysicStatus a, PhysicStatus b) => a._mode == b._mode;
-        public static bool operator !=(PhysicStatus a, PhysicStatus b) => a._mode != b._mode;
-    }
+		public static implicit operator PhysicStatus(int v)
+		{
+			// Any int is accepted unchecked, including bit combinations with no name.
+			return new PhysicStatus((PhysicMode) v);
+		}
+
+		public PhysicStatus(PhysicMode mode = PhysicMode.None)
+		{
+			_mode = mode;
+		}
+
+		public PhysicStatus(PhysicStatus v)
+		{
+			_mode = v._mode;
+		}
+
+		public bool useGravity
+		{
+			// Each flag property reads or sets one bit and leaves the others untouched.
+			get => (_mode & PhysicMode.UseGravity) != 0;
+			set
+			{
+				if (value)
+					_mode |= PhysicMode.UseGravity;
+				else
+					_mode &= ~PhysicMode.UseGravity;
+			}
+		}
+
+		public bool useGeometry
+		{
+			get => (_mode & PhysicMode.UseGeometry) != 0;
+			set
+			{
+				if (value)
+					_mode |= PhysicMode.UseGeometry;
+				else
+					_mode &= ~PhysicMode.UseGeometry;
+			}
+		}
+
+		public bool useRvo
+		{
+			get => (_mode & PhysicMode.UseRvo) != 0;
+			set
+			{
+				if (value)
+					_mode |= PhysicMode.UseRvo;
+				else
+					_mode &= ~PhysicMode.UseRvo;
+			}
+		}
+
+		public bool useCollide
+		{
+			get => (_mode & PhysicMode.UseCollide) != 0;
+			set
+			{
+				if (value)
+					_mode |= PhysicMode.UseCollide;
+				else
+					_mode &= ~PhysicMode.UseCollide;
+			}
+		}
+
+		public override string ToString()
+		{
+			return $"physic: {_mode}";
+		}
+	}
 }

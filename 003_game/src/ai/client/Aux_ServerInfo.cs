@@ -221,7 +221,7 @@ namespace game.ai.client
 
     void IAuxiliary.Enter()
     {
-      this._entity.physicStatus = PhysicMode.None;
+      this._entity.physicStatus = PhysicStatus.None;
       // Registering here lets Action_Transform.Execute and Action_DeadFall.Execute reach this
       // object.
       this._entity.operation.receiver = (IAuxServerReceiver) this;

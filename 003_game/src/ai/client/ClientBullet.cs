@@ -211,7 +211,7 @@ namespace game.ai.client
       {
         space = SceneCenter.root.transform;
       }
-      physicStatus = PhysicMode.None;
+      physicStatus = PhysicStatus.None;
       visible = true;
       serverControl = true;
       _birth = SystemTime.GetTime();

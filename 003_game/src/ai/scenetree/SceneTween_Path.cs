@@ -144,7 +144,7 @@ namespace game.ai.scenetree
             ctx.dst = dstPos;
             // Saved before switching physics off, so clear can put it back.
             ctx.physicStatus = entity.physicStatus;
-            entity.physicStatus = PhysicMode.None;
+            entity.physicStatus = PhysicStatus.None;
 
             ctx.entity = entity;
             ctx.direction = direction;

@@ -839,7 +839,7 @@ public sealed class SceneAct_CurveMove : SceneActBase {
       // Physics is switched to NONE during the move after saving the old status, which clear
       // restores at the end or on Clean.
       c.rvo      = entity.physicStatus;
-      entity.physicStatus = PhysicMode.None;
+      entity.physicStatus = PhysicStatus.None;
       c.start             = input.now;
       c.status            = CompStatus.RUNING;
    }
