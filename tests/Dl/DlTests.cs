@@ -58,7 +58,7 @@ public class DlTests
     }
 
     [Fact]
-    public void Plot_tree_acts_tell_field_center_and_show_the_lua_announce_panel()
+    public void Plot_tree_acts_tell_field_center_and_show_then_hide_the_lua_announce_panel()
     {
         World.Ready();
         var hero = Entity(9301, EntityType.Player);
@@ -76,8 +76,9 @@ public class DlTests
         plot.plotId = 93;
         plot.action = acts;
         go.SetActive(true);
-        LuaManager.luaState.DoString("package.loaded.field_center = {enterSecure = function() secure_in = (secure_in or 0) + 1 end}\n" +
-            "package.loaded.announce_panel = {getPanel = function(self) return 'Announce' end, show = function(self, s) announced = s end}\n" +
+        LuaManager.luaState.DoString("plot_done = false\n" +
+            "package.loaded.field_center = {enterSecure = function() secure_in = (secure_in or 0) + 1 end}\n" +
+            "package.loaded.announce_panel = {getPanel = function(self) return 'Announce' end, show = function(self, s) announced = s end, hide = function(self) hidden = announced end}\n" +
             "CS.game.lua.BridgeLuaMissionManager.PlayPlot(93, {onComplete = function() plot_done = true end, Dispose = function() end})");
         var g = LuaManager.luaState.Global;
         var done = Frames(() => g.Get<bool>("plot_done"));
@@ -85,7 +86,7 @@ public class DlTests
         EntityManager.Remove(hero);
         Assert.True(done);
         Assert.Equal(1, g.Get<int>("secure_in"));
-        Assert.Equal("Safe zone", g.Get<string>("announced"));
+        Assert.Equal("Safe zone", g.Get<string>("hidden"));
     }
 
     [Fact]

@@ -189,9 +189,8 @@ namespace dl.ai.scene
                 play_fx(input, ctx);
             }
 
-            // Failure is returned while the node is still running; Success is returned only once
-            // it is Done.
-            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            // Running is returned until the node is Done, then Success.
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         private void play_fx(SceneInput input, Context ctx)

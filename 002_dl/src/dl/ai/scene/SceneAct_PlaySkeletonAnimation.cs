@@ -134,7 +134,7 @@ namespace dl.ai.scene
                 }
             }
 
-            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
 
         /// <summary>

@@ -53,8 +53,8 @@ namespace dl.ai.scene
                 }
             }
 
-            // Success once Done, Failure otherwise.
-            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            // Success once Done, Running otherwise.
+            return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 }

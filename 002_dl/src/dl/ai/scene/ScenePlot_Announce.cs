@@ -81,8 +81,8 @@ namespace dl.ai.scene
                 }
             }
 
-            // Failure is reported while the announcement is still showing.
-            return c.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            // Running is reported while the announcement is still showing.
+            return c.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;
         }
     }
 }
