@@ -157,6 +157,39 @@ public class MonoTests
         Assert.True(red);
     }
 
+    [Fact]
+    public void Rain_drop_splashes_where_its_ray_first_hits_a_collider_on_the_rain_layer()
+    {
+        Engine.Start();
+        // Boxes 10 wide with their top at the given height: a deeper one and the ground on the
+        // rain's layer 31, and a higher one on layer 0 that the rain must pass through.
+        var boxes = new List<GameObject>();
+        foreach (var (layer, top) in new[] { (31, -2f), (31, 0f), (0, 3f) })
+        {
+            var box = new GameObject("box") { layer = layer };
+            box.transform.position = new Vector3(0, top - 5, 0);
+            box.AddComponent<CapsuleCollider>().radius = 5;
+            boxes.Add(box);
+        }
+        var splash = new GameObject("splash");
+        splash.SetActive(false);
+        var go = new GameObject("rain");
+        go.SetActive(false);
+        go.transform.position = new Vector3(0, 6, 0);
+        go.transform.rotation = Quaternion.Euler(90, 0, 0);
+        var rain = go.AddComponent<mono.fx.RainDropHit>();
+        rain.prefab = splash;
+        rain.intervalRange = Vector2.zero;
+        go.SetActive(true);
+        Transform hit = null;
+        var splashed = Engine.FramesUntil(() => (hit = System.Array.Find(Object.FindObjectsOfType<Transform>(), t => t.name == "splash(Clone)")) != null);
+        var y = hit ? hit.position.y : float.NaN;
+        Object.DestroyImmediate(go);
+        boxes.ForEach(Object.DestroyImmediate);
+        Assert.True(splashed);
+        Assert.Equal(0f, y, 3);
+    }
+
     static EventArea Area(GameObject go, float x, float z)
     {
         var area = go.AddComponent<EventArea>();

@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine: colliders, RaycastHit and Physics (no physics world: casts hit nothing)
+// Stand-in for the Unity engine: colliders, RaycastHit and Physics (no physics world: casts test the ray against the active colliders' bounds)
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class Collider : Component
@@ -67,12 +69,50 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = new RaycastHit();
-            return false;
+            float nearest = float.PositiveInfinity;
+            foreach (var hit in RaycastAll(ray, maxDistance, layerMask))
+            {
+                float d = Vector3.Distance(ray.origin, hit.point);
+                if (d < nearest)
+                {
+                    nearest = d;
+                    hitInfo = hit;
+                }
+            }
+            return hitInfo.collider != null;
         }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
         {
-            return new RaycastHit[0];
+            var hits = new List<RaycastHit>();
+            foreach (Collider c in EngineLoop.AllObjects(typeof(Collider)))
+            {
+                if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && Enter(c.bounds, ray, maxDistance, out float d))
+                    hits.Add(new RaycastHit { collider = c, point = ray.GetPoint(d) });
+            }
+            return hits.ToArray();
+        }
+
+        // Slab test: the distance at which the ray enters the box; a box behind the ray, beyond
+        // maxDistance or holding the ray's origin is not hit.
+        static bool Enter(Bounds b, Ray ray, float maxDistance, out float enter)
+        {
+            float near = float.NegativeInfinity, far = float.PositiveInfinity;
+            Vector3 o = ray.origin, dir = ray.direction, min = b.min, max = b.max;
+            for (int i = 0; i < 3; i++)
+            {
+                if (dir[i] == 0f)
+                {
+                    if (o[i] < min[i] || o[i] > max[i])
+                        near = float.PositiveInfinity;
+                    continue;
+                }
+                float t1 = (min[i] - o[i]) / dir[i], t2 = (max[i] - o[i]) / dir[i];
+                near = Mathf.Max(near, Mathf.Min(t1, t2));
+                far = Mathf.Min(far, Mathf.Max(t1, t2));
+            }
+            enter = near;
+            return near >= 0f && near <= far && near <= maxDistance;
         }
     }
 }
