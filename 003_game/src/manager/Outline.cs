@@ -4,11 +4,11 @@ using UnityEngine;
 
 namespace game.manager
 {
-    [Serializable]
-    public struct Outline
-    {
-        public EntityType type;
-        public Relation relation;
-        public Color color;
-    }
+	[Serializable]
+	public struct Outline
+	{
+		public EntityType type;
+		public Relation relation;
+		public Color color;
+	}
 }

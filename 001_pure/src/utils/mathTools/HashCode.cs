@@ -1,4 +1,4 @@
-// The code was written for a framework without System.HashCode; HashCode always means this one.
+// HashCode names this MD5 value type in every file of the assembly, not System.HashCode.
 global using HashCode = pure.utils.mathTools.HashCode;
 using System;
 using System.Globalization;
