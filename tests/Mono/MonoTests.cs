@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using game.ai.entity;
 using game.mono.area;
 using game.ai.machine;
@@ -12,6 +13,7 @@ using game.physic;
 using mono.area;
 using mono.data;
 using mono.scene;
+using pure.lua;
 using pure.utils.polygen;
 using UnityEngine;
 using Xunit;
@@ -79,6 +81,53 @@ public class MonoTests
         Object.DestroyImmediate(place);
         Assert.True(entered && left);
         Assert.Equal(new[] { true, false }, seen);
+    }
+
+    [Fact]
+    public void Region_act_of_an_area_tells_lua_the_region_found_through_the_scene_id_collection_when_the_player_enters()
+    {
+        World.Ready();
+        LuaManager.luaState.DoString("package.loaded.field_center = {enterRegion = function(id) region_in = id end}");
+        LuaManager.onPreReload?.Invoke();
+        var place = new GameObject("place");
+        place.AddComponent<SceneTicker>();
+        var region = place.AddComponent<Region>();
+        region.id = 0x7708;
+        var ids = place.AddComponent<InstanceIdCollection>();
+        var pairType = typeof(pure.scene.InstanceIdCollection_Dll).GetNestedType("InstancePair", BindingFlags.NonPublic);
+        var pairs = System.Array.CreateInstance(pairType, 1);
+        pairs.SetValue(System.Activator.CreateInstance(pairType), 0);
+        pairType.GetField("id").SetValue(pairs.GetValue(0), 31);
+        pairType.GetField("obj").SetValue(pairs.GetValue(0), region);
+        typeof(pure.scene.InstanceIdCollection_Dll).GetField("_list", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ids, pairs);
+        var go = new GameObject("area");
+        go.SetActive(false);
+        go.transform.SetParent(place.transform, false);
+        Area(go, 50, 50);
+        var invoke = go.AddComponent<EventAreaInvoke>();
+        invoke.groupMode = EventAreaInvoke_Dll.GroupMode.Host;
+        invoke.detectInView = false;
+        invoke.detectFrame = 1;
+        var tb = new TreeBytes();
+        TreeBytes.Serialize(go.AddComponent<mono.data.SceneActData>(), tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
+            tb.Node(typeof(dl.ai.scene.SceneAct_PlayerEnterRegion), new object[] { "region", 31 }))));
+        var action = go.AddComponent<AreaAction>();
+        action.invoker = invoke;
+        action.forHost = true;
+        go.SetActive(true);
+        var hero = new CharacterEntity { id = 0x7709, entityType = EntityType.Player };
+        EntityManager.Add(hero);
+        hero.Initialize();
+        hero.Attach(new game.ai.client.Aux_ClientHost());
+        SceneCenter.followTarget = hero;
+        var g = LuaManager.luaState.Global;
+        hero.MoveTo(new Vector3(52, 0, 52));
+        var entered = UiWorld.Frames(() => g.Get<long>("region_in") == 0x7708);
+        SceneCenter.followTarget = null;
+        EntityManager.Remove(hero);
+        Object.DestroyImmediate(place);
+        LuaManager.onPreReload?.Invoke();
+        Assert.True(entered);
     }
 
     [Fact]
