@@ -18,9 +18,12 @@ public class DlUiTests
     {
         UiWorld.Ready();
         var view = UiWorld.Prefab("Assets/Res/UI/DlGray.prefab", "DlGrayView", typeof(mono.ui.PPanel));
-        var buy = UiWorld.Child(view, "Buy", typeof(GrayButton));
-        buy.GetComponent<GrayButton>().components = new GrayComponent[0];
-        UiWorld.Child(buy, "Btn", typeof(Selectable));
+        var skin = UiWorld.Child(UiWorld.templates, "BuySkin", typeof(GrayButton), typeof(mono.ui.PButton));
+        var icon = UiWorld.Child(skin, "Icon", typeof(mono.ui.PImage), typeof(GrayImage)).GetComponent<GrayImage>();
+        icon.grayMaterial = new Material(Shader.Find("UI/Gray"));
+        skin.GetComponent<GrayButton>().components = new GrayComponent[] { icon };
+        var buy = UiWorld.Child(view, "Buy", typeof(mono.ui.UIButton), typeof(UIGray)).GetComponent<mono.ui.UIButton>();
+        (buy.prefab, buy.labelType) = (skin, 0);
         var fade = UiWorld.Child(view, "Fade", typeof(UITransparent));
         UiWorld.Child(fade, "Icon", typeof(Image));
         File.WriteAllText(Path.Combine(UiWorld.luaDir, "DlGrayPanel.lua"),
@@ -34,8 +37,9 @@ public class DlUiTests
                     t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", "DlGrayPanel", "showPhase", ShowHidePhase.BeforeFade }))))), "PanelManager"));
 
         var med = PanelManager.Open("DlGray", "x");
-        Assert.True(Engine.FramesUntil(() => med.active && !med.FindChild("Buy").GetComponent<GrayButton>().GetValue()));
+        Assert.True(Engine.FramesUntil(() => med.active && !med.FindChild("Buy").GetComponentInChildren<GrayButton>().GetValue()));
         Assert.False(med.FindChild("Buy").GetComponentInChildren<Selectable>().interactable);
+        Assert.True(Engine.FramesUntil(() => med.FindChild("Buy").GetComponentInChildren<mono.ui.PImage>().canvasRenderer.material?.shader == Shader.Find("UI/Gray")));
         Assert.Equal(0.5f, med.FindChild("Fade").GetComponentInChildren<Image>().color.a);
         PanelManager.Close("DlGray");
         Assert.True(Engine.FramesUntil(() => !med.active));

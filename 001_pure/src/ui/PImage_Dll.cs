@@ -5,7 +5,7 @@ namespace pure.ui
     /// <summary>
     /// Image whose mesh can be forced to rebuild every frame (for animated materials).
     /// </summary>
-    public abstract class PImage_Dll : Image
+    public abstract class PImage_Dll : Image, IImage
     {
         public bool forceRebuild;
 
