@@ -76,24 +76,36 @@ namespace UnityEngine
             RefreshActive();
         }
 
+        // The whole subtree takes its new state before any message is sent, so a parent's Awake/OnEnable
+        // sees its children as active, as in Unity.
         internal void RefreshActive()
+        {
+            var changed = new List<GameObject>();
+            MarkActive(changed);
+            foreach (var go in changed)
+            {
+                bool wake = go.m_activeInHierarchy;
+                go.m_awoken |= wake;
+                foreach (var c in go.m_components.ToArray())
+                {
+                    if (wake)
+                        EngineLoop.Awake(c);
+                    if (c is Behaviour b)
+                        EngineLoop.Refresh(b);
+                }
+            }
+        }
+
+        void MarkActive(List<GameObject> changed)
         {
             var parent = m_transform.parent;
             bool now = m_activeSelf && (parent == null || parent.gameObject.m_activeInHierarchy) && !m_destroyed;
             if (now == m_activeInHierarchy)
                 return;
             m_activeInHierarchy = now;
-            bool wake = now;
-            m_awoken |= wake;
-            foreach (var c in m_components.ToArray())
-            {
-                if (wake)
-                    EngineLoop.Awake(c);
-                if (c is Behaviour b)
-                    EngineLoop.Refresh(b);
-            }
-            foreach (var child in m_transform.m_children.ToArray())
-                child.gameObject.RefreshActive();
+            changed.Add(this);
+            foreach (var child in m_transform.m_children)
+                child.gameObject.MarkActive(changed);
         }
 
         Component Create(Type type)
