@@ -17,7 +17,6 @@ namespace game.scene
 		Plot = 1,
 		Episode = 2,
 		IOLock = 4,
-		PlotPrefix = 8,
-		AroundX = 16
+		PlotPrefix = 8
 	}
 }

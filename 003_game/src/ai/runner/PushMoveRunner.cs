@@ -181,8 +181,8 @@ namespace game.ai.runner
                 return;
             }
 
-            // Movement only happens in the AroundX rotation mode.
-            if (SceneManager.specialMode != SceneSpecialMode.AroundX) {
+            // No movement while any special scene mode is on.
+            if (SceneManager.specialMode != SceneSpecialMode.None) {
                 return; 
             }
             
