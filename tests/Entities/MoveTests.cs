@@ -1,11 +1,19 @@
+using System;
 using System.Collections.Generic;
 using game.ai.auxliliary;
 using game.ai.entity;
+using game.ai.machine;
 using game.ai.runner;
 using game.manager;
+using game.mono.data;
+using pure.lua;
 using pure.physic;
+using pure.refactor.serialize;
+using pure.ticker;
+using pure.utils.mathTools;
 using UnityEngine;
 using Xunit;
+using static TreeBytes;
 
 [Collection("engine")]
 public class MoveTests
@@ -36,5 +44,73 @@ public class MoveTests
         Assert.True(runner.Done);
         Assert.Equal(dst, npc.position);
         Assert.Contains(npc, seen);
+    }
+
+    [Fact]
+    public void Npc_from_scene_data_walks_to_its_target_with_the_rvo_runner_at_its_data_speed()
+    {
+        var npc = MonoTests.Spawn(0x7711, new Vector3(1, 0, 2), RendererMachine(), n =>
+        {
+            n.initData.mode = ActionMode.Idle;
+            n.physicData.speedData = new[] { new SpeedData(ActionMode.Idle, 3) };
+        });
+        // Display 16 (DisplayInstance): the "main" child borrows the placed instance as its model.
+        LuaManager.luaState.DoString("CS.game.lua.BridgeCallEntity.ChangeRenderer(0x7711, {{display = 16, prefab = CS.pure.utils.mathTools.HashCode(0, 0x7711)}})");
+        var runner = GotoPositionRunner_RVO.Get();
+        runner.Set(npc, new Vector3(6, 0, 2));
+        runner.Enter();
+        var start = -1.0;
+        var done = UiWorld.Frames(() =>
+        {
+            var now = GameTicker.GetTime().time;
+            if (start < 0) start = now;
+            runner.Tick(now);
+            return runner.Done;
+        });
+        var speed = (npc.position.x - 1) / (GameTicker.GetTime().time - start);
+        runner.Exit();
+        EntityManager.Remove(npc);
+        Assert.True(done);
+        Assert.InRange(npc.position.x, 5.8f, 6.2f);
+        Assert.InRange(speed, 2.7, 3.1);
+    }
+
+    // The game's renderer setup: an entry state with AIAct_InitRenderer (Complex) holding AIAct_InitChildRenderer "main"
+    // (Collider), then an empty default state, so the init state runs once.
+    static byte[] RendererMachine()
+    {
+        var pool = new List<string> { "npc", "Any", "A", "B", "type", "name", "main", "setting" };
+        ByteWriter Act(Type t, Action<ByteWriter> fields, params ByteWriter[] kids) => Child(w =>
+        {
+            w.WriteInt(GUID.GetHashCode(t.FullName));
+            w.WriteLong(7);
+            w.WriteChild(Child(fields));
+            w.WriteInt(kids.Length);
+            foreach (var k in kids) w.WriteChild(k);
+        });
+        ByteWriter State(int name, params ByteWriter[] acts) => Child(w =>
+        {
+            w.WriteInt(0); w.WriteInt(name); w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteByte(0);
+            w.WriteInt(acts.Length);
+            foreach (var a in acts) w.WriteChild(a);
+        });
+        var child = Act(typeof(AIAct_InitChildRenderer), f =>
+        {
+            f.WriteInt(5); f.WriteChild(Child(v => v.WriteInt(6)));
+            f.WriteInt(7); f.WriteChild(Child(v => v.WriteInt((int)ChildRendererSetting.Collider)));
+        });
+        var init = Act(typeof(AIAct_InitRenderer), f => { f.WriteInt(4); f.WriteChild(Child(v => v.WriteInt((int)RendererType.Complex))); }, child);
+        var machine = Child(w =>
+        {
+            w.WriteLong(1);
+            w.WriteChild(Child(a => { a.WriteInt(1); a.WriteInt(0); a.WriteInt(0); }));
+            w.WriteInt(2);
+            w.WriteChild(State(2, init));
+            w.WriteChild(State(3));
+            w.WriteInt(0);
+            w.WriteInt(1);
+        });
+        var controller = Child(w => { w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteChild(machine); });
+        return Child(w => { w.WriteChild(Child(p => { foreach (var x in pool) p.WriteString(x); })); w.WriteChild(controller); }).ToBuffer();
     }
 }

@@ -22,7 +22,7 @@ using Xunit;
 public class MonoTests
 {
     // An NPC placed in the scene as its prefab would be, registered at scene start and made from Lua.
-    static IModelEntity Spawn(long id, Vector3 at, byte[] machineData, System.Action<NpcInstance> place = null)
+    internal static IModelEntity Spawn(long id, Vector3 at, byte[] machineData, System.Action<NpcInstance> place = null)
     {
         World.Ready();
         var go = new GameObject("npc_" + id);
