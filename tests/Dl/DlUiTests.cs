@@ -1,10 +1,7 @@
-using System.IO;
 using dl.UI;
 using game.mediator;
 using game.mediator.enums;
-using game.mediator.setting;
 using game.ui;
-using pure.database.tree;
 using pure.ui;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,17 +23,8 @@ public class DlUiTests
         (buy.prefab, buy.labelType) = (skin, 0);
         var fade = UiWorld.Child(view, "Fade", typeof(UITransparent));
         UiWorld.Child(fade, "Icon", typeof(Image));
-        File.WriteAllText(Path.Combine(UiWorld.luaDir, "DlGrayPanel.lua"),
-            "local P = {}\nfunction P.create() local o = {} for k, v in pairs(P) do o[k] = v end return o end\n" +
-            "function P:onInit(med) self.med = med end\n" +
-            "function P:onShow(obj) self.med:SetBool('Buy', false); self.med:SetFloat('Fade', 0.5) end\nreturn P");
-        var t = new TreeBytes();
-        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(t.Tree(t.Node(typeof(PanelSetting_Root), new object[0],
-            t.Node(typeof(PanelSetting_Module), new object[] { "module", "dlgray" },
-                t.Node(typeof(PanelSetting_Panel), new object[] { "mediatorName", "DlGray", "mediatorType", MediatorType.Base, "layer", "Top", "prefab", "Assets/Res/UI/DlGray.prefab" },
-                    t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", "DlGrayPanel", "showPhase", ShowHidePhase.BeforeFade }))))), "PanelManager"));
-
-        var med = PanelManager.Open("DlGray", "x");
+        var med = UiWorld.Open("DlGray", MediatorType.Base, "Top",
+            "function P:onShow(obj) self.med:SetBool('Buy', false); self.med:SetFloat('Fade', 0.5) end", "x");
         Assert.True(Engine.FramesUntil(() => med.active && !med.FindChild("Buy").GetComponentInChildren<GrayButton>().GetValue()));
         Assert.False(med.FindChild("Buy").GetComponentInChildren<Selectable>().interactable);
         Assert.True(Engine.FramesUntil(() => med.FindChild("Buy").GetComponentInChildren<mono.ui.PImage>().canvasRenderer.material?.shader == Shader.Find("UI/Gray")));

@@ -1,9 +1,6 @@
-using System.IO;
 using game.mediator;
 using game.mediator.enums;
-using game.mediator.setting;
 using mono.ui.elements;
-using pure.database.tree;
 using pure.ui;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,19 +9,6 @@ using Xunit;
 [Collection("engine")]
 public class ListInputTests
 {
-    static GameMediator Open(string name, string prefab, string lua)
-    {
-        File.WriteAllText(Path.Combine(UiWorld.luaDir, name + "Panel.lua"),
-            "local P = {}\nfunction P.create() local o = {} for k, v in pairs(P) do o[k] = v end return o end\n" +
-            "function P:onInit(med) self.med = med end\n" + lua + "\nreturn P");
-        var t = new TreeBytes();
-        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(t.Tree(t.Node(typeof(PanelSetting_Root), new object[0],
-            t.Node(typeof(PanelSetting_Module), new object[] { "module", name.ToLower() },
-                t.Node(typeof(PanelSetting_Panel), new object[] { "mediatorName", name, "mediatorType", MediatorType.Free, "layer", "Base", "prefab", prefab },
-                    t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", name + "Panel" }))))), "PanelManager"));
-        return PanelManager.Open(name);
-    }
-
     [Fact]
     public void Data_pane_draws_one_cell_per_lua_item_in_its_scroll_content()
     {
@@ -41,7 +25,7 @@ public class ListInputTests
         UiWorld.Child(cell, "Title", typeof(PText));
         typeof(game.ui.UIDataPane_Dll).GetField("_skinList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(pane.GetComponent<mono.ui.UIDataPane>(), new[] { cell });
 
-        var med = Open("Mail", "Assets/Res/UI/Mail.prefab",
+        var med = UiWorld.Open("Mail", MediatorType.Free, "Base",
             "function P:onShow() self.med:SetPaneFactory('List', {draw = function(t, item, data) item:SetString('Title', data.title) end})\n" +
             "  self.med:SetList('List', {{title = 'hello'}, {title = 'reward'}, {title = 'news'}}, false) end");
         Assert.True(Engine.FramesUntil(() => med.active && med.FindChild("List").GetComponentsInChildren<PText>().Length == 3));
@@ -69,7 +53,7 @@ public class ListInputTests
         area.GetComponent<ScrollView>().content = (RectTransform)area.transform.Find("Text");
         UiWorld.Child(view, "Log", typeof(mono.ui.UITextArea)).GetComponent<mono.ui.UITextArea>().prefab = area;
 
-        var med = Open("Chat", "Assets/Res/UI/Chat.prefab",
+        var med = UiWorld.Open("Chat", MediatorType.Free, "Base",
             "function P:onShow() local s = self\n" +
             "  s.med:AddListener('Send', CS.pure.ui.UIEventType.Click, function() s.sent = s.med:GetString('Input'); s.med:SetString('Log', s.sent) end) end");
         InputField field = null;

@@ -1,14 +1,11 @@
 using System.Collections.Generic;
-using System.IO;
 using game.ai.entity;
 using game.ai.machine;
 using game.manager;
 using game.mediator;
 using game.mediator.enums;
-using game.mediator.setting;
 using game.mono.range;
 using game.ui;
-using pure.database.tree;
 using pure.lua;
 using pure.utils.polygen;
 using UnityEngine;
@@ -36,20 +33,6 @@ public class MapTests
         return (cam, player);
     }
 
-    // Opens a panel whose view is the prefab and whose Lua file has the given onShow body.
-    static GameMediator Open(string name, GameObject view, string onShow)
-    {
-        File.WriteAllText(Path.Combine(UiWorld.luaDir, name + "Panel.lua"),
-            "local P = {}\nfunction P.create() local o = {} for k, v in pairs(P) do o[k] = v end return o end\n" +
-            "function P:onInit(med) self.med = med end\nfunction P:onShow() local s = self " + onShow + " end\nreturn P");
-        var t = new TreeBytes();
-        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(t.Tree(t.Node(typeof(PanelSetting_Root), new object[0],
-            t.Node(typeof(PanelSetting_Module), new object[] { "module", name.ToLower() },
-                t.Node(typeof(PanelSetting_Panel), new object[] { "mediatorName", name, "mediatorType", MediatorType.Base, "layer", "Base", "prefab", "Assets/Res/UI/" + name + ".prefab" },
-                    t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", name + "Panel" }))))), "PanelManager"));
-        return PanelManager.Open(name);
-    }
-
     [Fact]
     public void Minimap_shows_the_icon_of_a_scene_npc_made_from_lua_where_it_stands_from_the_player()
     {
@@ -72,7 +55,7 @@ public class MapTests
         inst.mapIcon = gen;
         inst.OnSceneStart();
 
-        var med = Open("MiniMap", view, "CS.game.lua.BridgeCallEntity.CreateNpcInstance(9402)");
+        var med = UiWorld.Open("MiniMap", MediatorType.Base, "Base", "function P:onShow() CS.game.lua.BridgeCallEntity.CreateNpcInstance(9402) end");
         Transform icon = null;
         var shown = Engine.FramesUntil(() => med.active && (icon = med.FindChild("Map").Find("Icons/NpcIcon(Clone)")) && icon.gameObject.activeSelf);
         var at = shown ? ((RectTransform)icon).anchoredPosition : Vector2.zero;
@@ -97,7 +80,7 @@ public class MapTests
         map.GetComponent<MapClicker_Dll>().controller = map.GetComponent<MapControl_Dll>();
         map.GetComponent<MapClickGoto_Dll>().clicker = map.GetComponent<MapClicker_Dll>();
 
-        var med = Open("WorldMap", view, "s.med:AddListener('Map', function(n, v) s.clicked = n .. ' ' .. v.x .. ' ' .. v.z end)");
+        var med = UiWorld.Open("WorldMap", MediatorType.Base, "Base", "function P:onShow() local s = self s.med:AddListener('Map', function(n, v) s.clicked = n .. ' ' .. v.x .. ' ' .. v.z end) end");
         Assert.True(Engine.FramesUntil(() => med.active));
         var rect = (RectTransform)med.FindChild("Map");
         var screen = (Vector2)rect.position + new Vector2(100, 60);
@@ -132,7 +115,7 @@ public class MapTests
         var path = UiWorld.Child(map.gameObject, "Route", typeof(dl.UI.MapMoveEscortPath)).GetComponent<dl.UI.MapMoveEscortPath>();
         (path.control, path.sprite, path.dotSize) = (map, Sprite.Create(new Texture2D(4, 4, TextureFormat.ARGB32, false), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)), 1);
 
-        var med = Open("EscortMap", view, "");
+        var med = UiWorld.Open("EscortMap", MediatorType.Base, "Base", "");
         Mesh mesh = null;
         // Ten dots, one a world unit along the route; the cart at 2.5 has passed three.
         var drawn = Engine.FramesUntil(() => med.active && (mesh = med.FindChild("Map").Find("Route").GetComponent<dl.UI.MapMoveEscortPath>().canvasRenderer.mesh) != null && mesh.vertices.Length == 7 * 4);

@@ -1,13 +1,10 @@
-using System.IO;
 using game.ai.client;
 using game.ai.entity;
 using game.manager;
 using game.mediator;
 using game.mediator.enums;
-using game.mediator.setting;
 using game.ui;
 using mono.ui.elements;
-using pure.database.tree;
 using pure.lua;
 using pure.ui;
 using UnityEngine;
@@ -24,19 +21,9 @@ public class PanelTests
         UiWorld.Child(view, "Title", typeof(PText));
         var label = UiWorld.Child(view, "Gold", typeof(UILabel)).GetComponent<UILabel>();
         label.prefab = UiWorld.Child(UiWorld.templates, "GoldText", typeof(PText));
-        File.WriteAllText(Path.Combine(UiWorld.luaDir, "ShopPanel.lua"),
-            "local P = {}\nfunction P.create() local o = {} for k, v in pairs(P) do o[k] = v end return o end\n" +
-            "function P:onInit(med) self.med = med end\n" +
+        var med = UiWorld.Open("Shop", MediatorType.Base, "Top",
             "function P:onShow(obj) self.med:SetString('Title', obj); self.med:SetString('Gold', '120'); self.title = self.med:GetString('Title') end\n" +
-            "function P:onHide() self.hidden = true end\nreturn P");
-        var t = new TreeBytes();
-        var bytes = t.Tree(t.Node(typeof(PanelSetting_Root), new object[0],
-            t.Node(typeof(PanelSetting_Module), new object[] { "module", "shop" },
-                t.Node(typeof(PanelSetting_Panel), new object[] { "mediatorName", "Shop", "mediatorType", MediatorType.Base, "layer", "Top", "prefab", "Assets/Res/UI/Shop.prefab" },
-                    t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", "ShopPanel", "showPhase", ShowHidePhase.BeforeFade })))));
-        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(bytes, "PanelManager"));
-
-        var med = PanelManager.Open("Shop", "Sale");
+            "function P:onHide() self.hidden = true end", "Sale");
         Assert.True(Engine.FramesUntil(() => med.active && med.view.transform.Find("Gold/GoldText(Clone)")));
         EngineLoop.Frame();
         Assert.Same(CanvasManager.uiGroup.GetLayerByName("Top").transform, med.transform.parent);
@@ -62,20 +49,11 @@ public class PanelTests
         var cell = UiWorld.Child(UiWorld.templates, "Cell");
         UiWorld.Child(cell, "Name", typeof(PText));
         typeof(ItemPane_Dll).GetField("_skinList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(pane, new[] { cell });
-        File.WriteAllText(Path.Combine(UiWorld.luaDir, "BagPanel.lua"),
-            "local P = {}\nfunction P.create() local o = {} for k, v in pairs(P) do o[k] = v end return o end\n" +
-            "function P:onInit(med) self.med = med end\n" +
+        var med = UiWorld.Open("Bag", MediatorType.Free, "Base",
             "function P:onShow() local s = self\n" +
             "  s.med:AddListener('Sort', CS.pure.ui.UIEventType.Click, function(n) s.sorted = n end)\n" +
             "  s.med:SetPaneFactory('List', {draw = function(t, item, data) item:SetString('Name', data.name) end})\n" +
-            "  s.med:SetList('List', {{name = 'apple'}, {name = 'pear'}}, false) end\nreturn P");
-        var t = new TreeBytes();
-        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(t.Tree(t.Node(typeof(PanelSetting_Root), new object[0],
-            t.Node(typeof(PanelSetting_Module), new object[] { "module", "bag" },
-                t.Node(typeof(PanelSetting_Panel), new object[] { "mediatorName", "Bag", "mediatorType", MediatorType.Free, "layer", "Base", "prefab", "Assets/Res/UI/Bag.prefab" },
-                    t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", "BagPanel" }))))), "PanelManager"));
-
-        var med = PanelManager.Open("Bag");
+            "  s.med:SetList('List', {{name = 'apple'}, {name = 'pear'}}, false) end");
         Assert.True(Engine.FramesUntil(() => med.active && med.FindChild("List").GetComponentsInChildren<PText>().Length == 2));
         var names = med.FindChild("List").GetComponentsInChildren<PText>();
         Assert.Equal(new[] { "apple", "pear" }, new[] { names[0].text, names[1].text });

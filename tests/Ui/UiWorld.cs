@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using game.manager;
 using game.mediator;
+using game.mediator.enums;
+using game.mediator.setting;
 using pure.assetdb;
+using pure.database.tree;
 using pure.lua;
 using pure.ticker;
 using pure.ui;
@@ -101,5 +104,20 @@ static class UiWorld
         go.transform.SetParent(parent.transform, false);
         foreach (var c in components) go.AddComponent(c);
         return go;
+    }
+
+    // Opens the panel `name` (prefab Assets/Res/UI/<name>.prefab) as the panel tree sets it, with a Lua file
+    // made of the given functions after create and onInit.
+    public static GameMediator Open(string name, MediatorType type, string layer, string lua, object arg = null)
+    {
+        File.WriteAllText(Path.Combine(luaDir, name + "Panel.lua"),
+            "local P = {}\nfunction P.create() local o = {} for k, v in pairs(P) do o[k] = v end return o end\n" +
+            "function P:onInit(med) self.med = med end\n" + lua + "\nreturn P");
+        var t = new TreeBytes();
+        PanelManager.ParseRoot(Bin2Tree.Read<PanelSetting_Root>(t.Tree(t.Node(typeof(PanelSetting_Root), new object[0],
+            t.Node(typeof(PanelSetting_Module), new object[] { "module", name.ToLower() },
+                t.Node(typeof(PanelSetting_Panel), new object[] { "mediatorName", name, "mediatorType", type, "layer", layer, "prefab", "Assets/Res/UI/" + name + ".prefab" },
+                    t.Node(typeof(PanelSetting_Lua), new object[] { "luaFile", name + "Panel", "showPhase", ShowHidePhase.BeforeFade }))))), "PanelManager"));
+        return PanelManager.Open(name, arg);
     }
 }
