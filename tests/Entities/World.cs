@@ -35,5 +35,18 @@ static class World
         s_nav = null;
     }
 
+    // The scene's camera as a scene holds it: a camera with its CameraSetting, the setting's data and map sprite.
+    public static mono.cam.CameraSetting Camera(Sprite map = null)
+    {
+        var go = new GameObject("camera");
+        go.SetActive(false);
+        go.AddComponent<UnityEngine.Camera>();
+        var setting = go.AddComponent<mono.cam.CameraSetting>();
+        setting.data = ScriptableObject.CreateInstance<mono.cam.CameraData>();
+        setting.mapSprite = map;
+        go.SetActive(true);
+        return setting;
+    }
+
     public static IPhysicScene nav => EntityManager.TryGetNavigator(0, out var n) ? n : null;
 }

@@ -34,12 +34,8 @@ public class CameraTests
     public void Camera_setting_becomes_the_scene_camera_and_follows_its_target()
     {
         Engine.Start();
-        var go = new GameObject("camera");
-        go.SetActive(false);
-        go.AddComponent<Camera>();
-        var setting = go.AddComponent<mono.cam.CameraSetting>();
-        setting.data = ScriptableObject.CreateInstance<mono.cam.CameraData>();
-        go.SetActive(true);
+        var setting = World.Camera();
+        var go = setting.gameObject;
         Assert.Same(setting, SceneCenter.camCtrl);
         SceneCenter.camCtrl.viewMode = CameraViewMode.BIRD;
         var target = new Target { position = new Vector3(10, 0, 20) };

@@ -31,10 +31,7 @@ public class JoystickTests
         SceneIO.Init(host, SceneIOType.Default);
         SceneCenter.followTarget = host;
 
-        var cam = new GameObject("camera", typeof(Camera));
-        cam.SetActive(false);
-        cam.AddComponent<mono.cam.CameraSetting>().data = ScriptableObject.CreateInstance<mono.cam.CameraData>();
-        cam.SetActive(true);
+        var cam = World.Camera().gameObject;
         SceneCenter.camCtrl.viewMode = game.cam.CameraViewMode.BIRD;
         var ui = new GameObject("ui", typeof(RectTransform), typeof(Canvas));
         var pad = new GameObject("joystick", typeof(RectTransform));

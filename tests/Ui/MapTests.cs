@@ -20,13 +20,7 @@ public class MapTests
     {
         World.Ready();
         UiWorld.Ready();
-        var cam = new GameObject("camera");
-        cam.SetActive(false);
-        cam.AddComponent<Camera>();
-        var setting = cam.AddComponent<mono.cam.CameraSetting>();
-        setting.data = ScriptableObject.CreateInstance<mono.cam.CameraData>();
-        setting.mapSprite = Sprite.Create(new Texture2D(400, 400, TextureFormat.ARGB32, false), new Rect(0, 0, 400, 400), new Vector2(0.5f, 0.5f));
-        cam.SetActive(true);
+        var cam = World.Camera(Sprite.Create(new Texture2D(400, 400, TextureFormat.ARGB32, false), new Rect(0, 0, 400, 400), new Vector2(0.5f, 0.5f))).gameObject;
         LuaManager.luaState.DoString($"CS.game.lua.BridgeCallEntity.Create({id}) CS.game.lua.BridgeCallEntity.MoveTo({id}, CS.UnityEngine.Vector3({at.x}, {at.y}, {at.z}))");
         var player = EntityManager.Find<IModelEntity>(id);
         SceneCenter.followTarget = player;
