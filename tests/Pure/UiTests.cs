@@ -1,9 +1,12 @@
+using System.Collections.Generic;
+using System.Linq;
 using pure.assetdb;
 using pure.lang;
 using pure.refactor.serialize;
 using pure.ui;
 using pure.utils.fileTools;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using HashCode = pure.utils.mathTools.HashCode;
 
@@ -33,13 +36,12 @@ public class UiTests
         Object.DestroyImmediate(go);
     }
 
-    [Fact]
-    public void Language_table_read_from_cache_serves_words_sprites_and_audio()
+    // The language table as the game reads it from its cache: a word, two sprites and a sound.
+    static void ReadLanguage()
     {
-        Engine.Start();
         var w = new ByteWriter();
         w.WriteInt(1); w.WriteString("hello"); w.WriteString("Hello");
-        w.WriteInt(1); w.WriteString("flag"); w.WriteString("ui/flag_en.png");
+        w.WriteInt(2); w.WriteString("flag"); w.WriteString("ui/flag_en.png"); w.WriteString("map"); w.WriteString("ui/map_en.asset");
         w.WriteInt(1); w.WriteString("hi"); w.WriteString("audio/hi_en.ogg");
         w.Compress();
         var bytes = w.ToBuffer();
@@ -47,11 +49,62 @@ public class UiTests
         FileTools.WriteFile($"{FileTools.persistentCachePath}/{asset.file}.{asset.hashCode}", bytes);
         asset.Read();
         Assert.True(asset.available);
+    }
+
+    [Fact]
+    public void Language_table_read_from_cache_serves_words_sprites_and_audio()
+    {
+        Engine.Start();
+        ReadLanguage();
         Assert.Equal("Hello", XLang.GetWord("hello"));
         Assert.Equal("missing", XLang.GetWord("missing"));
         Assert.True(XLang.FindSprite("flag", out var sprite));
         Assert.Equal("ui/flag_en.png", sprite);
         Assert.True(XLang.FindAudio("hi", out var audio));
         Assert.Equal("audio/hi_en.ogg", audio);
+    }
+
+    [Fact]
+    public void Localized_oversize_image_loads_the_oversize_sprite_of_its_key_from_the_catalog()
+    {
+        UiWorld.Ready();
+        ReadLanguage();
+        var map = ScriptableObject.CreateInstance<mono.ui.OversizeSprite>();
+        AssetDB.instance.Add(AssetType.UnityAsset, new Asset_UnityAsset { file = "ui/map_en.asset", bundleName = "ui/views.ab" });
+        AssetBundle.AddContent("ui/map_en.asset", map);
+        var go = new GameObject("map", typeof(RectTransform));
+        var image = go.AddComponent<mono.ui.OversizeImage>();
+        go.AddComponent<mono.ui.LangOversizeImage>().SetValue("map");
+        Engine.FramesUntil(() => image.sprites);
+        Object.DestroyImmediate(go);
+        Assert.Same(map, image.sprites);
+    }
+
+    [Fact]
+    public void Movie_clip_shows_its_sprite_collection_frame_by_frame_and_completes_after_its_loops()
+    {
+        Engine.Start();
+        var frames = ScriptableObject.CreateInstance<mono.ui.SpriteCollection>();
+        frames.frameRate = 10;
+        frames.sprites = new[] { "a", "b", "c" }.Select(n => new SpriteInfo { sprite = new Sprite { name = n } }).ToArray();
+        var go = new GameObject("clip", typeof(RectTransform));
+        go.SetActive(false);
+        var img = go.AddComponent<Image>();
+        var clip = go.AddComponent<mono.ui.PMovieClip>();
+        clip.asset = frames;
+        clip.maxLoops = 1;
+        var shown = new List<string>();
+        var events = new List<MovieEvent>();
+        clip.AddListener(events.Add);
+        go.SetActive(true);
+        clip.Play();
+        Engine.FramesUntil(() =>
+        {
+            if (shown.Count == 0 || shown[^1] != img.sprite.name) shown.Add(img.sprite.name);
+            return !go.activeSelf;
+        });
+        Object.DestroyImmediate(go);
+        Assert.Equal(new[] { "a", "b", "c" }, shown);
+        Assert.Equal(new[] { MovieEvent.Loop, MovieEvent.Complete }, events);
     }
 }

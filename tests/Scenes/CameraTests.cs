@@ -8,7 +8,7 @@ using Xunit;
 [Collection("engine")]
 public class CameraTests
 {
-    class Target : IMovable
+    internal class Target : IMovable
     {
         public Vector3 position { get; set; }
         public Vector3 localPosition => position;

@@ -30,10 +30,10 @@ namespace pure.ui
                 yield break;
             }
 
-            var loader = AssetUtils.Load<OversizeSprite_Dll>(url, AssetLife.SceneLife);
+            var loader = AssetUtils.Load<ScriptableObject>(url, AssetLife.SceneLife);
             while (!loader.isDone)
                 yield return null;
-            GetComponent<OversizeImage_Dll>().sprites = loader.asset;
+            GetComponent<OversizeImage_Dll>().sprites = loader.asset as OversizeSprite_Dll;
             _proc = null;
         }
     }

@@ -1,0 +1,8 @@
+using game.mono.avatar;
+
+namespace mono.avatar
+{
+    public sealed class AvatarVariant : AvatarVariant_Dll
+    {
+    }
+}

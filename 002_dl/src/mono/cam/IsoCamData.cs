@@ -1,0 +1,8 @@
+using game.cam;
+
+namespace mono.cam
+{
+    public sealed class IsoCamData : IsoCamData_Dll
+    {
+    }
+}

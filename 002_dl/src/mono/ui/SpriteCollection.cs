@@ -1,0 +1,8 @@
+using pure.ui;
+
+namespace mono.ui
+{
+    public sealed class SpriteCollection : SpriteCollection_Dll
+    {
+    }
+}
