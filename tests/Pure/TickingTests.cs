@@ -4,6 +4,7 @@ using pure.ticker;
 using pure.utils.memory;
 using pure.utils.task;
 using pure.utils.tween;
+using pure.utils.tween.extension;
 using UnityEngine;
 using Xunit;
 
@@ -179,5 +180,24 @@ public class TickingTests
             .SetDuration(0.05f).OnComplete(t => done = true).Play();
         Assert.True(Engine.FramesUntil(() => done));
         Assert.Equal(10f, last);
+    }
+
+    [Fact]
+    public void Ui_shake_jitters_the_element_from_the_next_frames_and_ends_at_its_start()
+    {
+        Engine.Start();
+        var rect = new GameObject("shaken", typeof(RectTransform)).GetComponent<RectTransform>();
+        var start = new Vector2(10, 20);
+        rect.anchoredPosition = start;
+        var offsets = new List<Vector2>();
+        bool done = false;
+        rect.ShakePosition().OnComplete(t => done = true).Play();
+        var ended = Engine.FramesUntil(() => { offsets.Add(rect.anchoredPosition - start); return done; }, 3000);
+        Object.DestroyImmediate(rect.gameObject);
+        Assert.True(ended);
+        Assert.NotEqual(Vector2.zero, offsets[2]);
+        // Jitter: the offset turns round from frame to frame, not one direction fading.
+        Assert.Contains(offsets, o => Vector2.Dot(o, offsets[2]) < 0);
+        Assert.Equal(Vector2.zero, offsets[^1]);
     }
 }

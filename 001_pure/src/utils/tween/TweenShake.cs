@@ -62,7 +62,7 @@ namespace pure.utils.tween
         /// <inheritdoc />
         public override void Update()
         {
-            var now = (float)this.GetCurrentTime();
+            var now = this.GetCurrentTime();
 
             //控制器是否准备
             if (state == TweenState.STARTED)
@@ -86,11 +86,13 @@ namespace pure.utils.tween
             //震动强度
             var strength = (1 - this.currentTime) * this.magnitude;
             //随机偏移
-            var deltaX = Mathf.PerlinNoise(0.33f, now * speed) * 2.0f - 1.0f;
+            // The noise is read at the time played so far: the clock itself is too large for a float.
+            var at = (float)(now - startTime) * speed;
+            var deltaX = Mathf.PerlinNoise(0.33f, at) * 2.0f - 1.0f;
             // Each axis reads its own row of the noise, and speed sets how fast the samples move
             // along it.
-            var deltaY = Mathf.PerlinNoise(0.66f, now * speed) * 2.0f - 1.0f;
-            var deltaZ = Mathf.PerlinNoise(1f, now * speed) * 2.0f - 1.0f;
+            var deltaY = Mathf.PerlinNoise(0.66f, at) * 2.0f - 1.0f;
+            var deltaZ = Mathf.PerlinNoise(1f, at) * 2.0f - 1.0f;
             // The noise maps to about -1..1 per axis and is scaled by a strength that fades
             // linearly, e.g. magnitude 2 at progress 0.25 gives offsets up to 1.5.
             _currentValue = startValue + new Vector3(deltaX, deltaY, deltaZ) * strength;
