@@ -58,6 +58,40 @@ public class MachineNodeTests
         return Child(w => { w.WriteChild(strings); w.WriteChild(controller); }).ToBuffer();
     }
 
+    // An action node of type t with its fields (name index into the string table, then value) and child actions.
+    internal static ByteWriter Act(Type t, Action<ByteWriter> fields, params ByteWriter[] kids) => Child(w =>
+    {
+        w.WriteInt(GUID.GetHashCode(t.FullName));
+        w.WriteLong(7);
+        w.WriteChild(Child(fields));
+        w.WriteInt(kids.Length);
+        foreach (var k in kids) w.WriteChild(k);
+    });
+
+    // Controller "npc" with one machine as the game sets up one-shot actions: an entry state "A" running acts,
+    // then an empty default state "B", so they run once. pool: "npc", "Any", "A", "B", then the field names.
+    internal static byte[] OnceMachine(List<string> pool, params ByteWriter[] acts)
+    {
+        ByteWriter State(int name, params ByteWriter[] list) => Child(w =>
+        {
+            w.WriteInt(0); w.WriteInt(name); w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteByte(0);
+            w.WriteInt(list.Length);
+            foreach (var a in list) w.WriteChild(a);
+        });
+        var machine = Child(w =>
+        {
+            w.WriteLong(1);
+            w.WriteChild(Child(a => { a.WriteInt(1); a.WriteInt(0); a.WriteInt(0); }));
+            w.WriteInt(2);
+            w.WriteChild(State(2, acts));
+            w.WriteChild(State(3));
+            w.WriteInt(0);
+            w.WriteInt(1);
+        });
+        var controller = Child(w => { w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteChild(machine); });
+        return Child(w => { w.WriteChild(Child(p => { foreach (var x in pool) p.WriteString(x); })); w.WriteChild(controller); }).ToBuffer();
+    }
+
     [Fact]
     public void Every_game_node_decodes_by_its_code_and_a_decoded_action_runs_on_an_entity_ticked_by_the_entity_manager()
     {

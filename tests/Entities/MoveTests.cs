@@ -77,40 +77,14 @@ public class MoveTests
 
     // The game's renderer setup: an entry state with AIAct_InitRenderer (Complex) holding AIAct_InitChildRenderer "main"
     // (Collider), then an empty default state, so the init state runs once.
-    static byte[] RendererMachine()
+    internal static byte[] RendererMachine()
     {
         var pool = new List<string> { "npc", "Any", "A", "B", "type", "name", "main", "setting" };
-        ByteWriter Act(Type t, Action<ByteWriter> fields, params ByteWriter[] kids) => Child(w =>
-        {
-            w.WriteInt(GUID.GetHashCode(t.FullName));
-            w.WriteLong(7);
-            w.WriteChild(Child(fields));
-            w.WriteInt(kids.Length);
-            foreach (var k in kids) w.WriteChild(k);
-        });
-        ByteWriter State(int name, params ByteWriter[] acts) => Child(w =>
-        {
-            w.WriteInt(0); w.WriteInt(name); w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteByte(0);
-            w.WriteInt(acts.Length);
-            foreach (var a in acts) w.WriteChild(a);
-        });
-        var child = Act(typeof(AIAct_InitChildRenderer), f =>
+        var child = MachineNodeTests.Act(typeof(AIAct_InitChildRenderer), f =>
         {
             f.WriteInt(5); f.WriteChild(Child(v => v.WriteInt(6)));
             f.WriteInt(7); f.WriteChild(Child(v => v.WriteInt((int)ChildRendererSetting.Collider)));
         });
-        var init = Act(typeof(AIAct_InitRenderer), f => { f.WriteInt(4); f.WriteChild(Child(v => v.WriteInt((int)RendererType.Complex))); }, child);
-        var machine = Child(w =>
-        {
-            w.WriteLong(1);
-            w.WriteChild(Child(a => { a.WriteInt(1); a.WriteInt(0); a.WriteInt(0); }));
-            w.WriteInt(2);
-            w.WriteChild(State(2, init));
-            w.WriteChild(State(3));
-            w.WriteInt(0);
-            w.WriteInt(1);
-        });
-        var controller = Child(w => { w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteChild(machine); });
-        return Child(w => { w.WriteChild(Child(p => { foreach (var x in pool) p.WriteString(x); })); w.WriteChild(controller); }).ToBuffer();
+        return MachineNodeTests.OnceMachine(pool, MachineNodeTests.Act(typeof(AIAct_InitRenderer), f => { f.WriteInt(4); f.WriteChild(Child(v => v.WriteInt((int)RendererType.Complex))); }, child));
     }
 }

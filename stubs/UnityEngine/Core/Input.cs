@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input and Touch (no input device: nothing is pressed, no touches)
+// Stand-in for the Unity engine: Input and Touch (no keys, no touches; the mouse is played by the host or a test, which sets its position and pressed buttons as a device would)
 namespace UnityEngine
 {
     public enum TouchType
@@ -24,9 +24,13 @@ namespace UnityEngine
             get { return false; }
         }
 
-        public static Vector3 mousePosition
+        static readonly bool[] s_mouseButtons = new bool[3];
+
+        public static Vector3 mousePosition { get; set; }
+
+        public static void SetMouseButton(int button, bool down)
         {
-            get { return Vector3.zero; }
+            s_mouseButtons[button] = down;
         }
 
         public static int touchCount
@@ -51,7 +55,7 @@ namespace UnityEngine
 
         public static bool GetMouseButton(int button)
         {
-            return false;
+            return s_mouseButtons[button];
         }
     }
 }
