@@ -26,12 +26,15 @@ public class IsoTests
     }
 
     [Fact]
-    public void Iso_camera_following_its_target_applies_a_shake_and_settles_when_it_ends()
+    public void Iso_camera_following_an_entity_applies_a_shake_and_settles_when_it_ends()
     {
         UiWorld.Ready();
         var setting = Camera();
         var cam = setting.GetComponent<UnityEngine.Camera>();
-        SceneCenter.followTarget = new CameraTests.Target { position = new Vector3(12, 0, 20) };
+        // The camera follows where the entity's renderer draws it.
+        var hero = new game.ai.entity.CharacterEntity { id = 9601 };
+        hero.renderCollection.renderPos = new Vector3(12, 0, 20);
+        SceneCenter.followTarget = hero;
         UiWorld.Frames(() => false, 50);
         var rest = setting.transform.position;
         var shake = new CameraShakeCeoff { offset = new Vector3(0.5f, 0, 0), size = 5.5f };
