@@ -87,7 +87,7 @@ namespace pure.utils.tween
             var strength = (1 - this.currentTime) * this.magnitude;
             //随机偏移
             // The noise is read at the time played so far: the clock itself is too large for a float.
-            var at = (float)(now - startTime) * speed;
+            var at = (float)this.elapsedTime * speed;
             var deltaX = Mathf.PerlinNoise(0.33f, at) * 2.0f - 1.0f;
             // Each axis reads its own row of the noise, and speed sets how fast the samples move
             // along it.
