@@ -23,7 +23,7 @@ public class MachineNodeTests
     internal static byte[] OneActionMachine(Type node, params (string name, Action<ByteWriter, List<string>> write)[] fields)
     {
         var pool = new List<string> { "npc", "Any", "A" };
-        var block = Child(f =>
+        var action = Act(node, f =>
         {
             foreach (var (name, write) in fields)
             {
@@ -32,30 +32,14 @@ public class MachineNodeTests
                 f.WriteChild(Child(v => write(v, pool)));
             }
         });
-        var action = Child(w =>
-        {
-            w.WriteInt(GUID.GetHashCode(node.FullName));
-            w.WriteLong(7);
-            w.WriteChild(block);
-            w.WriteInt(0);
-        });
-        var state = Child(w =>
-        {
-            w.WriteInt(0); w.WriteInt(2); w.WriteInt(0); w.WriteInt(0);
-            w.WriteInt(1); w.WriteByte(0); w.WriteInt(1); w.WriteChild(action);
-        });
-        var machine = Child(w =>
-        {
-            w.WriteLong(1);
-            w.WriteChild(Child(a => { a.WriteInt(1); a.WriteInt(0); a.WriteInt(0); }));
-            w.WriteInt(1);
-            w.WriteChild(state);
-            w.WriteInt(0);
-            w.WriteInt(0);
-        });
-        var controller = Child(w => { w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteChild(machine); });
-        var strings = Child(w => { foreach (var s in pool) w.WriteString(s); });
-        return Child(w => { w.WriteChild(strings); w.WriteChild(controller); }).ToBuffer();
+        return Controller(pool, Machine(0, State(2, action)));
+    }
+
+    // Controller "npc" with one machine as the game sets up one-shot actions: an entry state "A" running acts,
+    // then an empty default state "B", so they run once. pool: "npc", "Any", "A", "B", then the field names.
+    internal static byte[] OnceMachine(List<string> pool, params ByteWriter[] acts)
+    {
+        return Controller(pool, Machine(1, State(2, acts), State(3)));
     }
 
     // An action node of type t with its fields (name index into the string table, then value) and child actions.
@@ -68,26 +52,28 @@ public class MachineNodeTests
         foreach (var k in kids) w.WriteChild(k);
     });
 
-    // Controller "npc" with one machine as the game sets up one-shot actions: an entry state "A" running acts,
-    // then an empty default state "B", so they run once. pool: "npc", "Any", "A", "B", then the field names.
-    internal static byte[] OnceMachine(List<string> pool, params ByteWriter[] acts)
+    // A state named by its index into the string table, running acts.
+    static ByteWriter State(int name, params ByteWriter[] acts) => Child(w =>
     {
-        ByteWriter State(int name, params ByteWriter[] list) => Child(w =>
-        {
-            w.WriteInt(0); w.WriteInt(name); w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteByte(0);
-            w.WriteInt(list.Length);
-            foreach (var a in list) w.WriteChild(a);
-        });
-        var machine = Child(w =>
-        {
-            w.WriteLong(1);
-            w.WriteChild(Child(a => { a.WriteInt(1); a.WriteInt(0); a.WriteInt(0); }));
-            w.WriteInt(2);
-            w.WriteChild(State(2, acts));
-            w.WriteChild(State(3));
-            w.WriteInt(0);
-            w.WriteInt(1);
-        });
+        w.WriteInt(0); w.WriteInt(name); w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteByte(0);
+        w.WriteInt(acts.Length);
+        foreach (var a in acts) w.WriteChild(a);
+    });
+
+    // A machine of the given states, with no transitions; the first state is the entry.
+    static ByteWriter Machine(int defaultState, params ByteWriter[] states) => Child(w =>
+    {
+        w.WriteLong(1);
+        w.WriteChild(Child(a => { a.WriteInt(1); a.WriteInt(0); a.WriteInt(0); }));
+        w.WriteInt(states.Length);
+        foreach (var st in states) w.WriteChild(st);
+        w.WriteInt(0);
+        w.WriteInt(defaultState);
+    });
+
+    // The controller data: the string table, then controller "npc" holding the machine.
+    static byte[] Controller(List<string> pool, ByteWriter machine)
+    {
         var controller = Child(w => { w.WriteInt(0); w.WriteInt(0); w.WriteInt(1); w.WriteChild(machine); });
         return Child(w => { w.WriteChild(Child(p => { foreach (var x in pool) p.WriteString(x); })); w.WriteChild(controller); }).ToBuffer();
     }
