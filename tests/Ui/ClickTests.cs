@@ -11,10 +11,10 @@ using static TreeBytes;
 [Collection("engine")]
 public class ClickTests
 {
-    // The host as the game sets it up: a one-shot machine (AIAct_ClientHost) choosing the desktop input,
+    // The host as the game sets it up: a one-shot machine (AIAct_ClientHost) choosing its input (the desktop's unless told),
     // its io machine (HostAct_IOMove, clicks on NPCs target them) and its push mover, under a scene root,
     // followed by the scene camera. Lua's click notice is kept in `clicked`.
-    static CharacterEntity Host(long id)
+    static CharacterEntity Host(long id, SceneIOType io = SceneIOType.Win)
     {
         World.Ready();
         LuaManager.luaState.DoString("local nop = function() end\nclicked = nil\npackage.loaded.auto_fight_bridge = {}\n" +
@@ -22,7 +22,7 @@ public class ClickTests
             "  notify_clickentity = function(ids) clicked = ids[0] end}");
         LuaManager.onPreReload?.Invoke();
         new GameObject("place").AddComponent<mono.scene.PlaceRoot>();
-        var init = MachineNodeTests.Act(typeof(AIAct_ClientHost), f => { f.WriteInt(4); f.WriteChild(Child(v => v.WriteInt((int)SceneIOType.Win))); });
+        var init = MachineNodeTests.Act(typeof(AIAct_ClientHost), f => { f.WriteInt(4); f.WriteChild(Child(v => v.WriteInt((int)io))); });
         var cpx = CpxDecoder.DecodeSingle(MachineNodeTests.OnceMachine(new List<string> { "npc", "Any", "A", "B", "ioType" }, init));
         cpx.machines = new[] { cpx.machines[0],
             CpxDecoder.DecodeSingle(MachineNodeTests.OneActionMachine(typeof(HostAct_IOMove), "clickTargetType", (int)EntityType.Npc)).machines[0],
@@ -50,6 +50,32 @@ public class ClickTests
         return UiWorld.Frames(done);
     }
 
+    // Touches played one per engine frame, each at the screen point of its world point; then no touch.
+    static void Touches(params (TouchPhase phase, Vector3 at)[] played)
+    {
+        UiWorld.Frames(() => false, 50);
+        foreach (var t in played)
+        {
+            Input.touches = new[] { new Touch { phase = t.phase, position = SceneCenter.mainCamera.WorldToScreenPoint(t.at) } };
+            var frames = 0;
+            UiWorld.Frames(() => frames++ == 1);
+        }
+        Input.touches = new Touch[0];
+    }
+
+    // An NPC placed in the scene with its renderer machine, its placed object (with a collider) as its model.
+    static IModelEntity Npc(long id, Vector3 at)
+    {
+        var npc = MonoTests.Spawn(id, at, MoveTests.RendererMachine(), n =>
+        {
+            n.initData.interactive = true;
+            n.gameObject.layer = 15;
+            n.gameObject.AddComponent<CapsuleCollider>();
+        });
+        LuaManager.luaState.DoString($"CS.game.lua.BridgeCallEntity.ChangeRenderer({id}, {{{{display = 16, prefab = CS.pure.utils.mathTools.HashCode(0, {id})}}}})");
+        return npc;
+    }
+
     static void Leave(IModelEntity host)
     {
         SceneCenter.followTarget = null;
@@ -75,21 +101,86 @@ public class ClickTests
     public void Click_on_an_npc_collider_makes_it_the_host_target_and_tells_lua()
     {
         var host = Host(9502);
-        // An NPC placed in the scene with its renderer machine, its placed object (with a collider) as its model.
-        GameObject go = null;
-        var npc = MonoTests.Spawn(0x7721, new Vector3(3, 0, 1), MoveTests.RendererMachine(), n =>
-        {
-            n.initData.interactive = true;
-            go = n.gameObject;
-            go.layer = 15;
-            go.AddComponent<CapsuleCollider>();
-        });
-        LuaManager.luaState.DoString("CS.game.lua.BridgeCallEntity.ChangeRenderer(0x7721, {{display = 16, prefab = CS.pure.utils.mathTools.HashCode(0, 0x7721)}})");
+        var npc = Npc(0x7721, new Vector3(3, 0, 1));
         var g = LuaManager.luaState.Global;
         var targeted = Click(npc.position, () => host.targets.Get(TargetType.Current) == npc && g.Get<long>("clicked") == npc.id);
         EntityManager.Remove(npc);
-        Object.DestroyImmediate(go);
         Leave(host);
         Assert.True(targeted);
+    }
+
+    [Fact]
+    public void W_held_moves_the_host_forward_as_the_camera_sees_it_and_stops_when_released()
+    {
+        var host = Host(9503);
+        // The camera looks along +x.
+        ((game.cam.CameraSetting_Dll)SceneCenter.camCtrl).data.backward = new Vector3(-10, 5, 0);
+        UiWorld.Frames(() => false, 50);
+        var start = host.position;
+        Input.SetKey(KeyCode.W, true);
+        var moved = UiWorld.Frames(() => Vector3.Distance(host.position, start) > 2);
+        Input.SetKey(KeyCode.W, false);
+        var released = host.position;
+        UiWorld.Frames(() => false, 300);
+        var stopped = host.position;
+        UiWorld.Frames(() => false, 100);
+        Leave(host);
+        Assert.True(moved);
+        Assert.True(released.x - start.x > 1.9f && Mathf.Abs(released.z - start.z) < 0.1f, released.ToString());
+        Assert.True(Vector3.Distance(stopped, released) < 1.5f && stopped == host.position, stopped.ToString());
+    }
+
+    [Fact]
+    public void Number_key_held_fires_its_slot_and_escape_aborts_an_aimed_skill()
+    {
+        var host = Host(9504);
+        UiWorld.Frames(() => false, 50);
+        Input.SetKey(KeyCode.Alpha3, true);
+        var fired = UiWorld.Frames(() => host.operation.TryGet(OperationCode.Fire, out var op) && op.slot == 3);
+        Input.SetKey(KeyCode.Alpha3, false);
+        // A located skill on slot 2 is aimed; its callback gets the point it ends on.
+        var cb = (XLua.LuaFunction)LuaManager.luaState.DoString("located = nil\nreturn function(info, pos) located = pos end")[0];
+        new game.ai.client.Action_SkillLocate { id = host.id, skillId = 7, slot = 2, prefab = new pure.utils.mathTools.HashCode(0, 77), range = new Vector2(0, 5) }.Execute(cb);
+        UiWorld.Frames(() => false, 50);
+        Input.SetKey(KeyCode.Escape, true);
+        UiWorld.Frames(() => false, 50);
+        Input.SetKey(KeyCode.Escape, false);
+        var g = LuaManager.luaState.Global;
+        var ended = UiWorld.Frames(() => g.Get<object>("located") != null);
+        Leave(host);
+        Assert.True(fired);
+        Assert.True(ended);
+        Assert.Equal(Vector3.zero, g.Get<Vector3>("located"));
+        Assert.True(host.attackCollection.aborting);
+    }
+
+    [Fact]
+    public void Phone_tap_on_an_npc_tells_lua_and_a_drag_is_no_click()
+    {
+        var host = Host(9505, SceneIOType.Default);
+        var npc = Npc(0x7722, new Vector3(3, 0, 1));
+        var g = LuaManager.luaState.Global;
+        // A drag that ends on the NPC while still moving.
+        Touches((TouchPhase.Began, new Vector3(1, 0, 3)), (TouchPhase.Moved, new Vector3(2, 0, 2)), (TouchPhase.Ended, npc.position));
+        var dragClicked = g.Get<object>("clicked");
+        Touches((TouchPhase.Began, npc.position), (TouchPhase.Ended, npc.position));
+        var tapped = g.Get<long>("clicked");
+        EntityManager.Remove(npc);
+        Leave(host);
+        Assert.IsType<AuxIO_Phone>(host.io);
+        Assert.Null(dragClicked);
+        Assert.Equal(npc.id, tapped);
+    }
+
+    [Fact]
+    public void Phone_scene_tap_on_the_ground_sends_the_host_to_the_tapped_point()
+    {
+        var host = Host(9506, SceneIOType.ClickScene);
+        var at = new Vector3(4, 0, 3);
+        Touches((TouchPhase.Began, at), (TouchPhase.Ended, at));
+        var arrived = UiWorld.Frames(() => Vector3.Distance(host.position, at) <= 0.5f);
+        Leave(host);
+        Assert.IsType<AuxIO_PhoneSceneClick>(host.io);
+        Assert.True(arrived, host.position.ToString());
     }
 }

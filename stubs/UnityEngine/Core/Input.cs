@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input and Touch (no keys, no touches; the mouse is played by the host or a test, which sets its position and pressed buttons as a device would)
+// Stand-in for the Unity engine: Input and Touch (the mouse, keys and touches are played by the host or a test, which sets the mouse position and buttons, the keys held and the touches as a device would)
 namespace UnityEngine
 {
     public enum TouchType
@@ -25,6 +25,8 @@ namespace UnityEngine
         }
 
         static readonly bool[] s_mouseButtons = new bool[3];
+        static readonly System.Collections.Generic.HashSet<KeyCode> s_keys = new System.Collections.Generic.HashSet<KeyCode>();
+        static readonly System.Collections.Generic.Dictionary<KeyCode, int> s_keyUpFrames = new System.Collections.Generic.Dictionary<KeyCode, int>();
 
         public static Vector3 mousePosition { get; set; }
 
@@ -33,24 +35,33 @@ namespace UnityEngine
             s_mouseButtons[button] = down;
         }
 
+        // A key released between frames reads as up in the next engine frame, as a device's would.
+        public static void SetKey(KeyCode key, bool down)
+        {
+            if (down) s_keys.Add(key);
+            else if (s_keys.Remove(key)) s_keyUpFrames[key] = Time.frameCount + 1;
+        }
+
+        public static Touch[] touches { get; set; } = new Touch[0];
+
         public static int touchCount
         {
-            get { return 0; }
+            get { return touches.Length; }
         }
 
         public static Touch GetTouch(int index)
         {
-            throw new System.ArgumentException("Index out of bounds.");
+            return touches[index];
         }
 
         public static bool GetKey(KeyCode key)
         {
-            return false;
+            return s_keys.Contains(key);
         }
 
         public static bool GetKeyUp(KeyCode key)
         {
-            return false;
+            return s_keyUpFrames.TryGetValue(key, out int frame) && frame == Time.frameCount;
         }
 
         public static bool GetMouseButton(int button)
