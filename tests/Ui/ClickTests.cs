@@ -110,6 +110,61 @@ public class ClickTests
     }
 
     [Fact]
+    public void Entity_under_the_mouse_is_picked_and_outlined_and_with_all_enemy_only_an_enemy()
+    {
+        var host = Host(9507);
+        var ticker = new GameObject("ticker");
+        ticker.SetActive(false);
+        ticker.AddComponent<mono.scene.EntityTicker>().outline = new[] { new game.manager.Outline { type = EntityType.Npc, relation = Relation.Ally, color = Color.green } };
+        ticker.SetActive(true);
+        // NPCs placed in the scene, drawn by a SingleRenderer on their own object (with a collider).
+        MeshRenderer shown = null;
+        var placed = new List<GameObject>();
+        IModelEntity Placed(long id, Vector3 at, Relation relation)
+        {
+            GameObject go = null;
+            var npc = MonoTests.Spawn(id, at, null, n =>
+            {
+                n.initData.interactive = true;
+                n.npcData.relation = relation;
+                (go = n.gameObject).layer = 15;
+                go.AddComponent<CapsuleCollider>();
+                (shown = go.AddComponent<MeshRenderer>()).material = new Material(Shader.Find("npc"));
+            });
+            npc.Attach(new SingleRenderer(go, null));
+            go.SetActive(true);
+            placed.Add(go);
+            return npc;
+        }
+        var enemy = Placed(0x7724, new Vector3(1, 0, 4), Relation.Enemy);
+        var ally = Placed(0x7723, new Vector3(3, 0, 1), Relation.Ally);
+        bool Under(Vector3 at, IModelEntity e)
+        {
+            Input.mousePosition = SceneCenter.mainCamera.WorldToScreenPoint(at);
+            return UiWorld.Frames(() => EntityManager.entityUnderMouse == e, 500);
+        }
+        var picked = Under(ally.position, ally);
+        var outlined = shown.material.GetColor(pure.utils.material.ShaderProperty.MouseColor);
+        var left = Under(new Vector3(5, 0, 5), null);
+        var black = shown.material.GetColor(pure.utils.material.ShaderProperty.MouseColor);
+        LuaManager.luaState.DoString("CS.game.lua.BridgeCallEntity.SetDetectMode(1)");
+        var allyPickedByAllEnemy = Under(ally.position, ally);
+        var enemyPicked = Under(enemy.position, enemy);
+        EntityManager.detectMode = DetectMode.Normal;
+        EntityManager.Remove(ally);
+        EntityManager.Remove(enemy);
+        placed.ForEach(Object.DestroyImmediate);
+        Object.DestroyImmediate(ticker);
+        Leave(host);
+        Assert.True(picked);
+        Assert.Equal(Color.green, outlined);
+        Assert.True(left);
+        Assert.Equal(Color.black, black);
+        Assert.False(allyPickedByAllEnemy);
+        Assert.True(enemyPicked);
+    }
+
+    [Fact]
     public void W_held_moves_the_host_forward_as_the_camera_sees_it_and_stops_when_released()
     {
         var host = Host(9503);

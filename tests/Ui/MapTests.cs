@@ -123,4 +123,25 @@ public class MapTests
         // The first dot left is the fourth, at map pixel (6, 0) from the route's middle, one pixel each side.
         Assert.Equal(new Vector3(55, 49, 0), mesh.vertices[0]);
     }
+
+    [Fact]
+    public void World_map_click_on_a_place_hands_its_name_to_the_clicker_listeners()
+    {
+        var root = new GameObject("WorldMap", typeof(RectTransform));
+        root.SetActive(false);
+        var places = new MapUnitDll_Place[2];
+        for (var i = 0; i < 2; i++)
+            places[i] = new GameObject("Place_" + i, typeof(RectTransform)).AddComponent<mono.ui.MapUnit_Place>();
+        places[1].interactive = false;
+        var clicker = root.AddComponent<mono.ui.WorldMapClicker>();
+        typeof(WorldMapClicker_Dll).GetField("_places", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(clicker, places);
+        root.SetActive(true);
+        var heard = new List<string>();
+        clicker.AddListener(heard.Add);
+        foreach (var p in places)
+            p.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+        Object.DestroyImmediate(root);
+        foreach (var p in places) Object.DestroyImmediate(p.gameObject);
+        Assert.Equal(new[] { "Place_0" }, heard);
+    }
 }

@@ -185,6 +185,10 @@ namespace game.manager {
 		}
 
 		private static void raycast_undermouse() {
+			var host = SceneCenter.followTarget as IModelEntity;
+			entityUnderMouse = detectMode == DetectMode.AllEnemy
+				? game.ai.machine.HostAct_IOMove.raycast_undermouse(e => host != null && host.GetRelationTo(e) == Relation.Enemy)
+				: game.ai.machine.HostAct_IOMove.raycast_undermouse();
 		}
 
 		private static IModelEntity s_undermouse;

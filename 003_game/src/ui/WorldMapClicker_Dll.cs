@@ -35,6 +35,7 @@ namespace game.ui
 
         private void on_click(MapUnitDll_Place place)
         {
+            _events.Invoke(place.name);
         }
 
         private SimpleEvent<string> _events = new SimpleEvent<string>();

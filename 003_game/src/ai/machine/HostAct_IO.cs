@@ -47,11 +47,11 @@ namespace game.ai.machine
         }
 
         /// <summary>
-        /// Returns the first hit whose entity is interactive, in RaycastAll array order, which is
-        /// not sorted by distance. Returns null when the pointer is over UI, or when the main
-        /// camera is missing or has a NaN projection.
+        /// Returns the first hit whose entity is interactive (or that accept takes), in RaycastAll
+        /// array order, which is not sorted by distance. Returns null when the pointer is over UI,
+        /// or when the main camera is missing or has a NaN projection.
         /// </summary>
-        private static IModelEntity raycast_undermouse()
+        internal static IModelEntity raycast_undermouse(System.Func<IModelEntity, bool> accept = null)
         {
             if (SceneIO.IsOverUI())
                 return null;
@@ -73,7 +73,7 @@ namespace game.ai.machine
                 // Colliders without an entity retriever are never picked, and neither is the
                 // followed entity.
                 if (entity == null || entity == SceneCenter.followTarget) continue;
-                if (entity.interactive)
+                if (accept != null ? accept(entity) : entity.interactive)
                 {
                     target = entity;
                     break;
