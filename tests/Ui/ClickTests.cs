@@ -63,6 +63,9 @@ public class ClickTests
         Input.touches = new Touch[0];
     }
 
+    // NPC objects placed by a test; Leave destroys them.
+    static readonly List<GameObject> s_placed = new List<GameObject>();
+
     // An NPC placed in the scene with its renderer machine, its placed object (with a collider) as its model.
     static IModelEntity Npc(long id, Vector3 at)
     {
@@ -71,6 +74,7 @@ public class ClickTests
             n.initData.interactive = true;
             n.gameObject.layer = 15;
             n.gameObject.AddComponent<CapsuleCollider>();
+            s_placed.Add(n.gameObject);
         });
         LuaManager.luaState.DoString($"CS.game.lua.BridgeCallEntity.ChangeRenderer({id}, {{{{display = 16, prefab = CS.pure.utils.mathTools.HashCode(0, {id})}}}})");
         return npc;
@@ -78,6 +82,8 @@ public class ClickTests
 
     static void Leave(IModelEntity host)
     {
+        s_placed.ForEach(Object.DestroyImmediate);
+        s_placed.Clear();
         SceneCenter.followTarget = null;
         EntityManager.Remove(host);
         LuaManager.onPreReload?.Invoke();
@@ -119,7 +125,6 @@ public class ClickTests
         ticker.SetActive(true);
         // NPCs placed in the scene, drawn by a SingleRenderer on their own object (with a collider).
         MeshRenderer shown = null;
-        var placed = new List<GameObject>();
         IModelEntity Placed(long id, Vector3 at, Relation relation)
         {
             GameObject go = null;
@@ -133,7 +138,7 @@ public class ClickTests
             });
             npc.Attach(new SingleRenderer(go, null));
             go.SetActive(true);
-            placed.Add(go);
+            s_placed.Add(go);
             return npc;
         }
         var enemy = Placed(0x7724, new Vector3(1, 0, 4), Relation.Enemy);
@@ -153,7 +158,6 @@ public class ClickTests
         EntityManager.detectMode = DetectMode.Normal;
         EntityManager.Remove(ally);
         EntityManager.Remove(enemy);
-        placed.ForEach(Object.DestroyImmediate);
         Object.DestroyImmediate(ticker);
         Leave(host);
         Assert.True(picked);
