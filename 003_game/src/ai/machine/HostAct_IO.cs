@@ -240,7 +240,32 @@ namespace game.ai.machine
 
         private static IModelEntity raycast_undermouse(IModelEntity self)
         {
-            return HostAct_IOMove.raycast_undermouse(entity => is_interactive(self, entity));
+            if (SceneIO.IsOverUI())
+                return null;
+
+            Vector2 msp = Input.mousePosition;
+            Camera rc = SceneCenter.mainCamera;
+            if (!rc || VectorMath.IsNaN(rc.projectionMatrix)) return null;
+            const float dist = 1000f;
+            const int layers = 98304;
+            Ray ray = rc.ScreenPointToRay(msp);
+            RaycastHit[] hits = Physics.RaycastAll(ray, dist, layers);
+            IModelEntity target = null;
+
+            for (int i = 0; i < hits.Length; ++i)
+            {
+                Collider co = hits[i].collider;
+                IEntityRetriver rt = co.GetComponentInParent<IEntityRetriver>();
+                IModelEntity entity = rt != null ? rt.entity : null;
+                if (entity == null || entity == SceneCenter.followTarget) continue;
+                if (is_interactive(self, entity))
+                {
+                    target = entity;
+                    break;
+                }
+            }
+
+            return target;
         }
 
         /// <summary>
