@@ -235,11 +235,20 @@ public class ClickTests
     public void Phone_scene_tap_on_the_ground_sends_the_host_to_the_tapped_point()
     {
         var host = Host(9506, SceneIOType.ClickScene);
+        // The mouse was last left over an NPC; the tap on the ground moves it off.
+        var npc = Npc(0x7725, new Vector3(3, 0, 1));
+        UiWorld.Frames(() => false, 50);
+        Input.mousePosition = SceneCenter.mainCamera.WorldToScreenPoint(npc.position);
         var at = new Vector3(4, 0, 3);
         Touches((TouchPhase.Began, at), (TouchPhase.Ended, at));
         var arrived = UiWorld.Frames(() => Vector3.Distance(host.position, at) <= 0.5f);
+        var mode = host.runtimeController.GetParam().GetInt(AIMachineParameter.MOVE_MODE);
+        var target = host.targets.Get(TargetType.Current);
+        EntityManager.Remove(npc);
         Leave(host);
         Assert.IsType<AuxIO_PhoneSceneClick>(host.io);
         Assert.True(arrived, host.position.ToString());
+        Assert.Equal(2, mode);
+        Assert.Null(target);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input and Touch (the mouse, keys and touches are played by the host or a test, which sets the mouse position and buttons, the keys held and the touches as a device would)
+// Stand-in for the Unity engine: Input and Touch (the mouse, keys and touches are played by the host or a test, which sets the mouse position and buttons, the keys held and the touches as a device would; as on a phone, setting the touches moves the mouse position to the first touch's)
 namespace UnityEngine
 {
     public enum TouchType
@@ -42,7 +42,17 @@ namespace UnityEngine
             else if (s_keys.Remove(key)) s_keyUpFrames[key] = Time.frameCount + 1;
         }
 
-        public static Touch[] touches { get; set; } = new Touch[0];
+        static Touch[] s_touches = new Touch[0];
+
+        public static Touch[] touches
+        {
+            get { return s_touches; }
+            set
+            {
+                s_touches = value;
+                if (value.Length > 0) mousePosition = value[0].position;
+            }
+        }
 
         public static int touchCount
         {
