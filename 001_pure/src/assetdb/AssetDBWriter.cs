@@ -90,6 +90,7 @@ namespace pure.assetdb
                 }
 
                 to.WriteChild(work);
+                work.Dispose();
             }
         }
 
