@@ -49,6 +49,7 @@ namespace pure.assetdb
             else
             {
                 UnityEngine.Debug.LogError($"Table {type} Error: , Asset.id [{asset.id}] conflict \r\n{asset.file}\r\n" + exist.file);
+                return;
             }
 
             // The guid is indexed separately from the id. When a guid is already present, its
@@ -217,7 +218,8 @@ namespace pure.assetdb
                 return;
             }
             _map.Remove(id);
-            if (old.GetGuid(out var guid) && !guid.Empty())
+            if (old.GetGuid(out var guid) && !guid.Empty()
+                && _guids.TryGetValue(guid, out var indexed) && ReferenceEquals(indexed, old))
             {
                 _guids.Remove(guid);
             }
