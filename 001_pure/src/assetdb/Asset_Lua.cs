@@ -188,7 +188,11 @@ namespace pure.assetdb
             {
                 if (storge == AssetStorge.Stream)
                 {
-		            CppFileTools.ReadAssetBlock(root, _packfile, info, ref buffer.result);
+		            var rs = CppFileTools.ReadAssetBlock(root, _packfile, info, ref buffer.result);
+                    if (rs != 0)
+                    {
+                        throw new Exception(string.Format("{0} -- read [{1}] fail! file:{2}, page:{3}, errno: {4}", name, key, _packfile, info, rs));
+                    }
                 }
                 else
                 {
