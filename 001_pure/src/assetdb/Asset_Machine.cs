@@ -76,7 +76,7 @@ namespace pure.assetdb
 
 		public bool Contains(string fileName)
 		{
-			return _controlMap.ContainsKey(fileName);
+			return _controlMap != null && _controlMap.ContainsKey(fileName);
 		}
 	}
 }
