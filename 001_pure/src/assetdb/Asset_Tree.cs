@@ -113,6 +113,11 @@ namespace pure.assetdb
 
 			var bs = ByteArrayTools.UnZip(req.asset);
 			ParseBytes(bs);
+			if (error || _package == null)
+			{
+				error = true;
+				yield break;
+			}
 			var pair_asset = GetPackAsset();
 			if (pair_asset == null)
 			{
