@@ -13,6 +13,7 @@ namespace pure.assetdb
     {
         public  static  void    Add(BindMethod method, Action act)
         {
+            if (bindes == null) bindes = new List<Binder>();
             bindes.Add(new Binder(method, act));
         }
 
