@@ -53,8 +53,8 @@ namespace pure.assetdb
 
         private static void getsize_by_assetdb(string icon, out float w, out float h)
         {
-            // Uses icon exactly as given, without the file-name reduction TryGet applies.
-            Asset_Icon icon1 = AssetDB.instance.SelectOne<Asset_Icon>(AssetType.Icon, icon);
+            // Uses the file-name part of icon as the key, as TryGet does.
+            Asset_Icon icon1 = AssetDB.instance.SelectOne<Asset_Icon>(AssetType.Icon, FileTools.GetFileName(icon));
             if (icon1 != null)
             {
                 w = icon1.width;
