@@ -82,15 +82,23 @@ namespace pure.behavior
         {
             if (_countAll == -1)
             {
-                _countAll = 0;
-                try
+                lock (_stack)
                 {
-                    Foreach((v) => { _countAll++; }, true);
-                }
-                catch (Exception e)
-                {
-                    GlobalLogger.Error($"tree enusource coun fail : {treeSourceKey} \n{e}");
-                    throw;
+                    if (_countAll == -1)
+                    {
+                        var count = 0;
+                        try
+                        {
+                            Foreach((v) => { count++; }, true);
+                        }
+                        catch (Exception e)
+                        {
+                            GlobalLogger.Error($"tree enusource coun fail : {treeSourceKey} \n{e}");
+                            throw;
+                        }
+
+                        _countAll = count;
+                    }
                 }
             }
         }
