@@ -295,6 +295,7 @@ namespace pure.lua
             if (TryGet(lua, out var t))
             {
                 var f = t.Get<LuaFunction>(funcName);
+                t.Dispose();
                 if (f != null)
                 {
                     f.Action();
@@ -311,6 +312,7 @@ namespace pure.lua
             if (TryGet(lua, out var t))
             {
                 var f = t.Get<LuaFunction>(funcName);
+                t.Dispose();
                 if (f != null)
                 {
                     f.Action(arg);
@@ -341,6 +343,7 @@ namespace pure.lua
             }
 
             value = t.Get<T>(param);
+            t.Dispose();
             return true;
         }
 
@@ -401,6 +404,7 @@ namespace pure.lua
             if (tb.TryGet(createFunc, out LuaFunction call))
             {
                 instance = call.Func<LuaTable>();
+                call.Dispose();
                 return true;
             }
 
