@@ -63,8 +63,8 @@ namespace pure.native
 
         public override void OnReply(JsonNode o)
         {
-            // For a multi form, any reply sets isDone.
-            if (multi)
+            // For a form that is not multi, its reply sets isDone.
+            if (!multi)
                 isDone = true;
             if (_call != null)
             {
