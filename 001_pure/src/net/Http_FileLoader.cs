@@ -126,6 +126,9 @@ namespace pure.net
                 }
             }
 
+            // Set once, after the last attempt.
+            done = true;
+
             // (0, true) marks the end. It is sent once, whatever the outcome.
             _progress?.Invoke(0, true);
             RemoteBufferPool.Release(buffer);
@@ -135,6 +138,7 @@ namespace pure.net
         {
             HttpWebRequest http = null;
             WebResponse res = null;
+            bool partial = false;
             try
             {
                 string root = Path.GetDirectoryName(path);
@@ -164,12 +168,20 @@ namespace pure.net
                 // A size of 0 means unknown, so a HEAD request fills it from Content-Length.
                 if (byteTotal == 0)
                 {
-                    byteTotal = get_filelength(s_uri);
+                    var length = get_filelength(s_uri);
+                    if (length < 0)
+                    {
+                        errno = -1;
+                        errmsg = String.Format("url[{0}] has no Content-Length", s_uri);
+                        return;
+                    }
+
+                    byteTotal = length;
                 }
 
                 byteLoaded = 0;
                 // byteLoaded was just reset, so this returns without error only for a size of 0 or
-                // less. That includes -1, which a HEAD response without Content-Length gives.
+                // less.
                 if (byteLoaded >= byteTotal)
                 {
                     return;
@@ -177,6 +189,7 @@ namespace pure.net
 
                 http = ServerTools.CreateRequest(s_uri);
                 res = http.GetResponse();
+                partial = true;
 
                 // OpenOrCreate followed by SetLength(0) truncates whatever an earlier attempt left
                 // behind.
@@ -216,7 +229,7 @@ namespace pure.net
                     md5.Clear();
 
                     s.Close();
-                    // On a mismatch the written file stays on disk. The next attempt truncates it.
+                    // On a mismatch the written file is deleted when the attempt ends.
                     if (copy != hash)
                     {
                         errno = -1;
@@ -226,6 +239,7 @@ namespace pure.net
 
                     // The stream is closed before Rotate so the file is no longer held open.
                     fs.Close();
+                    partial = false;
                     new FileRotate(path).Rotate();
                 }
             }
@@ -246,8 +260,10 @@ namespace pure.net
                     res.Close();
                 }
 
-                // Set on every exit path, including the early returns.
-                done = true;
+                if (partial)
+                {
+                    try { File.Delete(path); } catch (Exception) { }
+                }
             }
         }
 
