@@ -206,6 +206,7 @@ namespace pure.net
                     {
                         if (_cancel)
                         {
+                            error = true;
                             return;
                         }
 
