@@ -139,6 +139,7 @@ namespace pure.net
         /// </summary>
         void download(byte[] buffer)
         {
+            bool partial = false;
             try
             {
                 string dir = Path.GetDirectoryName(path);
@@ -167,6 +168,7 @@ namespace pure.net
                     // SetName on the same service changes what a pending download fetches.
                     string obj=_oss.objectName;
                     var obj2 = client.GetObject(_oss.bucketName, obj);
+                    partial = true;
                     // OpenOrCreate together with the SetLength(0) below truncates whatever an
                     // earlier write left in the file.
                     using (var fs = new FileStream(file, FileMode.OpenOrCreate, FileAccess.Write))
@@ -197,6 +199,7 @@ namespace pure.net
                             md5.TransformFinalBlock(buffer, 0, 0);
 
                             HashCode vMd5 = (HashCode)md5.Hash;
+                            md5.Clear();
                             if (vMd5 != this.hash)
                             {
                                 errno = -1;
@@ -207,6 +210,7 @@ namespace pure.net
 
                             }
                             fs.Close();
+                            partial = false;
                             // Rotate has no effect, so the verified file simply stays at path.
                             rotater.Rotate();
 
@@ -224,6 +228,10 @@ namespace pure.net
             {
                 // Runs on every exit path, including the early returns for abort, bad path and
                 // hash mismatch.
+                if (partial)
+                {
+                    try { File.Delete(path); } catch (Exception) { }
+                }
                 done = true;
             }
 
