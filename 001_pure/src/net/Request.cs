@@ -74,7 +74,7 @@ namespace pure.net
             get
             {
                 if (storage != null)
-                    storage.GetUniqueId();
+                    return storage.GetUniqueId();
                 return url;
             }
         }
