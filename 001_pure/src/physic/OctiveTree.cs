@@ -160,7 +160,13 @@ namespace pure.physic
 			for (var i = 0; i < _children.Length; i++)
 			{
 				var child = _children[i];
-				child?.internal_test(planes, to);
+				if (child == null) continue;
+				child.countTest = 0;
+				child.maxCntObjectInBlocks = 0;
+				child.internal_test(planes, to);
+				countTest += child.countTest;
+				if (maxCntObjectInBlocks < child.maxCntObjectInBlocks)
+					maxCntObjectInBlocks = child.maxCntObjectInBlocks;
 			}
 		}
 
