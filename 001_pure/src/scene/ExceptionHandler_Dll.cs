@@ -287,6 +287,7 @@ namespace pure.scene
             // Writes out anything still queued before the component stops.
             flush_queue();
             StopAllCoroutines();
+            _delay = null;
         }
     }
 }
