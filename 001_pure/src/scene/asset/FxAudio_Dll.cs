@@ -18,9 +18,9 @@ namespace pure.scene.asset
 		{
 			if (audioSource && audioSource.clip)
 			{
-				// Play takes its delay in samples at the clip's rate, e.g. 0.5 s at 44100 Hz gives
-				// 22050 samples.
-				var time = (ulong) (delay * audioSource.clip.frequency);
+				// Play takes its delay in samples at an assumed 44100 Hz rate, whatever the clip's
+				// rate, e.g. 0.5 s gives 22050 samples.
+				var time = (ulong) (delay * 44100);
 				audioSource.Play(time);
 				_playing = true;
 			}
