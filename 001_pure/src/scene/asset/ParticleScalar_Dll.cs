@@ -11,17 +11,23 @@ namespace pure.scene.asset
 		private static readonly int Scale = Shader.PropertyToID("_Scale");
 
 		private Renderer _renderer;
+		private Material _material;
 
 		protected void Awake()
 		{
 			_renderer = GetComponent<Renderer>();
 		}
 
+		protected void OnDestroy()
+		{
+			if (_material) Destroy(_material);
+		}
+
 		protected void OnWillRenderObject()
 		{
 			if (_renderer)
 			{
-				var mat = _renderer.material;
+				var mat = _material = _renderer.material;
 				if (!mat) return;
 				// During OnWillRenderObject, Camera.current is the camera about to render.
 				// _Position gets the view-space position and _Scale the world scale, refreshed for
