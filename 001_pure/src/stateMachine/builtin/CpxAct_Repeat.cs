@@ -44,8 +44,8 @@ namespace pure.stateMachine.builtin
 
         protected override BehaviorStatus OnUpdate(CpxInput input, CpxOutput output)
         {
-            // Zero or negative means no limit: maxLoops 0 becomes Int32.MaxValue, so the child
-            // repeats until a run stays Running.
+            // Zero or negative means no limit: maxLoops 0 becomes Int32.MaxValue, and the child
+            // runs at most once per call.
             var maxLoops = this.maxLoops <= 0 ? Int32.MaxValue : this.maxLoops;
             var ctx = GetContext<Context>(input);
             if (ctx.status == CompStatus.RUNING) {
@@ -61,8 +61,12 @@ namespace pure.stateMachine.builtin
                     if (++ctx.loops >= maxLoops) {
                         return status;
                     }
-                    // Prepares the child for its next run inside this same call.
+                    // Prepares the child for its next run; with no limit, that run starts on the
+                    // next update call.
                     child.Reset(input, output);
+                    if (this.maxLoops <= 0) {
+                        return BehaviorStatus.Running;
+                    }
                 }
             } else {
                 return ctx.status.Get();
