@@ -228,7 +228,11 @@ namespace pure.stateMachine.machine
         {
             this._events.RemoveAllListeners();
             _blockState = null;
+            var prev = this.currentState;
+            var preCpx = prev?.source;
             exit_current();
+            if (preCpx != null)
+                preCpx.BackPool(prev);
             if (anyState != null)
             {
                 anyState.Exit();
