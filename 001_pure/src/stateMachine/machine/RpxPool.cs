@@ -14,8 +14,7 @@ namespace pure.stateMachine.machine
 
             internal long Increase()
             {
-                System.Threading.Interlocked.Increment(ref _instanceId);
-                return _instanceId;
+                return System.Threading.Interlocked.Increment(ref _instanceId);
             }
         }
 
