@@ -15,7 +15,7 @@ namespace pure.steer
         /// </summary>
         public Vector3 Calc(ref Vector3 wander)
         {
-            Vector3 roX = new Vector3(Random.value * jitter, Random.value * jitter, Random.value * jitter);
+            Vector3 roX = new Vector3(Random.Range(-1f, 1f) * jitter, Random.Range(-1f, 1f) * jitter, Random.Range(-1f, 1f) * jitter);
             wander += roX;
 
             wander = wander.normalized * radius;
