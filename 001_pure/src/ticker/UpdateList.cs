@@ -27,7 +27,7 @@ namespace pure.ticker
 
         public bool Remove(T t)
         {
-            return t != null && Remove(_queue.IndexOf(t)) != null;
+            return t != null && Remove(_queue.FindIndex(x => (equalitor ?? EqualityComparer<T>.Default).Equals(x, t))) != null;
         }
 
         /// <summary>
