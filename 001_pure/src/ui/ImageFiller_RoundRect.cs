@@ -48,9 +48,9 @@ namespace pure.ui
             #endregion
             int endIndex = toFill.currentVertCount;
             int total = endIndex - startIndex;
-            // Fan around the first vertex; the modulo wraps the last triangles back to the start
-            // so the outline closes.
-            for (int i = startIndex; i <= endIndex; ++i)
+            // Fan around the first vertex; the path ends on its start point, so the outline
+            // closes without wrapping.
+            for (int i = startIndex; i < endIndex - 2; ++i)
             {
                 toFill.AddTriangle(startIndex, (i + 2 - startIndex) % total, (i + 1 - startIndex) % total);
             }
