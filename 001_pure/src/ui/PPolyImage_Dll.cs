@@ -182,10 +182,9 @@ namespace pure.ui
             set
             {
                 value = Mathf.Clamp01(value);
-                // Change detection compares the new per-edge share with the cached one. With 20
-                // edges and a cached fill of 0.5 (share 0.025), setting 0.5 again gives 0.025 and
-                // is ignored, while 0.6 gives 0.03 and is stored.
-                if (Mathf.Abs(value/_numEdge - _fillSegment) > 0.0001f)
+                // Change detection compares the new value with the stored fill amount. Setting
+                // the same value again is ignored, while a different value is stored.
+                if (!value.Equals(_fillAmount))
                 {
                     _fillAmount = value;
                     SetVerticesDirty();
