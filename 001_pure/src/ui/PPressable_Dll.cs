@@ -43,7 +43,7 @@ namespace pure.ui
         }
 
         public override void OnPointerDown(PointerEventData eventData) {
-            if (!this.IsActive() || eventData.button != PointerEventData.InputButton.Left) {
+            if (!this.IsActive() || !this.IsInteractable() || eventData.button != PointerEventData.InputButton.Left) {
                 return;
             }
 
@@ -53,7 +53,7 @@ namespace pure.ui
         }
 
         public override void OnPointerUp(PointerEventData eventData) {
-            if (!this.IsActive() || eventData.button != PointerEventData.InputButton.Left) {
+            if (!this.IsActive() || !this.IsInteractable() || eventData.button != PointerEventData.InputButton.Left) {
                 return;
             }
 
