@@ -36,8 +36,7 @@ namespace pure.ui
             set {
                 if (this._sprite != value) {
                     this._sprite = value;
-                    // Setting _dirty is what makes rebuild() regenerate the quads; SetAllDirty
-                    // alone would re-send the cached lists.
+                    // SetAllDirty refreshes the material and makes rebuild() regenerate the quads.
                     this._dirty = true;
                     this.SetAllDirty();
                 }
@@ -98,6 +97,7 @@ namespace pure.ui
         /// no sprite or the tile count is zero.
         /// </summary>
         protected override void UpdateGeometry() {
+            this._dirty = true;
             this.rebuild();
             if (this._vertices.Count > 0) {
                 workerMesh.Clear();
@@ -121,6 +121,21 @@ namespace pure.ui
             update_material();
         }
 
+        protected override void OnDestroy() {
+            if (this._material) {
+                if (Application.isPlaying) {
+                    Destroy(this._material);
+                }
+                else {
+                    DestroyImmediate(this._material);
+                }
+
+                this._material = null;
+            }
+
+            base.OnDestroy();
+        }
+
         private void clear_vertex() {
             this._indices.Clear();
             this._vertices.Clear();
@@ -129,8 +144,8 @@ namespace pure.ui
         }
 
         /// <summary>
-        /// Only runs when _dirty is set, which Awake and the sprite and preserveAspect setters do.
-        /// Every other geometry refresh re-sends the lists built last time.
+        /// Only runs when _dirty is set, which Awake, the sprite and preserveAspect setters and
+        /// every geometry refresh do.
         /// </summary>
         private void rebuild() {
             if (!this._dirty) {
@@ -271,7 +286,7 @@ namespace pure.ui
 
         /// <summary>
         /// Sprite pixels per unit over canvas reference pixels per unit. For example, 200 over 100
-        /// gives 2, so a 512-pixel texture prefers a size of 256.
+        /// gives 2, so a 512-pixel sprite prefers a size of 256.
         /// </summary>
         public float pixelsPerUnit {
             get {
@@ -314,7 +329,7 @@ namespace pure.ui
                     return 0;
                 }
 
-                return this.sprite.texture.width / pixelsPerUnit;
+                return this.sprite.rect.width / pixelsPerUnit;
             }
         }
 
@@ -332,7 +347,7 @@ namespace pure.ui
                     return 0;
                 }
 
-                return this.sprite.texture.height / pixelsPerUnit;
+                return this.sprite.rect.height / pixelsPerUnit;
             }
         }
 
