@@ -72,6 +72,7 @@ namespace pure.ui
             // conversion fails, the pivot follows the pointer.
             if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(_transfrom, evt.position, evt.pressEventCamera, out _offset))
                 _offset = Vector2.zero;
+            _offset *= dragScale;
             _dragData = new DragData()
             {
                 status = DragStatus.Start
@@ -100,7 +101,7 @@ namespace pure.ui
 
         void IEndDragHandler.OnEndDrag(PointerEventData evt)
         {
-            if(!dragable) return;
+            if(!dragable && _dragData == null) return;
             if (!_system) return;
             // The item is put back before the drop test. The raycast skips the dragged object
             // anyway, and restore also resets colour and scale.
@@ -810,6 +811,7 @@ namespace pure.ui
         public float xOffset = 0;
         public float heightRate = 0;
         public float yOffset = 0;
+        private Material _createdMaterial;
 
         public Color floatColor
         {
@@ -857,6 +859,8 @@ namespace pure.ui
             mat.SetFloat("_HeightRate", heightRate);
             mat.SetFloat("_YOffset", yOffset);
             _image.material = mat;
+            if (_createdMaterial) Destroy(_createdMaterial);
+            _createdMaterial = mat;
         }
     }
 
