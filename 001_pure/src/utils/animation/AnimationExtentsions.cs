@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace pure.utils.animation {
@@ -13,8 +14,13 @@ namespace pure.utils.animation {
                 return;
             }
 
+            var clips = new List<AnimationClip>();
             foreach (AnimationState state in a) {
-                a.RemoveClip(state.clip);
+                clips.Add(state.clip);
+            }
+
+            foreach (var c in clips) {
+                a.RemoveClip(c);
             }
         }
 
@@ -59,7 +65,7 @@ namespace pure.utils.animation {
             foreach (AnimationState state in a) {
                 bool played = false;
                 for (;;) {
-                    if (!state) {
+                    if (!state || !state.enabled) {
                         break;
                     }
 
