@@ -269,7 +269,7 @@ namespace pure.utils.atlaspack {
             int delta_x = area.xMax - divider.xMax;
             int maked = 0; //切割出来的区域的个数
             if (delta_x > 0) {
-                IntRect dt = new IntRect(divider.xMax, divider.y, delta_x, area.height);
+                IntRect dt = new IntRect(divider.xMax, area.y, delta_x, area.height);
                 result.Add(dt);
                 maked++;
             }
@@ -409,7 +409,8 @@ namespace pure.utils.atlaspack {
                 }
             }
 
-            mergeRect = rect;
+            mergeRect = new IntRect(rect.x, rect.y, Math.Min(rect.width + _padding, _width - rect.x),
+                Math.Min(rect.height + _padding, _height - rect.y));
             bool result = false;
             // Merging repeats until no neighbour shares a full edge. The index > 1000 check caps
             // it at about a thousand merges.
