@@ -77,6 +77,7 @@ namespace pure.utils.fileTools
             var e = Encoding.UTF8.GetBytes(str);
             MD5 md5 = System.Security.Cryptography.MD5.Create();
             byte[] b = md5.ComputeHash(e);
+            md5.Clear();
             return FileHash.hash_to_string(b, null);
         }
         
