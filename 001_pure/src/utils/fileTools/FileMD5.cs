@@ -56,6 +56,7 @@ namespace pure.utils.fileTools
                 using (FileStream stream = new FileStream(_file, FileMode.Open, FileAccess.Read))
                 {
                     total = stream.Length;
+                    done = 0;
                     stream.Seek(0, SeekOrigin.Begin);
                     while (true)
                     {
@@ -71,6 +72,7 @@ namespace pure.utils.fileTools
                     // The empty final block finishes the hash. md5.Hash is only available after
                     // this call.
                     md5.TransformFinalBlock(data, 0, 0);
+                    this.isDone = true;
                     return md5.Hash;
                 }
             }
