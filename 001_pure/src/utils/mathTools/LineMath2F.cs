@@ -149,7 +149,7 @@ namespace pure.utils.mathTools
             inter = Vector2.zero;
             if (!denominator.Equals(0))
             {
-                inter = a.point + a.direction.normalized * denominator;
+                inter = a.point + a.direction * (VectorMath.Cross(b.direction, b.point - a.point) / denominator);
                 return true;
             }
 
