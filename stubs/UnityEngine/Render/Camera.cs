@@ -134,10 +134,13 @@ namespace UnityEngine
 
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {
-            var inv = (projectionMatrix * worldToCameraMatrix).inverse;
+            // Unprojected in camera space first: inverting the combined matrix loses the ray to
+            // float rounding.
+            var inv = projectionMatrix.inverse;
+            var toWorld = worldToCameraMatrix.inverse;
             float z = position.z;
-            var near = Unproject(inv, position.x * 2f - 1f, position.y * 2f - 1f, -1f);
-            var far = Unproject(inv, position.x * 2f - 1f, position.y * 2f - 1f, 1f);
+            var near = toWorld.MultiplyPoint(Unproject(inv, position.x * 2f - 1f, position.y * 2f - 1f, -1f));
+            var far = toWorld.MultiplyPoint(Unproject(inv, position.x * 2f - 1f, position.y * 2f - 1f, 1f));
             var dir = far - near;
             var fwd = transform.forward;
             float along = Vector3.Dot(dir, fwd);

@@ -26,7 +26,7 @@ namespace pure.utils.mathTools
             perspect[0] = x;
             perspect[5] = f;
 
-            perspect[10] = far / (near - far);
+            perspect[10] = (far + near) / (near - far);
             // Clip w becomes the negated view z.
             perspect[11] = -1.0f;
             perspect[14] = near * far / (near - far) * 2.0f;
@@ -39,7 +39,7 @@ namespace pure.utils.mathTools
         /// </summary>
         public static void SetNearFar(ref Matrix4x4 perspect, float near, float far)
         {
-            perspect[10] = far / (near - far);
+            perspect[10] = (far + near) / (near - far);
 
             perspect[14] = near * far / (near - far) * 2.0f;
         }
