@@ -58,6 +58,7 @@ namespace pure.utils.task
         {
             _sb.Clear();
             _sb.AppendFormat("total : {0} \r\n", countTasks.ToString());
+            if (_workers != null)
             foreach (var worker in _workers)
             {
                 _sb.AppendFormat("thread [{0}], {1} \r\n", worker.id, worker.Size());
@@ -179,7 +180,14 @@ namespace pure.utils.task
                             break;
                         }
 
-                        _safeList[i].Call();
+                        try
+                        {
+                            _safeList[i].Call();
+                        }
+                        catch (System.Exception e)
+                        {
+                            UnityEngine.Debug.LogException(e);
+                        }
                     }
 
                     _safeList.Clear();
