@@ -136,7 +136,14 @@ namespace pure.utils.task
                     if (this.task != null)
                     {
                         running = true;
-                        task.Call();
+                        try
+                        {
+                            task.Call();
+                        }
+                        catch (System.Exception e)
+                        {
+                            UnityEngine.Debug.LogException(e);
+                        }
                         running = false;
                     }
                     else
@@ -145,6 +152,8 @@ namespace pure.utils.task
                     }
                 }
 
+                // Pass the wake-up on so the next waiting worker also sees _stoped and exits.
+                _queue._condition.Set();
                 this._thread = null;
             }
         }
