@@ -167,10 +167,12 @@ namespace pure.utils.task
         {
             get
             {
+                if (complete) { return 1f; }
                 var s = 0;
                 for (var i = 0; i < _list.Count; i++) { if (_list[i].complete) { s++; } }
 
-                return (float)s / _list.Count;
+                var count = _list.Count;
+                return count == 0 ? 0f : (float)s / count;
             }
         }
     }
