@@ -154,11 +154,19 @@ namespace pure.utils.task
             private UnityEngine.Object _host;
             private T0 _arg0;
             private T1 _arg1;
+            private bool _from_pool;
+
+            internal static Runner<T0, T1> NewInstance(Action<T0, T1> action, T0 arg0, T1 arg1,
+                UnityEngine.Object obj = null)
+            {
+                return new Runner<T0, T1>() { _from_pool = false, _action = action, _arg0 = arg0, _arg1 = arg1, _host = obj, _require_host = obj };
+            }
 
             internal static Runner<T0, T1> Get(Action<T0, T1> action, T0 arg0, T1 arg1,
                 UnityEngine.Object obj = null)
             {
                 var r = pool.Get();
+                r._from_pool = true;
                 r._action = action;
                 r._arg0 = arg0;
                 r._arg1 = arg1;
@@ -170,6 +178,7 @@ namespace pure.utils.task
 
             private void release()
             {
+                if (!_from_pool) return;
                 _arg0 = default(T0);
                 _arg1 = default(T1);
                 _action = null;
@@ -210,11 +219,19 @@ namespace pure.utils.task
             private T0 _arg0;
             private T1 _arg1;
             private T2 _arg2;
+            private bool _from_pool;
+
+            internal static Runner<T0, T1, T2> NewInstance(Action<T0, T1, T2> action, T0 arg0,
+                T1 arg1, T2 arg2, UnityEngine.Object obj = null)
+            {
+                return new Runner<T0, T1, T2>() { _from_pool = false, _action = action, _arg0 = arg0, _arg1 = arg1, _arg2 = arg2, _host = obj, _require_host = obj };
+            }
 
             internal static Runner<T0, T1, T2> Get(Action<T0, T1, T2> action, T0 arg0,
                 T1 arg1, T2 arg2, UnityEngine.Object obj = null)
             {
                 var r = pool.Get();
+                r._from_pool = true;
                 r._action = action;
                 r._arg0 = arg0;
                 r._arg1 = arg1;
@@ -227,6 +244,7 @@ namespace pure.utils.task
 
             private void release()
             {
+                if (!_from_pool) return;
                 _arg0 = default(T0);
                 _arg1 = default(T1);
                 _arg2 = default(T2);
@@ -269,11 +287,19 @@ namespace pure.utils.task
             private T1 _arg1;
             private T2 _arg2;
             private T3 _arg3;
+            private bool _from_pool;
+
+            internal static Runner<T0, T1, T2, T3> NewInstance(Action<T0, T1, T2, T3> action, T0 arg0,
+                T1 arg1, T2 arg2, T3 arg3, UnityEngine.Object obj = null)
+            {
+                return new Runner<T0, T1, T2, T3>() { _from_pool = false, _action = action, _arg0 = arg0, _arg1 = arg1, _arg2 = arg2, _arg3 = arg3, _host = obj, _require_host = obj };
+            }
 
             internal static Runner<T0, T1, T2, T3> Get(Action<T0, T1, T2, T3> action, T0 arg0,
                 T1 arg1, T2 arg2, T3 arg3, UnityEngine.Object obj = null)
             {
                 var r = pool.Get();
+                r._from_pool = true;
                 r._action = action;
                 r._arg0 = arg0;
                 r._arg1 = arg1;
@@ -287,6 +313,7 @@ namespace pure.utils.task
 
             private void release()
             {
+                if (!_from_pool) return;
                 _arg0 = default(T0);
                 _arg1 = default(T1);
                 _arg2 = default(T2);
@@ -347,7 +374,7 @@ namespace pure.utils.task
 
         public static IThreadTask Run<T0, T1>(Action<T0, T1> action, T0 arg0, T1 arg1)
         {
-            return add_task(Runner<T0, T1>.Get(action, arg0, arg1));
+            return add_task(Runner<T0, T1>.NewInstance(action, arg0, arg1));
         }
 
         public static void Run<T0, T1>(UnityEngine.Object h, Action<T0, T1> action,
@@ -364,19 +391,19 @@ namespace pure.utils.task
         public static IThreadTask Run<T0, T1, T2>(UnityEngine.Object h, Action<T0, T1, T2> action, T0 arg0,
             T1 arg1, T2 arg2)
         {
-            return add_task(Runner<T0, T1, T2>.Get(action, arg0, arg1, arg2, h));
+            return add_task(Runner<T0, T1, T2>.NewInstance(action, arg0, arg1, arg2, h));
         }
 
         public static IThreadTask Run<T0, T1, T2, T3>(Action<T0, T1, T2, T3> action, T0 arg0, T1 arg1,
             T2 arg2, T3 arg3)
         {
-            return add_task(Runner<T0, T1, T2, T3>.Get(action, arg0, arg1, arg2, arg3));
+            return add_task(Runner<T0, T1, T2, T3>.NewInstance(action, arg0, arg1, arg2, arg3));
         }
 
         public static IThreadTask Run<T0, T1, T2, T3>(UnityEngine.Object h, Action<T0, T1, T2, T3> action,
             T0 arg0, T1 arg1, T2 arg2, T3 arg3)
         {
-            return add_task(Runner<T0, T1, T2, T3>.Get(action, arg0, arg1, arg2, arg3, h));
+            return add_task(Runner<T0, T1, T2, T3>.NewInstance(action, arg0, arg1, arg2, arg3, h));
         }
         const string MAIN_THREAD = "main";
         private static readonly Thread main_thread;
