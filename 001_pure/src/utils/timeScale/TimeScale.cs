@@ -123,7 +123,7 @@ namespace pure.utils.timeScale
     /// </summary>
     private List<TimeScaleData> _list = memory.ListPool<TimeScaleData>.Get();
     private readonly object _root = new object();
-    private long _frame;
+    private long _frame = long.MinValue;
     private TimeScale _scale;
 
     private bool _disposed;
@@ -137,21 +137,27 @@ namespace pure.utils.timeScale
     /// </summary>
     void cache(double now, long frame)
     {
-      if(_frame == frame) return;
-      _frame = frame;
-      _scale = TimeScale.one;
-      for(var i = _list.Count - 1; i >= 0; --i)
+      lock(_root)
       {
-        var data = _list[i];
-        if(now >= data.duetime) _list.RemoveAt(i);
-        else _scale = TimeScale.Min(_scale, data.scale);
+        if(_frame == frame) return;
+        _frame = frame;
+        _scale = TimeScale.one;
+        for(var i = _list.Count - 1; i >= 0; --i)
+        {
+          var data = _list[i];
+          if(now >= data.duetime) _list.RemoveAt(i);
+          else _scale = TimeScale.Min(_scale, data.scale);
+        }
       }
     }
 
     public TimeScale GetScale(double now, long frame)
     {
-      cache(now, frame);
-      return (_scale);
+      lock(_root)
+      {
+        cache(now, frame);
+        return (_scale);
+      }
     }
 
     /// <summary>
