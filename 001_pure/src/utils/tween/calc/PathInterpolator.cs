@@ -67,7 +67,7 @@ namespace pure.utils.tween.calc
       calc_path_index(t, out idx, out sumWeight);
       // Local time within the segment. With weights 0.25 and 0.75 and t = 0.5, idx is 1 and t
       // becomes (0.5 - 0.25) / 0.75 ≈ 0.33.
-      t = (t - sumWeight) / _weights[idx];
+      t = _weights[idx] > 0f ? (t - sumWeight) / _weights[idx] : 0f;
       var count = _waypoints.Count - 1;
       var lhs = _waypoints[Range(idx, count)];
       var rhs = _waypoints[Range(idx + 1, count)];
@@ -83,7 +83,7 @@ namespace pure.utils.tween.calc
       // Records the segment of the last sample.
       pathIndex = index;
 
-      float t = (time - sumWeight) / _weights[index];
+      float t = _weights[index] > 0f ? (time - sumWeight) / _weights[index] : 0f;
 
       int count = _waypoints.Count - 1;
       var lhs = _waypoints[Range(index, count)];
@@ -99,7 +99,7 @@ namespace pure.utils.tween.calc
 
       pathIndex = index;
 
-      float t = (time - sumWeight) / _weights[index];
+      float t = _weights[index] > 0f ? (time - sumWeight) / _weights[index] : 0f;
 
       int count = _waypoints.Count - 1;
       var v0 = _waypoints[Range(index - 1, count)];
@@ -152,7 +152,7 @@ namespace pure.utils.tween.calc
       }
 
       totalDistance = sum;
-      sum = 1.0f / sum;
+      sum = sum > 0f ? 1.0f / sum : 0f;
       for (int i = 0, n = count - 1; i < n; i++)
       {
         _weights[i] *= sum;
@@ -189,7 +189,7 @@ namespace pure.utils.tween.calc
 
       totalDistance = sum;
 
-      sum = 1.0f / sum;
+      sum = sum > 0f ? 1.0f / sum : 0f;
       for (int i = 0, n = count - 1; i < n; i++)
       {
         _weights[i] *= sum;
