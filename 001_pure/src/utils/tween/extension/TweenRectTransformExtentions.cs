@@ -85,7 +85,7 @@ namespace pure.utils.tween.extension
                 transform.anchoredPosition = o;
                 if (updateRotation)
                 {
-                    transform.rotation.SetLookRotation(o - oldTransform);
+                    transform.rotation = Quaternion.LookRotation(o - oldTransform);
                 }
             }
 
