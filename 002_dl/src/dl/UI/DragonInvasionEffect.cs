@@ -30,6 +30,7 @@ namespace dl.ui
         
         private IEnumerator play_effect_process()
         {
+            var start = _startTime;
             var prefab = _instance.effectPrefab;
             if (string.IsNullOrEmpty(prefab)) yield break;
 
@@ -55,11 +56,12 @@ namespace dl.ui
                 }
                 
                 // _startTime is shared with the dragon loop, which resets it whenever it recycles
-                // the dragon.
-                if (now > _startTime + _instance.duration && _effectGo != null)
+                // the dragon, so the effect compares against its own copy taken at start.
+                if (now > start + _instance.duration && _effectGo != null)
                 {
                     GameObjectPool.Back(_effectGo);
                     _effectGo = null;
+                    yield break;
                 }
                 yield return null;
             }
@@ -67,9 +69,6 @@ namespace dl.ui
         
         private IEnumerator dragon_fly_process()
         {
-            var prefab = _instance.effectPrefab;
-            if (string.IsNullOrEmpty(prefab)) yield break;
-            
             var prefabs = _instance.dragonPrefabs;
             var type = _instance.dragonType;
             
@@ -111,13 +110,12 @@ namespace dl.ui
         {
             if (_dragonProcess != null)
             {
-                // MoveNext results are ignored. A process that already ended just returns false
-                // again with no effect.
-                _dragonProcess.MoveNext();
+                // A process whose MoveNext returns false has ended and is cleared.
+                if (!_dragonProcess.MoveNext()) _dragonProcess = null;
             }
             if (_effectProcess != null)
             {
-                _effectProcess.MoveNext();
+                if (!_effectProcess.MoveNext()) _effectProcess = null;
             }
 
             if (_effectProcess != null || _dragonProcess != null) return;
