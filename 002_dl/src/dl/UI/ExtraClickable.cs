@@ -25,10 +25,9 @@ namespace dl.ui
         
         private void check_press()
         {
-            // While the pointer stays down past longPressTime, this fires on every Update, not
-            // once.
+            // While the pointer stays down past longPressTime, this fires once per press.
             if (type.HasFlag(ClickType.Press) 
-                && _Pressing && Time.time > _curPointDownTime + longPressTime)
+                && _Pressing && !_pressTrigger && Time.time > _curPointDownTime + longPressTime)
             {
                 _extraEvents.Invoke(name,((int)ClickEvent.LongPress).ToString());
                 // Blocks the click that follows the release of this press. OnPointerDown resets
