@@ -43,7 +43,7 @@ namespace dl.ui
         {
             // Called before the position is assigned, so dir points from the old position to the
             // new one.
-            var dir = go.transform.position - lastPos;
+            var dir = lastPos - go.transform.position;
 
             var delta = Quaternion.FromToRotation(Vector3.forward, dir);
             go.transform.rotation = delta;
