@@ -12,6 +12,7 @@ namespace dl.UI
         private bool m_isNotGray = true;
 
         private IImage m_image;
+        private Material m_grey;
 
         /// <summary>
         /// Marking the material dirty makes the UI rebuild it through GetModifiedMaterial.
@@ -35,8 +36,14 @@ namespace dl.UI
                 return baseMaterial;
             // The copy keeps the base material's properties and takes only the shader from
             // grayMaterial.
+            if (m_grey != null)
+                Destroy(m_grey);
+            m_grey = null;
+            if (GetValue())
+                return baseMaterial;
             var grey = new Material(baseMaterial);
             grey.shader = grayMaterial.shader;
+            m_grey = grey;
             baseMaterial = GetValue() ? baseMaterial : grey;
             return baseMaterial;
         }
