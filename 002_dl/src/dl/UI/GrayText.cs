@@ -11,6 +11,7 @@ namespace dl.UI
         private bool m_isNotGray = true;
 
         private PText_Dll m_pTextDll;
+        private Material m_greyMaterial;
 
         /// <summary>
         /// Marking the material dirty makes the text rebuild it through GetModifiedMaterial.
@@ -34,7 +35,10 @@ namespace dl.UI
                 return baseMaterial;
             // The copy keeps the base material's properties and takes only the shader from
             // grayMaterial.
+            if (m_greyMaterial != null)
+                Destroy(m_greyMaterial);
             var grey = new Material(baseMaterial);
+            m_greyMaterial = grey;
             grey.shader = grayMaterial.shader;
             baseMaterial = GetValue() ? baseMaterial : grey;
             return baseMaterial;
