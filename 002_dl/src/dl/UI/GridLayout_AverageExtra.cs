@@ -118,8 +118,8 @@ namespace dl.UI
         public override Rect CalcItemPos(int index)
         {
             CalcItemRowColumn(this, index, out var col, out var row);
-            return new Rect(col * _cellSize.x + (col - 1) * itemInterval.x,
-                row * _cellSize.y + (row - 1) * itemInterval.y, _cellSize.x, _cellSize.y);
+            return new Rect(col * _cellSize.x + col * itemInterval.x,
+                -row * _cellSize.y - row * itemInterval.y, _cellSize.x, _cellSize.y);
         }
 
         public override void SetDirty()
