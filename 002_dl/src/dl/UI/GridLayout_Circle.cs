@@ -171,17 +171,27 @@ namespace dl.UI
             if (!_isDragging && _rotateVelocity != 0)
             {
                 var eulerAngles = _container.localEulerAngles;
+                var from = Normalize(eulerAngles.z);
                 // Exponential decay per second. With 0.135, speed drops to 13.5% after one second.
                 _rotateVelocity *= Mathf.Pow(decelerationRate, d);
                 eulerAngles.z += _rotateVelocity * d;
                 _container.localEulerAngles = eulerAngles;
                 _dataLen = pane.length;
                 var dataLen = centerStart ? _dataLen - 1 : _dataLen;
-                // Spinning stops once the rounded angle lands on a slot boundary. Otherwise it
+                // Spinning stops once the rounded angle lands on or passes a slot boundary. Otherwise it
                 // keeps turning at a fixed 50°/s toward the next one. With 6 items, the slots are
                 // 60° apart (integer division).
-                if (Math.Round(Normalize(eulerAngles.z)) % (360 / dataLen) == 0)
+                var slot = dataLen > 0 ? 360 / dataLen : 0;
+                if (slot == 0)
                     _rotateVelocity = 0;
+                else if (Math.Round(Normalize(eulerAngles.z)) % slot == 0)
+                    _rotateVelocity = 0;
+                else if (Math.Floor(from / slot) != Math.Floor(Normalize(eulerAngles.z) / slot))
+                {
+                    eulerAngles.z = (float) (Math.Round(Normalize(eulerAngles.z) / slot) * slot);
+                    _container.localEulerAngles = eulerAngles;
+                    _rotateVelocity = 0;
+                }
                 else
                     _rotateVelocity = _rotateVelocity < 0 ? -50 : 50;
             }
