@@ -93,7 +93,7 @@ namespace dl.UI
         /// </summary>
         private void OnComplete(TweenCore t)
         {
-            _tween = null;
+            if (ReferenceEquals(t, _tween)) _tween = null;
         }
 
 
