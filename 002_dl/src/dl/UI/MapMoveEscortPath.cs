@@ -150,6 +150,7 @@ namespace dl.UI
             if (!forEsortPath)
             {
                 _vertics = null;
+                SetVerticesDirty();
                 return;
             }
 
