@@ -107,6 +107,7 @@ namespace UnityEngine.UI
         public void RegisterDirtyLayoutCallback(UnityEngine.Events.UnityAction action) { m_OnDirtyLayoutCallback += action; }
         public void UnregisterDirtyLayoutCallback(UnityEngine.Events.UnityAction action) { m_OnDirtyLayoutCallback -= action; }
         public void RegisterDirtyVerticesCallback(UnityEngine.Events.UnityAction action) { m_OnDirtyVertsCallback += action; }
+        public void UnregisterDirtyVerticesCallback(UnityEngine.Events.UnityAction action) { m_OnDirtyVertsCallback -= action; }
 
         public void SetLayoutDirty()
         {

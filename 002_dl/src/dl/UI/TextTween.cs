@@ -77,6 +77,11 @@ namespace dl.ui
             }
         }
 
+        private void OnDestroy()
+        {
+            if (text) text.UnregisterDirtyVerticesCallback(Play);
+        }
+
         private void BackToOriginalPosition()
         {
             if (originalRectTransform != null)
