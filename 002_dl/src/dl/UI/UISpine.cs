@@ -80,6 +80,12 @@ namespace dl.UI
                 transform.position = ((SelectableItemBase) pos).GetTransform().position;
             else if (pos is Component)
                 transform.position = ((Component) pos).transform.position;
+            StopAllCoroutines();
+            if (_fx)
+            {
+                GameObjectPool.Back(_fx);
+                _fx = null;
+            }
             StartCoroutine(play_spine());
         }
 
