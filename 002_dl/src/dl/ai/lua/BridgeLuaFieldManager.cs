@@ -107,10 +107,11 @@ namespace dl.ai.lua
         }
 
         /// <summary>
-        /// Does not call ensure_manager, so it returns 2 until another call has bound the function.
+        /// Returns 2 if the function could not be bound.
         /// </summary>
         public static int GuildSiegeCollectFinish(long id, float time)
         {
+            ensure_manager();
             if (guild_siege_collect != null)
             {
                 return guild_siege_collect.Func<long, float, int>(id, time);
@@ -119,11 +120,11 @@ namespace dl.ai.lua
         }
         
         /// <summary>
-        /// Also skips ensure_manager and calls the function directly, so it relies on an earlier
-        /// call having bound it.
+        /// Binds through ensure_manager, then calls the function directly.
         /// </summary>
         public static int GetGuildSigeStatus()
         {
+            ensure_manager();
             return guild_siege_getstatus.Func<int>();
         }
 
