@@ -120,6 +120,7 @@ namespace mono.boss
                 this.position = ins.transform.position;
                 _npcName = ng.npcName;
                 mapGenerator = new monstermapicon_generator(_npcName, go);
+                _isAlive = !alive;
                 isAlive = alive;
             }
         }
@@ -362,7 +363,7 @@ namespace mono.boss
 
                 if (!loader.prefab)
                 {
-                    yield break;
+                    continue;
                 }
 
                 // The pooled instance, not the loaded asset, is kept as the template for map
