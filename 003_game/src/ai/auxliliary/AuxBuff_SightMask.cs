@@ -32,6 +32,10 @@ namespace game.ai.auxliliary {
                 int hash = range.GetHashCode();
                 if (_fogs.TryGetValue(hash, out sight_mask fog)) {
                     ++fog.usage;
+                    foreach (var p in _fogs) {
+                        p.Value.activate = false;
+                    }
+
                     fog.activate = true;
                 } else {
                     fog = gameObject.AddComponent<sight_mask>();
@@ -60,11 +64,13 @@ namespace game.ai.auxliliary {
                 --fog.usage;
                 if (fog.usage > 0)
                     return;
-                // When the last use of a range goes, the first remaining mask in dictionary order
-                // is reactivated. If none remain, the base fog is restored.
+                // When the last use of a range goes and its mask was showing, the first remaining
+                // mask in dictionary order is reactivated. If none remain, the base fog is restored.
                 _fogs.Remove(hash);
+                bool wasActive = fog.activate;
                 DestroyImmediate(fog);
                 if (_fogs.Count > 0) {
+                    if (wasActive)
                     foreach (var pr in _fogs) {
                         pr.Value.activate = true;
                         break;
