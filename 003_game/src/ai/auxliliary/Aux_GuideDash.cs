@@ -98,15 +98,17 @@ namespace game.ai.auxliliary {
                 return;
             }
             
+            bool changed = false;
             if (last != _destiny) {
                 _destiny = last;
                 _targetPos = Vector3.zero;
+                changed = true;
             }
             
             if (null != _findproc) {
                 return;
             }
-            if (!require_newpath(now)) {
+            if (!changed && !require_newpath(now)) {
                 return;
             }
             _findproc = findpath_process(now);
