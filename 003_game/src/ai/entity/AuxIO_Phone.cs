@@ -110,9 +110,9 @@ namespace game.ai.entity
                 fingerId = origin.fingerId
             };
 
-            // Moved, and any phase that repeats the stored one, such as Stationary, goes to the
-            // else branch, where only Moved has an effect.
-            if (before.phase != origin.phase && origin.phase != TouchPhase.Moved) {
+            // Moved, and any phase other than Began that repeats the stored one, such as Stationary,
+            // goes to the else branch, where only Moved has an effect.
+            if ((before.phase != origin.phase || origin.phase == TouchPhase.Began) && origin.phase != TouchPhase.Moved) {
                 switch (origin.phase) {
                     case TouchPhase.Began:
                         newtch.type = TouchEventType.Push;
