@@ -6,6 +6,7 @@ using pure.ticker;
 using pure.utils.events;
 using pure.utils.input;
 using UnityEngine;
+using System.Collections.Generic;
 
 namespace game.ai.entity
 {
@@ -31,10 +32,10 @@ namespace game.ai.entity
         private readonly long[]              _mouseUp    = new long[MAX_TOUCH];
         private readonly bool[]              _mouseHold  = new bool[MAX_TOUCH];
         /// <summary>
-        /// Latch per touch so a press reports down once, although Began, Moved and Stationary all
-        /// look pressed.
+        /// Latch per finger id so a press reports down once, although Began, Moved and Stationary
+        /// all look pressed, and a finger that moves to another touch index keeps its latch.
         /// </summary>
-        private readonly bool[]              _umouse     = new bool[MAX_TOUCH];
+        private readonly HashSet<int>        _fingers    = new HashSet<int>();
         private readonly Vector3[]           _pressPosition = new Vector3[MAX_TOUCH];
         private readonly double[]            _pressTime = new double[MAX_TOUCH]; // 秒
         private long                         _currentFrame;
@@ -143,15 +144,15 @@ namespace game.ai.entity
             if (pointerId >= MAX_TOUCH) return;
 
             Touch    t    = get_touch(pointerId);
-            bool     down = (t.phase == TouchPhase.Began || t.phase == TouchPhase.Moved || t.phase == TouchPhase.Stationary) && !_umouse[pointerId];
+            bool     down = (t.phase == TouchPhase.Began || t.phase == TouchPhase.Moved || t.phase == TouchPhase.Stationary) && !_fingers.Contains(t.fingerId);
             TouchInfo evt;
             // 若手机同一个触电拥有多个状态包
             if (down) {
-                _umouse[pointerId] = true;
+                _fingers.Add(t.fingerId);
             }
             bool     up   = (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
             if (up) {
-                _umouse[pointerId] = false;
+                _fingers.Remove(t.fingerId);
             }
             bool over_ui = SceneIO.IsOverUI(t.position);
             if (down) {
