@@ -52,6 +52,7 @@ namespace game.ai.entity
             if (_go)
             {
                 _go.Back();
+                _go = null;
             }
             var loader = new PrefabLoader();
             var reading = loader.Read(asset);
