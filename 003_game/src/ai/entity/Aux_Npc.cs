@@ -361,12 +361,12 @@ namespace game.ai.entity
             if(null == _entity)return;
             ActionMode now = _entity.mode;
             // While executing, ExecuteSelected becomes Execute and every other mode except
-            // IdleSelected and Dead becomes ExecuteSelected. Each update therefore flips between
-            // the two.
+            // Execute, IdleSelected and Dead becomes ExecuteSelected. Execute is kept as is.
             if (_executing)
             {
                 switch (now)
                 {
+                    case ActionMode.Execute:
                     case ActionMode.IdleSelected:
                     case ActionMode.Dead:
                         break;
