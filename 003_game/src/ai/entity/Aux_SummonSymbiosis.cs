@@ -30,6 +30,8 @@ namespace game.ai.entity
 		}
 
 		private void quit() {
+			if (_quitting) return;
+			_quitting = true;
 			// If a BecomeInVisible action exists, it plays through a scene tree. Otherwise the
 			// summon is marked for disposal directly.
 			if (_entity.actionCollection.TryGet(ActionType.BecomeInVisible, out var bv)) {
@@ -40,5 +42,6 @@ namespace game.ai.entity
 
 		private readonly IModelEntity _owner;
 		private          IModelEntity _entity;
+		private          bool         _quitting;
 	}
 }
