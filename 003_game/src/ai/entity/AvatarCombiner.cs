@@ -113,8 +113,8 @@ namespace game.ai.entity
             return false;
         }
         /// <summary>
-        /// success is reset to true on every call and only a failed load sets it false. With no
-        /// pending flag this finishes without yielding.
+        /// success is reset to true on every call and only a failed load or a part without
+        /// AvatarInfo sets it false. With no pending flag this finishes without yielding.
         /// </summary>
         public IEnumerator DrawModel()
         {
@@ -181,9 +181,9 @@ namespace game.ai.entity
             }
             if(_auxilary.Count>0)
             {
-                // Only parts without a cached prefab are loaded. Adding or removing parts while
-                // this loop is suspended breaks the enumeration.
-                foreach (var aux in _auxilary.Values.Where(aux => !aux.prefab))
+                // Only parts without a cached prefab are loaded, from a copy, so adding or removing
+                // parts while this loop is suspended does not break the enumeration.
+                foreach (var aux in _auxilary.Values.Where(aux => !aux.prefab).ToList())
                 {
                     e = loader.Load(aux.slot.prefab, AssetLife.SceneLife);
                     while (e.MoveNext())
@@ -195,15 +195,16 @@ namespace game.ai.entity
                         success = false;
                         yield break;
                     }
-                    aux.prefab = loader.prefab;
-                    aux.avatar = aux.prefab.GetComponent<AvatarInfo_Dll>();
+                    aux.avatar = loader.prefab.GetComponent<AvatarInfo_Dll>();
                     if (!aux.avatar)
                     {
                         // A prefab without AvatarInfo_Dll is logged and ends the build with the
                         // flags still set.
-                        GlobalLogger.Error(string.Format("{0} has no AvatarInfo", aux.prefab));
+                        GlobalLogger.Error(string.Format("{0} has no AvatarInfo", loader.prefab));
+                        success = false;
                         yield break;
                     }
+                    aux.prefab = loader.prefab;
                 }
 
                 using (var locker = new RecycleListVO<AvatarPart>())
