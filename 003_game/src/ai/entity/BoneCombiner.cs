@@ -100,7 +100,7 @@ namespace game.ai.entity
                 var loader = new PrefabLoader();
                 if (_auxilary.Count > 0)
                 {
-                    foreach (var aux in _auxilary.Values.Where(aux => !aux.prefab))
+                    foreach (var aux in _auxilary.Values.Where(aux => !aux.prefab).ToList())
                     {
                         var e = loader.Load(aux.file.prefab, AssetLife.SceneLife);
                         while (e.MoveNext())
