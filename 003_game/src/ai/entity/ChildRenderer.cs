@@ -160,6 +160,7 @@ namespace game.ai.entity
                 }
 
                 // The instance's body is used when present, otherwise its root object.
+                RemoveModel();
                 this.model = inst.body ? inst.body : inst.gameObject;
                 this.parent.name = model.name;
                 _source = gameobject_source.Scene;
