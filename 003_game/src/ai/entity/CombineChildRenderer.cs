@@ -338,7 +338,7 @@ namespace game.ai.entity
 
             #endregion
 
-            _psource = ps;
+            _psource = rebuildMain ? ps : (_psource | ps);
             // Provisional value. update_renderer below re-evaluates against the mask visibility
             // and switches only if it differs.
             _rendering = entity.visible && visible;
