@@ -154,6 +154,16 @@ namespace game.ai.entity
                 _init.Dispose();
             if (null != _destory)
                 _destory.Dispose();
+            if (null != _foceRender)
+                _foceRender.Dispose();
+            if (null != _attachBone)
+                _attachBone.Dispose();
+            if (null != _priority)
+                _priority.Dispose();
+            if (null != _layer)
+                _layer.Dispose();
+            if (null != _offset)
+                _offset.Dispose();
         }
     }
 }
