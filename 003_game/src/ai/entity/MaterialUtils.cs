@@ -48,6 +48,7 @@ namespace game.ai.entity
             }
             foreach (Material mat in materials)
             {
+                if (!mat) continue;
                 mat.SetVector(PlaneShadowZero,p);
             }
         }
