@@ -160,10 +160,9 @@ namespace game.ai.entity
                 return val;
             }
 
-            // The Euler angles go through the matrix as a direction vector.
-            var v = val.eulerAngles;
-            v      = navScene.worldToLocal.MultiplyVector(v);
-            return Quaternion.Euler(v);
+            // The forward and up axes go through the matrix as direction vectors.
+            var m = navScene.worldToLocal;
+            return Quaternion.LookRotation(m.MultiplyVector(val * Vector3.forward), m.MultiplyVector(val * Vector3.up));
         }
 
         public IPhysicScene navScene { get; private set; }
@@ -252,7 +251,7 @@ namespace game.ai.entity
             triangle             = -1;
             missionSymbol        = -1;
             visible              = true;
-            // Tick calls _io without a check, so it starts as the shared no-op.
+            // It starts as the shared no-op.
             _io                  = AuxIO_None.Default;
             targets              = new TargetCollection(this);
             renderCollection     = new RenderCollection();
@@ -366,7 +365,7 @@ namespace game.ai.entity
             // Operations are cleared before IO runs, so IO fills them fresh for this tick.
             operation.time = time;
             operation.Clear();
-            _io.Tick(now);
+            _io?.Tick(now);
             // Buffs are updated before the controller runs, so this tick uses the buff-adjusted
             // relation.
             update_buff();
@@ -380,7 +379,7 @@ namespace game.ai.entity
 
             update_renderer();
             UpdateAuxiliary(now);
-            _io.Flush();
+            _io?.Flush();
             // A pending dispose is carried out at the end of the tick, after IO is flushed.
             if (willDispose)
             {
