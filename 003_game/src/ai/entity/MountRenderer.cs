@@ -197,7 +197,7 @@ namespace game.ai.entity
             _materials = null;
             model = null;
             _animator = null;
-            _materials = null;
+            _renderer = null;
             Invoke();
         }
 
