@@ -74,9 +74,9 @@ namespace game.ai.entity
                 _face = value;
                 // Applied at once because update_transform rewrites the rotation only when _rotate
                 // changes.
-                if (_face && _transform)
+                if (_transform)
                 {
-                    _transform.rotation = SceneCenter.cameraRotate * _rotate;
+                    _transform.rotation = _face ? SceneCenter.cameraRotate * _rotate : _rotate;
                 }
             }
         }
@@ -437,9 +437,9 @@ namespace game.ai.entity
                 _renderDirty  = true;
             }
 
-            // The rotation is written only when _rotate changes. Camera movement alone does not
-            // rewrite it.
-            if (_renderRotate != _rotate)
+            // The rotation is written when _rotate changes, and on every tick while facing the
+            // camera, so camera turns are followed.
+            if (_renderRotate != _rotate || faceCamera)
             {
                 var cr = _rotate;
                 if (faceCamera)
