@@ -112,9 +112,11 @@ namespace game.ai.entity
         public struct Slot
         {
             /// <summary>
-            /// Raw storage reused for a colour, a bool or a float, as type says.
+            /// Raw storage reused for a bool or a float, as type says.
             /// </summary>
             [NonSerialized] private float _value;
+
+            [NonSerialized] private int _color;
 
             public ShaderPropertyType type;
             public int frame;
@@ -128,7 +130,7 @@ namespace game.ai.entity
             {
                 // Values within 1e-5 compare equal, so Update does not re-apply such tiny float
                 // changes.
-                return lhs.type == rhs.type && lhs.frame == rhs.frame && Math.Abs(lhs._value - rhs._value) < 1e-05f;
+                return lhs.type == rhs.type && lhs.frame == rhs.frame && lhs._color == rhs._color && Math.Abs(lhs._value - rhs._value) < 1e-05f;
             }
 
             public static bool operator !=(Slot lhs, Slot rhs)
@@ -145,9 +147,9 @@ namespace game.ai.entity
 
             public Color color
             {
-                // The colour is stored as a packed int inside the float and cast back on read.
-                get { return ColorUtils.IntToColor((int) _value); }
-                set { _value = ColorUtils.ColorToInt(value); }
+                // The colour is stored as a packed int and unpacked on read.
+                get { return ColorUtils.IntToColor(_color); }
+                set { _color = ColorUtils.ColorToInt(value); }
             }
 
             public bool boolValue
