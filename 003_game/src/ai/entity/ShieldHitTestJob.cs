@@ -45,11 +45,13 @@ namespace game.ai.entity
                 return false;
             }
 
-            // The query square extends max(2r, 4) each way from `from` only. r = 1 gives an 8 by 8
-            // square.
+            // The query rect covers the segment's bounds, extended max(2r, 4) each way. r = 1 adds
+            // 4 on every side.
             var size = System.Math.Max(radius * 2, 4);
             var wh   = new Vector2(size, size);
-            var inAB = new Rect(VectorMath.ToVec2(from) - wh, wh * 2);
+            var min2 = Vector2.Min(VectorMath.ToVec2(from), VectorMath.ToVec2(to));
+            var max2 = Vector2.Max(VectorMath.ToVec2(from), VectorMath.ToVec2(to));
+            var inAB = new Rect(min2 - wh, (max2 - min2) + wh * 2);
 
             using (RecycleListVO<ILightShield> visitor = default)
             {
