@@ -103,6 +103,7 @@ namespace game.ai.entity
 
         protected override void OnExit()
         {
+            entity.mouseEvent.RemoveListener(mouse_handler);
             // The model goes back to its pool only when clearObjectAsDisposed is set.
             if (clearObjectAsDisposed && model) model.Back();
             _materials?.Dispose();
