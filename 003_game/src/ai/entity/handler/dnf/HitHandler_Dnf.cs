@@ -236,6 +236,7 @@ namespace game.ai.entity.handler.dnf
             if (BridgeSkillUtils.ExcuteBuff(attacker.id, target.id, _collideBuff, BuffExecuteReason.CollideHit).isTargetDead)
             {
                 deadly = true;
+                mark_dead();
             }
             _collide = false;
             _collideBuff = -1;
@@ -300,7 +301,7 @@ namespace game.ai.entity.handler.dnf
                 var self = handler._self;
                 var info = ctx.info;
 
-                if (handler._phase == hit_phase.Idle)
+                if (handler._phase == hit_phase.Idle || handler._phase == hit_phase.Start)
                 {
                     handler._phase = hit_phase.Start;
                     new AnimatorSetJob().SetInt(self, AnimatorType.SetMode, UnityEngine.Random.value < .5f ? 0 : 1);
