@@ -61,6 +61,7 @@ namespace game.ai.firefx
                 var preloaders = _entity.GetComponentsInChildren<AnimPreloader_Dll>();
                 if (preloaders.Count == 0)
                 {
+                    isDone = true;
                     return;
                 }
 
