@@ -160,7 +160,7 @@ namespace game.ai.firefx
         {
             // Steps the loading coroutine; when it ends the effects have started, and ticking goes
             // on in this same call.
-            if (_process != null && !_process.MoveNext())
+            if (_process != null && (_disposed || !_process.MoveNext()))
             {
                 _process = null;
             }
