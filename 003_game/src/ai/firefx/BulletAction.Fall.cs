@@ -24,7 +24,7 @@ namespace game.ai.firefx
             var org    = ctx.position;
             var des    = bullet.destinty;
             ctx.position  = org;
-            ctx.dir       = org - des;
+            ctx.dir       = des - org;
             // The length is taken before normalising; it is the distance allowed before stopping.
             ctx.threshhold = ctx.dir.magnitude;
             ctx.dir       = ctx.dir.normalized;
