@@ -39,9 +39,9 @@ namespace game.ai.firefx {
 					break;
 
 				case BulletRingRadiusMode.InOut: // 由内到外
-					// Not floored: with 2 per ring, bullet 3 gives 1.5, r1 = 2 + 1.5 * 2 = 5 and
-					// r2 = 7.
-					var index = ((float) seq.index) / numBulletPerRing;
+					// Floored: with 2 per ring, bullet 3 gives 1, r1 = 2 + 1 * 2 = 4 and
+					// r2 = 6.
+					var index = Mathf.Floor(((float) seq.index) / numBulletPerRing);
 					r1     = minRadius + index * unit;
 					r2     = r1 + unit;
 					radius = Mathf.Lerp(r1, r2, host.nextRandom);
