@@ -198,7 +198,7 @@ namespace game.ai.firefx
             }
 
             Quaternion visRotate = update_orient(_bullet.rotate);
-            if (_rotate != visRotate)
+            if (_rotate != visRotate || faceCamera)
             {
                 _rotate = visRotate;
                 Quaternion rot = _rotate;
@@ -222,6 +222,7 @@ namespace game.ai.firefx
                     // Scale is reset to one first so worldToLocalMatrix turns the flipped
                     // world-space scale into local axes without including the old scale.
                     _transform.localScale = Vector3.one;
+                    _scale = Vector3.one;
                     visScale = _transform.worldToLocalMatrix.MultiplyVector(visScale);
                 }
             }
