@@ -286,7 +286,7 @@ namespace game.ai.firefx
             context.status = CompStatus.COMPLETE;
             // The length check always uses the ground profile, even for an airborne target.
             float p = get_power(input, output, ground);
-            float w = get_weight(t, input);
+            float w = t != null ? get_weight(t, input) : 0;
             float l = get_powerlength(t, p, w);
             if (l < 0)
             {
