@@ -117,10 +117,11 @@ namespace game.ai.machine
                 if (method != null)
                     method.SuddenMove(followPos, ctx.target.orientation);
 
-                // ctx.ceoff is left unchanged here, so once the companion is back in range and the
-                // band differs, it is published again.
+                // ctx.ceoff follows the parameter back to 0, so once the companion is back in range
+                // any other band is published again.
                 input.control.GetParam()
                   .SetInt(AIMachineParameter.ASSIST_CEOFF, 0);
+                ctx.ceoff = 0;
                 return;
             }
 
