@@ -104,9 +104,9 @@ namespace game.ai.machine {
             }
             var now = input.now;
             get_setting(model,ctx, out int index, out FollowDistance setting);
-            // Band 1 is never applied; it is raised to band 2. With bands at 3, 6 and 10, a gap of
+            // Band 1 is raised to band 2 when a band 2 exists. With bands at 3, 6 and 10, a gap of
             // 4 selects band 2 and its standTime.
-            if (index == 1) {
+            if (index == 1 && ctx.followDistance.Length > 2) {
                 index   = 2;
                 setting = ctx.followDistance[index];
             }
