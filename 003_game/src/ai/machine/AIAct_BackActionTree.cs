@@ -81,6 +81,7 @@ namespace game.ai.machine
             if (hander.error)
             {
                 hander.Log();
+                ctx.status = CompStatus.FAILURE;
                 yield break;
             }
 
