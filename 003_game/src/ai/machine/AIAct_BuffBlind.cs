@@ -105,6 +105,7 @@ namespace game.ai.machine {
             }
 
             protected override void OnBuffExit() {
+                _process = null;
                 remove_runner();
             }
         }
