@@ -304,14 +304,15 @@ namespace game.ai.machine
             }
 
             /// <summary>
-            /// Busy agents count as invalid: any mode other than None or IdleSelected excludes
+            /// Busy agents count as invalid: any mode other than None, Idle or IdleSelected excludes
             /// them, as do null and inactive ones.
             /// </summary>
             private static bool is_invalid(IModelEntity agent)
             {
                 if (agent == null || !agent.active) { return true; }
 
-                return agent.mode != ActionMode.None && agent.mode != ActionMode.IdleSelected;
+                return agent.mode != ActionMode.None && agent.mode != ActionMode.Idle
+                    && agent.mode != ActionMode.IdleSelected;
             }
 
             public bool IsArrive() { return _model.DistanceTo(_current) < _cpx.threshold; }
