@@ -155,11 +155,11 @@ namespace game.ai.machine {
                     var radius   = Mathf.Sqrt(maxSqr);
                     var toTarget = dst - _model.position;
                     var side     = new Vector3(-toTarget.z, 0f, toTarget.x).normalized;
-                    // The first attempt picks Left when more counted units gave a negative cross
+                    // The first attempt picks Left when more counted units gave a positive cross
                     // product, otherwise Right. Attempts one to five stay on that side, and the
                     // sixth flips it and restarts the count.
                     if (_tryCount == 0) {
-                        _tryDir = negative > positive ? TryDirection.Left : TryDirection.Right;
+                        _tryDir = positive > negative ? TryDirection.Left : TryDirection.Right;
                     }
                     else if (_dirCount > 4) {
                         _tryDir   = _tryDir != TryDirection.Left ? TryDirection.Left : TryDirection.Right;
