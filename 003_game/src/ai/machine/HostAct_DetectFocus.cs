@@ -32,6 +32,7 @@ namespace game.ai.machine
         {
             public SightData sight;
             public Aux_Sense sense;
+            public IModelEntity host;
 
             protected override void Clean()
             {
@@ -60,6 +61,7 @@ namespace game.ai.machine
 
             var slot = model.targets.GetSlot(TargetType.HostFocus);
 
+            ctx.host = model;
             var focus = slot.entity;
             bool valid = focus != null && is_valid(ctx, focus);
             // Slot times use input.now: a valid focus set at 10 returns early at 12 and is
@@ -190,7 +192,7 @@ namespace game.ai.machine
         {
             if (target != null)
             {
-                return new aoi_filter(ctx, target, this).Check(target);
+                return new aoi_filter(ctx, ctx.host, this).Check(target);
             }
             return false;
         }
