@@ -97,7 +97,7 @@ namespace game.ai.machine
         /// <summary>
         /// Does nothing until more than updateInterval has passed since the last switch. It then
         /// restarts the interval, draws nextRandom from the model and sets RandomMode to the first
-        /// index whose weights entry is above the draw. When no entry is above it, the variant
+        /// index whose cumulative fraction is above the draw. When no total is above it, the variant
         /// stays as it is, but the interval still restarts.
         /// </summary>
         private void move_next(Context ctx, CpxInput input)
@@ -113,10 +113,11 @@ namespace game.ai.machine
             {
                 ctx.time = now;
                 float nr = model.nextRandom;
-
+                float acc = 0;
                 for (int i = 0; i < _floatWeights.Length; i++)
                 {
-                    if (nr < weights[i])
+                    acc += _floatWeights[i];
+                    if (nr < acc)
                     {
                         AnimatorSetJob job = new AnimatorSetJob();
                         job.SetInt(model, AnimatorType.RandomMode, i);
