@@ -29,7 +29,7 @@ namespace game.ai.machine.condition.core
                 return false;
             }
             var tmp = check_jump_point(model, ctx.control.blackboard);
-            // True only once some call has flagged a changed path and a path exists.
+            // True only when the latest search has flagged a changed path and a path exists.
             var found = tmp != null && tmp.triggerChange && tmp.pathfinder != null;
             if (found) ctx.control.blackboard.Set(AIMachineParameter.BB_JUMP_POINT, tmp.pathfinder);
             return found;
@@ -56,6 +56,7 @@ namespace game.ai.machine.condition.core
             {
                 return vo;
             }
+            vo.triggerChange = false;
 
             if (area != null)
             {
