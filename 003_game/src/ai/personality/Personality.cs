@@ -81,6 +81,7 @@ namespace game.ai.personality
                 case "help":
                     return help;
                 case "survivial":
+                case "survival":
                     return survival;
                 case "honor":
                     return honor;
