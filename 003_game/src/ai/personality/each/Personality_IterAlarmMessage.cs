@@ -70,6 +70,8 @@ namespace game.ai.personality.each
 
             protected override int CompareUnit(message.Message_Alarm x, message.Message_Alarm y)
             {
+                if(x.caller == null) return y.caller == null ? 0 : 1;
+                if(y.caller == null) return -1;
                 if((x.caller.position - pos).sqrMagnitude < (y.caller.position - pos).sqrMagnitude)
                 {
                     return -1;
