@@ -52,7 +52,8 @@ namespace game.ai.runner
             }
             internal NavCppPath[] path { get; private set; }
             internal bool error { get; private set; }
-            internal bool isDone { get; private set; }
+            private volatile bool _isDone;
+            internal bool isDone { get => _isDone; private set => _isDone = value; }
             private long _id;
             private Vector3 _start;
             private Vector3 _destiny;
@@ -99,7 +100,12 @@ namespace game.ai.runner
             }
             private unsafe void find_now(IPhysicScene sc)
             {
-                if (sc.disposed) return;
+                if (sc.disposed)
+                {
+                    error = true;
+                    isDone = true;
+                    return;
+                }
                 // The 1024 bytes hold at most 256 four-byte triangle indices, which is where the
                 // limit below comes from.
                 fixed (byte* buff = new byte[1024])
@@ -166,6 +172,11 @@ namespace game.ai.runner
                                     $"entity[{_id}] error: reach max {_start.ToStringF()}=>{_destiny.ToString()}");
                             }
                         }
+                    }
+                    catch
+                    {
+                        error = true;
+                        throw;
                     }
                     finally
                     {
