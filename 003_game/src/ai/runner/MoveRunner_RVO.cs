@@ -51,7 +51,7 @@ namespace game.ai.runner
             // segment. TurnPoint resets it to 0.
             totalPass += (p - _prev).magnitude;
             Vector3 nx = p;
-            // Computed once before the loop, from the current segment.
+            // Computed from the current segment, and again after each turn point.
             var dir = (VectorMath.ToVec2(destiny - start)).normalized;
             while (pass > 0)
             {
@@ -90,6 +90,7 @@ namespace game.ai.runner
 
                     nx = destiny;
                     TurnPoint();
+                    dir = (VectorMath.ToVec2(destiny - start)).normalized;
                     pass -= d;
                 }
                 else
