@@ -222,6 +222,7 @@ namespace game.ai.runner
 
         public void Exit()
         {
+            _finding        = null;
             remove_runner();
             _entity         = null;
             _data           = null;
