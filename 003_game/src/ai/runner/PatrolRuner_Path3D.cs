@@ -73,14 +73,14 @@ namespace game.ai.runner
             }
             else
             {
-                // Curved paths are sampled into 100 Catmull-Rom points at t = i/100, so the last
-                // sample is at t = 0.99.
+                // Curved paths are sampled into 100 Catmull-Rom points at t = i/99, so the last
+                // sample is at t = 1.
                 points                   = new Vector3[100];   
                 _interpolator.waypoints  = pathWay;
                 _interpolator.pathType   = pure.utils.tween.EasePathType.CATMULLROM;
                 for (int i = 0; i < 100; i++)
                 {
-                    points[i] = _interpolator.Interpolate((float) i / 100);
+                    points[i] = _interpolator.Interpolate((float) i / 99);
                 }
             }
             
