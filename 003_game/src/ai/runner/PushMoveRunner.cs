@@ -102,7 +102,7 @@ namespace game.ai.runner
             }
 
             _prevMoveTime = _entity.time.time;
-            set_animator_status(true);
+            set_animator_status(false);
             PhysicStatus status = _entity.physicStatus;
             status.useRvo       = false;
             _entity.physicStatus = status;
