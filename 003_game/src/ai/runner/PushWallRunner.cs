@@ -144,7 +144,7 @@ namespace game.ai.runner
             else
             {
                 // 起点 卡入墙体中的情况，先矫正起点
-                _entity.MoveTo(_start);
+                move_to(_start);
                 _position      = _start;
                 _pass          = 0;
                 _prev          = now;
@@ -295,7 +295,7 @@ namespace game.ai.runner
                     {
                         // A pushed entity moves by the same step plus its own radius along the
                         // sweep direction.
-                        var  pos      = en.position + (to - from) + direction * en.radius;
+                        var  pos      = en.position + (dst - from) + direction * en.radius;
                         en.MoveTo(pos);
                     }
                     return  false;
