@@ -184,7 +184,7 @@ namespace game.ai.runner
             }
             else
             {
-                _entity.MoveTo(_start);
+                move_to(_start);
                 _position  = _start;
                 _pass      = 0;
                 _prev      = now;
@@ -362,10 +362,14 @@ namespace game.ai.runner
                 {
                     continue;
                 }
-                hitSomen = true;
                 // Picks the intersection on the side of the circle that faces the start point,
                 // which is where the dasher would touch it first.
-                nearest  = VectorMath.Dot((stf2 - pos).normalized, (near - pos).normalized) > 0 ? near : far;
+                var contact = VectorMath.Dot((stf2 - pos).normalized, (near - pos).normalized) > 0 ? near : far;
+                if(!hitSomen || (contact - stf2).sqrMagnitude < (nearest - stf2).sqrMagnitude)
+                {
+                    nearest = contact;
+                }
+                hitSomen = true;
             }
             if(hitSomen)
             {
