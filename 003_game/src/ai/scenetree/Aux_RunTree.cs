@@ -86,6 +86,11 @@ namespace game.ai.scenetree
         public void Exit()
         {
             scene.SceneManager.RemoveLocker(this);
+            if (_runner != null)
+            {
+                _runner.Exit();
+                _runner = null;
+            }
             if (_call != null)
             {
                 // The callback runs at most once because it is cleared after the call.
