@@ -29,7 +29,10 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<Context>(input);
             if (!ctx.opened) {
-                return BehaviorStatus.Running;
+                if (ctx.med != null && !ctx.med.active) {
+                    return BehaviorStatus.Running;
+                }
+                ctx.opened = true;
             }
             // The panel counts as closed once the mediator turns inactive or its reference is
             // gone.
