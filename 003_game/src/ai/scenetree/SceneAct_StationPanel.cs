@@ -23,6 +23,9 @@ namespace game.ai.scenetree
             var ctx = GetContext<DefaultContext>(input);
             LuaTable lua;
             LuaManager.TryGet(panel, out lua);
+            if (lua == null) {
+                throw new UnityException("no lua panel found: " + panel);
+            }
             // show receives only the station id, and the action succeeds as soon as the call
             // returns.
             lua.Get<LuaFunction>("show").Action(get_station_id(input.host));
