@@ -53,6 +53,11 @@ namespace game.ai.scenetree
                 yield break;
             }
 
+            if (ctx.mediator == null)
+            {
+                ctx.status = CompStatus.COMPLETE;
+                yield break;
+            }
             while (!ctx.mediator.active) yield return null;
 
             ctx.instance = GameObjectPool.Get(loader.prefab, LifeMode.LongLife); //避免战斗场景被切掉了资源被破坏掉
