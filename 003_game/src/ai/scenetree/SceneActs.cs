@@ -531,6 +531,11 @@ namespace game.ai.scenetree
         {
             var ctx = GetContext<Context>(input);
 
+            if (input.mode == ProcessMode.Quick)
+            {
+                ctx.status = CompStatus.COMPLETE;
+            }
+
             // Ready and Playing are checked in the same update, so a shot fired in this tick is
             // also ticked in this tick.
             if (ctx.status == CompStatus.WAIT)
