@@ -36,6 +36,7 @@ namespace game.ai.scenetree
             // With forHost, SceneCenter's follow target is checked instead of the scene host,
             // using an explicit cast to IModelEntity.
             var en = forHost ? (IModelEntity)SceneCenter.followTarget : input.host;
+            if (en == null) return false;
             // This is evaluated as (navLayer == layer) == value, so value=false passes when the
             // entity is on any other layer.
             return en.navLayer == layer == value;
