@@ -43,7 +43,7 @@ namespace game.ai.scenetree
                 return;
             }
 
-            var minIndex = 0;
+            var minIndex = -1;
             var minDistance = float.MaxValue;
             var pos = en.position;
             for (var i = 0; i < list.Length; i++)
