@@ -44,7 +44,7 @@ namespace game.ai.scenetree
 
 			internal void Update(double now)
 			{
-				if(now - _prevTime < 1) {
+				if(_box == null || now - _prevTime < 1) {
 					return;
 				}
 				_prevTime = now;
