@@ -134,7 +134,7 @@ namespace game.ai.scenetree
             internal bool started;
 
             /// <summary>
-            /// Only the Lua panel, the mediator and the started flag are reset here.
+            /// The Lua panel, the mediator, the started flag and the line position are reset here.
             /// </summary>
             protected override void Clean()
             {
@@ -142,6 +142,8 @@ namespace game.ai.scenetree
                 panel = null;
                 med = null;
                 started = false;
+                currentIndex = 0;
+                duetime = 0;
             }
         }
     }
