@@ -97,10 +97,11 @@ namespace game.ai.scenetree
 
             void clear()
             {
-                if (_physic != null)
+                if (_physic != null && !_paused)
                 {
                     _physic.orientIntepolateLockCount--;
                 }
+                _paused = false;
                 tween.Reset();
                 _target = null;
                 _physic = null;
