@@ -96,6 +96,11 @@ namespace game.ai.scenetree
 
             void clear()
             {
+                if (_physic != null && !_paused)
+                {
+                    _physic.orientIntepolateLockCount--;
+                }
+                _paused = false;
                 tween.Reset();
                 _target = null;
                 _physic = null;
@@ -103,8 +108,8 @@ namespace game.ai.scenetree
 
 
             /// <summary>
-            /// Snaps to the end, then releases the lock, since clear only drops references. Nulling
-            /// _physic keeps the release from running twice.
+            /// Snaps to the end, then releases the lock. Nulling _physic keeps clear from releasing
+            /// it a second time.
             /// </summary>
             internal void Stop()
             {
