@@ -204,6 +204,7 @@ namespace game.cam
 
                 // Wraps angles into -180..180 so the limits clamp correctly: 350 becomes -10.
                 if (yaw > 180.0f) yaw -= 360.0f;
+                if (yaw < -180.0f) yaw += 360.0f;
                 if (pitch > 180.0f) pitch -= 360.0f;
                 yaw = Mathf.Clamp(yaw, data.yawLimit.x, data.yawLimit.y);
                 pitch = Mathf.Clamp(pitch, data.pitchLimit.x, data.pitchLimit.y);
