@@ -185,12 +185,13 @@ namespace game.cam
             }
 
             Vector3 offset = Vector3.zero;
+            Vector3 shaken = lerpedLook;
             float orth = 0;
             // The shake offset is added after smoothing, so it is not damped. The averaged shake
             // size replaces the base size, within set_size's limit of 1.
             if (shaker.Get(ref offset, ref orth))
             {
-                lerpedLook += offset;
+                shaken += offset;
                 set_size(orth);
             }
             else
@@ -198,7 +199,9 @@ namespace game.cam
                 set_size(rawOrthsize);
             }
 
-            move_camera_to(lerpedLook);
+            move_camera_to(shaken);
+            if (_lookat == shaken)
+                _lookat = lerpedLook;
         }
 
         void move_camera_to(Vector3 look, bool rotate = false)
