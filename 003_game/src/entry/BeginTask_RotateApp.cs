@@ -53,8 +53,14 @@ namespace game.entry
     {
         protected override IEnumerator Run()
         {
-            VersionData cur = AssetDB.instance.version;
-            if (cur == AssetDB.instance.version)
+            VersionData cur = new VersionData();
+            bool reset = false;
+            if (!cur.ReadCurrent())
+            {
+                reset = true;
+                cur = AssetDB.instance.version;
+            }
+            if (!reset && cur == AssetDB.instance.version)
             {
                 GameHotConst.current = cur;
 
