@@ -153,7 +153,11 @@ namespace game.entry
         public LoginBar_XLua(GameObject inst, string path,ILuaBar b)
         {
             var panel = string.IsNullOrEmpty(path)? null : set_enable(inst, path, true);
-            if (!panel || panel== null) return;
+            if (!panel || panel== null)
+            {
+                if (b != null) b.Dispose();
+                return;
+            }
             _root = panel.transform;
             _lua = b;
             // onInit runs only when both a panel and a Lua bar exist; without them every forward
