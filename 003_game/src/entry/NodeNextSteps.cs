@@ -53,7 +53,7 @@ namespace game.entry
 
             GameArguments args = entity.args;
             if (string.IsNullOrEmpty(args.entrance))
-                yield return null;
+                yield break;
 
             PrefabLoader l = new PrefabLoader();
             EntryMonitor.Log("loading args.prefab" + args.entrance);
