@@ -161,10 +161,10 @@ namespace game.entry.compatible
                     }
                     started = true;
                     string valueString = (string)pair.Value;
-                    builder.AppendFormat("{0}={1}", pair.Key, valueString);
+                    builder.AppendFormat("{0}={1}", Uri.EscapeDataString(pair.Key), Uri.EscapeDataString(valueString ?? string.Empty));
                 }
 
-                string buff = Uri.EscapeDataString(builder.ToString());
+                string buff = builder.ToString();
                 return Encoding.UTF8.GetBytes(buff);
             }
         }
@@ -178,21 +178,23 @@ namespace game.entry.compatible
                     if (stream == null)
                         throw new Exception("Respsonce Stream is null");
 
-                    // The response Content-Length sets both the buffer capacity and the end of the
-                    // read loop.
+                    // The response Content-Length, when known, sets both the buffer capacity and the
+                    // end of the read loop.
                     byteTotal = rsp.ContentLength;
+                    bool unknownLength = byteTotal < 0;
                     _contentType = rsp.ContentType;
                     byteLoaded = 0;
                     byte[] buffer = new byte[4096];
                     Stopwatch sw = Stopwatch.StartNew();
                     MemoryStream mem = new MemoryStream();
-                    mem.Capacity = (int)byteTotal;
-                    while (byteLoaded < byteTotal)
+                    mem.Capacity = (int)Math.Max(byteTotal, 0);
+                    while (unknownLength || byteLoaded < byteTotal)
                     {
                         // After Dispose, reading stops between chunks and data stays null.
                         if (_cancel) return;
 
                         int count = stream.Read(buffer, 0, buffer.Length);
+                        if (count == 0) break;
                         byteLoaded += count;
                         mem.Write(buffer, 0, count);
                         // The 5000 ms limit applies to each single read, because the stopwatch
@@ -205,6 +207,8 @@ namespace game.entry.compatible
                         sw.Reset();
                         sw.Start();
                     }
+
+                    if (unknownLength) byteTotal = byteLoaded;
 
                     if (byteLoaded != byteTotal)
                     {
