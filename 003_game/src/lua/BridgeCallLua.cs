@@ -536,10 +536,7 @@ namespace game.lua
             {
                 list.Sort(delegate (IModelEntity a, IModelEntity b)
                 {
-                    if (a.DistanceTo(en) >= b.DistanceTo(en))
-                        return 1;
-
-                    return -1;
+                    return a.DistanceTo(en).CompareTo(b.DistanceTo(en));
                 });
             }
             // Lua arrays are 1-based, so the first matching id is stored at index 1, the second at
