@@ -178,6 +178,7 @@ namespace game.lua
                     EntityManager.mainThread.Add(this);
                     return;
                 }
+                entity.visible = false;
             }
             else
             {
