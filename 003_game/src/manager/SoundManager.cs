@@ -40,7 +40,7 @@ namespace game.manager
 			while (!task.isDone) yield return null;
 			
 			var asset = task.asset;
-			if (asset) {
+			if (asset && src && src.isActiveAndEnabled) {
 				src.clip = asset;
 				src.Play();
 			}
