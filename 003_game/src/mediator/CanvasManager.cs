@@ -110,12 +110,12 @@ namespace game.mediator {
         }
 
         public static bool TryWorldToUI(Vector3 position, RectTransform rect, out Vector2 anchor) {
-            var sceneCam = manager.SceneCenter.mainCamera ?? Camera.main;
+            var sceneCam = manager.SceneCenter.mainCamera ? manager.SceneCenter.mainCamera : Camera.main;
             return VectorMath.TryWorldToUI(position, sceneCam, rect, out anchor);
         }
 
         public static bool TryWorldToUI(Vector3 position, RectTransform rect, Camera uiCam, out Vector2 anchor) {
-            var sceneCam = manager.SceneCenter.mainCamera ?? Camera.main;
+            var sceneCam = manager.SceneCenter.mainCamera ? manager.SceneCenter.mainCamera : Camera.main;
             return VectorMath.TryWorldToUI(position, sceneCam, rect, uiCam, out anchor);
         }
     }
