@@ -54,8 +54,10 @@ namespace game.mediator
                 var asset = AssetDB.instance.SelectOne<Asset_Prefab>(AssetType.Prefab, _setting.prefab);
                 if (asset != null)
                 {
-                    _mediator._asset = asset;
                     asset.Use();
+                    if (_mediator._asset != null)
+                        _mediator._asset.Release();
+                    _mediator._asset = asset;
                 }
             }
 
