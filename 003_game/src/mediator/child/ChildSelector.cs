@@ -135,7 +135,7 @@ namespace game.mediator.child
         {
             // Re-selecting the current index does nothing, so the child is not shown again and arg
             // is not delivered.
-            if (_tab.selectedIndex != index)
+            if (_tab != null && _tab.selectedIndex != index)
             {
                 _tab.selectedIndex = index;
                 index_view(arg);
@@ -147,6 +147,11 @@ namespace game.mediator.child
             // A negative selection means nothing is selected, and the configured start index is
             // used instead. The tab itself is left unchanged. For example, -1 with start 2 shows
             // child 2.
+            if (_tab == null)
+            {
+                return;
+            }
+
             var index = _tab.selectedIndex;
             if (index < 0)
             {
