@@ -48,7 +48,7 @@ namespace game.mediator.child
         {
             // Unless the panel closes on empty, the bottom child is never backed out of. Hiding
             // the top fires the child listener, which pops it in hide_child.
-            if (!_closeAsStackEmpty && _stack.Count <= 1)
+            if ((!_closeAsStackEmpty && _stack.Count <= 1) || _stack.Count == 0)
             {
                 return;
             }
@@ -165,6 +165,7 @@ namespace game.mediator.child
                     _stack.Push(children[0]);
                 }
             }
+            update_backbutton();
 
             for (var i = 0; i < children.Length; i++)
             {
