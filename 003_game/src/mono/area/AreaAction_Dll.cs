@@ -43,8 +43,9 @@ namespace game.mono.area
         public EventAreaInvoke_Dll invoker;
 
         /// <summary>
-        /// Zero or less means unlimited. Otherwise the listener is removed once that many matching
-        /// triggers have happened. The count restarts at zero on each OnEnable.
+        /// Zero or less means unlimited. Otherwise matching triggers past that many are ignored, and
+        /// the listener is removed once the opposite event leaves no runners. The count restarts at
+        /// zero on each OnEnable.
         /// </summary>
         public int maxCount;
 
@@ -98,9 +99,8 @@ namespace game.mono.area
             // has a runner still uses up a count.
             if (enter && (enterMode == EnterMode.Enter) || !enter && (enterMode == EnterMode.Exit))
             {
+                if (maxCount > 0 && _count >= maxCount) return;
                 _count++;
-                if (maxCount > 0 && _count >= maxCount)
-                    invoker.RemoveListener(on_entity_in_out);
 
                 // At most one runner per entity id.
                 if (contains(m.id)) return;
@@ -115,6 +115,8 @@ namespace game.mono.area
                 // The opposite event only marks that entity's runners disposable. They are exited
                 // when the list is pruned.
                 destory_tree(m.id);
+                if (maxCount > 0 && _count >= maxCount && _runner_list.Count == 0)
+                    invoker.RemoveListener(on_entity_in_out);
             }
         }
 
