@@ -62,7 +62,7 @@ namespace game.mono.area
         public override void Tick(double now)
         {
             // On removal, i and len both step back so the next runner is not skipped. Finished
-            // runners are dropped here. Exit is called only for runners still held at OnDisable.
+            // runners are exited and dropped here. Runners still held at OnDisable are exited there.
             for (int i = 0, len = _runners.Count; i < len; i++)
             {
                 var runner = _runners[i];
@@ -71,6 +71,7 @@ namespace game.mono.area
 
                 if (runner.Done)
                 {
+                    runner.Exit();
                     _runners.RemoveAt(i);
                     i--;
                     len--;
