@@ -164,9 +164,12 @@ namespace game.mono.area
         void do_caculate()
         {
             var aoi = SceneCenter.aoi;
-            // Without an AOI, the status stays Caculating, so no further pass starts until
-            // OnDisable resets it to Idle.
-            if (aoi == null) return;
+            // Without an AOI, the pass returns to Idle so a later pass can try again.
+            if (aoi == null)
+            {
+                _status = Status.Idle;
+                return;
+            }
             // Lock order is _cache, then the AOI.
             lock (_cache)
             {
@@ -182,6 +185,7 @@ namespace game.mono.area
                             {
                                 for (int i = 0; i < npcList.Length; i++)
                                 {
+                                    if (!npcList[i]) continue;
                                     var o = npcList[i].entity;
                                     if (o != null)
                                         if (new aoi_filter(this).Check(o))
@@ -359,7 +363,9 @@ namespace game.mono.area
 
         protected override void OnDisable()
         {
-            _status = Status.Idle;
+            // A running pass is left to finish; its result is applied after re-enable.
+            if (_status != Status.Caculating)
+                _status = Status.Idle;
 
             base.OnDisable();
         }
