@@ -10,7 +10,7 @@ namespace game.mono.area
         public EventAreaInvoke_Dll invoker;
 
         /// <summary>
-        /// Listener is added on every enable.
+        /// Listener is added on every enable and removed on every disable.
         /// </summary>
         protected void OnEnable()
         {
@@ -21,6 +21,14 @@ namespace game.mono.area
             if (invoker)
             {
                 invoker.AddListener(on_entity_inout);
+            }
+        }
+
+        protected void OnDisable()
+        {
+            if (invoker)
+            {
+                invoker.RemoveListener(on_entity_inout);
             }
         }
 
