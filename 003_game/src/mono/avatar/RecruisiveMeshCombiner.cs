@@ -122,9 +122,11 @@ namespace game.mono.avatar
             }
 
             if (result.Count == 0) return;
+            do_dispose(true);
             _mesh = new Mesh { name = "__combine_mesh__", hideFlags = HideFlags.DontSave };
             // No merging: mesh i becomes submesh i and lines up with materials[i].
             _mesh.CombineMeshes(result.ToArray(), false, false);
+            foreach (var m in meshes) GameObject.DestroyImmediate(m);
             smr.sharedMesh      = _mesh;
             smr.sharedMaterials = materials.ToArray();
         }
