@@ -77,6 +77,7 @@ namespace game.mono.data.npc
             }
             _animator = body.GetComponentInChildren<Animator>();
             GetComponentsInChildren(_renderers.list);
+            _materials.list.Clear();
 
             for (int i = 0; i < _renderers.Count; i++)
             {
