@@ -97,7 +97,8 @@ namespace game.mono.data.npc
 
         protected void OnDestroy()
         {
-            groups.Remove(groupKey);
+            if (groups.TryGetValue(groupKey, out var owner) && ReferenceEquals(owner, this))
+                groups.Remove(groupKey);
         }
     }
 }
