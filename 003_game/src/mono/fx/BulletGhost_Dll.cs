@@ -47,6 +47,9 @@ namespace game.mono.fx
 
         private static void release_entry(GhostEntry e)
         {
+            foreach (var m in e.materials)
+                Destroy(m);
+
             if (!e.renderer)
                 return;
 
