@@ -47,6 +47,8 @@ namespace game.mono.fx
 
 		private int _framecount;
 
+		private bool _ownsTarget;
+
 		/// <summary>
 		/// OnEnable
 		/// </summary>
@@ -65,6 +67,7 @@ namespace game.mono.fx
 				};
 				_collider.sharedMesh = _target;
 				_target.hideFlags = HideFlags.DontSaveInEditor | HideFlags.DontSaveInBuild;
+				_ownsTarget = true;
 			}
 
 			gameObject.layer = _layer;
@@ -99,6 +102,8 @@ namespace game.mono.fx
 			// The baked vertices are in the renderer's local space, so the collider copies that
 			// transform to line up.
 			body.BakeMesh(_target);
+			_collider.sharedMesh = null;
+			_collider.sharedMesh = _target;
 			var t = body.transform;
 			transform.position = t.position;
 			transform.rotation = t.rotation;
@@ -108,8 +113,12 @@ namespace game.mono.fx
 		protected void OnDestroy()
 		{
 			// The collider is cleared first so it no longer refers to the mesh being destroyed.
-			_collider.sharedMesh = null;
-			DestroyImmediate(_target);
+			if (_collider) {
+				_collider.sharedMesh = null;
+			}
+			if (_ownsTarget) {
+				DestroyImmediate(_target);
+			}
 		}
 	}
 }
