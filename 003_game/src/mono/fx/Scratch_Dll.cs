@@ -175,6 +175,7 @@ namespace game.mono.fx
 					l->alpha = a * alpha;
 					if (l->alpha < 0) {
 						_lines.Shift();
+						i--;
 						_vertexDirty = true;
 					}
 					else {
