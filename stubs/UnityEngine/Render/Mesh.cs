@@ -18,6 +18,7 @@ namespace UnityEngine
         readonly List<int> m_Indices = new List<int>();
 
         public Bounds bounds { get; set; }
+        public Rendering.IndexFormat indexFormat { get; set; }
 
         public int vertexCount
         {

@@ -1,6 +1,12 @@
 // Stand-in for the Unity engine: UnityEngine.Rendering enums
 namespace UnityEngine.Rendering
 {
+    public enum IndexFormat
+    {
+        UInt16 = 0,
+        UInt32 = 1
+    }
+
     public enum BlendMode
     {
         SrcAlpha = 5,

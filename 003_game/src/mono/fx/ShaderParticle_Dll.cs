@@ -28,6 +28,8 @@ namespace game.mono.fx
             // The grid holds count cubed particles. With count 10, that is 1000 particles, 4000
             // vertices and 6000 indices.
             int c = count * count * count;
+            if (c * 4 > 65535)
+                m.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
 
             Vector3[] vertexs = new Vector3[c * 4];
             Vector2[] uvs = new Vector2[c * 4];
