@@ -36,7 +36,18 @@ namespace game.mono.fx
 		/// <summary>
 		/// 终点位置
 		/// </summary>
-		public Vector3 endPos { get; set; }
+		public Vector3 endPos {
+			get {
+				return _endPos;
+			}
+			set {
+				_endPos = value;
+				_endPosSet = true;
+			}
+		}
+
+		private Vector3 _endPos;
+		private bool _endPosSet;
 
 		protected void Awake()
 		{
@@ -86,7 +97,7 @@ namespace game.mono.fx
 		/// </summary>
 		private Vector3 dst_pos {
 			get {
-				return endPos;
+				return endPosition && !_endPosSet ? endPosition.position : endPos;
 			}
 		}
 
