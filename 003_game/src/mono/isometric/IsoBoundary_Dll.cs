@@ -54,29 +54,29 @@ namespace game.mono.isometric
             var yt = factory * (boundary.height - size.y) + boundary.y;
             Rect m_rect = new Rect(new Vector2(xt, yt), this.size);
 
-            if (m_rect.x <= rect.x)
+            if (m_rect.x <= boundary.x)
             {
-                m_rect.x = rect.x;
+                m_rect.x = boundary.x;
             }
 
-            if (m_rect.xMax >= rect.xMax)
+            if (m_rect.xMax >= boundary.xMax)
             {
-                m_rect.xMax = rect.xMax;
+                m_rect.x = boundary.xMax - m_rect.width;
             }
 
-            if (m_rect.y <= rect.y)
+            if (m_rect.y <= boundary.y)
             {
-                m_rect.y = rect.y;
+                m_rect.y = boundary.y;
             }
 
-            if (m_rect.yMax >= rect.yMax)
+            if (m_rect.yMax >= boundary.yMax)
             {
-                m_rect.yMax = rect.yMax;
+                m_rect.y = boundary.yMax - m_rect.height;
             }
 
             Vector3 dst = _matrix.MultiplyPoint(m_rect.position);
             dst.z = dst.y;
-            dst.y = transform.localPosition.y;
+            dst.y = transform.position.y;
             transform.position = dst;
         }
     }
