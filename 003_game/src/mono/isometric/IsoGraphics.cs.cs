@@ -102,7 +102,7 @@ public abstract class IsoGraphics : MonoBehaviour {
         // is unassigned. Water and sky box always keep the material's shader.
         switch (blockType) {
             case BlockType.Background:
-                return replaceShader ?? defShader;
+                return replaceShader ? replaceShader : defShader;
             case BlockType.Water:
             case BlockType.SkyBox:
                 return defShader;
