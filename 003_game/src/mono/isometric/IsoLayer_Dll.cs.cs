@@ -222,6 +222,8 @@ public abstract class IsoLayer_Dll : IsoGraphics {
             DestroyImmediate(child.gameObject);
         }
         _tiles = null;
+        _rendering.Clear();
+        _range = default(IntRange);
     }
 
     public RenderQueue GetRenderQueue() {
@@ -267,14 +269,16 @@ public abstract class IsoLayer_Dll : IsoGraphics {
             return;
         // _range keeps the unexpanded range, so work happens only when the view crosses a tile
         // boundary.
-        if (_range != range) {
+        if (_range != range || color.a < 0.01f) {
             _range = range;
             range = range.Expend(expendGrid);
             purge_outside(range);
             // Below 0.01 alpha no new tiles are added. Tiles already shown are hidden only once
             // alpha drops below 0.001 in purge_outside.
-            if (color.a < 0.01f)
+            if (color.a < 0.01f) {
+                _range = default(IntRange);
                 return;
+            }
             add_inside(range, instant);
         }
     }
