@@ -109,7 +109,7 @@ namespace UnityEngine
             return new RenderTexture(width, height, depthBuffer, format) { name = "TempBuffer" };
         }
 
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing, RenderTextureMemoryless memorylessMode)
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing, RenderTextureMemoryless memorylessMode = RenderTextureMemoryless.None)
         {
             var rt = GetTemporary(width, height, depthBuffer, format);
             rt.antiAliasing = antiAliasing;

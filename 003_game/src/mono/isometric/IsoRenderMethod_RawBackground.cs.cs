@@ -46,10 +46,10 @@ internal class IsoRenderMethod_RawBackground {
         if (_renderReady) return;
         _renderReady = true;
         if (!_replaceShader) _replaceShader = _setting.shader;
+        // Removes these layers from the main camera so they are drawn only through the raw
+        // camera. clear_renderer adds them back.
+        main.cullingMask &= ~mask;
         if (!_rawCamera) {
-            // Removes these layers from the main camera so they are drawn only through the raw
-            // camera. clear_renderer adds them back.
-            main.cullingMask &= ~mask;
             var obj = new GameObject("__RAW_BACKGROUND_CAMERA__") {hideFlags = HideFlags.DontSaveInEditor | HideFlags.DontSaveInBuild};
             _rawCamera = obj.AddComponent<Camera>();
             // Disabled, so the camera renders only when do_render calls Render.
@@ -111,14 +111,13 @@ internal class IsoRenderMethod_RawBackground {
         if (isdirty) {
             if (_texture)
                 RenderTexture.ReleaseTemporary(_texture);
-            var format = cam.allowHDR || !SystemInfo.SupportsRenderTextureFormat(RenderTextureFormat.ARGBHalf)
+            var format = !cam.allowHDR || !SystemInfo.SupportsRenderTextureFormat(RenderTextureFormat.ARGBHalf)
                 ? RenderTextureFormat.ARGB32
                 : RenderTextureFormat.ARGBHalf;
 
             // A 16-bit depth buffer is requested only when a depth texture mode is set.
             var depth = depthMode == DepthTextureMode.None ? 0 : 16;
-            _texture = RenderTexture.GetTemporary(Screen.width, Screen.height, depth, format);
-            _texture.antiAliasing = 4;
+            _texture = RenderTexture.GetTemporary(Screen.width, Screen.height, depth, format, RenderTextureReadWrite.Default, 4);
             _rawCamera.targetTexture = _texture;
             _material.SetTexture(ShaderProperty.MainTex, _texture);
             // Set globally so any shader can sample the grabbed background.
