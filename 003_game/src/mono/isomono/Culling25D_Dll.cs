@@ -99,10 +99,6 @@ namespace game.mono.isomono
 		protected void OnDestroy()
 		{
 			SceneManager.onQualityLevelChange -= on_quality_change;
-			if(_mesh)
-			{
-				GameObject.DestroyImmediate(_mesh);
-			}
 			if(_currentMat)
 			{
 				GameObject.DestroyImmediate(_currentMat);
