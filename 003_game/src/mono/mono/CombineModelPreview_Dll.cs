@@ -189,7 +189,7 @@ namespace game.mono.mono
                 Invalidate(InvalidateType.State, false);
             }
 
-            if (IsInvalidate(InvalidateType.Style))
+            if (IsInvalidate(InvalidateType.Style) || IsInvalidate(InvalidateType.State))
                 draw_style();
         }
 
