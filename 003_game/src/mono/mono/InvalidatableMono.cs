@@ -97,6 +97,15 @@ namespace game.mono.mono
         }
 
         /// <summary>
+        /// Deactivating the GameObject stops the pending draw, so it is started again here.
+        /// </summary>
+        protected virtual void OnEnable()
+        {
+            if (null != this._coroutine)
+                this._coroutine = this.StartCoroutine(this.do_draw());
+        }
+
+        /// <summary>
         /// Draws at once, cancels any pending draw and clears the flags. When inactive, the flags
         /// are cleared without drawing.
         /// </summary>
