@@ -13,11 +13,12 @@ namespace game.mono.mono
         [EnumDescriptor]public TerrainMode offMode;
 
         public int[] triangles = new int[0];
+        private Coroutine set_on_routine;
         protected void OnEnable()
         {
             // Waits for the scene, then sets each triangle to onMode. Disabling first stops the
             // wait, so onMode is never applied.
-            StartCoroutine(set_on());
+            set_on_routine = StartCoroutine(set_on());
         }
 
         private System.Collections.IEnumerator set_on()
@@ -35,6 +36,7 @@ namespace game.mono.mono
         private void set_off()
         {
             // Triangles are reset only if the scene exists. Otherwise disabling changes nothing.
+            if (!navigator) return;
             var scene = this.navigator.navScene;
             if (null == scene) return;
             for (var i = 0; i < this.triangles.Length; i++)
@@ -45,6 +47,11 @@ namespace game.mono.mono
 
         protected void OnDisable()
         {
+            if (set_on_routine != null)
+            {
+                StopCoroutine(set_on_routine);
+                set_on_routine = null;
+            }
             this.set_off();
         }
     }
