@@ -228,7 +228,7 @@ namespace game.ui
 
         private System.Collections.IEnumerator load_process()
         {
-            Camera worldCamera = SceneCenter.mainCamera ?? Camera.main;
+            Camera worldCamera = SceneCenter.mainCamera ? SceneCenter.mainCamera : Camera.main;
             if (!worldCamera) {
                 yield break;
             }

@@ -94,7 +94,7 @@ namespace game.ui
             var pos = position;
             // The negated camera yaw turns the stick into world space, so stick up points along
             // the camera's forward. Example: yaw 90 and stick (0, 1) give drt (1, 0, 0).
-            float angle = -((SceneCenter.mainCamera ?? Camera.main).transform.rotation.eulerAngles.y * Mathf.Deg2Rad);
+            float angle = -((SceneCenter.mainCamera ? SceneCenter.mainCamera : Camera.main).transform.rotation.eulerAngles.y * Mathf.Deg2Rad);
             // Example: SetValue(6) with pixelPerUnit 100 gives 0.06, so 50 pixels is 3 units.
             var dis = pos.magnitude * _perUnit;
 

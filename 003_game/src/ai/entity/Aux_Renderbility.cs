@@ -25,7 +25,7 @@ namespace game.ai.entity
 
         bool calc()
         {
-            var cam = SceneCenter.mainCamera ?? Camera.main;
+            var cam = SceneCenter.mainCamera ? SceneCenter.mainCamera : Camera.main;
             if (!cam)
                 return false;
 

@@ -82,7 +82,7 @@ namespace game.mono.area
 
         private bool detect_camera()
         {
-            var cam = SceneCenter.mainCamera ?? Camera.main;
+            var cam = SceneCenter.mainCamera ? SceneCenter.mainCamera : Camera.main;
             if (!cam) return false;
             if (cam.orthographic)
             {

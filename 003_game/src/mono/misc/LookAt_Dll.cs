@@ -17,7 +17,7 @@ namespace game.mono.misc
 
         public void Tick(double now)
         {
-            Camera cam = SceneCenter.mainCamera ?? Camera.main;
+            Camera cam = SceneCenter.mainCamera ? SceneCenter.mainCamera : Camera.main;
             transform.LookAt(cam.transform);
         }
 

@@ -168,7 +168,7 @@ namespace game.mono.mono
         public override void Tick(double now)
         {
             // Falls back to Camera.current when no main camera is set.
-            var main = SceneCenter.mainCamera ?? Camera.current;
+            var main = SceneCenter.mainCamera ? SceneCenter.mainCamera : Camera.current;
             if (!main || !main.enabled)
             {
                 return;
@@ -234,7 +234,7 @@ namespace game.mono.mono
             {
                 if(!_main)
                 {
-                    _main = SceneCenter.mainCamera ?? Camera.current;
+                    _main = SceneCenter.mainCamera ? SceneCenter.mainCamera : Camera.current;
                 }
                 if(!_reflectCam)
                 {

@@ -1131,7 +1131,7 @@ namespace game.mono.plant
             /// height of the plants is not considered.
             /// </summary>
             internal static bool detect_camera(Rect bounds) {
-                var cam = SceneCenter.mainCamera ?? Camera.main;
+                var cam = SceneCenter.mainCamera ? SceneCenter.mainCamera : Camera.main;
                 if (!cam) {
                     return false;
                 }

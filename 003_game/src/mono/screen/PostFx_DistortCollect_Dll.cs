@@ -48,7 +48,7 @@ namespace game.mono.screen
 
 		private bool has_render_content()
 		{
-			var cam = game.manager.SceneCenter.mainCamera ?? Camera.current;
+			var cam = game.manager.SceneCenter.mainCamera ? game.manager.SceneCenter.mainCamera : Camera.current;
 			if (!cam) {
 				return false;
 			}
