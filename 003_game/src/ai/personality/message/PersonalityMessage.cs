@@ -179,7 +179,7 @@ namespace game.ai.personality.message
     {
         /// <summary>
         /// Queues the message only when both ends are active, the receiver is an NPC with the
-        /// ReceiveAlarm think phase, and the receiver's mode is None or IdleSelected. Caller and
+        /// ReceiveAlarm think phase, and the receiver's mode is None, Idle or IdleSelected. Caller and
         /// receiver must be non-null.
         /// </summary>
         public override bool Notify()
@@ -205,12 +205,12 @@ namespace game.ai.personality.message
             {
                 return false;
             }
-            if(receiver.mode != ActionMode.None && receiver.mode != ActionMode.IdleSelected)
+            if(receiver.mode != ActionMode.None && receiver.mode != ActionMode.Idle && receiver.mode != ActionMode.IdleSelected)
             {
                 return false;
             }
             MessageManager.AddEvent(this);
-            // Moving the receiver out of None and IdleSelected makes any later alarm or help
+            // Moving the receiver out of None, Idle and IdleSelected makes any later alarm or help
             // message to it fail until its mode is reset.
             receiver.mode = ActionMode.ReceiveAlarm;
             return true;
@@ -287,7 +287,7 @@ namespace game.ai.personality.message
             {
                 return false;
             }
-            if(receiver.mode != ActionMode.None && receiver.mode != ActionMode.IdleSelected)
+            if(receiver.mode != ActionMode.None && receiver.mode != ActionMode.Idle && receiver.mode != ActionMode.IdleSelected)
             {
                 return false;
             }
