@@ -34,6 +34,8 @@ namespace game.ai.personality.each
             {
                 // Orders by squared distance from the host to the caller. A caller 2 units away
                 // (4) sorts before one 5 units away (25).
+                if(x.caller == null) return y.caller == null ? 0 : 1;
+                if(y.caller == null) return -1;
                 return (x.caller.position - pos).sqrMagnitude < (y.caller.position - pos).sqrMagnitude ? -1 : 1;
             }
         }
