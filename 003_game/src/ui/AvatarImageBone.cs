@@ -368,13 +368,13 @@ namespace game.ui
                     p = instantLoad ? loader.Read(aux.slot.prefab, AssetLife.SceneLife) : loader.Load(aux.slot.prefab, AssetLife.SceneLife);
                     while (p.MoveNext()) { yield return null; }
                     if (!loader.prefab) { yield break; }
-                    aux.prefab = loader.prefab;
-                    aux.avatar = aux.prefab.GetComponent<AvatarInfo_Dll>();
+                    aux.avatar = loader.prefab.GetComponent<AvatarInfo_Dll>();
                     if (!aux.avatar)
                     {
-                        pure.utils.debug.GlobalLogger.Error(string.Format("{0} has no AvatarInfo", aux.prefab), aux.prefab);
+                        pure.utils.debug.GlobalLogger.Error(string.Format("{0} has no AvatarInfo", loader.prefab), loader.prefab);
                         yield break;
                     }
+                    aux.prefab = loader.prefab;
                 }
 
                 using (RecycleListVO<AvatarPart> v = new RecycleListVO<AvatarPart>())
