@@ -126,6 +126,8 @@ namespace pure.behavior
                     return status;
                 }
                 child.Reset(input, output);
+                // With no limit, the next run starts on the next update.
+                if (ctx.maxLoops == int.MaxValue) return BehaviorStatus.Running;
             }
         }
     }

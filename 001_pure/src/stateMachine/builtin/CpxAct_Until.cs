@@ -54,8 +54,8 @@ namespace pure.stateMachine.builtin
             var ctx = GetContext<RpxZero>(input);
             if (ctx.status == CompStatus.RUNING) {
                 var child = GetChildAt(0);
-                // Unlike the repeat node, the child runs at most once per call, so a child that
-                // finishes every time takes one update per run.
+                // As in a repeat node with no limit, the child runs at most once per call, so a
+                // child that finishes every time takes one update per run.
                 var status = child.Update(input, output);
                 switch (Check(status)) {
                     case UntilStatus.Running: break;
