@@ -347,6 +347,14 @@ namespace game.mono.isometric
             }
         }
 
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            // Deactivating the GameObject stops a running load, so it is started again here.
+            if (_loadingProcess != null)
+                _loadingProcess = StartCoroutine(read_assetbundle());
+        }
+
         protected void OnDestroy()
         {
             destroy_material();
