@@ -30,7 +30,8 @@ namespace game.ai.scenetree
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
             Context ctx = GetContext<Context>(input);
-            LuaManager.TryGet(panel, out var ent);
+            if (!LuaManager.TryGet(panel, out var ent))
+                throw new UnityEngine.UnityException("no lua panel found: " + panel);
             XLua.LuaFunction func = ent.Get<XLua.LuaFunction>("show");
             if (waitClose)
             {
