@@ -70,7 +70,14 @@ namespace pure.utils.task
                 {
                     for (var same = 0; same < _safeList.Count; same++)
                     {
-                        _safeList[same].Call();
+                        try
+                        {
+                            _safeList[same].Call();
+                        }
+                        catch (System.Exception e)
+                        {
+                            UnityEngine.Debug.LogException(e);
+                        }
                     }
 
                     _safeList.Clear();
