@@ -63,4 +63,22 @@ public class DlUiTests
         Assert.Equal(game.ai.entity.EntityType.EMapIcon, icon.entityType);
         Assert.Equal(new Vector3(4, 0, 6), icon.position);
     }
+
+    [Fact]
+    public void Held_press_on_an_extra_clickable_tells_its_listener_one_long_press()
+    {
+        UiWorld.Ready();
+        var go = new GameObject("press", typeof(RectTransform));
+        var click = go.AddComponent<dl.ui.ExtraClickable>();
+        click.type = dl.ui.ClickType.Press;
+        click.longPressTime = 0.02f;
+        var presses = 0;
+        click.AddListener((string n, string code) => { if (code == ((int)dl.ui.ClickEvent.LongPress).ToString()) presses++; });
+        click.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+        var start = Time.time;
+        Engine.FramesUntil(() => Time.time > start + 0.2f);
+        click.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+        Object.DestroyImmediate(go);
+        Assert.Equal(1, presses);
+    }
 }

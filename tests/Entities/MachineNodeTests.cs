@@ -98,4 +98,23 @@ public class MachineNodeTests
         World.Leave();
         Assert.Equal(ActionMode.Run, npc.mode);
     }
+
+    [Fact]
+    public void Repeat_without_a_limit_runs_a_child_that_finishes_at_once_once_per_update()
+    {
+        World.Ready();
+        var pool = new List<string> { "npc", "Any", "A", "maxLoops", "mode" };
+        var repeat = Act(typeof(pure.stateMachine.builtin.CpxAct_Repeat), f => { f.WriteInt(3); f.WriteChild(Child(v => v.WriteInt(0))); },
+            Act(typeof(AIAct_SetMode), f => { f.WriteInt(4); f.WriteChild(Child(v => v.WriteInt((int)ActionMode.Run))); }));
+        var cpx = CpxDecoder.DecodeSingle(Controller(pool, Machine(0, State(2, repeat))));
+        var npc = new CharacterEntity { id = 9002 };
+        npc.runtimeController.ChangeSource(cpx);
+        EntityManager.Add(npc);
+        npc.Initialize();
+        EntityManager.Update(1);
+        EntityManager.Update(2);
+        EntityManager.Remove(npc);
+        World.Leave();
+        Assert.Equal(ActionMode.Run, npc.mode);
+    }
 }

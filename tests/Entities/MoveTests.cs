@@ -87,4 +87,28 @@ public class MoveTests
         });
         return MachineNodeTests.OnceMachine(pool, MachineNodeTests.Act(typeof(AIAct_InitRenderer), f => { f.WriteInt(4); f.WriteChild(Child(v => v.WriteInt((int)RendererType.Complex))); }, child));
     }
+
+    [Fact]
+    public void Dash_stops_at_the_nearer_of_two_entities_in_its_way()
+    {
+        var dasher = MonoTests.Spawn(0x7761, new Vector3(1, 0, 1), null);
+        var near = MonoTests.Spawn(0x7762, new Vector3(3, 0, 1), null);
+        var far = MonoTests.Spawn(0x7763, new Vector3(4, 0, 1), null);
+        dasher.radius = near.radius = far.radius = 0.5f;
+        // One tick of 0.1 s at 20 units/s sweeps from x 1 to x 3; both entities lie on that step.
+        var runner = new RushRunner().SetEntity(dasher).SetPosition(new Vector3(1, 0, 1), new Vector3(11, 0, 1))
+            .SetTime(0.5f, default).SetCollide(RushRunner.Mode.UseCollide).SetBuff(-1)
+            .SetPotentialTargets(new List<IModelEntity> { near, far });
+        runner.Enter(0);
+        runner.Tick(0.1, pure.utils.timeScale.TimeScale.one);
+        var x = dasher.position.x;
+        var done = runner.isDone;
+        runner.Exit();
+        EntityManager.Remove(dasher);
+        EntityManager.Remove(near);
+        EntityManager.Remove(far);
+        Assert.True(done);
+        // The dasher stops where its padded radius meets the nearer entity (x 3 - 1.25), not in it.
+        Assert.InRange(x, 1.7f, 1.8f);
+    }
 }

@@ -39,4 +39,36 @@ public class ThinkTests
         World.Leave();
         Assert.Equal(ActionMode.Flee, task.type);
     }
+
+    [Fact]
+    public void Npc_alarmed_by_two_callers_one_of_them_gone_investigates_the_other()
+    {
+        World.Ready();
+        var tb = new TreeBytes();
+        var none = new object[0];
+        var data = new GameObject("alarm").AddComponent<mono.data.PersonalityData>();
+        TreeBytes.Serialize(data, tb.Tree(tb.Node(typeof(PersonalityRoot), none, tb.Node(typeof(game.ai.personality.each.Personality_IterAlarmMessage), none, tb.Node(typeof(Personality_Investigate), none)))));
+        var npc = new CharacterEntity { id = 9006 };
+        var caller = new CharacterEntity { id = 9007 };
+        foreach (var e in new[] { npc, caller })
+        {
+            e.Attach(new Aux_Host());
+            EntityManager.Add(e);
+            e.Initialize();
+        }
+        npc.thinkCollection.Set(new[] { new SourceThink { mode = ThinkPhase.ReceiveAlarm, source = data } });
+        var gone = new Message_Alarm { caller = null, receiver = npc };
+        var alarm = new Message_Alarm { caller = caller, receiver = npc };
+        MessageManager.AddEvent(gone);
+        MessageManager.AddEvent(alarm);
+        EntityManager.Update(2);
+        NpcTask task = null;
+        var error = Record.Exception(() => task = npc.thinkCollection.Think(ThinkPhase.ReceiveAlarm, 3));
+        EntityManager.Remove(npc);
+        EntityManager.Remove(caller);
+        World.Leave();
+        Assert.Null(error);
+        Assert.Equal(ActionMode.Investigate, task.type);
+        Assert.Equal(MessageEvent.Status.Accept, alarm.status);
+    }
 }

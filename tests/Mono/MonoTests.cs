@@ -239,6 +239,32 @@ public class MonoTests
         Assert.Equal(0f, y, 3);
     }
 
+    [Fact]
+    public void Event_area_in_list_mode_reports_the_listed_npc_entering_past_an_empty_slot_in_its_list()
+    {
+        NpcInstance inst = null;
+        var npc = Spawn(0x7712, new Vector3(62, 0, 62), null, n => inst = n);
+        var place = new GameObject("place");
+        place.AddComponent<SceneTicker>();
+        var go = new GameObject("area");
+        go.SetActive(false);
+        go.transform.SetParent(place.transform, false);
+        Area(go, 60, 60);
+        var invoke = go.AddComponent<EventAreaInvoke>();
+        invoke.groupMode = EventAreaInvoke_Dll.GroupMode.List;
+        invoke.npcList = new game.mono.data.npc.NpcInstance_Dll[] { null, inst };
+        invoke.detectInView = false;
+        invoke.detectFrame = 1;
+        var seen = new List<bool>();
+        invoke.AddListener((m, enter) => { if (((IModelEntity)m).id == 0x7712) seen.Add(enter); });
+        go.SetActive(true);
+        var entered = UiWorld.Frames(() => seen.Count == 1);
+        EntityManager.Remove(npc);
+        Object.DestroyImmediate(place);
+        Assert.True(entered);
+        Assert.Equal(new[] { true }, seen);
+    }
+
     static EventArea Area(GameObject go, float x, float z)
     {
         var area = go.AddComponent<EventArea>();

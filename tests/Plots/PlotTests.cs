@@ -166,4 +166,69 @@ public class PlotTests
         EntityManager.Remove(host);
         EntityManager.Remove(target);
     }
+
+    [Fact]
+    public void Buff_colour_set_from_lua_reaches_the_entity_material_as_sent()
+    {
+        Ready();
+        var npc = Hero(6110);
+        var go = new GameObject("tinted");
+        var shown = go.AddComponent<MeshRenderer>();
+        shown.material = new Material(Shader.Find("npc"));
+        npc.Attach(new SingleRenderer(go, null));
+        go.SetActive(true);
+        // 0x336699FF packs to more than 2^24, like any colour with some red.
+        LuaManager.luaState.DoString("CS.game.lua.BridgeCallBuff.SetColor(6110, 1, 0x336699FF, 1e9)");
+        var sent = pure.utils.color.ColorUtils.IntToColor(0x336699FF);
+        var applied = Frames(() => shown.material.GetColor(pure.utils.material.ShaderProperty.BuffColor) == sent);
+        var seen = shown.material.GetColor(pure.utils.material.ShaderProperty.BuffColor);
+        EntityManager.Remove(npc);
+        UnityEngine.Object.DestroyImmediate(go);
+        Assert.True(applied, seen.ToString());
+    }
+
+    [Fact]
+    public void Falling_bullet_moves_toward_its_destination()
+    {
+        Ready();
+        var bullet = new ClientBullet { timeScale = new pure.utils.timeScale.TimeScale(1, 1), destinty = new Vector3(0, 0, 5) };
+        var input = new BulletInput { bullet = bullet, workData = new pure.behavior.BtWorkData(1), now = 10 };
+        var fall = new BulletAct_Fall { speed = 5 };
+        var output = new BulletOutput();
+        fall.Update(input, output);
+        input.now = 10.4;
+        fall.Update(input, output);
+        Assert.Equal(2f, bullet.position.z, 3);
+    }
+
+    [Fact]
+    public void Speak_panel_node_whose_panel_cannot_open_lets_the_plot_end()
+    {
+        Ready();
+        var hero = Hero(6107);
+        SceneCenter.followTarget = hero;
+        var tb = new TreeBytes();
+        var data = tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
+            tb.Node(typeof(SceneComposite_Sequence), new object[0],
+                tb.Node(typeof(SceneAct_SpeakPanel), new object[] { "panel", "NoSuchSpeakPanel" }),
+                tb.Node(typeof(SceneNpc_ChangeMode), new object[] { "mode", (int)ActionMode.Walk }))));
+        var go = new GameObject("plot");
+        go.SetActive(false);
+        var acts = go.AddComponent<mono.data.SceneActData>();
+        TreeBytes.Serialize(acts, data);
+        var plot = go.AddComponent<mono.scene.Plot>();
+        plot.plotId = 65;
+        plot.action = acts;
+        go.SetActive(true);
+
+        LuaManager.luaState.DoString("speak_done = false\n" +
+            "CS.game.lua.BridgeLuaMissionManager.PlayPlot(65, {onComplete = function() speak_done = true end, Dispose = function() end})");
+        var g = LuaManager.luaState.Global;
+        var done = Frames(() => g.Get<bool>("speak_done"));
+        EntityManager.Remove(hero);
+        SceneCenter.followTarget = null;
+        UnityEngine.Object.DestroyImmediate(go);
+        Assert.True(done);
+        Assert.Equal(ActionMode.Walk, hero.mode);
+    }
 }

@@ -90,4 +90,15 @@ public class DataTests
         Assert.Equal(ix, p.x, 4);
         Assert.Equal(iy, p.y, 4);
     }
+
+    [Fact]
+    public void Perspective_maps_the_near_and_far_planes_to_the_ends_of_the_depth_range()
+    {
+        Perspective_LH.ViewLH(60f, 1.5f, 1f, 10f, out var m);
+        Assert.Equal(-1f, m.MultiplyPoint(new Vector3(0, 0, -1f)).z, 4);
+        Assert.Equal(1f, m.MultiplyPoint(new Vector3(0, 0, -10f)).z, 4);
+        Perspective_LH.SetNearFar(ref m, 2f, 20f);
+        Assert.Equal(-1f, m.MultiplyPoint(new Vector3(0, 0, -2f)).z, 4);
+        Assert.Equal(1f, m.MultiplyPoint(new Vector3(0, 0, -20f)).z, 4);
+    }
 }

@@ -31,6 +31,15 @@ public class NetTests : IDisposable
                 var ctx = _http.GetContext();
                 Interlocked.Increment(ref _hits);
                 Thread.Sleep(50);
+                if (ctx.Request.Url.AbsolutePath == "/chunked.bin")
+                {
+                    // Sent without Content-Length, so a HEAD request reports no size.
+                    ctx.Response.SendChunked = true;
+                    var chunk = Encoding.UTF8.GetBytes("chunked body");
+                    ctx.Response.OutputStream.Write(chunk, 0, chunk.Length);
+                    ctx.Response.Close();
+                    continue;
+                }
                 var ok = ctx.Request.Url.AbsolutePath == "/cfg.json";
                 ctx.Response.StatusCode = ok ? 200 : 404;
                 var body = Encoding.UTF8.GetBytes(ok ? "{\"name\":\"pure\",\"n\":3}" : "none");
@@ -76,5 +85,19 @@ public class NetTests : IDisposable
         Assert.True(req.error);
         Assert.Equal(LoadResult.Error, req.result);
         Assert.Same(req, done);
+    }
+
+    [Fact]
+    public void File_of_unknown_size_from_a_server_without_content_length_is_not_reported_as_downloaded()
+    {
+        Engine.Start();
+        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "nettests_" + Guid.NewGuid().ToString("N"), "chunked.bin");
+        var loader = new Http_FileLoader { url = _root + "chunked.bin", path = path };
+        IRemoteFileLoader remote = loader;
+        remote.RetryCount(2);
+        remote.Load();
+        Assert.True(SpinWait.SpinUntil(() => loader.done, 10000));
+        Assert.Equal(-1, remote.errno);
+        Assert.False(System.IO.File.Exists(path));
     }
 }

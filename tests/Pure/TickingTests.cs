@@ -200,4 +200,18 @@ public class TickingTests
         Assert.Contains(offsets, o => Vector2.Dot(o, offsets[2]) < 0);
         Assert.Equal(Vector2.zero, offsets[^1]);
     }
+
+    [Fact]
+    public void Path_tween_of_one_waypoint_keeps_the_element_on_that_point()
+    {
+        Engine.Start();
+        var rect = new GameObject("path", typeof(RectTransform)).GetComponent<RectTransform>();
+        bool done = false;
+        rect.TweenPath(new[] { new Vector3(30, 40, 0) }).SetDuration(0.05f).OnComplete(t => done = true).Play();
+        var ended = Engine.FramesUntil(() => done);
+        var at = rect.anchoredPosition;
+        Object.DestroyImmediate(rect.gameObject);
+        Assert.True(ended);
+        Assert.Equal(new Vector2(30, 40), at);
+    }
 }

@@ -107,4 +107,43 @@ public class UiTests
         Assert.Equal(new[] { "a", "b", "c" }, shown);
         Assert.Equal(new[] { MovieEvent.Loop, MovieEvent.Complete }, events);
     }
+
+    [Fact]
+    public void Animation_process_ends_once_the_played_clip_is_done_when_other_clips_are_held()
+    {
+        Engine.Start();
+        var go = new GameObject("anim");
+        var anim = go.AddComponent<Animation>();
+        var intro = new AnimationClip { name = "intro", length = 0.05f };
+        var idle = new AnimationClip { name = "idle", length = 0.05f };
+        anim.AddClip(intro, intro.name);
+        anim.AddClip(idle, idle.name);
+        anim.clip = idle;
+        var process = pure.utils.animation.AnimationExtentsions.PlayProcess(anim, PlayMode.StopAll);
+        var ended = Engine.FramesUntil(() => !process.MoveNext(), 2000);
+        Object.DestroyImmediate(go);
+        Assert.True(ended);
+    }
+
+    [Fact]
+    public void Pixel_disper_image_retiles_when_its_tile_size_changes_after_the_first_build()
+    {
+        Engine.Start();
+        var root = new GameObject("canvas", typeof(RectTransform));
+        root.AddComponent<Canvas>();
+        var go = new GameObject("disper", typeof(RectTransform));
+        go.transform.SetParent(root.transform, false);
+        var img = go.AddComponent<mono.ui.PixelDisperImage>();
+        img.rectTransform.sizeDelta = new Vector2(64, 64);
+        img.pixels = new Vector2(16, 16);
+        img.sprite = Sprite.Create(new Texture2D(64, 64, TextureFormat.ARGB32, false), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
+        EngineLoop.Frame();
+        Assert.Equal(16 * 4, img.canvasRenderer.mesh.vertices.Length);
+        img.pixels = new Vector2(32, 32);
+        img.SetVerticesDirty();
+        EngineLoop.Frame();
+        var count = img.canvasRenderer.mesh.vertices.Length;
+        Object.DestroyImmediate(root);
+        Assert.Equal(4 * 4, count);
+    }
 }

@@ -61,25 +61,8 @@ public class IsoTests
         var setting = Camera();
         SceneCenter.followTarget = new CameraTests.Target { position = new Vector3(12, 0, 20) };
         UiWorld.Frames(() => false, 50);
-        var sprite = ScriptableObject.CreateInstance<SegmentSprite>();
-        sprite.segment = new Vector2(2, 2);
-        sprite.textures = new[] { "iso/0.png", "iso/1.png", "iso/2.png", "iso/3.png" };
-        sprite.fullTransparent = new[] { false, false, false, true };
-        foreach (var file in sprite.textures)
-        {
-            AssetDB.instance.Add(AssetType.Texture, new Asset_Texture { file = file, bundleName = "ui/views.ab" });
-            AssetBundle.AddContent(file, new Texture2D(512, 512, TextureFormat.ARGB32, false) { name = file });
-        }
         var canvas = new GameObject("canvas");
-        canvas.SetActive(false);
-        var layerGo = new GameObject("layer");
-        layerGo.transform.SetParent(canvas.transform, false);
-        var layer = layerGo.AddComponent<IsoLayer>();
-        layer.texture = sprite;
-        layer.material = new Material(Shader.Find("iso"));
-        canvas.AddComponent<IsoCanvas>().setting = setting;
-        canvas.SetActive(true);
-        canvas.GetComponent<IsoCanvas>().OnSceneStart();
+        var layer = Layer(canvas, setting, "iso");
         var tiles = layer.container.GetComponentsInChildren<IsoTile>(true);
         UiWorld.Frames(() => tiles.All(t => t.GetComponent<MeshRenderer>().material) && tiles.Count(t => t.GetComponent<MeshRenderer>().material.mainTexture) == 3, 500);
         // Each tile: its grid place, local position, mesh, shown state and the segment it draws.
@@ -95,5 +78,78 @@ public class IsoTests
             (1, 0, new Vector3(0, 0, 512), true, true, "iso/2.png"),
             (1, 1, new Vector3(512, 0, 512), true, false, null),
         }, seen);
+    }
+
+    // A 2 by 2 iso layer under the (inactive) canvas, its last segment fully transparent; the
+    // canvas is then started.
+    static IsoLayer Layer(GameObject canvas, IsoCameraSetting setting, string dir)
+    {
+        var sprite = ScriptableObject.CreateInstance<SegmentSprite>();
+        sprite.segment = new Vector2(2, 2);
+        sprite.textures = new[] { dir + "/0.png", dir + "/1.png", dir + "/2.png", dir + "/3.png" };
+        sprite.fullTransparent = new[] { false, false, false, true };
+        foreach (var file in sprite.textures)
+        {
+            AssetDB.instance.Add(AssetType.Texture, new Asset_Texture { file = file, bundleName = "ui/views.ab" });
+            AssetBundle.AddContent(file, new Texture2D(512, 512, TextureFormat.ARGB32, false) { name = file });
+        }
+        canvas.SetActive(false);
+        var layerGo = new GameObject("layer");
+        layerGo.transform.SetParent(canvas.transform, false);
+        var layer = layerGo.AddComponent<IsoLayer>();
+        layer.texture = sprite;
+        layer.material = new Material(Shader.Find("iso"));
+        canvas.AddComponent<IsoCanvas>().setting = setting;
+        canvas.SetActive(true);
+        canvas.GetComponent<IsoCanvas>().OnSceneStart();
+        return layer;
+    }
+
+    [Fact]
+    public void Iso_layer_faded_out_and_back_in_while_the_camera_stays_hides_its_tiles_and_shows_them_again()
+    {
+        UiWorld.Ready();
+        var setting = Camera();
+        SceneCenter.followTarget = new CameraTests.Target { position = new Vector3(12, 0, 20) };
+        UiWorld.Frames(() => false, 50);
+        var canvas = new GameObject("canvas");
+        canvas.SetActive(false);
+        // The scene's ticker drives the canvas, which passes the render area to the layer each tick.
+        canvas.AddComponent<mono.scene.SceneTicker>();
+        var layer = Layer(canvas, setting, "iso/fade");
+        var shown = layer.container.GetComponentsInChildren<IsoTile>(true).Where(t => !t.fullTransparent).ToArray();
+        var loaded = UiWorld.Frames(() => shown.All(t => t.GetComponent<MeshRenderer>().enabled), 500);
+        // The camera does not move: only the layer's alpha goes to zero and back.
+        layer.color = new Color(1, 1, 1, 0);
+        var hidden = UiWorld.Frames(() => shown.All(t => !t.GetComponent<MeshRenderer>().enabled), 500);
+        layer.color = Color.white;
+        var back = UiWorld.Frames(() => shown.All(t => t.GetComponent<MeshRenderer>().enabled), 500);
+        Object.DestroyImmediate(canvas);
+        Object.DestroyImmediate(setting.gameObject);
+        SceneCenter.followTarget = null;
+        Assert.Equal(3, shown.Length);
+        Assert.True(loaded);
+        Assert.True(hidden);
+        Assert.True(back);
+    }
+
+    [Fact]
+    public void Iso_layer_deactivated_right_after_it_is_built_draws_its_pending_tile_once_active_again()
+    {
+        UiWorld.Ready();
+        var setting = Camera();
+        SceneCenter.followTarget = new CameraTests.Target { position = new Vector3(12, 0, 20) };
+        UiWorld.Frames(() => false, 50);
+        var canvas = new GameObject("canvas");
+        var layer = Layer(canvas, setting, "iso/hide");
+        // The fully transparent tile is drawn on the next frame only; the map is hidden before it.
+        canvas.SetActive(false);
+        canvas.SetActive(true);
+        var empty = layer.container.GetComponentsInChildren<IsoTile>(true).Single(t => t.fullTransparent);
+        var drawn = UiWorld.Frames(() => empty.GetComponent<MeshRenderer>().material && !empty.GetComponent<MeshRenderer>().enabled, 500);
+        Object.DestroyImmediate(canvas);
+        Object.DestroyImmediate(setting.gameObject);
+        SceneCenter.followTarget = null;
+        Assert.True(drawn);
     }
 }

@@ -251,4 +251,19 @@ public class ClickTests
         Assert.Equal(2, mode);
         Assert.Null(target);
     }
+
+    [Fact]
+    public void Phone_first_tap_on_an_npc_tells_lua()
+    {
+        var host = Host(9508, SceneIOType.Default);
+        var npc = Npc(0x7726, new Vector3(3, 0, 1));
+        var g = LuaManager.luaState.Global;
+        // The very first touch of this finger: a tap with no earlier press.
+        Touches((TouchPhase.Began, npc.position), (TouchPhase.Ended, npc.position));
+        var tapped = g.Get<long>("clicked");
+        EntityManager.Remove(npc);
+        Leave(host);
+        Assert.IsType<AuxIO_Phone>(host.io);
+        Assert.Equal(npc.id, tapped);
+    }
 }
