@@ -42,6 +42,24 @@ public class PlotTests
         return e;
     }
 
+    // A plot whose tree runs the given node, then sets the followed hero to Walk.
+    static mono.scene.Plot Plot(int id, Func<TreeBytes, pure.refactor.serialize.ByteWriter> first)
+    {
+        var tb = new TreeBytes();
+        var data = tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
+            tb.Node(typeof(SceneComposite_Sequence), new object[0], first(tb),
+                tb.Node(typeof(SceneNpc_ChangeMode), new object[] { "mode", (int)ActionMode.Walk }))));
+        var go = new GameObject("plot");
+        go.SetActive(false);
+        var acts = go.AddComponent<mono.data.SceneActData>();
+        TreeBytes.Serialize(acts, data);
+        var plot = go.AddComponent<mono.scene.Plot>();
+        plot.plotId = id;
+        plot.action = acts;
+        go.SetActive(true);
+        return plot;
+    }
+
     static bool Frames(Func<bool> done)
     {
         return Engine.FramesUntil(() =>
@@ -58,19 +76,7 @@ public class PlotTests
         Ready();
         var hero = Hero(6101);
         SceneCenter.followTarget = hero;
-        var tb = new TreeBytes();
-        var data = tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
-            tb.Node(typeof(SceneComposite_Sequence), new object[0],
-                tb.Node(typeof(SceneDeco_Wait), new object[] { "duration", 0.2f }),
-                tb.Node(typeof(SceneNpc_ChangeMode), new object[] { "mode", (int)ActionMode.Walk }))));
-        var go = new GameObject("plot");
-        go.SetActive(false);
-        var acts = go.AddComponent<mono.data.SceneActData>();
-        TreeBytes.Serialize(acts, data);
-        var plot = go.AddComponent<mono.scene.Plot>();
-        plot.plotId = 61;
-        plot.action = acts;
-        go.SetActive(true);
+        var plot = Plot(61, tb => tb.Node(typeof(SceneDeco_Wait), new object[] { "duration", 0.2f }));
 
         LuaManager.luaState.DoString("plot_done = false\n" +
             "plot_started = CS.game.lua.BridgeLuaMissionManager.PlayPlot(61, {onComplete = function() plot_done = true end, Dispose = function() end})");
@@ -207,19 +213,7 @@ public class PlotTests
         Ready();
         var hero = Hero(6107);
         SceneCenter.followTarget = hero;
-        var tb = new TreeBytes();
-        var data = tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
-            tb.Node(typeof(SceneComposite_Sequence), new object[0],
-                tb.Node(typeof(SceneAct_SpeakPanel), new object[] { "panel", "NoSuchSpeakPanel" }),
-                tb.Node(typeof(SceneNpc_ChangeMode), new object[] { "mode", (int)ActionMode.Walk }))));
-        var go = new GameObject("plot");
-        go.SetActive(false);
-        var acts = go.AddComponent<mono.data.SceneActData>();
-        TreeBytes.Serialize(acts, data);
-        var plot = go.AddComponent<mono.scene.Plot>();
-        plot.plotId = 65;
-        plot.action = acts;
-        go.SetActive(true);
+        var plot = Plot(65, tb => tb.Node(typeof(SceneAct_SpeakPanel), new object[] { "panel", "NoSuchSpeakPanel" }));
 
         LuaManager.luaState.DoString("speak_done = false\n" +
             "CS.game.lua.BridgeLuaMissionManager.PlayPlot(65, {onComplete = function() speak_done = true end, Dispose = function() end})");
@@ -227,7 +221,7 @@ public class PlotTests
         var done = Frames(() => g.Get<bool>("speak_done"));
         EntityManager.Remove(hero);
         SceneCenter.followTarget = null;
-        UnityEngine.Object.DestroyImmediate(go);
+        UnityEngine.Object.DestroyImmediate(plot.gameObject);
         Assert.True(done);
         Assert.Equal(ActionMode.Walk, hero.mode);
     }
