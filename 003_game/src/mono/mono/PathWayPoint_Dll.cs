@@ -126,16 +126,11 @@ namespace game.mono.mono
             interpolator.pathType = this.type;
             interpolator.waypoints = get_line(head);
             var path = new Vector3[segment + 1];
-            var matrix = transform.localToWorldMatrix;
             for (int i = 0; i < path.Length; i++)
             {
                 // With segment 100 this gives 101 samples at t = 0, 0.01, ... 1.0, so both ends
                 // are included.
                 var pp = interpolator.Interpolate(((float)i / segment));
-                if (relative)
-                {
-                    pp = matrix.MultiplyPoint(pp);
-                }
                 path[i] = pp;
             }
             return path;
