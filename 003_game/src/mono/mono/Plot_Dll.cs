@@ -31,6 +31,7 @@ namespace game.mono.mono
         public SceneActData_Dll action;
 
         private bool _playing;
+        private ILuaActionCallBack _call;
         public static bool TryGet(int id, out Plot_Dll plot)
         {
             return map.TryGetValue(id, out plot);
@@ -81,6 +82,7 @@ namespace game.mono.mono
             if (_playing)
             {
                 Debug.LogError(string.Format("plot {0} has is running", plotId));
+                return;
             }
             if (!action)
             {
@@ -112,6 +114,7 @@ namespace game.mono.mono
                 SceneManager.AddLocker(this);
             }
             _playing = true;
+            _call = call;
             var runner = new Aux_SceneTreeRunner(src);
             runner.SetPlot(this);
             // If a runner for this plotId is already registered, the new one is not added. Id
@@ -135,6 +138,7 @@ namespace game.mono.mono
                 SceneManager.RemoveLocker(this);
             }
             _playing = false;
+            _call = null;
             if(call != null)
             {
                 // Dispose runs even if the callback throws.
@@ -164,6 +168,20 @@ namespace game.mono.mono
         protected void OnDestroy()
         {
             Aux_SceneTreeRunner runner;
+            if (_playing)
+            {
+                if (mode != SceneSpecialMode.None)
+                {
+                    SceneManager.RemoveLocker(this);
+                }
+                _playing = false;
+                if (_call != null)
+                {
+                    var pending = _call;
+                    _call = null;
+                    pending.Dispose();
+                }
+            }
             // Only the registered instance cleans up. Destroying it stops the play coroutine, so
             // the detach after its wait loop would never run.
             if (map.ContainsKey(plotId) && map[plotId] == this)
