@@ -17,7 +17,7 @@ namespace game.mono.mono
         public int max = -1;
 
         public EventAreaInvoke_Dll invoker;
-        private float _saveTime;
+        private float _saveTime = float.NegativeInfinity;
         private float _begin;
         [System.NonSerialized]
         private int _count;
