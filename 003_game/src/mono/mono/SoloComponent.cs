@@ -119,7 +119,10 @@ namespace game.mono.mono
             internal void LockList(int left)
             {
                 LockList();
-                _list.RemoveRange(left, _list.Count - left);
+                if (left < _list.Count)
+                {
+                    _list.RemoveRange(left, _list.Count - left);
+                }
             }
 
             internal void UnLockList()
