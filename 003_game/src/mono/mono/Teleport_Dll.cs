@@ -147,17 +147,16 @@ namespace game.mono.mono
         public static void MoveToEntrance(IModelEntity en, long entranceId)
         {
             // Moves the entity to a random spot in the entrance's range and turns it to the
-            // entrance's Y rotation, but only when the id matches. Every call, matching or not,
-            // removes all delayEnter listeners.
+            // entrance's Y rotation, but only when the id matches. A matching call removes all
+            // delayEnter listeners.
             void mf(long a, Teleport_Dll c)
             {
                 if (a == entranceId)
                 {
                     en.MoveTo(c.RandomPosition());
                     en.orientation = c.transform.eulerAngles.y;
+                    delayEnter.RemoveAllListeners();
                 }
-
-                delayEnter.RemoveAllListeners();
             }
 
 
@@ -214,6 +213,11 @@ namespace game.mono.mono
             if (!teleports.Contains(this))
             {
                 teleports.Add(this);
+            }
+
+            if (type == TeleportType.Entrance)
+            {
+                delayEnter.Invoke(id, this);
             }
 
             if (type == TeleportType.Teleport)
