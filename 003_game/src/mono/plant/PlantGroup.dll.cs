@@ -203,11 +203,16 @@ namespace game.mono.plant
         protected override void OnDisable() {
             base.OnDisable();
 
+            release_vo();
+        }
+
+        protected override void OnDestroy() {
+            base.OnDestroy();
+
+            // The listener stays while disabled, so an entity leaving meanwhile is still removed.
             if (collidable && _invoke) {
                 _invoke.RemoveListener(on_entity_in_out);
             }
-
-            release_vo();
         }
 
         private class plant_builder: IDisposable {
@@ -257,12 +262,17 @@ namespace game.mono.plant
                     _count = 0;
                 }
 
+                var maxVertexCount = vertexCount;
+                for (int i = 1; i < _samples.Length; i++) {
+                    maxVertexCount = Mathf.Max(maxVertexCount, _samples[i].vertexCount);
+                }
+
                 // Meshes built here keep Unity's default 16-bit index format, so the merged vertex
-                // count must stay below 65536. The cap uses the first sample's vertex count: with
+                // count must stay below 65536. The cap uses the largest sample vertex count: with
                 // 200 vertices and a count of 1000, 200000 exceeds the limit and the count drops
                 // to 327. Instancing draws the shared mesh instead, so it has no such cap.
-                if (vertexCount * _count > 65500 && !instancing) {
-                    _count = (int) (65500f / vertexCount);
+                if (maxVertexCount * _count > 65500 && !instancing) {
+                    _count = (int) (65500f / maxVertexCount);
                     Debug.LogWarning("cpu mode max count : " + _count);
                 }
 
@@ -285,7 +295,7 @@ namespace game.mono.plant
             /// This is a weighted pick. With weights 0.5, 0.3 and 0.2 and a draw of 0.6, the first
             /// sample fails (0.6 &lt; 0.5 is false) and the second passes (0.6 &lt; 0.8), giving
             /// index 1. A single sample uses no random number. When no sample matches, for example
-            /// when every weight is zero, index is -1 and sample is null.
+            /// when every weight is zero, index is 0 and sample is the first sample.
             /// </summary>
             private void get_plane(out int index, out Sample sample) {
                 if (_samples.Length == 1) {
@@ -316,8 +326,8 @@ namespace game.mono.plant
                     offset += s.weight;
                 }
 
-                index = -1;
-                sample = null;
+                index = 0;
+                sample = _samples[0];
             }
 
             private void build_none_gpu_instancing() {
@@ -359,21 +369,21 @@ namespace game.mono.plant
                 // the mesh uv is followed by time offset and time scale in z and w. uv1 holds the
                 // wind offset, with the vertex colour's red in w. uv2.w holds the scaled distance
                 // from the plant's pivot, and its xyz start at zero for forces. uv3 holds the
-                // plant's world origin. The sample mesh must carry uv and colour arrays at least
-                // as long as its vertex array.
+                // plant's world origin. A vertex without uv reads as zero, and one without colour
+                // reads red as 1.
                 for (int i = 0; i < numVertex; i++) {
                     var v = vertices[i];
                     var p = matric.MultiplyPoint(v);
                     
                     _vertics.Add(p);
 
-                    Vector4 uv0 = uvs[i];
+                    Vector4 uv0 = i < uvs.Length ? (Vector4) uvs[i] : Vector4.zero;
                     uv0.z = time_offset;
                     uv0.w = time_scale;
                     _uv0.Add(uv0);
 
                     var wind = (Vector4) offset;
-                    wind.w = cs[i].r;
+                    wind.w = i < cs.Length ? cs[i].r : 1f;
                     _uv1.Add(wind);
 
                     var uv2 = Vector4.zero;
@@ -431,7 +441,7 @@ namespace game.mono.plant
                 _scales = new Vector4[_count];
                 _timeOffsets = new Vector4[_count];
 
-                var vertexCount = _samples[0].vertexCount;
+                var vertexCount = _samples.Length > 0 ? _samples[0].vertexCount : 0;
 
                 for (int i = 0; i < _count; i++) {
                     create_plant_gi(i, vertexCount);
@@ -473,7 +483,7 @@ namespace game.mono.plant
 
             internal void setup(plant_gpu_vo vo) {
                 vo.setup(_matrics, _winds, _forces, _scales, _timeOffsets).setup(_instances)
-                    .setup(_samples[0].sharedMesh);
+                    .setup(_samples.Length > 0 ? _samples[0].sharedMesh : null);
             }
 
             /// <summary>
@@ -669,6 +679,10 @@ namespace game.mono.plant
 
             private void update_collider() {
                 if (!(_meshBuilt || _mesh)) {
+                    return;
+                }
+
+                if (_instances == null || _instances.Length == 0 || _cpp_force == null || _cpp_force.Length == 0) {
                     return;
                 }
 
