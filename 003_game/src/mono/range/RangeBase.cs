@@ -32,7 +32,7 @@ namespace game.mono.range {
     public Rect GetQTreeDetectRect(Vector3 center) {
       return mode == RangeMode.Round
         ? new Rect(center.ToVec2() - Vector2.one * radius, Vector2.one * radius * 2)
-        : area.bounds;
+        : area ? area.bounds : new Rect(center.ToVec2(), Vector2.zero);
     }
 
 
