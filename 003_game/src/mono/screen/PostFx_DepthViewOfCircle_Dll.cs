@@ -65,7 +65,7 @@ namespace game.mono.screen
 			mat.SetVector(property.offset, new Vector4(0, this.sampleScale, 0, 0));
 			Graphics.Blit(buffer1, buffer0, mat, 0);
 
-			mat.SetTexture(property.blurTex, buffer1);
+			mat.SetTexture(property.blurTex, buffer0);
 			mat.SetFloat(property.lerpFactor, lerpFactor);
 			mat.SetFloat(property.nearFactor, nearFactor);
 			var templateY = this.transform.forward.y;
