@@ -30,6 +30,7 @@ namespace game.mono.screen
 		private Camera _main;
 
 		public bool replaceShader;
+		public bool showMask;
 
 		protected override void OnEnable()
 		{
@@ -102,9 +103,9 @@ namespace game.mono.screen
 				var buffer0 = RenderTexture.GetTemporary(width, height, 0, RenderTextureFormat.ARGB32);
 				var buffer1 = RenderTexture.GetTemporary(width, height, 0, RenderTextureFormat.ARGB32);
 
-				material.SetVector("_offset", new Vector4(0, sampleScale, 0, 0));
+				material.SetVector("_offsets", new Vector4(0, sampleScale, 0, 0));
 				Graphics.Blit(_renderTexture, buffer0, material, 0);
-				material.SetVector("_offset", new Vector4(sampleScale, 0, 0, 0));
+				material.SetVector("_offsets", new Vector4(sampleScale, 0, 0, 0));
 				Graphics.Blit(buffer0, buffer1, material, 0);
 
 				// Each iteration adds one vertical and one horizontal pass, so iteration 2 gives 6
@@ -153,7 +154,7 @@ namespace game.mono.screen
 
 		protected void OnGUI()
 		{
-			if (!_renderTexture) {
+			if (!showMask || !_renderTexture) {
 				return;
 			}
 
@@ -161,7 +162,7 @@ namespace game.mono.screen
 		}
 
 		/// <summary>
-		/// OnEnable rebuilds both the texture and the camera.
+		/// OnEnable rebuilds the texture, the camera and the material.
 		/// </summary>
 		protected void OnDisable()
 		{
@@ -169,6 +170,11 @@ namespace game.mono.screen
 
 			if (_additionCamera) {
 				DestroyImmediate(this._additionCamera.gameObject);
+			}
+
+			if (_outlineMaterial) {
+				DestroyImmediate(_outlineMaterial);
+				_outlineMaterial = null;
 			}
 		}
 	}
