@@ -36,8 +36,10 @@ namespace game.mono.screen {
 
     protected void OnRenderImage(RenderTexture source, RenderTexture destination) {
       // A lerp factor near zero counts as switched off.
-      if (lerpFactor <= 0.001f)
+      if (lerpFactor <= 0.001f) {
+        Graphics.Blit(source, destination);
         return;
+      }
 
       if (property == null)
         property = new IntProperty();
@@ -65,6 +67,13 @@ namespace game.mono.screen {
 
       // Released every frame, so no texture is held between frames.
       RenderTexture.ReleaseTemporary(tempRt);
+    }
+
+    protected void OnDestroy() {
+      if (_material != null) {
+        Destroy(_material);
+        _material = null;
+      }
     }
   }
 }
