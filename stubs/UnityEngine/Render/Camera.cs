@@ -173,6 +173,7 @@ namespace UnityEngine
         public void RenderWithShader(Shader shader, string replacementTag) { }
         public void SetReplacementShader(Shader shader, string replacementTag) { }
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer) { }
+        public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) { }
 
         public void CopyFrom(Camera other)
         {

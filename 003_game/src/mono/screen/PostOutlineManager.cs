@@ -97,7 +97,7 @@ namespace game.mono.screen {
       if (!r)
         return false;
       foreach (var m in r.sharedMaterials) {
-        if (!m.IsKeywordEnabled("OUTLINE_ON"))
+        if (!m || !m.IsKeywordEnabled("OUTLINE_ON"))
           return false;
       }
 
@@ -120,6 +120,7 @@ namespace game.mono.screen {
       }
 
       // Attached after forward opaque, so the outline draws once opaque geometry is in place.
+      _camera.RemoveCommandBuffer(CameraEvent.AfterForwardOpaque, _outlineCommand);
       _camera.AddCommandBuffer(CameraEvent.AfterForwardOpaque, _outlineCommand);
     }
   }
