@@ -59,8 +59,8 @@ namespace game.mono.shadow
 			if (!_projector) {
 				_projector = GetComponent<Projector>();
 				// The projector lands only on the shadowCast layers. With shadowCast = 1 << 8,
-				// every bit except bit 8 and the sign bit is ignored.
-				_projector.ignoreLayers = int.MaxValue & ~(this.shadowCast);
+				// every bit except bit 8 is ignored.
+				_projector.ignoreLayers = ~(this.shadowCast);
 
 				if (material) {
 					// The material is copied so the SetFloat calls below leave the asset
