@@ -151,7 +151,7 @@ namespace game.mono.steer
 			{
 				get
 				{
-					return group.maxSpeed;
+					return group.leadMaxSpeed;
 				}
 			}
 			internal void Start()
