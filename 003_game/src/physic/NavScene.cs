@@ -23,7 +23,11 @@ namespace game.physic
                 // this caller in _cntlock and waits, or this caller sees the pointer already
                 // cleared and throws instead of using a removed scene.
                 System.Threading.Interlocked.Increment(ref _scene._cntlock);
-                if (sc._ptr == System.IntPtr.Zero) throw new System.Exception("Nav Scene CPP is nil");
+                if (sc._ptr == System.IntPtr.Zero)
+                {
+                    System.Threading.Interlocked.Decrement(ref _scene._cntlock);
+                    throw new System.Exception("Nav Scene CPP is nil");
+                }
             }
 
             /// <summary>
@@ -331,7 +335,7 @@ namespace game.physic
                 }
                 if (try_get_normal(this._ptr, ref result) && this.dynamic)
                 {
-                    result = _local_to_world.MultiplyPoint(result);
+                    result = _local_to_world.MultiplyVector(result);
                 }
                 return result;
             }
@@ -836,7 +840,7 @@ namespace game.physic
             var result = pure.physic.NavDll.nav_get_nearest_passable_position(ptr, radius, ref cpos);
             if (result != 0)
             {
-                return true;
+                return false;
             }
             position.x = cpos.x;
             position.y = cpos.y;
