@@ -60,6 +60,10 @@ namespace game.physic
             // it.
             if (layer == 0)
             {
+                if (SceneCenter.aoi is AOI_QTree old)
+                {
+                    old.Dispose();
+                }
                 SceneCenter.aoi = new AOI_QTree(6, _scene.rect);
             }
         }
@@ -140,6 +144,10 @@ namespace game.physic
             EntityManager.RegisterNav(_scene);
             if (layer == 0)
             {
+                if (SceneCenter.aoi is AOI_QTree old)
+                {
+                    old.Dispose();
+                }
                 SceneCenter.aoi = new AOI_QTree(6, _scene.rect);
             }
         }
