@@ -771,6 +771,8 @@ namespace game.physic
             using (new Locker(this))
                 unsafe
                 {
+                    if (_ptr == IntPtr.Zero)
+                        return;
                     fixed (byte* buf = bmap.buffer)
                     {
                         long* buffer = (long*) buf;
@@ -810,6 +812,8 @@ namespace game.physic
             using (var bmap = new ReBuffer(obtain()))
             using (new Locker(this))
             {
+                if (_ptr == IntPtr.Zero)
+                    return;
                 fixed (byte* buf = bmap.buffer)
                 {
                     long* buffer = (long*) buf;
@@ -995,7 +999,7 @@ namespace game.physic
                 triangle = go.t;
                 return true;
             }
-            return true;
+            return false;
         }
     
         /// <summary> 投射碰撞.</summary>
