@@ -123,7 +123,7 @@ namespace game.scene
 					}
 				}
 			}
-			slot.progress = s / (float)total;
+			slot.progress = total > 0 ? s / (float)total : 1;
 			ld.Update();
 			if (requireHost)
 			{
