@@ -44,6 +44,7 @@ namespace game.scene
 				{
 					QualitySettings.asyncUploadBufferSize = asyncUploadBufferSize;
 					QualitySettings.asyncUploadTimeSlice = asyncUploadTimeSlice;
+					ctx.status = CompStatus.COMPLETE;
 				}
 			}
 			return ctx.status.Get();
