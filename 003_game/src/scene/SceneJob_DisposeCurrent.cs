@@ -14,7 +14,7 @@ namespace game.scene
         
         public SceneJob_DisposeCurrent() : this((Action) null) {
         }
-        public SceneJob_DisposeCurrent(LuaFunction call) : this(call.Cast<Action>()) {
+        public SceneJob_DisposeCurrent(LuaFunction call) : this(call?.Cast<Action>()) {
         }
         public SceneJob_DisposeCurrent(Action call) {
             _callback = call;
