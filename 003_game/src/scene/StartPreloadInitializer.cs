@@ -107,7 +107,7 @@ namespace game.scene
                     yield return null;
                 }
             }
-            progress = process_count * 1f / total;
+            progress = total > 0 ? process_count * 1f / total : 1f;
             yield return null;
             // Action runs only after every hook has run and one more frame has passed.
             if ((content & mono.mono.SceneStartContent.Action) != 0)
