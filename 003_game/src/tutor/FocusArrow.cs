@@ -223,6 +223,7 @@ namespace game.tutor
             }
             _historyRendered = false;
             _count = 0;
+            _passed = 0;
             _target = _register.GetFocus(_args);
             if (!_target || !_target.isActiveAndEnabled)
             {
