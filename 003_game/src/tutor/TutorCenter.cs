@@ -140,18 +140,19 @@ namespace game.tutor
         [LuaNameSpace]
         public static void Register(string key,TutorRegister comp)
         {
-            // The first registration of a key wins; later ones are ignored and fire nothing.
+            // The first registration of a key wins while it lives; later ones are ignored and
+            // fire nothing, and a destroyed one is replaced.
             // Listeners run after the entry is in m_cache, so TryGet already finds it.
-            if (!m_cache.ContainsKey(key))
+            if (!m_cache.TryGetValue(key, out var old) || !old)
             {
-                m_cache.Add(key, comp);
+                m_cache[key] = comp;
                 invoke_events();
             }
         }
         [LuaNameSpace]
         public static bool TryGet(string key,out TutorRegister comp)
         {
-            return m_cache.TryGetValue(key, out comp);
+            return m_cache.TryGetValue(key, out comp) && comp;
         }
         
         [BlackList]
