@@ -176,6 +176,7 @@ namespace game.ui
             else if (target is Component)
             {
                 rectTransform.Snap(((Component)target).GetComponent<RectTransform>(), axis);
+                fitted = true;
             }
             else if (target is Vector2)
             {
