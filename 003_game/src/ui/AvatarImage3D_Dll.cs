@@ -219,7 +219,7 @@ namespace game.ui
 
         public void SetAnimator(int p,float v)
         {
-            new AnimatorSetJob().Call(this.anim.main, p, AnimatorControllerParameterType.Bool, v);
+            new AnimatorSetJob().Call(this.anim.main, p, AnimatorControllerParameterType.Float, v);
 
         }
 
