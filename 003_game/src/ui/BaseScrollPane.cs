@@ -199,8 +199,8 @@ namespace game.ui
         {
             if (clipRect)
             {
-                // Horizontal wins when both axes scroll. The vertical value comes back as the
-                // ScrollRect reports it, with 1 at the top. The result is 0 when neither axis
+                // Horizontal wins when both axes scroll. The vertical value comes back flipped
+                // like SetValue, with 0 at the top. The result is 0 when neither axis
                 // scrolls or there is no ScrollRect.
                 if (clipRect.horizontal)
                 {
@@ -208,7 +208,7 @@ namespace game.ui
                 }
                 if (clipRect.vertical)
                 {
-                    return clipRect.verticalNormalizedPosition;
+                    return 1 - clipRect.verticalNormalizedPosition;
                 }
             }
             return 0;
