@@ -445,7 +445,7 @@ namespace game.ui
         /// </summary>
         private static RenderTexture create_texture(in RTCache cache)
         {
-            RenderTextureFormat FMT = cache.hdr ? RenderTextureFormat.ARGB32 : RenderTextureFormat.ARGBHalf;
+            RenderTextureFormat FMT = cache.hdr ? RenderTextureFormat.ARGBHalf : RenderTextureFormat.ARGB32;
             return RenderTexture.GetTemporary(cache.w, cache.h, 16, FMT);
         }
 
