@@ -54,6 +54,10 @@ namespace game.ui {
                 }
             }
 
+            if (call == null) {
+                return;
+            }
+
             dispatcher.AddListener(on_click);
             _list.Add(new closure(path, dispatcher, call));
         }
