@@ -232,6 +232,11 @@ namespace game.ui
 					return;
 				}
 				var rootCanvas = canvasList[0];
+				if (_hideRoutine != null)
+				{
+					StopCoroutine(_hideRoutine);
+					_hideRoutine = null;
+				}
 
 				this._blocker = create_block(rootCanvas);
 
@@ -244,7 +249,9 @@ namespace game.ui
 					RectTransform rt = _pane.GetComponent<RectTransform>();
 					RectTransform rt2 = _button.GetComponent<RectTransform>();
 					// Width comes from the button and height from the pane's current rect.
-					var sz = new Vector2(rt2.rect.width, rt.rect.height);
+					if (_openHeight < 0)
+						_openHeight = rt.rect.height;
+					var sz = new Vector2(rt2.rect.width, _openHeight);
 					var endSize = sz;
 					if ((fadeIn & FadeMode.Height) != 0)
 					{
@@ -288,6 +295,8 @@ namespace game.ui
 			}
 		}
 
+		private float _openHeight = -1f;
+		private Coroutine _hideRoutine;
 		private TweenRunner<Vector2Tween> _tween_size;
 		private TweenRunner<FloatTween> _tween_alpha;
 		private TweenRunner<FloatTween> _tween_arrow;
@@ -381,7 +390,7 @@ namespace game.ui
 				// The delay matches the 0.15 s tweens, so the pane stays active until the fade
 				// ends. An inactive object cannot run coroutines, so in that case the pane hides
 				// at once.
-				StartCoroutine(delay_hideList(0.15f));
+				_hideRoutine = StartCoroutine(delay_hideList(0.15f));
 			}
 			else
 			{
