@@ -32,6 +32,7 @@ namespace game.ui
         /// Starts dirty so the first enable loads whatever path is set.
         /// </summary>
         bool _isDirty = true;
+        bool _loading;
 
         long _entityId = 0;
         [SerializeField]
@@ -164,11 +165,13 @@ namespace game.ui
                 yield break;
             }
 
+            _loading = true;
             var loader = new PrefabLoader();
             // The loader's enumerator is advanced once per frame until it finishes.
             var e = loader.Load(_prefab);
             while (e.MoveNext())
                 yield return null;
+            _loading = false;
 
             if (!loader.prefab)
             {
@@ -198,6 +201,11 @@ namespace game.ui
         protected override void OnDisable()
         {
             base.StopAllCoroutines();
+            if (_loading)
+            {
+                _isDirty = true;
+                _loading = false;
+            }
         }
 
         void IValueField<long>.SetValue(long val)
