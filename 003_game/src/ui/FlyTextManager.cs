@@ -120,6 +120,7 @@ namespace game.ui
             a = a != null && ok_fly(a) ? a : null;
             b = b != null && ok_fly(b) ? b : null;
             if (a == null || b == null) {
+                tb?.Dispose();
                 return;
             }
             
@@ -129,6 +130,7 @@ namespace game.ui
 
             // A flag on the target's data turns off all fly text on it.
             if (!b.data.showBloodFly) {
+                tb.Dispose();
                 return;
             }
 
@@ -226,21 +228,40 @@ namespace game.ui
             GameTicker.mainThreadTicker.Remove(this);
         }
 
+        private void release_on_abort()
+        {
+            if (_units != null) {
+                for (int i = 0; i < _units.Count; i++) {
+                    GameObjectPool.Back(_units[i].go);
+                }
+                ListPool<Unit>.Release(_units);
+                _units = null;
+            }
+            if (_container != null && _container.go) {
+                GameObjectPool.Back(_container.go);
+                _container.go = null;
+            }
+            _lua.Dispose();
+        }
+
         private System.Collections.IEnumerator load_process()
         {
             Camera worldCamera = SceneCenter.mainCamera ? SceneCenter.mainCamera : Camera.main;
             if (!worldCamera) {
+                release_on_abort();
                 yield break;
             }
 
             // Targets outside the camera get no text.
             if (!worldCamera.InCamera(_sideB.position)) {
+                release_on_abort();
                 yield break;
             }
 
             Layer ly = get_layer();
             if (ly == null) {
                 GlobalLogger.Error("no fly text layer");
+                release_on_abort();
                 yield break;
             }
             
@@ -249,11 +270,13 @@ namespace game.ui
             }
 
             if (_loadError) {
+                release_on_abort();
                 yield break;
             }
             
             var text = put_value(ly);
             if (!text) {
+                release_on_abort();
                 yield break;
             }
             
@@ -403,6 +426,12 @@ namespace game.ui
                             if (!unit.prefab) {
                                 GlobalLogger.Error(string.Format("{0} {1} lost", i, unit.skin));
                                 _loadError = true;
+                                for (int j = 0; j < temp.Count; j++) {
+                                    if (temp[j].go) {
+                                        GameObjectPool.Back(temp[j].go);
+                                        temp[j].go = null;
+                                    }
+                                }
                                 yield break;
                             }
 
