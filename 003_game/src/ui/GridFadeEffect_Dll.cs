@@ -17,6 +17,7 @@ namespace game.ui
             ISelectableItem[] items = pane.GetRenderItems();
             if (items.Length == 0)
             {
+                call?.Invoke();
                 yield break;
             }
 
