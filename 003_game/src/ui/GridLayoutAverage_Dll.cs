@@ -43,9 +43,27 @@ namespace game.ui
 
         public override void Position(ISelectableItem item)
         {
-            // Uses row-first math whatever the policy, and reads item.row and item.column, so
+            // Uses the math that matches the policy, and reads item.row and item.column, so
             // CalcColumnRow must run first.
-            CalcRowFirst(item);
+            if (policy == GridPositionPolicy.RowFirst)
+                CalcRowFirst(item);
+            else
+                CalcColumnFirst(item);
+        }
+
+        private void CalcColumnFirst(ISelectableItem item)
+        {
+            var last = pane.length % size;
+            if (last == 0) last = size;
+            var lastColumn = Mathf.CeilToInt(pane.length / (float)size);
+            var itemColumns = item.row < last ? lastColumn : lastColumn - 1;
+            var itemRows = item.column == (lastColumn - 1) ? last : size;
+
+            var rect = _rectTransoform.rect;
+            var padding = new Vector2(itemColumns <= 1 ? 0 : (rect.width - itemColumns * columnWidth) / (itemColumns - 1), itemRows <= 1 ? 0 : (rect.height - itemRows * rowHeight) / (itemRows - 1));
+
+            var position = new Vector2(item.column * (columnWidth + padding.x), -item.row * (rowHeight + padding.y));
+            item.MoveTo(position);
         }
 
         void CalcRowFirst(ISelectableItem item)
@@ -54,6 +72,7 @@ namespace game.ui
             // length 12 and size 5: last is 2 and there are 3 rows. Columns 0 and 1 span 3 rows,
             // the rest span 2, and the final row holds 2 columns.
             var last = pane.length % size;
+            if (last == 0) last = size;
             var lastRow = Mathf.CeilToInt(pane.length / (float)size);
             var itemRows = item.column < last ? lastRow : lastRow - 1;
             var itemColumns = item.row == (lastRow - 1) ? last : size;
