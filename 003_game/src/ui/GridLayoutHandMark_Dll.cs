@@ -33,7 +33,7 @@ namespace game.ui
 
 
 
-        Rect[] _positionList;
+        Rect[] _positionList = new Rect[0];
         Rect _contentSize;
 
         #endregion
