@@ -87,7 +87,7 @@ namespace game.ui
 
         /// <summary>
         /// A plain segment runs up to the next '&lt;'. A tag segment runs from '&lt;' to the first
-        /// '&gt;' after any '/'. "ab&lt;a x=1&gt;go&lt;/a&gt;cd" gives "ab", "&lt;a
+        /// '&gt;' after a "&lt;/" or a "/&gt;". "ab&lt;a x=1&gt;go&lt;/a&gt;cd" gives "ab", "&lt;a
         /// x=1&gt;go&lt;/a&gt;" and "cd". A '&lt;' with no such '&gt;' swallows the rest as plain
         /// text. '\r' is dropped.
         /// </summary>
@@ -110,7 +110,7 @@ namespace game.ui
                     sb.Append(ch);
                     if (start_with_tag)
                     {
-                        if (ch == '/') is_close_tag = true;
+                        if (ch == '/' && (sb[sb.Length - 2] == '<' || (ptr < str.Length && str[ptr] == '>'))) is_close_tag = true;
                         if (ch == '>' && is_close_tag)
                         {
                             find_close = true;
