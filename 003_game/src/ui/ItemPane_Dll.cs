@@ -311,6 +311,7 @@ namespace game.ui
             _layout.CalcColumnRow(result, at);
             result.data = data;
             result.selectable = selectable||allowMultipleSelecton;
+            result.selected = selection != null && selection.IsSelected(data);
             result.eventHandler.AddListener(item_interactive_handler);
             // Add throws when the key already exists, that is, the same data object (or an equal
             // one) appears twice in the list. For Lua tables, the Lua Logger's detail function is
