@@ -346,6 +346,7 @@ namespace game.ui
             }
             else
             {
+                var counted = 0;
                 for (int i = 0; i < rectTransform.childCount; i++)
                 {
                     var rect = rectTransform.GetChild(i) as RectTransform;
@@ -369,7 +370,8 @@ namespace game.ui
                         size = rect.rect.size[axis];
                     }
 
-                    size += _space[axis];
+                    if (counted++ > 0)
+                        size += _space[axis];
 
                     contentSize += size;
                 }
@@ -377,8 +379,8 @@ namespace game.ui
 
             float margin = axis == 0 ? _margin.x + _margin.y : _margin.z + _margin.w;
 
-            // For example, children of 100 and 50, space 5 and margins 10+10 give 100+5+50+5+20 =
-            // 180.
+            // For example, children of 100 and 50, space 5 and margins 10+10 give 100+5+50+20 =
+            // 175.
             _preferSize[axis] = contentSize + margin;
         }
 
