@@ -18,12 +18,17 @@ namespace game.ui
 
         public Mode mode;
 
+        private bool registered;
+
         /// <summary>
-        /// Registers on every enable, so enabling again with the same id throws in RegisterPool.
+        /// Registers on the first enable only, so enabling again does not register the same id twice.
         /// Here max is limited to 1 to 50.
         /// </summary>
         protected void OnEnable()
         {
+            if (registered)
+                return;
+            registered = true;
             if (mode == Mode.ByTime)
                 LogManager.RegisterPool(new LogPool_Time(id, GetComponent<RectTransform>(), interval, max));
             else
