@@ -47,9 +47,9 @@ namespace game.ui
         {
             var r = rhs as Log_Word;
             if (r is null) return false;
-            // content is compared as object with ==, which is reference equality, so two boxed
-            // equal numbers count as different.
-            return r.prefab == prefab && r.content == content;
+            // content is compared with object.Equals, so equal values held in distinct instances
+            // count as the same.
+            return r.prefab == prefab && object.Equals(r.content, content);
         }
 
         internal override bool MoveNext()
