@@ -223,7 +223,7 @@ namespace game.ui {
                 _on_drag = null;
                 _on_click = null;
                 _on_select_change = null;
-                _on_drag = null;
+                _get_is_dirty = null;
                 _on_drop = null;
                 _is_droppable = null;
                 _get_fade_control = null;
