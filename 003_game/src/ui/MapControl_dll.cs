@@ -150,8 +150,9 @@ namespace game.ui
             pos -= view.size * 0.5f;
 
             var overcome = rect.size - view.size;
-            overcome.x = pos.x / overcome.x;
-            overcome.y = pos.y / overcome.y;
+            var current = scroll.normalizedPosition;
+            overcome.x = overcome.x != 0f ? pos.x / overcome.x : current.x;
+            overcome.y = overcome.y != 0f ? pos.y / overcome.y : current.y;
             scroll.normalizedPosition = overcome;
         }
 
