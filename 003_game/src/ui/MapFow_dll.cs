@@ -128,6 +128,7 @@ namespace game.ui
             using (var vh = new VertexHelper(mesh))
             {
                 ModifyMesh(vh);
+                vh.FillMesh(mesh);
             }
         }
 
