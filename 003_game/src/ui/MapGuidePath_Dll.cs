@@ -210,7 +210,6 @@ namespace game.ui
 				return;
 			}
 			
-			_paths = null;
 			SetVerticesDirty();
 			_prevTime = now;
 			return;
