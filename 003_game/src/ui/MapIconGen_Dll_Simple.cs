@@ -64,7 +64,7 @@ namespace game.ui
             for (int i = 0; i < styles.Length; i++)
             {
                 MapStyle style = styles[i];
-                if (!style.prefab) continue;
+                if (style == null || !style.prefab) continue;
                 if ((style.mapType & size) == 0) continue;
                 return style.range.InRange(to, self.position);
             }
