@@ -113,9 +113,8 @@ namespace game.ui
 
 				var center1 = new Vector3(width * 0.5f, height * 0.5f);
 				var rect = this.GetPixelAdjustedRect();
-				rect.position = Vector2.zero;
 				var center2 = rect.center;
-				screen = rotate(screen - (Vector2) center1, Vector2.zero, _cameraRot) - center2;
+				screen = rotate(screen - _offset - (Vector2) center1, Vector2.zero, _cameraRot) + center2;
 			}
 
 			return true;
