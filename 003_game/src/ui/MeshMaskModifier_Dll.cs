@@ -126,7 +126,10 @@ namespace game.ui
                 _mask.GetVertics(vertices);
 
                 if (vertices.Count == 0)
+                {
+                    _triangles.Clear();
                     return;
+                }
 
                 var boundaryVertices = _cross_points_vertices.list;
                 var targetPolygen = _targetPolygen.list;
