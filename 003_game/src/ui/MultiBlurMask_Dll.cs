@@ -199,7 +199,7 @@ namespace game.ui
             {
                 var child = _children[i];
                 // For example, seed 5 (binary 101) activates children 0 and 2.
-                var value = ((1 << i) & _seed) != 0;
+                var value = ((1L << i) & _seed) != 0;
                 if (value != child.activeSelf)
                 {
                     child.SetActive(value);
