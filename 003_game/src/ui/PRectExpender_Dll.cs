@@ -64,7 +64,7 @@ namespace game.ui
             // wrapped text's height depends on its width.
             UpdateTargetPreferWidth(preferWidth);
             if (dir == ExpandDir.Horizontal)
-                current.x = preferWidth + margin.x + margin.y;
+                current.x = (_textAutoSize ? Mathf.Min(preferWidth, _textAutoSize.maxWidth) : preferWidth) + margin.x + margin.y;
             else
             {
                 var preferHeight = GetTargetHeight();
