@@ -68,7 +68,8 @@ namespace game.ui
                 if (_spriteGraphic != value)
                 {
                     _spriteGraphic = value;
-                    _spriteGraphic.rectTransform.NormalizeRectTransform();
+                    if (_spriteGraphic)
+                        _spriteGraphic.rectTransform.NormalizeRectTransform();
                     SetVerticesDirty();
                 }
             }
@@ -297,6 +298,7 @@ namespace game.ui
 
             StopAllCoroutines();
             _rtext = string.Empty;
+            _html = string.Empty;
             _tags = ZeroBuffer<ITextTag>.Buffer;
 
             if (_spriteGraphic)
@@ -386,6 +388,7 @@ namespace game.ui
             if (vertCount <= 0)
             {
                 toFill.Clear();
+                m_DisableFontTextureRebuiltCallback = false;
                 return;
             }
 
