@@ -105,6 +105,7 @@ namespace game.ui {
     }
 
     protected override void OnEnable() {
+      base.OnEnable();
     }
 
     /// <summary>
@@ -113,6 +114,7 @@ namespace game.ui {
     protected override void OnDisable() {
       _sprite = null;
       _tags.Clear();
+      base.OnDisable();
     }
 
     string IUIElement.name => name;
