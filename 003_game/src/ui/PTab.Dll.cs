@@ -61,9 +61,6 @@ namespace game.ui {
       }
 
       internal_toggle();
-      if (sound) {
-        sound.Play();
-      }
     }
 
     /// <summary>
