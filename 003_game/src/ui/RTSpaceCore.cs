@@ -130,7 +130,7 @@ namespace game.ui
             this.release_texture();
 
             _renderTexture = new RenderTexture(c.w, c.h, 16, c.hdr ?
-                RenderTextureFormat.ARGB32 : RenderTextureFormat.ARGBHalf)
+                RenderTextureFormat.ARGBHalf : RenderTextureFormat.ARGB32)
             { hideFlags = HideFlags.DontSaveInEditor | HideFlags.DontSaveInBuild, name = "__RT_PORTRAIT_RENDER_TEXTURE__" };
 
             renderCamera.targetTexture = _renderTexture;
