@@ -32,7 +32,7 @@ namespace game.ui
         /// <summary>
         /// The transform of preview 0, or null. Missing previews are logged by get_previewat.
         /// </summary>
-        public Transform modelRoot => _spaceRoot ? get_previewat(0).transform : null;
+        public Transform modelRoot => _spaceRoot ? get_previewat(0)?.transform : null;
         #endregion
 
         #region programs
@@ -180,7 +180,7 @@ namespace game.ui
             #endregion
             this.release_texture();
             _renderTexture = new RenderTexture(c.w, c.h, 16, c.hdr ?
-                RenderTextureFormat.ARGB32 : RenderTextureFormat.ARGBHalf)
+                RenderTextureFormat.ARGBHalf : RenderTextureFormat.ARGB32)
             { hideFlags = HideFlags.DontSaveInEditor | HideFlags.DontSaveInBuild, name = "__RT_SPACE_RENDER_TEXTURE__" };
 
             _camera.targetTexture = _renderTexture;
