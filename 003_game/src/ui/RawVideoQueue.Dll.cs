@@ -162,6 +162,7 @@ namespace game.ui
         {
             StopAllCoroutines();
             _videoPlayer.Stop();
+            _playing = false;
             base.OnDisable();
         }
 
