@@ -90,11 +90,11 @@ namespace game.ui
             _rtex = rt;
 
             release_texture();
-            RenderTextureFormat format = _rtex.hdr ? RenderTextureFormat.ARGB32 : RenderTextureFormat.ARGBHalf;
+            RenderTextureFormat format = _rtex.hdr ? RenderTextureFormat.ARGBHalf : RenderTextureFormat.ARGB32;
 
             // This is a temporary texture, so it must go back through ReleaseTemporary rather than
             // being destroyed.
-            _renderTexture = RenderTexture.GetTemporary(_rtex.w, _rtex.h, 0, format, RenderTextureReadWrite.Default, 4, RenderTextureMemoryless.Color);
+            _renderTexture = RenderTexture.GetTemporary(_rtex.w, _rtex.h, 0, format, RenderTextureReadWrite.Default, 4, RenderTextureMemoryless.None);
             _renderTexture.name = "__RT_SPACE_RENDER_TEXTURE__";
             _camera.targetTexture = _renderTexture;
             // A private copy of material is made once, so setting MainTex never changes the shared
@@ -145,6 +145,8 @@ namespace game.ui
             _renderTexture = null;
             if (_material) DestroyImmediate(_material);
             _material = null;
+            if (_camera) DestroyImmediate(_camera.gameObject);
+            _camera = null;
         }
     }
 }
