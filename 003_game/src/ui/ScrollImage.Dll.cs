@@ -263,7 +263,7 @@ namespace game.ui
                 case ImageShape.Round:
                 {
                     // With numEdge 20 each step is 18 degrees, and the loop adds 21 vertices, so
-                    // the last one lands on the first at angle 2π.
+                    // the last one lands on the first, a full turn (2π) past startAngle.
                     var everyRad = Mathf.PI * 2f / numEdge;
                     var center = (transformRect.position + (transformRect.size * 0.5f));
                     // The radius is half the longer side, so the points form a circle that reaches
@@ -274,7 +274,7 @@ namespace game.ui
                     _triangles.Clear();
                     for (int i = 0; i <= numEdge; i++)
                     {
-                        var rad = everyRad * i;
+                        var rad = everyRad * i + _startAngle * Mathf.Deg2Rad;
                         var cos = Mathf.Cos(rad);
                         var sin = Mathf.Sin(rad);
                         Vector3 pos = new Vector3(center.x + (cos * lg), center.y + (sin * lg), 0);
