@@ -523,6 +523,7 @@ namespace game.ui
             _canvasGroup = renderer.GetComponentInChildren<CanvasGroup>();
             if (_canvasGroup)
                 _canvasGroup.alpha = _alpha;
+            renderer.localScale = _scale;
 
             XLang.RestoreUI(renderer);
             // worldPositionStays is false, so the prefab keeps its local layout under the new
