@@ -74,8 +74,8 @@ namespace game.ui
             UIVertex right = default(UIVertex);
             int index = (pos * 4);
             vbo.PopulateUIVertex(ref right, index);
-            Vector2 extMax = Vector2.one * 1000;
-            Vector2 extMin = Vector2.one * -1000;
+            Vector2 extMax = Vector2.one * float.MinValue;
+            Vector2 extMin = Vector2.one * float.MaxValue;
 
             for (int f = 0; f < 4; f++)
             {
