@@ -15,6 +15,7 @@ namespace game.ui
         public Transform aIndicator;
         Vector3 _pos;
         Vector3 _loc;
+        Transform _ltr;
 
         private static void set_active(Transform b, Transform i, bool v)
         {
@@ -42,10 +43,11 @@ namespace game.ui
             // otherwise.
             set_active(aCenter, aIndicator, aborting);
             set_active(center, indicator, !aborting);
-            if (ltr && _loc != location)
+            if (ltr && (_loc != location || _ltr != ltr))
             {
                 ltr.position = location;
                 _loc = location;
+                _ltr = ltr;
             }
         }
 
