@@ -19,6 +19,7 @@ namespace game.ui
         public Transform aIndicator;
         Vector3 _pos;
         Vector3 _loc;
+        bool _aborting;
 
         private static void set_active(Transform b, Transform i, bool v)
         {
@@ -29,7 +30,8 @@ namespace game.ui
         void ISkillLocateIndicator.SetPosition(Vector3 position, Vector3 location, bool aborting)
         {
             position.y += 0.01f;
-            if (_pos != position)
+            bool moved = _pos != position;
+            if (moved)
             {
                 transform.position = position;
                 _pos = position;
@@ -40,9 +42,10 @@ namespace game.ui
             var ltr = aborting ? aIndicator : indicator;
             set_active(aCenter, aIndicator, aborting);
             set_active(center, indicator, !aborting);
-            if (ltr && _loc != location)
+            if (ltr && (_loc != location || moved || _aborting != aborting))
             {
                 _loc = location;
+                _aborting = aborting;
                 // Both points were lifted by 0.01, so the height difference cancels and only the
                 // ground direction counts.
                 float ori = VectorMath.CalcOrientation(location - position);
