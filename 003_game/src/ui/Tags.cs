@@ -287,7 +287,7 @@ namespace game.ui {
 			underline_verts[3].position.x = hyper.rect.x;
 			underline_verts[3].position.y = hyper.rect.y;
 			toFill.AddUIVertexQuad(underline_verts);
-			if(per  < 30f)
+			if(_fontsize < 30)
 				toFill.AddUIVertexQuad(underline_verts);
 		}
 
