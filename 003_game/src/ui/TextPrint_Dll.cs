@@ -71,6 +71,7 @@ namespace game.ui
             // while inactive is shown only after a later assignment.
             if (isActiveAndEnabled)
             {
+                StopAllCoroutines();
                 StartCoroutine(DoPrint());
             }
         }
