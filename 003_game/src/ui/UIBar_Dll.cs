@@ -129,8 +129,8 @@ namespace game.ui
         {
             base.DrawStyle();
             _bar = GetComponentInChildren<PBar_Dll>();
-            // Only this method copies min, max and wholeNumber to the bar. draw_setting sends only
-            // the direction and the tween values.
+            // This method and draw_setting both copy min, max, wholeNumber, the direction and the
+            // tween values to the bar.
             _bar.maxValue = maxValue;
             _bar.minValue = minValue;
             _bar.wholeNumber = wholeNumber;
@@ -161,6 +161,9 @@ namespace game.ui
         {
             if (_bar)
             {
+                _bar.maxValue = maxValue;
+                _bar.minValue = minValue;
+                _bar.wholeNumber = wholeNumber;
                 _bar.direction = _direction;
                 _bar.tweenMode = tweenMode;
                 _bar.tweenDuraton = _tweenDuration;
