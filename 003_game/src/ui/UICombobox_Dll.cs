@@ -128,10 +128,9 @@ namespace game.ui
             Vector2 vector2 = rect.min - h.min + (Vector2)item.localPosition;
             RectTransform template = _trigger.template;
             // Height is that offset plus rowCount rows. Offset 10, rows 30 high and rowCount 3
-            // give 100. Width is set to twice the current width, so 80 becomes 160 on every layout
-            // pass.
+            // give 100. Width keeps the current width.
             template.sizeDelta =
-                new Vector2((template.sizeDelta * 2).x, (vector2.y) + rect.height * _rowCount);
+                new Vector2(template.sizeDelta.x, (vector2.y) + rect.height * _rowCount);
         }
 
         private void DrawData()
