@@ -633,11 +633,13 @@ namespace game.ui
                 if (clipRect.horizontal) {
                     // Item offset over scrollable length. An item at x 300 in content 1000 wide,
                     // with a view 400 wide, gives 300 / 600 = 0.5.
-                    sp.x = itemRect.x / (_contentSize.x - viewRect.width);
+                    float scrollW = _contentSize.x - viewRect.width;
+                    sp.x = scrollW > 0 ? itemRect.x / scrollW : 0;
                 }
 
                 if (clipRect.vertical) {
-                    sp.y = itemRect.y / (_contentSize.y - viewRect.height);
+                    float scrollH = _contentSize.y - viewRect.height;
+                    sp.y = scrollH > 0 ? itemRect.y / scrollH : 0;
                 }
                 
                 base.OnScrollChanged(sp);
