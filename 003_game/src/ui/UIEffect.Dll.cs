@@ -74,6 +74,13 @@ namespace game.ui
                 transform.position = (pos as Component).transform.position;
             }
 
+            // A play still running is ended first, so its instance goes back to the pool.
+            if (_fx) {
+                GameObjectPool.Back(_fx);
+                _fx = null;
+            }
+            StopAllCoroutines();
+
             playing = true;
             StartCoroutine(play_fx());
         }
