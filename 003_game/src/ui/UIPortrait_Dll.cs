@@ -166,6 +166,7 @@ namespace game.ui
             // Dragging left gives a positive turn. Example: start x 300, now 200, speed 1, start
             // yaw 90 gives (100 + 90) % 360 = 190. The % keeps the sign, so results lie between
             // -360 and 360.
+            if (!_dragable) return;
             var f = ((_startDrag.x - evt.position.x) * dragSpeed + _orientation) % 360;
             _space.world.localEulerAngles = new Vector3(0, f, 0);
         }
@@ -173,7 +174,7 @@ namespace game.ui
         public void OnPointerClick(PointerEventData evt)
         {
             // Only the left button raises clickEvent.
-            if (PointerEventData.InputButton.Left == evt.button) clickEvent.Invoke();
+            if (_clickable && PointerEventData.InputButton.Left == evt.button) clickEvent.Invoke();
         }
     }
 }
