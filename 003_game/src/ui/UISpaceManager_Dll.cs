@@ -44,10 +44,11 @@ namespace game.ui
                 targetCanvas = GetComponent<Canvas>();
             }
 
-            // Only logged; the next line still needs a canvas with a worldCamera.
+            // Logged, then Init stops; the lines below need a canvas with a worldCamera.
             if (!targetCanvas)
             {
                 GlobalLogger.Error("no target canvas found");
+                return;
             }
 
             _canvasCamera = targetCanvas.worldCamera;
