@@ -94,6 +94,7 @@ namespace game.ui
         public void Restore(string val)
         {
             this.defaultText = val;
+            Invalidate(InvalidateType.Data);
         }
 
         bool _caretDirty;
@@ -188,6 +189,7 @@ namespace game.ui
             else
             {
                 _text.color = normalColor;
+                _field.contentType = this.contentType;
                 _field.text = _currentText;
                 // The caret moves to the end at most once per request, and only when there is
                 // text.
@@ -229,8 +231,10 @@ namespace game.ui
             if (string.IsNullOrEmpty(val))
                 return;
             helpBuilder.Length = 0;
-            int foucsPos = _field.selectionFocusPosition;
-            int anchorPos = _field.selectionFocusPosition;
+            if (_isFoucs)
+                _currentText = _field.text;
+            int foucsPos = Mathf.Min(_field.selectionFocusPosition, _field.selectionAnchorPosition);
+            int anchorPos = Mathf.Max(_field.selectionFocusPosition, _field.selectionAnchorPosition);
 
             if(!_isFoucs)//默认文本时候
             {

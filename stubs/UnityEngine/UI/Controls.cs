@@ -176,6 +176,7 @@ namespace UnityEngine.UI
         public int characterLimit { get; set; }
         public bool isFocused { get; private set; }
         public int selectionFocusPosition { get; set; }
+        public int selectionAnchorPosition { get; set; }
 
         public string text
         {
@@ -186,6 +187,8 @@ namespace UnityEngine.UI
         public void MoveTextEnd(bool shift)
         {
             selectionFocusPosition = m_Text.Length;
+            if (!shift)
+                selectionAnchorPosition = m_Text.Length;
         }
     }
 }
