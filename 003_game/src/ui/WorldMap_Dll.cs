@@ -40,7 +40,10 @@ namespace game.ui
 
         public virtual void SetValue(long val)
         {
-            mask.seed = val;
+            if (mask)
+            {
+                mask.seed = val;
+            }
         }
 
         public void ScrollTo(int placeIndex)
