@@ -158,7 +158,7 @@ public class Layer
                 _openMediators[i].Hide(null);
             }
         }
-        _openMediators.Clear();
+        _openMediators.RemoveAll(m => m != exception);
     }
 
     public int GetChildIndex(MediatorCore med)
@@ -190,7 +190,7 @@ public class LayerGroup : Layer
         numChildren = _children.Length;
 
         for (int i = 0; i < this.transform.childCount; ++i) {
-            _children[i] = new Layer(0, this.transform.GetChild(i), 1 + i << 16 + this.depth);
+            _children[i] = new Layer(0, this.transform.GetChild(i), ((1 + i) << 16) + this.depth);
         }
     }
 
