@@ -45,6 +45,9 @@ namespace game.ui {
                 var c = _list[i];
                 if (c.path == path) {
                     if (call == null) {
+                        if (c.behavior != null) {
+                            c.behavior.RemoveListener(on_click);
+                        }
                         _list.RemoveAt(i);
                         return;
                     }
