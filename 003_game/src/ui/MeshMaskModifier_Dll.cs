@@ -65,6 +65,7 @@ namespace game.ui
             using (var vh = new VertexHelper(mesh))
             {
                 ModifyMesh(vh);
+                vh.FillMesh(mesh);
             }
         }
 

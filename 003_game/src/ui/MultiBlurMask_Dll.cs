@@ -251,6 +251,7 @@ namespace game.ui
             using (var vh = new VertexHelper(mesh))
             {
                 ModifyMesh(vh);
+                vh.FillMesh(mesh);
             }
         }
 
