@@ -55,6 +55,31 @@ public class MonoTests
     }
 
     [Fact]
+    public void Entity_sent_from_lua_to_an_entrance_that_starts_after_another_lands_on_it()
+    {
+        World.Ready();
+        var hero = new CharacterEntity { id = 0x7790 };
+        EntityManager.Add(hero);
+        hero.Initialize();
+        LuaManager.luaState.DoString("CS.game.lua.BridgeCallEntity.MoveToEntrance(0x7790, 7702)");
+        var points = new List<GameObject>();
+        foreach (var (id, x) in new[] { (7701L, 4f), (7702L, 8f) })
+        {
+            var go = new GameObject("entrance_" + id);
+            go.transform.position = new Vector3(x, 0, 2);
+            var tel = go.AddComponent<Teleport>();
+            tel.id = id;
+            tel.type = TeleportType.Entrance;
+            tel.OnSceneStart();
+            points.Add(go);
+        }
+        var at = hero.position;
+        EntityManager.Remove(hero);
+        foreach (var go in points) Object.DestroyImmediate(go);
+        Assert.Equal(new Vector3(8, 0, 2), at);
+    }
+
+    [Fact]
     public void Event_area_ticked_by_its_scene_ticker_runs_its_area_action_for_an_npc_entering_and_reports_it_leaving()
     {
         var place = new GameObject("place");

@@ -91,6 +91,26 @@ public class PlotTests
     }
 
     [Fact]
+    public void Locking_plot_destroyed_while_playing_unlocks_the_scene_and_releases_its_callback()
+    {
+        Ready();
+        var hero = Hero(6108);
+        SceneCenter.followTarget = hero;
+        var plot = Plot(66, tb => tb.Node(typeof(SceneDeco_Wait), new object[] { "duration", 100f }));
+        plot.mode = SceneSpecialMode.Plot;
+
+        LuaManager.luaState.DoString("plot_freed = false\n" +
+            "CS.game.lua.BridgeLuaMissionManager.PlayPlot(66, {onComplete = function() end, Dispose = function() plot_freed = true end})");
+        var locked = Frames(() => SceneManager.specialMode == SceneSpecialMode.Plot);
+        UnityEngine.Object.DestroyImmediate(plot.gameObject);
+        EntityManager.Remove(hero);
+        SceneCenter.followTarget = null;
+        Assert.True(locked);
+        Assert.Equal(SceneSpecialMode.None, SceneManager.specialMode);
+        Assert.True(LuaManager.luaState.Global.Get<bool>("plot_freed"));
+    }
+
+    [Fact]
     public void Dialog_tree_reaches_lua_as_its_table()
     {
         Ready();

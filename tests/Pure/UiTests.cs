@@ -36,6 +36,16 @@ public class UiTests
         Object.DestroyImmediate(go);
     }
 
+    [Fact]
+    public void Icon_tag_rect_is_the_extent_of_its_glyph_quad()
+    {
+        var vh = new VertexHelper();
+        foreach (var p in new[] { new Vector3(10, 20), new Vector3(10, 36), new Vector3(26, 36), new Vector3(26, 20) })
+            vh.AddVert(p, Color.white, Vector2.one);
+        Assert.True(game.ui.HtmlPosition.ReadQuad(0, default, vh, out var rect));
+        Assert.Equal(new Rect(10, 16, 16, 16), rect);
+    }
+
     // The language table as the game reads it from its cache: a word, two sprites and a sound.
     static void ReadLanguage()
     {

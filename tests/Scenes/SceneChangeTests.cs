@@ -49,32 +49,46 @@ public class SceneChangeTests
         return Child(w => { w.WriteChild(strings); w.WriteChild(Child(p => p.WriteChild(controller))); }).ToBuffer();
     }
 
-    [Fact]
-    public void Lua_scene_data_runs_the_scene_machine_acts_to_a_loaded_and_started_scene()
+    // Writes the machine under the name, registers it with the place's scene and changes to it from Lua data.
+    static (SceneEntity scene, LuaEnv lua) Change(string name, int placeId, params (Type act, CpxTransition.CheckMode next)[] acts)
     {
         Engine.Start();
-        var bytes = SceneMachine((typeof(SceneAct_LoadScene), CpxTransition.CheckMode.End), (typeof(SceneAct_CallLoaded), CpxTransition.CheckMode.Run), (typeof(SceneAct_CallStart), 0));
+        var bytes = SceneMachine(acts);
         var hash = HashCode.Parse(FileHash.ComputeMD5(bytes));
-        FileTools.WriteFile($"{FileTools.persistentCachePath}/machine/scene.bytes.{hash}", ByteArrayTools.Zip(bytes, 0, bytes.Length));
-        var am = new Asset_Machine { file = "machine/scene.bytes", storge = AssetStorge.Persist, hashCode = hash };
+        FileTools.WriteFile($"{FileTools.persistentCachePath}/machine/{name}.bytes.{hash}", ByteArrayTools.Zip(bytes, 0, bytes.Length));
+        var am = new Asset_Machine { file = $"machine/{name}.bytes", storge = AssetStorge.Persist, hashCode = hash };
         am.Read();
         var db = new AssetDB();
         db.Add(AssetType.Machine, am);
-        db.Add(AssetType.Scene, new Asset_Scene { file = "Assets/Scenes/place_7.unity", bundleName = "" });
+        db.Add(AssetType.Scene, new Asset_Scene { file = $"Assets/Scenes/place_{placeId}.unity", bundleName = "" });
         AssetDB.SetInstance(db);
 
         LuaManager.Init();
         var lua = LuaManager.luaState;
         lua.DoString("package.loaded.SceneManager = {onSceneLoaded = function() scene_loaded = true end, onSceneStarted = function() scene_started = true end}\n" +
-                     "package.loaded.bridge_notify = {notify_start = function() notified = true end}");
-        var data = lua.DoString<LuaTable>("return {id = 1, placeId = 7, sceneType = 1, file = 'Assets/Scenes/place_7.unity', machine = 'scene_test'}").Cast<ISceneData>();
+                     "package.loaded.bridge_notify = {notify_start = function() notified = true end}\nscene_started = false");
+        var data = lua.DoString<LuaTable>($"return {{id = {placeId}, placeId = {placeId}, sceneType = 1, file = 'Assets/Scenes/place_{placeId}.unity', machine = 'scene_test'}}").Cast<ISceneData>();
+        return (SceneManager.ChangeScene(data), lua);
+    }
 
-        var scene = SceneManager.ChangeScene(data);
+    [Fact]
+    public void Lua_scene_data_runs_the_scene_machine_acts_to_a_loaded_and_started_scene()
+    {
+        var (scene, lua) = Change("scene", 7, (typeof(SceneAct_LoadScene), CpxTransition.CheckMode.End), (typeof(SceneAct_CallLoaded), CpxTransition.CheckMode.Run), (typeof(SceneAct_CallStart), 0));
         Assert.Equal(7, scene.placeId);
         Assert.True(Engine.FramesUntil(() => lua.Global.Get<bool>("scene_started")));
         Assert.True(SceneManager.ready);
         Assert.True(lua.Global.Get<bool>("scene_loaded") && lua.Global.Get<bool>("notified"));
         Assert.True(UnityEngine.SceneManagement.SceneManager.GetSceneByPath("Assets/Scenes/place_7.unity").isLoaded);
         scene.Dispose();
+    }
+
+    [Fact]
+    public void Last_load_action_ends_so_the_scene_machine_goes_on_to_start()
+    {
+        var (scene, lua) = Change("scene_last", 8, (typeof(SceneAct_LastLoadAction), CpxTransition.CheckMode.End), (typeof(SceneAct_CallStart), 0));
+        Assert.True(Engine.FramesUntil(() => lua.Global.Get<bool>("scene_started")));
+        scene.Dispose();
+        lua.DoString("scene_started, notified = false, false");
     }
 }

@@ -39,6 +39,22 @@ public class TutorTests
         Object.DestroyImmediate(panel);
     }
 
+    [Fact]
+    public void A_register_made_again_after_its_panel_is_destroyed_is_the_one_found_by_its_key()
+    {
+        UiWorld.Ready();
+        var layer = CanvasManager.uiGroup.GetLayerByName("Base").transform.gameObject;
+        var first = UiWorld.Child(layer, "Bag");
+        UiWorld.Child(first, "Reg").AddComponent<mono.tutor.TutorRegButton>().tutorKey = "bag_use";
+        Assert.True(Engine.FramesUntil(() => TutorCenter.TryGet("bag_use", out _)));
+        Object.DestroyImmediate(first);
+        var again = UiWorld.Child(layer, "Bag");
+        var reg = UiWorld.Child(again, "Reg").AddComponent<mono.tutor.TutorRegButton>();
+        reg.tutorKey = "bag_use";
+        Assert.True(Engine.FramesUntil(() => TutorCenter.TryGet("bag_use", out var found) && found == reg));
+        Object.DestroyImmediate(again);
+    }
+
     static GameObject FindArrow()
     {
         var top = CanvasManager.uiGroup.GetLayerByName("Top").transform;

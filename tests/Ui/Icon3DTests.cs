@@ -32,4 +32,23 @@ public class Icon3DTests
         Assert.Same(canvas.cam.targetTexture, canvas.image.material.mainTexture);
         Object.DestroyImmediate(panel);
     }
+
+    [Fact]
+    public void Dragging_a_space_whose_environment_has_no_model_preview_turns_nothing()
+    {
+        UiWorld.Ready();
+        var env = UiWorld.Child(UiWorld.templates, "space_empty", typeof(mono.ui.SpaceRoot));
+        UiWorld.Child(env, "camera", typeof(Camera));
+        var go = new GameObject("space", typeof(RectTransform));
+        go.SetActive(false);
+        ((RectTransform)go.transform).sizeDelta = new Vector2(100, 100);
+        var space = go.AddComponent<mono.ui.RTSpace>();
+        space.enviorment = env;
+        space.material = new Material((Shader)null);
+        var rotate = go.AddComponent<mono.ui.UISpaceRotate>();
+        go.SetActive(true);
+        var ex = Record.Exception(() => ((UnityEngine.EventSystems.IDragHandler)rotate).OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(200, 0) }));
+        Object.DestroyImmediate(go);
+        Assert.Null(ex);
+    }
 }

@@ -66,4 +66,31 @@ public class ListInputTests
         PanelManager.Close("Chat");
         Assert.True(Engine.FramesUntil(() => !med.active));
     }
+
+    [Fact]
+    public void Combo_list_with_a_height_fade_and_no_auto_size_opens_again_at_full_height()
+    {
+        UiWorld.Ready();
+        var root = new GameObject("ComboRoot", typeof(RectTransform), typeof(Canvas));
+        root.SetActive(false);
+        var pane = UiWorld.Child(root, "Pane", typeof(ItemPane), typeof(GridLayoutAlign));
+        ((RectTransform)pane.transform).sizeDelta = new Vector2(100, 200);
+        var button = UiWorld.Child(root, "Button", typeof(PClickable_Dll.Runtime)).GetComponent<PClickable_Dll>();
+        var combo = root.AddComponent<mono.ui.ComboList>();
+        (combo.pane, combo.button, combo.autoSize) = (pane.GetComponent<ItemPane>(), button, false);
+        combo.SetList(new System.Collections.Generic.List<object> { "a", "b" });
+        root.SetActive(true);
+        var left = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+        System.Action wait = () => { var t = Time.realtimeSinceStartup; Engine.FramesUntil(() => Time.realtimeSinceStartup > t + 0.3f); };
+        button.OnPointerClick(left);
+        wait();
+        root.transform.Find("__DROP_LIST_BLOCKER__").GetComponent<PClickable_Dll>().OnPointerClick(left);
+        wait();
+        Assert.False(pane.activeSelf);
+        button.OnPointerClick(left);
+        wait();
+        Assert.True(pane.activeSelf);
+        Assert.Equal(200, ((RectTransform)pane.transform).sizeDelta.y);
+        Object.DestroyImmediate(root);
+    }
 }

@@ -124,6 +124,39 @@ public class MapTests
         Assert.Equal(new Vector3(55, 49, 0), mesh.vertices[0]);
     }
 
+    // A map guide that always points at one place.
+    class PlaceGuide : PathGuide
+    {
+        readonly Vector3 _at;
+        public PlaceGuide(long id, Vector3 at) : base(id, -1) { _at = at; }
+        public override bool TryGetPosition(GuideType type, out Vector3 position) { position = _at; return true; }
+        public override void OnEnterScene() { }
+    }
+
+    [Fact]
+    public void Minimap_guide_path_draws_the_route_found_to_the_map_target()
+    {
+        var (cam, player) = Scene(9406, new Vector3(10, 0, 10));
+        ((ModelEntity)player).Attach(new game.ai.auxliliary.Aux_Host());
+        var view = UiWorld.Prefab("Assets/Res/UI/GuideMap.prefab", "GuideMapView", typeof(mono.ui.PPanel));
+        var map = UiWorld.Child(view, "Map", typeof(mono.ui.MapControl)).GetComponent<mono.ui.MapControl>();
+        map.tick = MapControl_Dll.TickMode.ByFrame;
+        UiWorld.Child(map.gameObject, "Guide", typeof(mono.ui.MapGuidePath)).GetComponent<mono.ui.MapGuidePath>().sprite = Sprite.Create(new Texture2D(4, 4, TextureFormat.ARGB32, false), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+        PathGuideManager.Add(new PlaceGuide(9407, new Vector3(24, 0, 10)));
+
+        var med = UiWorld.Open("GuideMap", MediatorType.Base, "Base", "");
+        Mesh mesh = null;
+        var drawn = Engine.FramesUntil(() => med.active && (mesh = med.FindChild("Map").Find("Guide").GetComponent<mono.ui.MapGuidePath>().canvasRenderer.mesh) != null && mesh.vertices.Length > 0);
+        PathGuideManager.RemoveGuide(9407);
+        PanelManager.Close("GuideMap");
+        Engine.FramesUntil(() => !med.active);
+        EntityManager.Remove(player);
+        Object.DestroyImmediate(cam);
+        // One straight segment from the player to the target: one quad.
+        Assert.True(drawn, mesh == null ? "no mesh" : mesh.vertices.Length.ToString());
+        Assert.Equal(4, mesh.vertices.Length);
+    }
+
     [Fact]
     public void World_map_click_on_a_place_hands_its_name_to_the_clicker_listeners()
     {
@@ -143,5 +176,29 @@ public class MapTests
         Object.DestroyImmediate(root);
         foreach (var p in places) Object.DestroyImmediate(p.gameObject);
         Assert.Equal(new[] { "Place_0" }, heard);
+    }
+
+    [Fact]
+    public void World_map_mask_seed_bit_32_shows_region_32_and_no_lower_region()
+    {
+        var root = new GameObject("WorldMask", typeof(RectTransform));
+        root.SetActive(false);
+        root.AddComponent<UnityEngine.UI.Image>();
+        var mask = root.AddComponent<mono.ui.MultiBlurMask>();
+        mask.filters = new ImageMeshFilter_Dll[33];
+        for (var i = 0; i < 33; i++)
+        {
+            mask.filters[i] = new GameObject("Region_" + i, typeof(RectTransform)).AddComponent<mono.ui.ImageMeshFilter>();
+            mask.filters[i].mesh = ScriptableObject.CreateInstance<mono.ui.ImageMesh>();
+        }
+        root.SetActive(true);
+        mask.seed = 1L << 32;
+        var children = (GameObject[])typeof(MultiBlurMask_Dll).GetField("_children", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(mask);
+        var shown = new List<int>();
+        for (var i = 0; i < children.Length; i++)
+            if (children[i].activeSelf) shown.Add(i);
+        Object.DestroyImmediate(root);
+        foreach (var f in mask.filters) Object.DestroyImmediate(f.gameObject);
+        Assert.Equal(new[] { 32 }, shown);
     }
 }

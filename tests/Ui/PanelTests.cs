@@ -63,6 +63,25 @@ public class PanelTests
         Assert.True(Engine.FramesUntil(() => !med.active));
     }
 
+    [Fact]
+    public void String_closure_cleared_on_a_path_never_set_ignores_clicks_on_the_child()
+    {
+        UiWorld.Ready();
+        var view = UiWorld.Prefab("Assets/Res/UI/Gift.prefab", "GiftView", typeof(mono.ui.PPanel));
+        var pane = UiWorld.Child(view, "List", typeof(ItemPane), typeof(GridLayoutAlign)).GetComponent<ItemPane>();
+        var cell = UiWorld.Child(UiWorld.templates, "GiftCell");
+        UiWorld.Child(cell, "More", typeof(dl.ui.ExtraClickable));
+        typeof(ItemPane_Dll).GetField("_skinList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(pane, new[] { cell });
+        var med = UiWorld.Open("Gift", MediatorType.Free, "Base",
+            "function P:onShow() self.med:SetPaneFactory('List', {draw = function(t, item) item:AddStringClosure('More', false) end})\n" +
+            "  self.med:SetList('List', {{}}, false) end");
+        dl.ui.ExtraClickable more = null;
+        Assert.True(Engine.FramesUntil(() => med.active && (more = med.FindChild("List").GetComponentInChildren<dl.ui.ExtraClickable>())));
+        more.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+        PanelManager.Close("Gift");
+        Assert.True(Engine.FramesUntil(() => !med.active));
+    }
+
     class Hud : IHud
     {
         public float depth { get; set; }
@@ -138,5 +157,60 @@ public class PanelTests
             Object.DestroyImmediate(cam.gameObject);
             SceneCenter.mainCamera = null;
         });
+    }
+
+    [Fact]
+    public void Fading_a_list_with_no_cells_still_calls_back()
+    {
+        UiWorld.Ready();
+        var go = new GameObject("EmptyList", typeof(RectTransform));
+        var pane = go.AddComponent<ItemPane>();
+        var called = false;
+        go.AddComponent<mono.ui.GridFadeEffect>().Fade(pane, CellFade_Dll.CellInOut.Out, () => called = true);
+        var done = Engine.FramesUntil(() => called, 1000);
+        Object.DestroyImmediate(go);
+        Assert.True(done);
+    }
+
+    [Fact]
+    public void Rich_text_link_with_slashes_in_its_address_becomes_a_link_tag_showing_its_text()
+    {
+        var shown = HtmlParser.Parse(null, "ab<a href=http://x/y>go</a>cd", out var tags);
+        Assert.Equal("abgocd", shown);
+        Assert.Single(tags);
+    }
+
+    [Fact]
+    public void Text_print_given_new_text_mid_print_reports_the_end_once()
+    {
+        UiWorld.Ready();
+        var go = new GameObject("print", typeof(RectTransform), typeof(AudioSource));
+        var label = UiWorld.Child(go, "Label", typeof(PText)).GetComponent<PText>();
+        var print = go.AddComponent<mono.ui.TextPrint>();
+        print.interval = 0.02f;
+        var ends = 0;
+        print.AddListener((string n) => ends++);
+        print.text = "abcdef";
+        Assert.True(Engine.FramesUntil(() => label.text.Length >= 2));
+        print.text = "uvwxyz";
+        Assert.True(Engine.FramesUntil(() => ends > 0));
+        Assert.False(Engine.FramesUntil(() => ends > 1, 500));
+        Assert.Equal("uvwxyz", label.text);
+        Object.DestroyImmediate(go);
+    }
+
+    [Fact]
+    public void Ui_effect_played_again_while_playing_leaves_no_instance_shown_after_its_duration()
+    {
+        UiWorld.Ready();
+        var go = new GameObject("effect", typeof(RectTransform));
+        var effect = go.AddComponent<mono.ui.UIEffect>();
+        effect.prefab = UiWorld.Child(UiWorld.templates, "Spark");
+        effect.duration = 0.1f;
+        effect.Play();
+        effect.Play();
+        Assert.True(Engine.FramesUntil(() => !effect.playing));
+        Assert.Equal(0, go.transform.GetChild(0).childCount);
+        Object.DestroyImmediate(go);
     }
 }
