@@ -212,8 +212,6 @@ namespace game.ui
 
         bool _tweenbar;
 
-        bool _tweenActive;
-
         void draw_tween(float delta)
         {
             ensure_reference();
@@ -245,14 +243,11 @@ namespace game.ui
 
             val.AddOnChangedCallback(set_bar_ratio);
 
-            _tweenActive = true;
             _tweener.StartTween(val);
         }
 
         void set_bar_ratio(float d)
         {
-            if (!_tweenActive)
-                return;
             if (_tweenbar)
             {
                 update_graphic(_overContainerRect, _overRect, _overImage, d, reverseValue, axis);
@@ -263,7 +258,7 @@ namespace game.ui
 
         void draw_no_tween()
         {
-            _tweenActive = false;
+            _tweener.StopTween();
             ensure_reference();
             var ratio = normalizedValue;
             update_graphic(_overContainerRect, _overRect, _overImage, ratio, reverseValue, axis);
