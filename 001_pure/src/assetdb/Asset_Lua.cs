@@ -138,8 +138,8 @@ namespace pure.assetdb
         {
             var info = new CppFileTools.PageInfo()
             {
-                size = (int)page.size,
-                offset = (int)page.offset,
+                size = page.size,
+                offset = page.offset,
                 mode = CppFileReadMode.Decompress | CppFileReadMode.Exor,
                 mask = _mask,
             };
@@ -175,8 +175,8 @@ namespace pure.assetdb
         {
             var info = new CppFileTools.PageInfo()
             {
-                size = (int)page.size,
-                offset = (int)page.offset,
+                size = page.size,
+                offset = page.offset,
                 mode = CppFileReadMode.Decompress | CppFileReadMode.Exor,
                 mask = _mask,
             };

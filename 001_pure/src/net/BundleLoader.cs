@@ -173,7 +173,7 @@ namespace pure.net
                 Req_AssetFile req = new Req_AssetFile(_asset, _asset.db);
                 IRemoteFile loader = req.storage != null
                     ? req.storage.GetAsset(req)
-                    : (IRemoteFile)new HttpAsset(req).AppendVesion();
+                    : new HttpAsset(req).AppendVesion();
 
                 IEnumerator e = loader.Start();
                 while (e.MoveNext())

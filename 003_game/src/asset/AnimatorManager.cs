@@ -335,9 +335,9 @@ namespace game.asset
                 }
                 var task = _asset.Load(AssetLife.RemoveImmediatorly);
                 // progress is only updated while the load is still running.
-                while (!((ICoTask)task).isDone)
+                while (!task.isDone)
                 {
-                    progress = ((ICoTask)task).progress;
+                    progress = task.progress;
                     yield return null;
                 }
 

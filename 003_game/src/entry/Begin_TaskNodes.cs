@@ -91,7 +91,7 @@ namespace game.entry
     {
         protected override IEnumerator Run()
         {
-            var jo = (JsonNode)pure.native.NativeManager.configInfo;
+            var jo = pure.native.NativeManager.configInfo;
             set_framerate(jo);
             for (IEnumerator e = set_resolution(jo); e.MoveNext();)
             {

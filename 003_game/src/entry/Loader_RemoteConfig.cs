@@ -49,8 +49,8 @@ namespace game.entry {
                 errmsg = "load config fail";
                 yield break;
             }
-            pure.native.NativeManager.configInfo = req.asset as JsonNode;
-            result = req.asset as JsonNode;
+            pure.native.NativeManager.configInfo = req.asset;
+            result = req.asset;
             
         }
         

@@ -17,7 +17,7 @@ namespace game.tutor
             var n = 0;
             try
             {
-                n = (int) System.Convert.ToInt32(arg);
+                n = System.Convert.ToInt32(arg);
             }
             catch (System.Exception e)
             {

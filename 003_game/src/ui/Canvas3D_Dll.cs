@@ -155,7 +155,7 @@ namespace game.ui
 
             // Each order gets its own offset: order 2 sits at (-300, -300, -300), and order -1
             // sits at the origin. fixZeroPosition pins the space to the origin.
-            _space.transform.position = fixZeroPosition ? Vector3.zero : Vector3.one * (float)(1 + order) * -100;
+            _space.transform.position = fixZeroPosition ? Vector3.zero : Vector3.one * (1 + order) * -100;
         }
 
         #endregion

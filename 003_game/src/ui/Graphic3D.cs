@@ -89,7 +89,7 @@ namespace game.ui
             var cam = canvas.cam;
             var frustm = canvas.frustm;
             var rect = RectTransformExtensions.GetScreenBounds(target);
-            rect.position -= (Vector2) screen.position;
+            rect.position -= screen.position;
             // Every point gets the same depth, the negated local z of the canvas camera.
             var z = -cam.transform.localPosition.z;
 

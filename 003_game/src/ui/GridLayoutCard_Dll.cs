@@ -431,7 +431,7 @@ namespace game.ui
                 var dragable = GetComponentsInChildren<IDragHandler>();
                 foreach (var obj in dragable)
                 {
-                    if ((object)obj == self) continue;
+                    if (obj == self) continue;
                     var mono = obj as MonoBehaviour;
                     if (mono && mono != null)
                         mono.enabled = false;

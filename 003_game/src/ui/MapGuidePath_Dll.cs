@@ -250,7 +250,7 @@ namespace game.ui
 
 					_control.TryWorld2Map(point, out Vector2 p);
 
-					Vector3 pos = p - offset + (Vector2)rect.position;
+					Vector3 pos = p - offset + rect.position;
 
 					// All paths are joined into one polyline. Repeated points are dropped here and
 					// again in the quad loop, so no zero-length segment reaches the normal math.

@@ -135,7 +135,7 @@ namespace game.ui
 				var center2 = GetPixelAdjustedRect().center;
 				// Inverse of the mesh placement: undo the rect centre, turn back by -_cameraRot,
 				// then add the sprite centre and the scroll offset.
-				var matrix = rotate(screen - (Vector2) center2, Vector2.zero, -_cameraRot) + (Vector2) center1;
+				var matrix = rotate(screen - center2, Vector2.zero, -_cameraRot) + (Vector2) center1;
 
 				matrix += position;
 

@@ -50,13 +50,13 @@ namespace game.ui
 
         public T Add<T>(T t) where T : class, pure.stateMachine.IEntity
         {
-            _heap.Add((ITicker) t);
+            _heap.Add(t);
             return t;
         }
 
         public T Remove<T>(T t) where T : class, pure.stateMachine.IEntity
         {
-            _heap.Remove((ITicker) t);
+            _heap.Remove(t);
             return t;
         }
 

@@ -220,7 +220,7 @@ namespace game.ui
 
             var baked = new Rect(uvR.x, uvR.y, uvR.z - uvR.x, uvR.w - uvR.y);
 
-            var rPos = (Vector2) transformRect.size;
+            var rPos = transformRect.size;
             rPos.x *= anchor.x;
             rPos.y *= anchor.y;
             // Example: with a 100×100 rect, anchor (0.5, 0.5) and position (30, 30), rPos is (50,

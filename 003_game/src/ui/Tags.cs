@@ -413,7 +413,7 @@ namespace game.ui {
 			if(!_sprite)
 			{
 				var loader = UI.Load<Sprite>(_file);
-				while(!((pure.utils.task.ICoTask)loader).isDone)
+				while(!loader.isDone)
 				{
 					yield return null;
 				}
@@ -485,7 +485,7 @@ namespace game.ui {
 
 			if(!_field.talkIcon.GetComponent<pure.ui.PMovieClip_Dll>())
 			{
-				AsLogger.Error(string.Format("{0} has no Icon component", (_field.talkIcon as UnityEngine.Object).name));
+				AsLogger.Error(string.Format("{0} has no Icon component", _field.talkIcon.name));
 				return;
 			}
 			var go = pure.utils.memory.GameObjectPool.Get(_field.talkIcon);
@@ -542,7 +542,7 @@ namespace game.ui {
 			{
 				var piter = UI.LoadAsset<pure.ui.SpriteCollection_Dll>(_file);
 
-				while(!((pure.utils.task.ICoTask)piter).isDone)
+				while(!piter.isDone)
 				{
 					yield return null;
 				}

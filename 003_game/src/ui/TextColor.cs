@@ -94,8 +94,8 @@ namespace game.ui
         /// </summary>
         public static string Color2Hex(Color color)
         {
-            var num = (uint) ((uint) (color.r * 255f) << 24 | (uint) (color.g * 255f) << 16 |
-                              (uint) (color.b * 255f) << 8 | (uint) (color.a * 255f));
+            var num = (uint) (color.r * 255f) << 24 | (uint) (color.g * 255f) << 16 |
+                      (uint) (color.b * 255f) << 8 | (uint) (color.a * 255f);
             return '#' + string.Format("{0:x8}", num);
         }
     }

@@ -37,12 +37,12 @@ namespace game.ui
         {
             // On enter, the entity takes the avatar's animation state. Each tick then copies it
             // back, so the avatar follows the skill's animation until exit drops the link.
-            if (_ac != null) ((IAnimable) entity).animCollection.Copy(_ac);
+            if (_ac != null) entity.animCollection.Copy(_ac);
         }
 
         protected override void OnTick()
         {
-            if (_ac != null) _ac.Copy(((IAnimable) entity).animCollection);
+            if (_ac != null) _ac.Copy(entity.animCollection);
         }
 
         protected override void OnExit() { _ac = null; }

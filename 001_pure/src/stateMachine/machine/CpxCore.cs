@@ -74,7 +74,7 @@ namespace pure.stateMachine.machine
             for (var i = 0; i < _states.Length; i++)
             {
                 var child = bytes.ReadChild();
-                _states[i] = child.ReadInt() == 1 ? (CpxState)new CpxState_Machine() : new CpxState_Action();
+                _states[i] = child.ReadInt() == 1 ? new CpxState_Machine() : new CpxState_Action();
                 _states[i].ReadByte(child, stringPool, file);
             }
             enterState = at(bytes.ReadInt());

@@ -75,7 +75,7 @@ namespace pure.utils.json
             return sb.ToString();
         }
 
-        public static implicit operator JsonNode(string s) { return s == null ? (JsonNode)JsonNull.CreateOrGet() : new JsonString(s); }
+        public static implicit operator JsonNode(string s) { return s == null ? JsonNull.CreateOrGet() : new JsonString(s); }
         public static implicit operator JsonNode(int n) { return new JsonNumber(n.ToString(CultureInfo.InvariantCulture)); }
         public static implicit operator JsonNode(long n) { return new JsonNumber(n.ToString(CultureInfo.InvariantCulture)); }
         public static implicit operator JsonNode(float n) { return new JsonNumber(n.ToString("R", CultureInfo.InvariantCulture)); }

@@ -242,7 +242,7 @@ namespace pure.utils.json
 			if (s != null)
 				return _data == s;
 			JsonString s2 = a as JsonString;
-			if (s2 != (JsonString) null)
+			if (s2 != null)
 				return _data == s2._data;
 			return false;
 		}

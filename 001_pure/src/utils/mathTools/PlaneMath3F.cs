@@ -36,7 +36,7 @@ namespace pure.utils.mathTools
                 x = cross.x,
                 y = cross.y,
                 z = cross.z,
-                w = (float)-(cross.x * v0.x + cross.y * v0.y + cross.z * v0.z),
+                w = -(cross.x * v0.x + cross.y * v0.y + cross.z * v0.z),
             };
         }
         

@@ -323,7 +323,7 @@ namespace pure.utils.tween
             }
 
             // useShortestPath selects EulerInterpolator; otherwise Vector3Interpolator is used.
-            Interpolator<Vector3> interpolator = useShortestPath ? (Interpolator<Vector3>)EulerInterpolator.instance : (Interpolator<Vector3>)Vector3Interpolator.instance;
+            Interpolator<Vector3> interpolator = useShortestPath ? EulerInterpolator.instance : Vector3Interpolator.instance;
             tween = tween.OnExecute(a => this.on_rotate_update(a))
                 .SetInterpolator(interpolator)
                 .OnComplete(this.on_rotate_complete);

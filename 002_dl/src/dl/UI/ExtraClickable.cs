@@ -113,7 +113,7 @@ namespace dl.ui
         {
             // With no flags set, pointer down is ignored entirely: there is no pressed visual and
             // no long-press tracking.
-            if((int) type == 0)
+            if(type == 0)
             {
                 return;
             }

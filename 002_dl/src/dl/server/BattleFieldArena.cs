@@ -37,7 +37,7 @@ namespace dl.server
             var now = BridgeCallLua.GetSystemTime();
             if (now < _startTime)
             {
-                relation = (Relation) 0;
+                relation = 0;
                 return true;
             }
             relation = Relation.Enemy;

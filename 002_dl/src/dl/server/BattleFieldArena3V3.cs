@@ -9,7 +9,7 @@ namespace dl.server
     {
         bool ISceneRelationModifier.GetRelation(IModelEntity a, IModelEntity b, out Relation relation)
         {
-            relation = (Relation) 0;
+            relation = 0;
             // Only relations seen from the followed entity are decided. Other pairs return false
             // with Neutral.
             if (a != SceneCenter.followTarget) return false;

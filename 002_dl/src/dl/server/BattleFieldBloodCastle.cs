@@ -82,7 +82,7 @@ namespace dl.server
         /// </summary>
         bool ISceneRelationModifier.GetRelation(IModelEntity a, IModelEntity b, out Relation relation)
         {
-            relation = (Relation) 0;
+            relation = 0;
             if (a != SceneCenter.followTarget) return false;
             if (b == a)
             {

@@ -38,7 +38,7 @@ namespace game.ai.auxliliary {
                 return;
 
             int count = 0;
-            foreach (AuxBuff_Shield buff in ((IComplexEntity) entity).GetAttachs<AuxBuff_Shield>()) {
+            foreach (AuxBuff_Shield buff in entity.GetAttachs<AuxBuff_Shield>()) {
                 if (buff.buffId == buffId) {
                     ++count;
                 }

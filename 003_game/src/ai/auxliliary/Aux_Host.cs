@@ -97,7 +97,7 @@ namespace game.ai.auxliliary {
                 _focus = next;
                 IModelEntity entity = next.entity;
                 long id = null != entity ? entity.id : -1;
-                EntityType type =  (EntityType) (entity == null ? 0 : entity.entityType);
+                EntityType type = entity == null ? 0 : entity.entityType;
                 BridgeCallLua.SetFocus(id, (int) type);
             }
         }

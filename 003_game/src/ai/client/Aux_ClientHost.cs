@@ -99,7 +99,7 @@ namespace game.ai.client
       if (!this._fighting)
       {
         this._fighting = true;
-        new AnimatorSetJob().SetInt((IModelEntity) this._entity, AnimatorType.AttackMode, 1);
+        new AnimatorSetJob().SetInt(this._entity, AnimatorType.AttackMode, 1);
       }
       this._attackTime = this._entity.time.time;
     }
@@ -107,7 +107,7 @@ namespace game.ai.client
     public override void SetEntity(IEntity en)
     {
       this._entity = (IModelEntity) en;
-      ((IComplexEntity) this._entity).Attach<Aux_SkillLocate>(new Aux_SkillLocate());
+      this._entity.Attach<Aux_SkillLocate>(new Aux_SkillLocate());
       this._entity.antiHit.SetBase(4f);
     }
 
@@ -116,8 +116,8 @@ namespace game.ai.client
       PlaceAutoModeSetting_Dll autoSetting = SceneCenter.autoSetting;
       // The cast uses Unity's object bool, so a destroyed settings object also falls back to
       // defaultV and 0.
-      this.assist = (bool) (UnityEngine.Object) autoSetting ? autoSetting.followData : AssistData.defaultV;
-      this.pathFindLoopAdd = (bool) (UnityEngine.Object) autoSetting ? autoSetting.playerPathFindLoopAdd : 0;
+      this.assist = (bool) autoSetting ? autoSetting.followData : AssistData.defaultV;
+      this.pathFindLoopAdd = (bool) autoSetting ? autoSetting.playerPathFindLoopAdd : 0;
     }
 
     void ITicker.Tick(double now)
@@ -140,7 +140,7 @@ namespace game.ai.client
       // Combat ends after more than 5 seconds without EnterAttack. Safe terrain or Dead also end
       // it, and those branches fire even when not fighting, so AttackMode 0 is re-sent every tick
       // while either holds.
-      if (this._fighting && now - this._attackTime > 5.0 || (this._entity.terrain & TerrainLayer.Safe) != (TerrainLayer) 0 || this._entity.mode == ActionMode.Dead)
+      if (this._fighting && now - this._attackTime > 5.0 || (this._entity.terrain & TerrainLayer.Safe) != 0 || this._entity.mode == ActionMode.Dead)
       {
         this._fighting = false;
         new AnimatorSetJob().SetInt(this._entity, AnimatorType.AttackMode, 0);
@@ -151,8 +151,8 @@ namespace game.ai.client
     {
       TargetCollection targets = this._entity.targets;
       // In safe terrain the host focus is always cleared before the stale-focus purge.
-      if ((this._entity.terrain & TerrainLayer.Safe) != (TerrainLayer) 0)
-        targets.Set(TargetType.HostFocus, (IModelEntity) null);
+      if ((this._entity.terrain & TerrainLayer.Safe) != 0)
+        targets.Set(TargetType.HostFocus, null);
       targets.PurgeFocusList();
       TargetCollection.Slot slot = targets.GetSlot(TargetType.HostFocus);
       // Lua is called only when the focus slot id changes. An empty slot is reported as id -1 and
@@ -161,8 +161,8 @@ namespace game.ai.client
         return;
       this._focus = slot;
       IModelEntity entity = slot.entity;
-      long num = entity != null ? ((IEntity) entity).id : -1L;
-      EntityType t = entity != null ? ((ISceneObject) entity).entityType : (EntityType) 0;
+      long num = entity != null ? entity.id : -1L;
+      EntityType t = entity != null ? entity.entityType : 0;
       BridgeCallLua.SetFocus(num, (int) t);
     }
 
@@ -180,34 +180,34 @@ namespace game.ai.client
     {
       // This runs before the null and active tests, so the relation to self never depends on
       // target.active.
-      if ((object) target == (object) this._entity)
+      if (target == this._entity)
         return Relation.Self;
       if (target == null || !target.active)
-        return (Relation) 0;
+        return 0;
       ISceneRelationModifier relationModifier = SceneCenter.relationModifier;
       Relation relation;
       // A scene-level modifier overrides every rule below.
       if (relationModifier != null && relationModifier.GetRelation(this._entity, target, out relation))
         return relation;
-      if ((((ISceneObject) target).entityType & EntityType.Npc) != (EntityType) 0)
+      if ((target.entityType & EntityType.Npc) != 0)
       {
         NpcType npcType = target.npcType;
-        if ((npcType & NpcType.Broken) != (NpcType) 0)
+        if ((npcType & NpcType.Broken) != 0)
           return Relation.Enemy;
-        if ((npcType & NpcType.SystemNpc) != (NpcType) 0)
+        if ((npcType & NpcType.SystemNpc) != 0)
           return Relation.Ally;
         // A pet takes the relation of the entity it follows. A pet that follows nothing gets
         // Relation 0.
-        if ((npcType & NpcType.Pet) != (NpcType) 0)
+        if ((npcType & NpcType.Pet) != 0)
         {
           IModelEntity modelEntity = target.targets.Get(TargetType.Follow);
-          if ((object) modelEntity == (object) this._entity)
+          if (modelEntity == this._entity)
             return Relation.Ally;
-          return modelEntity != null ? this._entity.GetRelationTo(modelEntity) : (Relation) 0;
+          return modelEntity != null ? this._entity.GetRelationTo(modelEntity) : 0;
         }
-        return (npcType & NpcType.Npc) == (NpcType) 0 ? (Relation) 0 : target.relation;
+        return (npcType & NpcType.Npc) == 0 ? 0 : target.relation;
       }
-      return (object) target != (object) this._entity ? target.relation : Relation.Self;
+      return target != this._entity ? target.relation : Relation.Self;
     }
 
     /// <summary>
@@ -231,7 +231,7 @@ namespace game.ai.client
       this._modeTime[(int) val] = this._entity.time.time;
       if (val == ActionMode.Dead)
       {
-        this._entity.targets.Set(TargetType.HostFocus, (IModelEntity) null);
+        this._entity.targets.Set(TargetType.HostFocus, null);
       }
       else
       {
@@ -284,7 +284,7 @@ namespace game.ai.client
       // lookup repeats every tick.
       if (this._mount != null)
         return;
-      RendererCore attach = ((IComplexEntity) this._entity).GetAttach<RendererCore>();
+      RendererCore attach = this._entity.GetAttach<RendererCore>();
       if (attach == null)
         return;
       this._mount = attach.GetChild(Aux_ClientHost.mount_hash);
@@ -294,9 +294,9 @@ namespace game.ai.client
     {
       this.fetch_render_part();
       // Unity bool, so a destroyed mount model counts as absent.
-      bool flag1 = this._mount != null && (bool) (UnityEngine.Object) this._mount.model;
+      bool flag1 = this._mount != null && (bool) this._mount.model;
       bool flag2 = this._entity.mode == ActionMode.Dead;
-      bool flag3 = (this._entity.terrain & TerrainLayer.Safe) != (TerrainLayer) 0;
+      bool flag3 = (this._entity.terrain & TerrainLayer.Safe) != 0;
       bool flag4 = this._fighting;
       bool flag5 = flag1;
       // The mount shows only when a live model exists and the entity is not dead, not in safe

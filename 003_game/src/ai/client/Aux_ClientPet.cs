@@ -70,7 +70,7 @@ namespace game.ai.client
       get
       {
         // Unity bool, so a missing or destroyed instance gives NpcType 0.
-        return (UnityEngine.Object) this._inst ? this._inst.npcType : (NpcType) 0;
+        return this._inst ? this._inst.npcType : 0;
       }
     }
 
@@ -108,7 +108,7 @@ namespace game.ai.client
       // With no follow target, the previous Follow and Current slots are kept.
       if (followTarget == null)
         return;
-      if (this._entity.targets.GetSlot(TargetType.Follow).id != ((IEntity) followTarget).id)
+      if (this._entity.targets.GetSlot(TargetType.Follow).id != followTarget.id)
         this._entity.targets.Set(TargetType.Follow, followTarget);
       // This is copied every tick, so the pet's current target tracks the leader's focus,
       // including when it is cleared.
@@ -141,7 +141,7 @@ namespace game.ai.client
     public Relation GetRalationTo(IModelEntity target)
     {
       // Every target other than self gives Relation 0.
-      return (object) target == (object) this._entity ? Relation.Self : (Relation) 0;
+      return target == this._entity ? Relation.Self : 0;
     }
 
     public void SetModeTime(ActionMode m, double time)
@@ -161,7 +161,7 @@ namespace game.ai.client
       this._modeTime[(int) val] = this._entity.time.time;
       if (val == ActionMode.Dead)
       {
-        this._entity.targets.Set(TargetType.HostFocus, (IModelEntity) null);
+        this._entity.targets.Set(TargetType.HostFocus, null);
       }
       else
       {
@@ -212,7 +212,7 @@ namespace game.ai.client
       this._entity.shaderCollection.main.occlusion = initData.useOcclusion;
       inst.entity = this._entity;
       // Without npcData, _npcId keeps its previous value.
-      if ((bool) (UnityEngine.Object) inst.npcData)
+      if ((bool)inst.npcData)
         this._npcId = inst.npcData.npcId;
       // Flags combine. For example, useGravity plus useCollide gives Gravity | Collide with no
       // Geometry.
@@ -223,8 +223,8 @@ namespace game.ai.client
         physicMode |= PhysicMode.UseGeometry;
       if (initData.useCollide)
         physicMode |= PhysicMode.UseCollide;
-      ((IMovable) this._entity).physicStatus = (PhysicStatus) physicMode;
-      ((IMovable) this._entity).navLayer = (short) initData.navLayer;
+      this._entity.physicStatus = (PhysicStatus) physicMode;
+      this._entity.navLayer = (short) initData.navLayer;
     }
   }
 }

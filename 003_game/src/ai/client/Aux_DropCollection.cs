@@ -24,7 +24,7 @@ namespace game.ai.client
     public bool Check(IModelEntity m, DropCheckMode mode)
     {
       // Entries already in drops are rejected, so a drop is counted only once per scan.
-      if (m == null || ((IEntity) m).willDispose || (object) m == (object) this._entity || (m.mode == ActionMode.PreDead || m.mode == ActionMode.Dead || m.mode == ActionMode.AfterDead) || ((((ISceneObject) m).entityType & EntityType.Drop) == (EntityType) 0 || !(m.data is Aux_Drop aux_Drop)) || this.drops.Contains(m))
+      if (m == null || m.willDispose || m == this._entity || (m.mode == ActionMode.PreDead || m.mode == ActionMode.Dead || m.mode == ActionMode.AfterDead) || ((m.entityType & EntityType.Drop) == 0 || !(m.data is Aux_Drop aux_Drop)) || this.drops.Contains(m))
         return false;
       return aux_Drop.Check(this._entity, mode);
     }

@@ -43,15 +43,15 @@ namespace game.ai.client
       {
         RpxMachine machineAt = runtimeController.GetMachineAt(index);
         // For example, "machine [0] : name" followed by "\t state : stateName".
-        this._content.AppendLine(string.Format("machine [{0}] : {1}", (object) index, (object) machineAt.sourceMachine.uuid));
+        this._content.AppendLine(string.Format("machine [{0}] : {1}", index, machineAt.sourceMachine.uuid));
         RpxState runningState = machineAt.GetRunningState();
         if (runningState != null)
           this._content.AppendLine("\t state : " + runningState.source.stateName);
         else
           this._content.AppendLine("\t state : null");
       }
-      this._content.AppendLine(string.Format("operation:{0}", (object) this._entity.opMode));
-      Debug.LogWarning((object) this._content.ToString());
+      this._content.AppendLine(string.Format("operation:{0}", this._entity.opMode));
+      Debug.LogWarning(this._content.ToString());
     }
   }
 }

@@ -45,7 +45,7 @@ namespace game.ai.client
         float num1 = (float) (now - this.fallTime);
         Vector3 position = this.position;
         position.y -= 9.8f * num1 * num1 * 0.5f;
-        if ((double) position.y <= 0.0)
+        if (position.y <= 0.0)
         {
           position.y = 0.0f;
           this.done = true;
@@ -93,7 +93,7 @@ namespace game.ai.client
 
     public override string ToString()
     {
-      return string.Format("AT(id:{0}, frame:{1}, pos:{2}, rot:{3})", (object) this.id, (object) this.frame, (object) this.position, (object) this.rotate);
+      return string.Format("AT(id:{0}, frame:{1}, pos:{2}, rot:{3})", this.id, this.frame, this.position, this.rotate);
     }
 
     /// <summary>
@@ -224,7 +224,7 @@ namespace game.ai.client
       this._entity.physicStatus = PhysicStatus.None;
       // Registering here lets Action_Transform.Execute and Action_DeadFall.Execute reach this
       // object.
-      this._entity.operation.receiver = (IAuxServerReceiver) this;
+      this._entity.operation.receiver = this;
     }
 
     void IAuxiliary.Exit()
@@ -240,9 +240,9 @@ namespace game.ai.client
         this._task.Update(now);
         if (!this._task.done)
           return;
-        this._task = (TransformTask) null;
+        this._task = null;
       }
-      else if (!(this._position == Vector3.zero) && !((double) this._position.x <= 0.0) && !((double) this._position.z <= 0.0) && this._frame > 0L)
+      else if (!(this._position == Vector3.zero) && !(this._position.x <= 0.0) && !(this._position.z <= 0.0) && this._frame > 0L)
       {
         Vector3 position = this._entity.position;
         float gameTickerMoveSmooth = GameTicker.moveSmooth;
@@ -326,7 +326,7 @@ namespace game.ai.client
 
     void IAuxiliary.Enter()
     {
-      this._entity.operation.receiver = (IAuxServerReceiver) this;
+      this._entity.operation.receiver = this;
     }
 
     void IAuxiliary.Exit()
@@ -340,7 +340,7 @@ namespace game.ai.client
       this._task.Update(now);
       if (!this._task.done)
         return;
-      this._task = (TransformTask) null;
+      this._task = null;
     }
   }
 

@@ -225,7 +225,7 @@ namespace game.ai.entity
 
         Relation IAux_Relation.GetRalationTo(IModelEntity target)
         {
-            return (Relation) 0;
+            return 0;
         }
 
         void IAux_Data.SetModeTime(ActionMode m, double time)

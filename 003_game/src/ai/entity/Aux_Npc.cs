@@ -421,7 +421,7 @@ namespace game.ai.entity
             // Missing or inactive targets are ignored before any type rule applies.
             if (null == target || !target.active)
             {
-                return (Relation) 0;
+                return 0;
             }
             if (target == _entity)
             {
@@ -442,7 +442,7 @@ namespace game.ai.entity
                 {
                     return Relation.Enemy;
                 }
-                return (Relation) 0;
+                return 0;
             }
             
             // A follower is allied with its follow target. Toward Npc or Broken NPCs, an equal
@@ -466,7 +466,7 @@ namespace game.ai.entity
                     }
                     return Relation.Ally;
                 }
-                return (Relation) 0;
+                return 0;
             }
 
             // Toward the host, the entity's own relation value is returned as is. Broken targets
@@ -496,7 +496,7 @@ namespace game.ai.entity
                 }
             }
             
-            return (Relation) 0;
+            return 0;
         }
     }
 }

@@ -58,18 +58,18 @@ namespace game.ai.entity
         {
             // The status is copied, edited and assigned back, so the setter receives both flags at
             // once.
-            var value = ((IMovable) entity).physicStatus;
+            var value = entity.physicStatus;
             value.useGravity = _data.useGravity;
             value.useCollide = _data.useCollide;
-            ((IMovable) entity).physicStatus = value;
+            entity.physicStatus = value;
 
-            ((ISceneObject) entity).nearbyData = _data.nearbyData;
+            entity.nearbyData = _data.nearbyData;
             entity.interactive = true;
 
             // The drop takes the dropper's nav layer. If the dropper can no longer be found, layer
             // 0 is used.
             var dropper = EntityManager.Find<IModelEntity>(dropperId);
-            ((IMovable) entity).navLayer = dropper == null ? (short) 0 : ((IMovable) dropper).navLayer;
+            entity.navLayer = dropper == null ? (short) 0 : dropper.navLayer;
         }
 
         void ITicker.Tick(double now)
@@ -79,7 +79,7 @@ namespace game.ai.entity
                 return; //这里的null，可能是因为角色对象消失了但却没有判断空（如不死的蝙蝠脚下的轮子）
 
             var bone = host.boneCollection.GetSlot(BONE);
-            ((IMovable) entity).MoveTo(bone.position);
+            entity.MoveTo(bone.position);
         }
 
         void IAuxiliary.Exit()
@@ -180,7 +180,7 @@ namespace game.ai.entity
 
         internal void Start()
         {
-            EntityManager.mainThread.Add((ITicker) this);
+            EntityManager.mainThread.Add(this);
         }
 
         #region ITicker
@@ -192,7 +192,7 @@ namespace game.ai.entity
             if (_process != null && _process.MoveNext())
                 return;
 
-            EntityManager.mainThread.Remove((ITicker) this);
+            EntityManager.mainThread.Remove(this);
         }
 
         #endregion

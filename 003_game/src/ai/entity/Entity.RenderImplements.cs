@@ -44,10 +44,10 @@ namespace game.ai.entity
 					case DisplayAnimation:
 					{
 						// A zero mode falls back to WeaponMode; m3 is the int written to it.
-						int mode = (int) slot.prefab.m2;
+						int mode = slot.prefab.m2;
 						if (mode == 0)
 							mode = pure.utils.animation.AnimatorType.WeaponMode;
-						new AnimatorSetJob().SetInt(en, mode, (int) slot.prefab.m3);
+						new AnimatorSetJob().SetInt(en, mode, slot.prefab.m3);
 						break;
 					}
 					case DisplayInstance:

@@ -131,23 +131,23 @@ namespace game.ai.entity
             collideBuffId = collideBuffId == -1 ? buff : collideBuffId;
             
             distance = length;
-            var beg = ((IMovable) _self).position;
+            var beg = _self.position;
 
             // The axis runs from attacker to self. A push moves along it and a pull moves against
             // it. For example, with the attacker at the origin, self at (3,0,4) and length 2, a
             // push ends at (4.2,0,5.6) and a pull at (1.8,0,2.4).
-            var axis = beg - ((IMovable) attacker).position;
+            var axis = beg - attacker.position;
             Vector3 end;
             if (push)
                 end = (axis).normalized * distance; //switchside
             else
                 end = (-axis).normalized * distance;
-            end += ((IMovable) _self).position;
-            var scene = ((IMovable) _self).navScene;
+            end += _self.position;
+            var scene = _self.navScene;
             if (scene != null)
             {
                 // The end point is cut back to where the radius-wide ray is blocked.
-                collideWall = scene.Rayblock(beg, end, ((IMovable) _self).radius, out var point, out var offset);
+                collideWall = scene.Rayblock(beg, end, _self.radius, out var point, out var offset);
                 colliderLayerOffset = offset;
                 end = point;
                 // Dynamic scenes store the path in scene-local space.
@@ -202,8 +202,8 @@ namespace game.ai.entity
         {
             if (attacker != null)
             {
-                var axis = ((IMovable) _self).position - ((IMovable) attacker).position;
-                var dir = pure.utils.mathTools.VectorMath.Rotate(Vector3.forward, ((IRotatable) _self).orientation);
+                var axis = _self.position - attacker.position;
+                var dir = pure.utils.mathTools.VectorMath.Rotate(Vector3.forward, _self.orientation);
 
                 var angle = Vector3.Angle(axis, dir);
                 if (angle < 0)

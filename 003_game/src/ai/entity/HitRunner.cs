@@ -195,7 +195,7 @@ namespace game.ai.entity
                 info = get_hit(info);
             }
 
-            if (info.source != (HitSource) 0 && _entity.hitCollection.Add(info, true))
+            if (info.source != 0 && _entity.hitCollection.Add(info, true))
             {
                 _entity.attackCollection.Clear();
                 _entity.runtimeController.GetParam().SetTrigger(AIMachineParameter.TRIGGER_ON_HIT);

@@ -282,7 +282,7 @@ namespace game.ai.entity
         {
             if (target == null || !target.active || target.willDispose)
             {
-                return (Relation) 0;
+                return 0;
             }
 
             var result = (Relation) 0;
@@ -390,7 +390,7 @@ namespace game.ai.entity
         private void update_buff()
         {
             buffCollection.Update();
-            _relation = buffCollection.relation != (Relation) 0 ? buffCollection.relation : _rawRelation;
+            _relation = buffCollection.relation != 0 ? buffCollection.relation : _rawRelation;
         }
  
         public void LookAt(Vector3 pos)

@@ -481,7 +481,7 @@ namespace game.ai.entity
 
         public IList<T> GetComponentsInChildren<T>()
         {
-            return !model ? ZeroBuffer<T>.Buffer : (IList<T>)_componentCache.GetList<T>(model);
+            return !model ? ZeroBuffer<T>.Buffer : _componentCache.GetList<T>(model);
         }
 
         protected virtual void OnExit()

@@ -49,7 +49,7 @@ namespace game.ai.machine {
 		
                 dir = dir.normalized * Mathf.Lerp(vo.minRange, vo.maxRange,model.nextRandom);
                 model.orientation = angle;
-                vo.position       = (Vector3) model.position + dir;
+                vo.position       = model.position + dir;
                 _runner = new AttackRunner();
                 _runner.SetVO(vo).SetEntity(model).Enter();
             }

@@ -72,7 +72,7 @@ namespace game.ai.machine
                 // The offset is fixed once per start. For example, an assist position of (12,0,5)
                 // with the target at (10,0,5) gives (2,0,0), so every later destination is the
                 // target's position plus (2,0,0).
-                _offset = (Vector3)_assist.CalcPosition(_self, _target) - _target.position;
+                _offset = _assist.CalcPosition(_self, _target) - _target.position;
 
                 _runner.Enter();
                 status = CompStatus.RUNING;

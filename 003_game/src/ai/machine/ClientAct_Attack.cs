@@ -43,7 +43,7 @@ namespace game.ai.machine
                 world = vo.position,
                 uuid = vo.uuid,
                 skillId = vo.skillId,
-                targetId = vo.target != null ? vo.target.id : (long)0
+                targetId = vo.target != null ? vo.target.id : 0
             });
             // When the bridge refuses, the attack is removed by its uuid and the context forgets
             // it, so the next move_next finds no current attack and halts.

@@ -67,7 +67,7 @@ namespace game.ai.machine
             
             if (need_clear_if_not_be)
             {
-                model.targets.Set(TargetType.Current, (IModelEntity)null);
+                model.targets.Set(TargetType.Current, null);
             }
         }
 

@@ -202,7 +202,7 @@ namespace game.ai.machine
             var target = self.targets.Get(TargetType.HostFocus);
             if (target != null && !IsValidFocus(self, target))
             {
-                self.targets.Set(TargetType.HostFocus, (IModelEntity)null);
+                self.targets.Set(TargetType.HostFocus, null);
             }
         }
     }

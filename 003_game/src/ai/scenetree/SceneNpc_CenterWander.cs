@@ -69,7 +69,7 @@ namespace game.ai.scenetree
                 context.status = CompStatus.COMPLETE;
                 return;
             }
-            Vector3 vector = ((!(obj is GameObject)) ? ((IMovable)(IModelEntity)obj).position : ((GameObject)obj).transform.position);
+            Vector3 vector = ((!(obj is GameObject)) ? ((IModelEntity)obj).position : ((GameObject)obj).transform.position);
             // Each axis takes its own nextRandom draw, and Lerp clamps t to 0..1. With radius 2
             // and draws 0.25 and 1, the offset is (-1, 0, 2), so the point lies in a square around
             // the target, not a circle.
@@ -86,12 +86,12 @@ namespace game.ai.scenetree
             context.destiny = vector;
             PathFindContext ctx = new PathFindContext
             {
-                source = ((IMovable)host).position,
+                source = host.position,
                 destiny = vector,
-                radius = ((IMovable)host).radius,
+                radius = host.radius,
                 loopAdd = host.data.pathFindLoopAdd
             };
-            PathFoundResult pathFoundResult = ((IMovable)host).navScene.FindPath(ctx, out var result);
+            PathFoundResult pathFoundResult = host.navScene.FindPath(ctx, out var result);
             // Ready is a flag bit, so any result that carries it counts as a usable path in
             // result.
             if ((pathFoundResult & PathFoundResult.Success) != 0)
@@ -110,7 +110,7 @@ namespace game.ai.scenetree
                     }
                     else
                     {
-                        context.speed.origin = ((IMovable)host).speed;
+                        context.speed.origin = host.speed;
                     }
                 }
                 else

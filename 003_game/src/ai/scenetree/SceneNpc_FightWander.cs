@@ -93,7 +93,7 @@ namespace game.ai.scenetree
             Context ctx = GetContext<Context>(input);
             // Checked before steering, so the tick that passes the duration already leaves the
             // host alone.
-            if (input.now - ctx.startTime > (double)ctx.duration)
+            if (input.now - ctx.startTime > ctx.duration)
             {
                 ctx.status = CompStatus.COMPLETE;
             }

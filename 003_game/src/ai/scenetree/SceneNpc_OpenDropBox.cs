@@ -22,7 +22,7 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             DefaultContext ctx = GetContext<DefaultContext>(input);
-            if (ctx.status == CompStatus.RUNING && ((IComplexEntity)input.host).runtimeController != null)
+            if (ctx.status == CompStatus.RUNING && input.host.runtimeController != null)
             {
                 BridgeCallLua.OpenDropBox(input.host);
                 ctx.status = CompStatus.COMPLETE;

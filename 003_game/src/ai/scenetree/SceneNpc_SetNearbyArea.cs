@@ -27,7 +27,7 @@ namespace game.ai.scenetree
 
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
-			var nearbyData = ((ISceneObject)input.host).nearbyData;
+			var nearbyData = input.host.nearbyData;
 			if (nearbyData != null) {
 				nearbyData.range.mode = mode;
 				nearbyData.range.radius = radius;

@@ -18,7 +18,7 @@ namespace game.ai.scenetree
 
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
-			var interNpc = ((ISceneObject)input.host).nearbyData;
+			var interNpc = input.host.nearbyData;
 			if (interNpc != null) {
 				interNpc.prefab = prefab;
 			}

@@ -219,7 +219,7 @@ namespace game.mediator.child
             base.OnDestroy();
             if (_backer != null)
             {
-                ((IEventInvoker) _backer).RemoveAllListeners();
+                _backer.RemoveAllListeners();
             }
 
             _backer = null;

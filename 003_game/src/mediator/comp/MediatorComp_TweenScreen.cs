@@ -136,7 +136,7 @@ namespace game.mediator.comp
                 return;
             }
             _on = value;
-            var em = (UIAnimation_Dll.Mode)(_on? UIAnimation_Dll.Mode.ExistScreen : UIAnimation_Dll.Mode.EnterScreen);
+            var em = _on ? UIAnimation_Dll.Mode.ExistScreen : UIAnimation_Dll.Mode.EnterScreen;
             mediator.PlayTween(em);
         }
 

@@ -254,7 +254,7 @@ namespace game.mono.animator
             var asset = this.select_asset();
             // Cast to object so the null test is a reference check rather than an AssetPtr
             // operator.
-            if ((object)asset == null)
+            if (asset == null)
                 return;
             
             // The delay is picked at random between delay.x and delay.y.

@@ -20,7 +20,7 @@ namespace game.mono.animator
             if (_player != null)
             {
                 // Reference comparison: the same asset still playing is not restarted.
-                if ((object)_player.asset == audioRef && !_player.isDone)
+                if (_player.asset == audioRef && !_player.isDone)
                     return;
             }
             if (_player != null)

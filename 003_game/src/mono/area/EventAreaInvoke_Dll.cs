@@ -196,7 +196,7 @@ namespace game.mono.area
                             break;
                         case GroupMode.Host:
                         {
-                            var host = SceneCenter.followTarget as IMovable;
+                            var host = SceneCenter.followTarget;
                             if (host != null)
                                 if (new aoi_filter(this).Check(host))
                                     _cache.inRange.Add(host);

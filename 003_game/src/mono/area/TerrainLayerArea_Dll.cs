@@ -45,7 +45,7 @@ namespace game.mono.area
             }
             else
             {
-                target.terrain = (TerrainLayer)target.terrain & ~layer;
+                target.terrain = target.terrain & ~layer;
             }
         }
     }

@@ -114,7 +114,7 @@ namespace game.mono.mono
                 // Animation slots set an animator parameter keyed by slot.bone to prefab.m3
                 // instead of changing a model.
                 if (slot.rdisplay == RenderDisplay.DisplayAnimation)
-                    set_animator(slot.bone, (float) slot.prefab.m3);
+                    set_animator(slot.bone, slot.prefab.m3);
                 else if ((slot.rdisplay & (RenderDisplay.DisplayBone | RenderDisplay.DisplayAux |
                                            RenderDisplay.DisplayMain)) != 0)
                 {
@@ -141,7 +141,7 @@ namespace game.mono.mono
         public void ChangeRenderer(LuaTable tb)
         {
             // A null table is treated as an empty slot list, so nothing changes.
-            ChangeRenderer((LuaTable) null != tb ? tb.Cast<RenderSlot[]>() : ZeroBuffer<RenderSlot>.Buffer);
+            ChangeRenderer(null != tb ? tb.Cast<RenderSlot[]>() : ZeroBuffer<RenderSlot>.Buffer);
         }
 
         public void Play()

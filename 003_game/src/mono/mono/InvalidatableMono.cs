@@ -50,7 +50,7 @@ namespace game.mono.mono
             // when Draw returns.
             if (_validateUpdating)
             {
-                GlobalLogger.Error(string.Format("{0}.Invalidate({1}) into dead loop", (object)this, (object)property));
+                GlobalLogger.Error(string.Format("{0}.Invalidate({1}) into dead loop", this, property));
                 return;
             }
 
@@ -80,7 +80,7 @@ namespace game.mono.mono
             }
             catch (Exception ex)
             {
-                GlobalLogger.Error(this.name + ":" + (object) ex);
+                GlobalLogger.Error(this.name + ":" + ex);
             }
             finally
             {

@@ -147,7 +147,7 @@ namespace game.ai.personality.each
                 // requested mask.
                 if ((a.entityType & _entityType) == 0)
                     return false;
-                IModelEntity ill = a as IModelEntity;
+                IModelEntity ill = a;
                 if (ill.mode == ActionMode.Dead)
                     return false;
                 if (ill.mode == ActionMode.HitDown || ill.mode == ActionMode.HitDownFly)

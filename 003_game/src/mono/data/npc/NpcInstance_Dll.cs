@@ -220,7 +220,7 @@ namespace game.mono.data.npc
             {
                 // 状态机仅以 绝对组件为准
                 CpxController con = machineData.GetControl();
-                ((RpxCore)entity.runtimeController).instanceID = gameObject.GetInstanceID();
+                entity.runtimeController.instanceID = gameObject.GetInstanceID();
                 entity.runtimeController.ChangeSource(con);
             }
 
