@@ -66,8 +66,7 @@ namespace pure.net
         {
             if (storage == null)
             {
-                var v=new HttpAsset(this).AppendVesion();
-                return v;
+                return new HttpAsset(this).AppendVesion();
             }
             return storage.GetAsset(this);
         }

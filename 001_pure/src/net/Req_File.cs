@@ -95,8 +95,7 @@ namespace pure.net
         {
             if (storage == null)
             {
-                var v=new HttpFile(this).AppendVesion();
-                return v;
+                return new HttpFile(this).AppendVesion();
             }
             return storage.GetFile(this);
         }

@@ -127,8 +127,7 @@ namespace pure.ui
         Vector2 get_uv(float t, float y)
         {
             var outer = DataUtility.GetOuterUV(activeSprite);
-            var UV = new Vector2() {x = outer.x + (outer.z - outer.x) * t, y = outer.y + (outer.w - outer.y) * y};
-            return UV;
+            return new Vector2() {x = outer.x + (outer.z - outer.x) * t, y = outer.y + (outer.w - outer.y) * y};
         }
 
         void fill_fwd(VertexHelper vh, int idx, Vector2 start)

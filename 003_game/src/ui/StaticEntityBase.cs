@@ -104,8 +104,7 @@ namespace game.ui
             if (!transform)
             {
                 // A destroyed transform yields an empty list instead of a lookup.
-                IList<T> list = new T[0];
-                return list;
+                return new T[0];
             }
             return _componentCache.GetList<T>(transform.gameObject);
         }

@@ -91,8 +91,7 @@ namespace game.ui {
 			if (this.renderRoot) {
 				Transform child = this.FindChild(name);
 				if (!child) return null;
-				T item = child.GetComponent<T>();
-				return item;
+				return child.GetComponent<T>();
 			}
 
 

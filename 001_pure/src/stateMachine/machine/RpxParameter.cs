@@ -74,8 +74,7 @@ namespace pure.stateMachine.machine
 
         public int GetTrigger(int name)
         {
-            var val = (int)get_value(name);
-            return val;
+            return (int)get_value(name);
         }
 
         private void set_value(int name, float value)

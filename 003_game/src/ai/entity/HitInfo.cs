@@ -211,8 +211,7 @@ namespace game.ai.entity
 
                 // Vector3.Angle gives 0–180, so the result is 0 or 1. For example, 45° gives 0.25,
                 // which rounds to 0, and 135° gives 0.75, which rounds to 1.
-                var mode = Mathf.RoundToInt(angle / 360 * MAX_ANGLE);
-                return mode;
+                return Mathf.RoundToInt(angle / 360 * MAX_ANGLE);
             }
 
             // With no attacker, the mode comes from the entity's random seed.

@@ -521,8 +521,7 @@ namespace game.ai.entity
             if (_renderer == null)
             {
                 // Without a renderer an empty list is returned, never null.
-                IList<T> list = new T[0];
-                return list;
+                return new T[0];
             }
 
             return _renderer.GetComponentsInChildren<T>();

@@ -112,8 +112,7 @@ namespace game.ai.machine
             if ((followPos - entity.position).magnitude >= ctx.maxDistance)
             {
                 followPos = assist.CalcPosition(entity, ctx.target);
-                IModelEntity entity_ = entity;
-                Aux_ServerInfoSender method = entity_.GetAttach<Aux_ServerInfoSender>();
+                Aux_ServerInfoSender method = entity.GetAttach<Aux_ServerInfoSender>();
                 if (method != null)
                     method.SuddenMove(followPos, ctx.target.orientation);
 

@@ -63,10 +63,9 @@ namespace game.ai.personality.condition
         {
             if (!is_active(en))
                 return false;
-            IModelEntity ill = en;
             // Entities that are being knocked about or are dead are ignored both as attackers and
             // as targets, so the host does not react while it is itself in such a state.
-            switch (ill.mode)
+            switch (en.mode)
             {
                 case ActionMode.HitFly:
                 case ActionMode.Uppercut:

@@ -147,10 +147,9 @@ namespace game.ai.personality.each
                 // requested mask.
                 if ((a.entityType & _entityType) == 0)
                     return false;
-                IModelEntity ill = a;
-                if (ill.mode == ActionMode.Dead)
+                if (a.mode == ActionMode.Dead)
                     return false;
-                if (ill.mode == ActionMode.HitDown || ill.mode == ActionMode.HitDownFly)
+                if (a.mode == ActionMode.HitDown || a.mode == ActionMode.HitDownFly)
                     return false;
                 // The NPC-type mask only narrows candidates flagged as Npc; others, such as
                 // players, skip this test.
