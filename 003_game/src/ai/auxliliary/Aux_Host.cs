@@ -20,7 +20,7 @@ namespace game.ai.auxliliary {
         private readonly double[] _modeTime = new double[20];
         private IModelEntity _entity;
         private ActionMode _mode;
-        private const int ANIT_HIT = 4;
+        private const int ANTI_HIT = 4;
         private bool _isAttacking = false;
         private TargetCollection.Slot _focus;
 
@@ -67,7 +67,7 @@ namespace game.ai.auxliliary {
         public override void SetEntity (IEntity en) {
             _entity = (IModelEntity) en;
             _entity.Attach(new Aux_SkillLocate());
-            _entity.antiHit.SetBase(ANIT_HIT);
+            _entity.antiHit.SetBase(ANTI_HIT);
         }
 
         public override void Enter () {

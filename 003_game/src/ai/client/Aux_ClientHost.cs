@@ -22,12 +22,12 @@ namespace game.ai.client
   {
     private IModelEntity _entity;
     private ActionMode _mode;
-    private const int ANIT_HIT = 4;
+    private const int ANTI_HIT = 4;
     private bool _fighting;
     private double _attackTime;
     private TargetCollection.Slot _focus;
     private int _task;
-    private const double ATTACH_DURATION = 5.0;
+    private const double ATTACK_DURATION = 5.0;
     private IChildRenderer _mount;
     /// <summary>
     /// Indexed by (int)ActionMode. A mode value of 20 or above throws IndexOutOfRangeException in
@@ -161,9 +161,9 @@ namespace game.ai.client
         return;
       this._focus = slot;
       IModelEntity entity = slot.entity;
-      long num = entity != null ? entity.id : -1L;
-      EntityType t = entity != null ? entity.entityType : 0;
-      BridgeCallLua.SetFocus(num, (int) t);
+      long focusId = entity != null ? entity.id : -1L;
+      EntityType focusType = entity != null ? entity.entityType : 0;
+      BridgeCallLua.SetFocus(focusId, (int) focusType);
     }
 
     private void update_mode()
@@ -200,10 +200,10 @@ namespace game.ai.client
         // Relation 0.
         if ((npcType & NpcType.Pet) != 0)
         {
-          IModelEntity modelEntity = target.targets.Get(TargetType.Follow);
-          if (modelEntity == this._entity)
+          IModelEntity followed = target.targets.Get(TargetType.Follow);
+          if (followed == this._entity)
             return Relation.Ally;
-          return modelEntity != null ? this._entity.GetRelationTo(modelEntity) : 0;
+          return followed != null ? this._entity.GetRelationTo(followed) : 0;
         }
         return (npcType & NpcType.Npc) == 0 ? 0 : target.relation;
       }
@@ -226,22 +226,22 @@ namespace game.ai.client
       return this._modeTime[(int) m];
     }
 
-    private void on_enter_mode(ActionMode val)
+    private void on_enter_mode(ActionMode mode)
     {
-      this._modeTime[(int) val] = this._entity.time.time;
-      if (val == ActionMode.Dead)
+      this._modeTime[(int) mode] = this._entity.time.time;
+      if (mode == ActionMode.Dead)
       {
         this._entity.targets.Set(TargetType.HostFocus, null);
       }
       else
       {
-        if (val != ActionMode.Execute)
+        if (mode != ActionMode.Execute)
           return;
         this.executed = true;
       }
     }
 
-    private void on_exit_mode(ActionMode a)
+    private void on_exit_mode(ActionMode mode)
     {
     }
 
@@ -265,8 +265,8 @@ namespace game.ai.client
 
     private void update_task_status()
     {
-      bool flag = SceneCenter.ClientMust(this._entity);
-      this.set_task(flag ? 1 : 0);
+      bool clientMust = SceneCenter.ClientMust(this._entity);
+      this.set_task(clientMust ? 1 : 0);
     }
 
     private void set_task(int val)
@@ -284,28 +284,28 @@ namespace game.ai.client
       // lookup repeats every tick.
       if (this._mount != null)
         return;
-      RendererCore attach = this._entity.GetAttach<RendererCore>();
-      if (attach == null)
+      RendererCore renderer = this._entity.GetAttach<RendererCore>();
+      if (renderer == null)
         return;
-      this._mount = attach.GetChild(Aux_ClientHost.mount_hash);
+      this._mount = renderer.GetChild(Aux_ClientHost.mount_hash);
     }
 
     private void update_animator()
     {
       this.fetch_render_part();
       // Unity bool, so a destroyed mount model counts as absent.
-      bool flag1 = this._mount != null && (bool) this._mount.model;
-      bool flag2 = this._entity.mode == ActionMode.Dead;
-      bool flag3 = (this._entity.terrain & TerrainLayer.Safe) != 0;
-      bool flag4 = this._fighting;
-      bool flag5 = flag1;
+      bool hasMountModel = this._mount != null && (bool) this._mount.model;
+      bool isDead = this._entity.mode == ActionMode.Dead;
+      bool inSafeTerrain = (this._entity.terrain & TerrainLayer.Safe) != 0;
+      bool fighting = this._fighting;
+      bool showMount = hasMountModel;
       // The mount shows only when a live model exists and the entity is not dead, not in safe
       // terrain and not fighting. Visibility and MountMode are re-sent every tick.
-      if (flag2 | flag3)
-        flag4 = false;
-      if (flag3 | flag4 | flag2)
-        flag5 = false;
-      if (flag5)
+      if (isDead | inSafeTerrain)
+        fighting = false;
+      if (inSafeTerrain | fighting | isDead)
+        showMount = false;
+      if (showMount)
       {
         this._entity.shaderCollection.SetVisible(Aux_ClientHost.mount_hash, true);
         new AnimatorSetJob().SetInt(this._entity, AnimatorType.MountMode, 1);

@@ -21,7 +21,7 @@ namespace game.ai.client
   {
     private IModelEntity _entity;
     private ActionMode _mode;
-    private const int ANIT_HIT = 4;
+    private const int ANTI_HIT = 4;
     private bool _isAttacking;
     private NpcInstance_Dll _inst;
     private TargetCollection.Slot _focus;
@@ -156,22 +156,22 @@ namespace game.ai.client
       return this._modeTime[(int) m];
     }
 
-    private void on_enter_mode(ActionMode val)
+    private void on_enter_mode(ActionMode mode)
     {
-      this._modeTime[(int) val] = this._entity.time.time;
-      if (val == ActionMode.Dead)
+      this._modeTime[(int) mode] = this._entity.time.time;
+      if (mode == ActionMode.Dead)
       {
         this._entity.targets.Set(TargetType.HostFocus, null);
       }
       else
       {
-        if (val != ActionMode.Execute)
+        if (mode != ActionMode.Execute)
           return;
         this.executed = true;
       }
     }
 
-    private void on_exit_mode(ActionMode a)
+    private void on_exit_mode(ActionMode mode)
     {
     }
 

@@ -24,9 +24,9 @@ namespace game.ai.client
     public bool Check(IModelEntity m, DropCheckMode mode)
     {
       // Entries already in drops are rejected, so a drop is counted only once per scan.
-      if (m == null || m.willDispose || m == this._entity || (m.mode == ActionMode.PreDead || m.mode == ActionMode.Dead || m.mode == ActionMode.AfterDead) || ((m.entityType & EntityType.Drop) == 0 || !(m.data is Aux_Drop aux_Drop)) || this.drops.Contains(m))
+      if (m == null || m.willDispose || m == this._entity || (m.mode == ActionMode.PreDead || m.mode == ActionMode.Dead || m.mode == ActionMode.AfterDead) || ((m.entityType & EntityType.Drop) == 0 || !(m.data is Aux_Drop drop)) || this.drops.Contains(m))
         return false;
-      return aux_Drop.Check(this._entity, mode);
+      return drop.Check(this._entity, mode);
     }
 
     public bool autoPick { get; private set; }
@@ -64,11 +64,11 @@ namespace game.ai.client
       this._picktime = now + 1.0;
       this.drops.Clear();
       this._autos.Clear();
-      foreach (IEntity everyOne in EntityManager.everyOne)
+      foreach (IEntity entity in EntityManager.everyOne)
       {
         // Both the SelfOnly and Auto checks must pass. m is added only afterwards, because Check
         // refuses members of drops.
-        if (everyOne is IModelEntity m && this.Check(m, DropCheckMode.SelfOnly) && this.Check(m, DropCheckMode.Auto))
+        if (entity is IModelEntity m && this.Check(m, DropCheckMode.SelfOnly) && this.Check(m, DropCheckMode.Auto))
         {
           this._autos.Add(m);
           this.drops.Add(m);

@@ -41,10 +41,10 @@ namespace game.ai.client
         this._content.AppendLine(runtimeController.source.id ?? "");
       for (int index = 0; index < runtimeController.machineCount; ++index)
       {
-        RpxMachine machineAt = runtimeController.GetMachineAt(index);
+        RpxMachine machine = runtimeController.GetMachineAt(index);
         // For example, "machine [0] : name" followed by "\t state : stateName".
-        this._content.AppendLine(string.Format("machine [{0}] : {1}", index, machineAt.sourceMachine.uuid));
-        RpxState runningState = machineAt.GetRunningState();
+        this._content.AppendLine(string.Format("machine [{0}] : {1}", index, machine.sourceMachine.uuid));
+        RpxState runningState = machine.GetRunningState();
         if (runningState != null)
           this._content.AppendLine("\t state : " + runningState.source.stateName);
         else

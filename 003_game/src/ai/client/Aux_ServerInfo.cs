@@ -42,9 +42,9 @@ namespace game.ai.client
       {
         // The drop below the start height is 0.5 * 9.8 * t². For example, 1 second after the fall
         // starts, y is 4.9 lower. The fall stops at y = 0, not at the terrain.
-        float num1 = (float) (now - this.fallTime);
+        float elapsed = (float) (now - this.fallTime);
         Vector3 position = this.position;
-        position.y -= 9.8f * num1 * num1 * 0.5f;
+        position.y -= 9.8f * elapsed * elapsed * 0.5f;
         if (position.y <= 0.0)
         {
           position.y = 0.0f;
@@ -177,15 +177,15 @@ namespace game.ai.client
           task.orient = info.rotate.y;
           break;
         case Action_TransformMode.ForceHard:
-          if (!(this._task is TransformTask_FormHard task1))
+          if (!(this._task is TransformTask_FormHard hardTask))
           {
-            task1 = new TransformTask_FormHard();
-            task1.entity = this._entity;
-            this._task = task1;
+            hardTask = new TransformTask_FormHard();
+            hardTask.entity = this._entity;
+            this._task = hardTask;
           }
-          task1.position = info.position;
-          task1.orient = info.rotate.y;
-          task1.frame = 0;
+          hardTask.position = info.position;
+          hardTask.orient = info.rotate.y;
+          hardTask.frame = 0;
           break;
         default:
           // Mode values outside the enum throw.
@@ -282,15 +282,15 @@ namespace game.ai.client
           task.orient = info.rotate.y;
           break;
         case Action_TransformMode.ForceHard:
-          if (!(this._task is TransformTask_FormHard task1))
+          if (!(this._task is TransformTask_FormHard hardTask))
           {
-            task1 = new TransformTask_FormHard();
-            task1.entity = this._entity;
-            this._task = task1;
+            hardTask = new TransformTask_FormHard();
+            hardTask.entity = this._entity;
+            this._task = hardTask;
           }
-          task1.position = info.position;
-          task1.orient = info.rotate.y;
-          task1.frame = 0;
+          hardTask.position = info.position;
+          hardTask.orient = info.rotate.y;
+          hardTask.frame = 0;
           break;
         case Action_TransformMode.None:
           break;
@@ -406,21 +406,21 @@ namespace game.ai.client
 
     private void send_position()
     {
-      bool flag = false;
+      bool changed = false;
       // The threshold is squared, so 0.01 means more than 0.1 units. The baseline is the last sent
       // position, so small steps add up; for example, 0.05 steps send on the third step, at 0.15.
       if ((this._entity.position - this._position).sqrMagnitude > 0.01)
       {
-        flag = true;
+        changed = true;
         this._position = this._entity.position;
       }
       // Orientation is sent once it differs by more than 1 from the last sent value.
       if ((double) Mathf.Abs(this._entity.orientation - this._orient) > 1.0)
       {
         this._orient = this._entity.orientation;
-        flag = true;
+        changed = true;
       }
-      if (!flag)
+      if (!changed)
         return;
       BridgeNotify.NotifyTransform(this._entity.id, this._source, this._position, this._orient, this._entity.operation.lockFrame, 0);
     }
@@ -437,8 +437,8 @@ namespace game.ai.client
           return;
         // All entries sent in one tick share the same lockFrame.
         long lockFrame = this._entity.operation.lockFrame;
-        foreach (Action_Animation action_animation in list)
-          BridgeNotify.NotifyAnmiator(this._entity.id, this._source, action_animation, lockFrame);
+        foreach (Action_Animation anim in list)
+          BridgeNotify.NotifyAnmiator(this._entity.id, this._source, anim, lockFrame);
       }
     }
 
