@@ -136,16 +136,16 @@ namespace game.ai.client
         return;
       }
 
-      var bo = (_auto & AutoMode.Auto) != 0 ? OperateMode.Auto : OperateMode.Manual;
+      var wanted = (_auto & AutoMode.Auto) != 0 ? OperateMode.Auto : OperateMode.Manual;
       var cur = _entity.opMode;
-      if (bo == cur)
+      if (wanted == cur)
       {
         return;
       }
 
       // Going to Auto waits _timeBackAuto after the last player input; going to Player is
       // immediate.
-      if (bo == OperateMode.Auto)
+      if (wanted == OperateMode.Auto)
       {
         if (now - _opc.lastOptTime.time < _timeBackAuto)
         {
@@ -153,8 +153,8 @@ namespace game.ai.client
         }
       }
 
-      _entity.opMode = bo;
-      BridgeCallLua.SetOpMode(_entity.id, (int) bo);
+      _entity.opMode = wanted;
+      BridgeCallLua.SetOpMode(_entity.id, (int) wanted);
     }
 
     private enum status_t

@@ -92,18 +92,18 @@ namespace game.ai.client
             }
             // The mode must equal 1 exactly to force; a value with other bits set as well does
             // not.
-            bool address = mode == (int)UpdateMode.KForce;
+            bool apply = mode == (int)UpdateMode.KForce;
             // Otherwise the change applies under server authority, or when frame matches the
             // entity's unlockFrame.
-            address = address || entity.operation.GetAuthority() == OperateAuthority.Server || entity.operation.unlockFrame == frame;
+            apply = apply || entity.operation.GetAuthority() == OperateAuthority.Server || entity.operation.unlockFrame == frame;
             // These three parameters always apply, whatever the authority.
             if (name == pure.utils.animation.AnimatorType.WeaponMode
                 || name == pure.utils.animation.AnimatorType.MountMode
                 || name == pure.utils.animation.AnimatorType.AttackMode)
             {
-                address = true;
+                apply = true;
             }
-            if (!address)
+            if (!apply)
             {
                 return;
             }

@@ -115,11 +115,11 @@ namespace game.ai.entity
                 _position              = coord;
             }
 
-            var coord2 = _shield.orientation;
+            var orient = _shield.orientation;
             if (force || System.Math.Abs(_shield.orientation - _rotate) > 0.001f)
             {
-                _rotate                = coord2;
-                _go.transform.rotation = Quaternion.Euler(0, coord2, 0);
+                _rotate                = orient;
+                _go.transform.rotation = Quaternion.Euler(0, orient, 0);
             }
         }
 

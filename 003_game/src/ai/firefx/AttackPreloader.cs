@@ -53,11 +53,11 @@ namespace game.ai.firefx
         {
             // Collects the same animations as preload, but starts the loaders and returns without
             // waiting for them.
-            using (RecycleSetVO<int> tsk2 = default)
-            using (RecycleListVO<ICoTask> tsk3 = default)
+            using (RecycleSetVO<int> animIds = default)
+            using (RecycleListVO<ICoTask> loaderList = default)
             {
-                var animlock = tsk2.hashSet;
-                var loaderlock = tsk3.list;
+                var animlock = animIds.hashSet;
+                var loaderlock = loaderList.list;
                 var preloaders = _entity.GetComponentsInChildren<AnimPreloader_Dll>();
                 if (preloaders.Count == 0)
                 {
@@ -120,11 +120,11 @@ namespace game.ai.firefx
 
         private IEnumerator preload()
         {
-            using (RecycleSetVO<int> tsk2 = default)
-            using (RecycleListVO<ICoTask> tsk3 = default)
+            using (RecycleSetVO<int> animIds = default)
+            using (RecycleListVO<ICoTask> loaderList = default)
             {
-                var animlock = tsk2.hashSet;
-                var loaderlock = tsk3.list;
+                var animlock = animIds.hashSet;
+                var loaderlock = loaderList.list;
                 var preloaders = _entity.GetComponentsInChildren<AnimPreloader_Dll>();
                 if (preloaders.Count == 0)
                 {

@@ -23,8 +23,8 @@ namespace game.ai.firefx
 
         protected override void OnStart(BulletInput input, BulletOutput output)
         {
-            var tmp = GetContext<Context>(input);
-            tmp.Start(input, this);
+            var ctx = GetContext<Context>(input);
+            ctx.Start(input, this);
         }
 
         protected override BehaviorStatus OnUpdate(BulletInput input, BulletOutput output)

@@ -313,11 +313,11 @@ namespace game.ai.firefx {
 					if (ctrl == null)
 						continue;
 
-					var host2 = ctrl.host;
-					if (host2 == null)
+					var bulletHost = ctrl.host;
+					if (bulletHost == null)
 						continue;
 
-					if ((host.GetRelationTo(host2) & Relation.Enemy) == 0)
+					if ((host.GetRelationTo(bulletHost) & Relation.Enemy) == 0)
 						continue;
 
 					bullet.MarkWillDispose();

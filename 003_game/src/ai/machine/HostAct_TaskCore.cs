@@ -59,8 +59,8 @@ namespace game.ai.machine
                         && func != null)
             {
                 // A null task is sent as -1; when the script function is missing, no call is made.
-                int v1 = task != null ? (int) task.type : -1;
-                func.Action(v1);
+                int taskType = task != null ? (int) task.type : -1;
+                func.Action(taskType);
             }
         }
         protected void CallLuaExit(HostTask task)
@@ -68,8 +68,8 @@ namespace game.ai.machine
             if (LuaManager.TryGetValue(luaFile, luaExit, out LuaFunction func)
                             && func != null)
             {
-                int v1 = task != null ? (int) task.type : -1;
-                func.Action(v1);
+                int taskType = task != null ? (int) task.type : -1;
+                func.Action(taskType);
             }
         }
 

@@ -219,12 +219,12 @@ namespace game.ai.machine
                 // Example with path {3,7,9}: in scene 7 next is 9, and in scene 9 it is -1 because
                 // the path ends. In scene 5, which is off the path, get_index gives -1 and next is
                 // 3, the first entry.
-                int num = this.get_index() + 1;
-                if (num < 0 || num >= this.path.Length)
+                int nextIndex = this.get_index() + 1;
+                if (nextIndex < 0 || nextIndex >= this.path.Length)
                 {
                     return -1;
                 }
-                return this.path[num];
+                return this.path[nextIndex];
             }
         }
         public bool Arrived()

@@ -311,9 +311,9 @@ namespace game.ai.runner
         {
             using var temp = new RecycleListVO<IModelEntity>();
             dst            = to;
-            var stf2       = from.ToVec2();
-            var str2       = to.ToVec2();
-            var move2d     = str2 - stf2;
+            var from2      = from.ToVec2();
+            var to2        = to.ToVec2();
+            var move2d     = to2 - from2;
             var mag        = move2d.magnitude;
             // A step too short to give a direction counts as no move: dst becomes from and no hit
             // is reported.
@@ -347,7 +347,7 @@ namespace game.ai.runner
                     continue;
                 }
                 var pos = entity.position.ToVec2();
-                var dot = VectorMath.Dot(move2d, (pos - stf2).normalized);
+                var dot = VectorMath.Dot(move2d, (pos - from2).normalized);
                 // Entities behind the direction of motion are ignored, so the dasher can move away
                 // from something it overlaps.
                 if(dot < 0)
@@ -357,15 +357,15 @@ namespace game.ai.runner
                 // The entity's circle is grown by the padded dasher radius, which lets the dasher
                 // be treated as a point on the segment.
                 var r    = entity.radius + radius;
-                var hit  = LineMath2F.LineCircleIntersect(stf2, str2, pos, r, out var near, out var far);
+                var hit  = LineMath2F.LineCircleIntersect(from2, to2, pos, r, out var near, out var far);
                 if(hit == 0)
                 {
                     continue;
                 }
                 // Picks the intersection on the side of the circle that faces the start point,
                 // which is where the dasher would touch it first.
-                var contact = VectorMath.Dot((stf2 - pos).normalized, (near - pos).normalized) > 0 ? near : far;
-                if(!hitSomen || (contact - stf2).sqrMagnitude < (nearest - stf2).sqrMagnitude)
+                var contact = VectorMath.Dot((from2 - pos).normalized, (near - pos).normalized) > 0 ? near : far;
+                if(!hitSomen || (contact - from2).sqrMagnitude < (nearest - from2).sqrMagnitude)
                 {
                     nearest = contact;
                 }
@@ -376,8 +376,8 @@ namespace game.ai.runner
                 // len is the fraction of this step at which contact happens. Example: from (0,0)
                 // to (2,0) with contact at (1.5,0) gives 0.75, so dst is from plus three quarters
                 // of the 3D step, height included.
-                var len = (nearest - stf2).magnitude/mag;
-                if(VectorMath.Dot((nearest - stf2).normalized, (str2 - stf2).normalized) < 0)
+                var len = (nearest - from2).magnitude/mag;
+                if(VectorMath.Dot((nearest - from2).normalized, (to2 - from2).normalized) < 0)
                 {
                     // A contact point behind the start gives a negative fraction, which moves the
                     // entity backward along the step.

@@ -39,9 +39,9 @@ namespace game.ai.scenetree
                 if (useAxis)
                 {
                     // The offset is along x only, toward the host's side: with the host at x=5,
-                    // the target at x=2 and a distance of 1, tmp is 1 and x becomes 3.
-                    var tmp = host.position.x > position.x ? 1 : -1;
-                    position.x += distance * tmp;
+                    // the target at x=2 and a distance of 1, side is 1 and x becomes 3.
+                    var side = host.position.x > position.x ? 1 : -1;
+                    position.x += distance * side;
                 }
                 else
                 {
@@ -78,8 +78,8 @@ namespace game.ai.scenetree
             {
                 if (useAxis)
                 {
-                    var tmp = host.position.x > position.x ? 1 : -1;
-                    position.x += distance * tmp;
+                    var side = host.position.x > position.x ? 1 : -1;
+                    position.x += distance * side;
                 }
                 else
                 {

@@ -73,7 +73,7 @@ namespace game.ai.scenetree
 
 		bool is_success(IModelEntity en)
 		{
-			int num = 0;
+			int matched = 0;
 			// The `using` block disposes the temporary list after counting, even if the loop
 			// throws.
 			using (var temp = new vo::RecycleListVO<IModelEntity>())
@@ -90,13 +90,13 @@ namespace game.ai.scenetree
 						&& item.mode != mono.data.ActionMode.InActivate && item.mode != mono.data.ActionMode.Dead
 					)
 					{
-						num++;
+						matched++;
 					}
 				}
 			}
 			// Example: with `count` 3 and three matching entities, the action succeeds only if
 			// `compare` accepts equality.
-			return FloatMathExtensions.Compare(num, count, compare);
+			return FloatMathExtensions.Compare(matched, count, compare);
 		}
 	}
 }

@@ -77,7 +77,7 @@ namespace game.ai.scenetree
 
         private bool check(Context ctx)
         {
-            var tmp = ctx.target.propertyCollection.Get(property);
+            var current = ctx.target.propertyCollection.Get(property);
             if (isPercent)
             {
                 // The maximum is read from the stat that PropertyData names as the maximum for
@@ -92,10 +92,10 @@ namespace game.ai.scenetree
                     maxRaw = 1;
                 }
 
-                tmp = tmp / maxRaw;
+                current = current / maxRaw;
             }
 
-            return tmp.Compare(value, compare);
+            return current.Compare(value, compare);
         }
     }
 }

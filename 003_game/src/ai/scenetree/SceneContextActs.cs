@@ -319,8 +319,8 @@ public sealed class SceneAct_SetFootEffect : SceneActBase {
    /// </summary>
    private IEnumerator tryload( IModelEntity host , Context ctx ) {
       var loader = new PrefabLoader();
-      var succ   = loader.Read( prefab , AssetLife.SceneLife );
-      while ( succ.MoveNext() ) {
+      var reading = loader.Read( prefab , AssetLife.SceneLife );
+      while ( reading.MoveNext() ) {
          yield return null;
       }
       if ( !loader.prefab ) {
@@ -387,8 +387,8 @@ public sealed class SceneAct_SetFootPrint : SceneActBase {
    /// </summary>
    private IEnumerator tryload( IModelEntity host , Context ctx ) {
       var loader = new PrefabLoader();
-      var succ   = loader.Read( prefab , AssetLife.SceneLife );
-      while ( succ.MoveNext() ) {
+      var reading = loader.Read( prefab , AssetLife.SceneLife );
+      while ( reading.MoveNext() ) {
          yield return null;
       }
       if ( !loader.prefab ) {
@@ -458,8 +458,8 @@ public sealed class SceneAct_SetScratch : SceneActBase {
 
    private IEnumerator add_scratch( IModelEntity host , Context ctx ) {
       var loader = new PrefabLoader();
-      var succ   = loader.Read( prefab , AssetLife.SceneLife );
-      while ( succ.MoveNext() ) {
+      var reading = loader.Read( prefab , AssetLife.SceneLife );
+      while ( reading.MoveNext() ) {
          yield return null;
       }
       if ( !loader.prefab ) {

@@ -57,14 +57,14 @@ namespace game.ai.scenetree
 				if(call == null) {
 					return;
 				}
-				var b = call.Func<string, string, int, bool>(RP_MAGIC_BOX, CAN_OPEN, _box.type);
+				var canOpen = call.Func<string, string, int, bool>(RP_MAGIC_BOX, CAN_OPEN, _box.type);
 				// Acts only on a change of answer, so the effect or animation fires once per
 				// transition rather than once per poll.
-				if(b == _canOpen) {
+				if(canOpen == _canOpen) {
 					return;
 				}
-				_canOpen = b;
-				if(b) {
+				_canOpen = canOpen;
+				if(canOpen) {
 					_box.rebirth.Play(_entity);
 				}else {
 					new AnimatorSetJob().SetBool(_entity, AnimatorType.IsDead, true);

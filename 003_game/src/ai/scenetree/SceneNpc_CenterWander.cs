@@ -62,32 +62,32 @@ namespace game.ai.scenetree
         {
             IModelEntity host = input.host;
             Context context = GetContext<Context>(input);
-            object obj;
-            if (!target.TryGet(host, out obj))
+            object found;
+            if (!target.TryGet(host, out found))
             {
                 GlobalLogger.Error(string.Format("No target found at {0} {1}", target.mode, target.id));
                 context.status = CompStatus.COMPLETE;
                 return;
             }
-            Vector3 vector = ((!(obj is GameObject)) ? ((IModelEntity)obj).position : ((GameObject)obj).transform.position);
+            Vector3 destination = ((!(found is GameObject)) ? ((IModelEntity)found).position : ((GameObject)found).transform.position);
             // Each axis takes its own nextRandom draw, and Lerp clamps t to 0..1. With radius 2
             // and draws 0.25 and 1, the offset is (-1, 0, 2), so the point lies in a square around
             // the target, not a circle.
-            Vector3 vector2 = new Vector3(Mathf.Lerp(0f - radius, radius, host.nextRandom), 0f, Mathf.Lerp(0f - radius, radius, host.nextRandom));
-            vector += vector2;
+            Vector3 offset = new Vector3(Mathf.Lerp(0f - radius, radius, host.nextRandom), 0f, Mathf.Lerp(0f - radius, radius, host.nextRandom));
+            destination += offset;
             // In interpolated mode no path is searched: the host is placed on the point and the
             // node completes.
             if (input.mode == ProcessMode.Quick)
             {
-                input.host.MoveTo(vector);
+                input.host.MoveTo(destination);
                 context.status = CompStatus.COMPLETE;
                 return;
             }
-            context.destiny = vector;
+            context.destiny = destination;
             PathFindContext ctx = new PathFindContext
             {
                 source = host.position,
-                destiny = vector,
+                destiny = destination,
                 radius = host.radius,
                 loopAdd = host.data.pathFindLoopAdd
             };

@@ -18,8 +18,8 @@ namespace game.ai.scenetree
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
 			DefaultContext context = GetContext<DefaultContext>(input);
-			bool flag = input.host.mode == mode;
-			context.status = ((flag == equal) ? CompStatus.COMPLETE : CompStatus.FAILURE);
+			bool inMode = input.host.mode == mode;
+			context.status = ((inMode == equal) ? CompStatus.COMPLETE : CompStatus.FAILURE);
 		}
 
 		protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)

@@ -17,10 +17,10 @@ namespace game.ai.scenetree
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
 			DefaultContext context = GetContext<DefaultContext>(input);
-			Aux_Npc aux_Npc = input.host.data as Aux_Npc;
-			if (aux_Npc != null)
+			Aux_Npc npc = input.host.data as Aux_Npc;
+			if (npc != null)
 			{
-				input.host.MoveTo(aux_Npc.birthPoint);
+				input.host.MoveTo(npc.birthPoint);
 			}
 
 			context.status = CompStatus.COMPLETE;

@@ -59,8 +59,8 @@ namespace game.ai.scenetree
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
 			Context context = GetContext<Context>(input);
-			EventArea_Dll eventArea_Dll = GameObjectUtils.InstanceIdToObject<EventArea_Dll>(area);
-			if (!eventArea_Dll)
+			EventArea_Dll eventArea = GameObjectUtils.InstanceIdToObject<EventArea_Dll>(area);
+			if (!eventArea)
 			{
 				GlobalLogger.Error($"{input.host.name}.{this} area {area} lost");
 				context.status = CompStatus.FAILURE;
@@ -72,15 +72,15 @@ namespace game.ai.scenetree
 				// node.
 				for (int i = 0; i < excludes.Length; i++)
 				{
-					NavSwitcher_Dll navSwitcher_Dll = GameObjectUtils.InstanceIdToObject<NavSwitcher_Dll>(excludes[i]);
-					if ((bool)navSwitcher_Dll)
+					NavSwitcher_Dll navSwitcher = GameObjectUtils.InstanceIdToObject<NavSwitcher_Dll>(excludes[i]);
+					if ((bool)navSwitcher)
 					{
-						context.excludes.Add(navSwitcher_Dll);
+						context.excludes.Add(navSwitcher);
 					}
 				}
 				fetch_speed(input.host, context);
 				context.runner = game.ai.runner.PatrolRuner_Area.Get();
-				context.runner.Set(input.host, context.speed).Preset(eventArea_Dll).SetExclude(context.excludes);
+				context.runner.Set(input.host, context.speed).Preset(eventArea).SetExclude(context.excludes);
 				context.runner.isOnce = true;
 				context.runner.Enter();
 				context.status = CompStatus.RUNING;

@@ -18,9 +18,9 @@ namespace game.ai.scenetree
 
 		protected override void OnStart(SceneInput input, SceneOutput output)
 		{
-			var interNpc = input.host.nearbyData;
-			if (interNpc != null) {
-				interNpc.prefab = prefab;
+			var nearbyData = input.host.nearbyData;
+			if (nearbyData != null) {
+				nearbyData.prefab = prefab;
 			}
 			GetContext<DefaultContext>(input).status = CompStatus.COMPLETE;
 		}

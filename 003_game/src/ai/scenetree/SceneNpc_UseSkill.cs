@@ -72,9 +72,9 @@ namespace game.ai.scenetree
 				context.status = CompStatus.COMPLETE;
 				return;
 			}
-			if(BridgeSkillUtils.GetOrCreateTempSkill(skill, out var re)) {
+			if(BridgeSkillUtils.GetOrCreateTempSkill(skill, out var vo)) {
 				context.status = CompStatus.RUNING;
-				context.Start(input.host, re);
+				context.Start(input.host, vo);
 			}
 			else {
 				context.status = CompStatus.FAILURE;

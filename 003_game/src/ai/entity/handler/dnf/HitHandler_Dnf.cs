@@ -405,17 +405,17 @@ namespace game.ai.entity.handler.dnf
                 {
                     var self = ctx.handler;
                     var now = ctx.now;
-                    var elapseMs = (float)(ctx.now - _time);
+                    var elapsed = (float)(ctx.now - _time);
                     const float f0 = 0.5f;
                     // The position is p0 + v0·t + ½·g·t², with t in the units of ctx.now. With
                     // v0.y = 10, g = -50 and t = 0.2, the rise is 2 − 1 = 1.
-                    var position = (_v0 * (elapseMs)) + (_gravity * (elapseMs * elapseMs * f0)) + _position;
+                    var position = (_v0 * (elapsed)) + (_gravity * (elapsed * elapsed * f0)) + _position;
                     var height = get_height(self._self);
                     if (position.y < height)
                     {
                         // Touching ground within the first 0.1 is clamped but does not end the
                         // flight, so a launch that starts at ground level still rises.
-                        if (elapseMs > 0.1f) //第一帧
+                        if (elapsed > 0.1f) //第一帧
                         {
                             set_done();
                         }
@@ -424,7 +424,7 @@ namespace game.ai.entity.handler.dnf
 
                     self.move_to(position);
 
-                    if (elapseMs > _duration)
+                    if (elapsed > _duration)
                     {
                         set_done();
                     }
@@ -497,8 +497,8 @@ namespace game.ai.entity.handler.dnf
             {
                 if (!_done)
                 {
-                    var elapseMs = (float)(ctx.now - _start);
-                    var progress = elapseMs / _duration;
+                    var elapsed = (float)(ctx.now - _start);
+                    var progress = elapsed / _duration;
                     if (progress > 1)
                     {
                         // The clamp makes the last step land exactly on the end point.

@@ -20,8 +20,8 @@ namespace game.ai.machine.condition.core
             var    bm    = model.buffMode;
             // mode is a flag mask. Any one overlapping buff flag satisfies it; not all flags are
             // needed.
-            var    bl    = (bm & mode) != 0;
-            return compare == bl;
+            var    hasBuff = (bm & mode) != 0;
+            return compare == hasBuff;
         }
     }
 }

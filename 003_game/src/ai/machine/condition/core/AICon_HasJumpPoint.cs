@@ -28,10 +28,10 @@ namespace game.ai.machine.condition.core
             {
                 return false;
             }
-            var tmp = check_jump_point(model, ctx.control.blackboard);
+            var jump = check_jump_point(model, ctx.control.blackboard);
             // True only when the latest search has flagged a changed path and a path exists.
-            var found = tmp != null && tmp.triggerChange && tmp.pathfinder != null;
-            if (found) ctx.control.blackboard.Set(AIMachineParameter.BB_JUMP_POINT, tmp.pathfinder);
+            var found = jump != null && jump.triggerChange && jump.pathfinder != null;
+            if (found) ctx.control.blackboard.Set(AIMachineParameter.BB_JUMP_POINT, jump.pathfinder);
             return found;
         }
 

@@ -18,8 +18,8 @@ namespace game.ai.machine.condition.host
             var oc = model.operation;
             // Needs both a Fire operation and its slot active. A Fire operation on an inactive
             // slot counts as not firing.
-            bool bl = oc.TryGet(OperationCode.Fire, out var oa) && oc.GetSlotActive(oa.slot);
-            return compare == bl;
+            bool isFiring = oc.TryGet(OperationCode.Fire, out var oa) && oc.GetSlotActive(oa.slot);
+            return compare == isFiring;
         }
     }
 }

@@ -19,8 +19,8 @@ namespace game.ai.machine.condition.host
             }
             // action is a bit mask. A mask of several actions matches when any one of them is
             // present in the move's io.
-            bool bl = model.operation.TryGet(OperationCode.Move, out var ov) && (ov.io & action) != 0;
-            return compare == bl;
+            bool isMoving = model.operation.TryGet(OperationCode.Move, out var ov) && (ov.io & action) != 0;
+            return compare == isMoving;
         }
     }
 }
