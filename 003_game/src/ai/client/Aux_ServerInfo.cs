@@ -64,17 +64,10 @@ namespace game.ai.client
       // Orientation snaps at once; only the position is damped.
       this.entity.orientation = this.orient;
       Vector3 current = this.entity.position;
-      float gameTickerMoveSmooth = GameTicker.moveSmooth;
-      float gameTickerMoveMaxSpeed = GameTicker.moveMaxSpeed;
-      ref Vector3 local = ref this._velocity;
-      float deltaTime = Time.deltaTime;
-      double smoothTime = (double) gameTickerMoveSmooth;
-      double maxSpeed = (double) gameTickerMoveMaxSpeed;
-      double deltaTime1 = (double) deltaTime;
-      Vector3 vector3 = Vector3.SmoothDamp(current, this.position, ref local, (float) smoothTime, (float) maxSpeed, (float) deltaTime1);
-      this.entity.MoveTo(vector3);
+      Vector3 next = Vector3.SmoothDamp(current, this.position, ref this._velocity, GameTicker.moveSmooth, GameTicker.moveMaxSpeed, Time.deltaTime);
+      this.entity.MoveTo(next);
       // The task is done once within sqrt(0.001), about 0.032 units, of the target.
-      if ((double) (vector3 - this.position).sqrMagnitude >= 1.0 / 1000.0)
+      if ((double) (next - this.position).sqrMagnitude >= 1.0 / 1000.0)
         return;
       this.done = true;
     }
@@ -245,15 +238,8 @@ namespace game.ai.client
       else if (!(this._position == Vector3.zero) && !(this._position.x <= 0.0) && !(this._position.z <= 0.0) && this._frame > 0L)
       {
         Vector3 position = this._entity.position;
-        float gameTickerMoveSmooth = GameTicker.moveSmooth;
-        float gameTickerMoveMaxSpeed = GameTicker.moveMaxSpeed;
-        ref Vector3 local = ref this._velocity;
-        float deltaTime = Time.deltaTime;
-        double smoothTime = (double) gameTickerMoveSmooth;
-        double maxSpeed = (double) gameTickerMoveMaxSpeed;
-        double deltaTime1 = (double) deltaTime;
-        Vector3 target = Vector3.SmoothDamp(position, this._position, ref local, (float) smoothTime, (float) maxSpeed, (float) deltaTime1);
-        this._entity.MoveTo(target);
+        Vector3 next = Vector3.SmoothDamp(position, this._position, ref this._velocity, GameTicker.moveSmooth, GameTicker.moveMaxSpeed, Time.deltaTime);
+        this._entity.MoveTo(next);
         this._entity.orientation = this._orientation;
       }
     }

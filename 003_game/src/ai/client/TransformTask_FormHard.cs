@@ -15,14 +15,11 @@ namespace game.ai.client {
         /// with the camera following if it is the followed target; the tenth marks the task done.
         /// </summary>
         internal override void Update(double now) {
-            int num = this.frame + 1;
-            this.frame = num;
-            if (num < 10) {
+            if (++this.frame < 10) {
                 this.entity.MoveTo(this.position);
                 this.entity.orientation = this.orient;
                 if (this.entity == SceneCenter.followTarget) {
-                    game.cam.ICameraControl camCtrl = SceneCenter.camCtrl;
-                    camCtrl.MoveTo(this.position);
+                    SceneCenter.camCtrl.MoveTo(this.position);
                 }
             } else {
                 this.done = true;
