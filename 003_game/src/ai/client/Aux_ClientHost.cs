@@ -108,7 +108,7 @@ namespace game.ai.client
     {
       this._entity = (IModelEntity) en;
       this._entity.Attach<Aux_SkillLocate>(new Aux_SkillLocate());
-      this._entity.antiHit.SetBase(4f);
+      this._entity.antiHit.SetBase(ANTI_HIT);
     }
 
     public override void Enter()
@@ -140,7 +140,7 @@ namespace game.ai.client
       // Combat ends after more than 5 seconds without EnterAttack. Safe terrain or Dead also end
       // it, and those branches fire even when not fighting, so AttackMode 0 is re-sent every tick
       // while either holds.
-      if (this._fighting && now - this._attackTime > 5.0 || (this._entity.terrain & TerrainLayer.Safe) != 0 || this._entity.mode == ActionMode.Dead)
+      if (this._fighting && now - this._attackTime > ATTACK_DURATION || (this._entity.terrain & TerrainLayer.Safe) != 0 || this._entity.mode == ActionMode.Dead)
       {
         this._fighting = false;
         new AnimatorSetJob().SetInt(this._entity, AnimatorType.AttackMode, 0);

@@ -91,7 +91,7 @@ namespace game.ai.client
     public override void SetEntity(IEntity en)
     {
       this._entity = (IModelEntity) en;
-      this._entity.antiHit.SetBase(4f);
+      this._entity.antiHit.SetBase(ANTI_HIT);
       this.assist = AssistData.defaultV;
     }
 

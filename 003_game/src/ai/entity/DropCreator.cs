@@ -270,7 +270,7 @@ namespace game.ai.entity
 
             var en = new LuaEntity
             {
-                physicStatus = (PhysicMode) 6,
+                physicStatus = PhysicMode.UseGeometry | PhysicMode.UseCollide,
                 id = _id,
                 entityType = EntityType.Drop,
                 nearbyData = setting.nearbyData,

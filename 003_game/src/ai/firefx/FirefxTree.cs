@@ -225,8 +225,8 @@ namespace game.ai.firefx
         }
 
         /// <summary>
-        /// Sums the profile's power when the Self bit is set, buff property 4 when the Buff bit is
-        /// set, and always output.hitPowerAdded.
+        /// Sums the profile's power when the Self bit is set, buff property HitPower when the Buff
+        /// bit is set, and always output.hitPowerAdded.
         /// </summary>
         private float get_power(FireFxInput input, FireFxOutput output, PunchPower power)
         {
@@ -238,7 +238,7 @@ namespace game.ai.firefx
 
             if ((powerSource & BuffPropertySource.Buff) != 0)
             {
-                ret += input.fxSource.getBuffProperty(4);
+                ret += input.fxSource.getBuffProperty((int)BuffProperty.HitPower);
             }
 
             ret += output.hitPowerAdded;
@@ -246,21 +246,22 @@ namespace game.ai.firefx
         }
 
         /// <summary>
-        /// Physic weight plus anti-hit. A nonzero buff property 9 is subtracted, a nonzero property
-        /// 10 replaces the total, and the result never drops below 1. The properties are truncated
-        /// to int first. Example: weight 3, anti-hit 2 and property 9 of 4.6 give 3 + 2 - 4 = 1.
+        /// Physic weight plus anti-hit. A nonzero buff property CutWeight is subtracted, a nonzero
+        /// property CutWeightTo replaces the total, and the result never drops below 1. The
+        /// properties are truncated to int first. Example: weight 3, anti-hit 2 and CutWeight of
+        /// 4.6 give 3 + 2 - 4 = 1.
         /// </summary>
         private static float get_weight(IModelEntity target, FireFxInput input)
         {
             float ret = target.physic.weight + target.antiHit.Get();
             IAttackSource s = input.fxSource;
-            int v = (int)s.getBuffProperty(9);
+            int v = (int)s.getBuffProperty((int)BuffProperty.CutWeight);
             if (v != 0)
             {
                 ret -= v;
             }
 
-            v = (int)s.getBuffProperty(10);
+            v = (int)s.getBuffProperty((int)BuffProperty.CutWeightTo);
             if (v != 0)
             {
                 ret = v;
@@ -403,7 +404,7 @@ namespace game.ai.firefx
 
             if ((powerSource & BuffPropertySource.Buff) != 0)
             {
-                p += input.fxSource.getBuffProperty(4);
+                p += input.fxSource.getBuffProperty((int)BuffProperty.HitPower);
             }
 
             p += output.hitPowerAdded;
@@ -415,11 +416,11 @@ namespace game.ai.firefx
             }
 
             // Mathf.Lerp clamps the random factor to [0, 1]. Example: range (2, 4) and random 0.25
-            // give 2.5; with the Buff bit and property 5 at 0.2 this becomes 3.0.
+            // give 2.5; with the Buff bit and property PushDistanceMul at 0.2 this becomes 3.0.
             float distance = Mathf.Lerp(range.x, range.y, input.host.nextRandom);
             if ((distanceSource & BuffPropertySource.Buff) != 0)
             {
-                distance *= (1 + input.fxSource.getBuffProperty(5));
+                distance *= (1 + input.fxSource.getBuffProperty((int)BuffProperty.PushDistanceMul));
             }
 
             // Chains onto any existing hitInfo and uses the same stun for both arguments. The

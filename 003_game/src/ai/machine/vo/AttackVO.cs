@@ -85,7 +85,7 @@ namespace game.ai.machine.vo
             // Other info types leave fxlist null.
             if (smode == AttackVoInfoType.FullInfo)
             {
-                bulletEliminator = source.getBuffProperty(6) > 0;
+                bulletEliminator = source.getBuffProperty((int)BuffProperty.BulletElimiator) > 0;
                   
                 var fxnames = to_stringlist(source.fxlist);
                 if (fxnames.Count == 0)
