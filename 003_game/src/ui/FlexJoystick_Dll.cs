@@ -141,15 +141,15 @@ public abstract class FlexJoystick_Dll : UIBehaviour, IPointerDownHandler, IPoin
 
         _pressPosition = localPosition;
 
-        var y = _originalPosition + _controlSize;
+        var restCenter = _originalPosition + _controlSize;
         //将UI的输入限制在我们计算的范围中
-        var deta = _pressPosition - y;
+        var deta = _pressPosition - restCenter;
 
         // With maxLocateRange 300, a press 500 to the right of the centre places the control 300
         // to the right.
         if (deta.magnitude > maxLocateRange)
         {
-            _pressPosition = y + deta.normalized * maxLocateRange;
+            _pressPosition = restCenter + deta.normalized * maxLocateRange;
         }
 
         if (_ctrlRt)

@@ -394,8 +394,8 @@ namespace game.ui
         {
             // Keys are removed after the loop because a Dictionary cannot be changed while it is
             // being enumerated.
-            using var go = new RecycleListVO<object>();
-            var list = go.list;
+            using var staleScope = new RecycleListVO<object>();
+            var staleKeys = staleScope.list;
             foreach (var data in renderHash)
             {
                 var key = data.Key;
@@ -405,7 +405,7 @@ namespace game.ui
                 {
                     item.eventHandler.RemoveListener(item_interactive_handler);
                     item.RemoveFromParent(true);
-                    list.Add(key);
+                    staleKeys.Add(key);
                 }
                 else
                 {
@@ -415,9 +415,9 @@ namespace game.ui
 
             }
 
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < staleKeys.Count; i++)
             {
-                renderHash.Remove(list[i]);
+                renderHash.Remove(staleKeys[i]);
             }
            
         }

@@ -44,11 +44,11 @@ namespace game.ui
 			if (target == null)
 				return;
 			var world = target.position;
-			var matrix = cam.World2Map(world);
+			var mapPoint = cam.World2Map(world);
 			
-			if (matrix == _offset)
+			if (mapPoint == _offset)
 				return;
-			_offset = matrix;
+			_offset = mapPoint;
 			
 			var spr = this.activeSprite;
 			if (spr)
@@ -111,10 +111,10 @@ namespace game.ui
 				var width = size.x - padding.x - padding.z;
 				var height = size.y - padding.y - padding.w;
 
-				var center1 = new Vector3(width * 0.5f, height * 0.5f);
+				var spriteCenter = new Vector3(width * 0.5f, height * 0.5f);
 				var rect = this.GetPixelAdjustedRect();
-				var center2 = rect.center;
-				screen = rotate(screen - _offset - (Vector2) center1, Vector2.zero, _cameraRot) + center2;
+				var rectCenter = rect.center;
+				screen = rotate(screen - _offset - (Vector2) spriteCenter, Vector2.zero, _cameraRot) + rectCenter;
 			}
 
 			return true;
@@ -130,16 +130,16 @@ namespace game.ui
 				var width = size.x - padding.x - padding.z;
 				var height = size.y - padding.y - padding.w;
 				
-				var center1 = new Vector3(width * 0.5f, height * 0.5f);
+				var spriteCenter = new Vector3(width * 0.5f, height * 0.5f);
 				var position = _offset;
-				var center2 = GetPixelAdjustedRect().center;
+				var rectCenter = GetPixelAdjustedRect().center;
 				// Inverse of the mesh placement: undo the rect centre, turn back by -_cameraRot,
 				// then add the sprite centre and the scroll offset.
-				var matrix = rotate(screen - center2, Vector2.zero, -_cameraRot) + (Vector2) center1;
+				var mapPoint = rotate(screen - rectCenter, Vector2.zero, -_cameraRot) + (Vector2) spriteCenter;
 
-				matrix += position;
+				mapPoint += position;
 
-				screen = matrix;
+				screen = mapPoint;
 			}
 
 			if (cam != null) {
@@ -276,11 +276,11 @@ namespace game.ui
 			var width = sprSize.x - spePadding.x - spePadding.z;
 			var height = sprSize.y - spePadding.y - spePadding.w;
 			
-			var center1 = new Vector3(width * 0.5f, height * 0.5f);
-			var position1 = (Vector3) _offset;
-			var center2 = (Vector3) ctx.rect.center;
-			position = rotate(position - center2, Vector3.zero, -_cameraRot) + center1;
-			position += position1;
+			var spriteCenter = new Vector3(width * 0.5f, height * 0.5f);
+			var offset = (Vector3) _offset;
+			var rectCenter = (Vector3) ctx.rect.center;
+			position = rotate(position - rectCenter, Vector3.zero, -_cameraRot) + spriteCenter;
+			position += offset;
 			return new Vector2(Mathf.Lerp(sprOuter.x, sprOuter.z, position.x / width),
 				Mathf.Lerp(sprOuter.y, sprOuter.w, position.y / height));
 		}
@@ -352,12 +352,12 @@ namespace game.ui
 			verts[2] = new Vector3(rect.z, rect.w);
 			verts[3] = new Vector3(rect.z, rect.y);
 
-			var center1 = new Vector3(width * 0.5f, height * 0.5f);
-			var center2 = (Vector3) _offset;
-			var center3 = (Vector3) ctx.rect.center;
+			var spriteCenter = new Vector3(width * 0.5f, height * 0.5f);
+			var offset = (Vector3) _offset;
+			var rectCenter = (Vector3) ctx.rect.center;
 
 			for (int i = 0; i < 4; i++)
-				verts[i] = rotate(verts[i] - center2 - center1 , Vector3.zero, _cameraRot) + center3;
+				verts[i] = rotate(verts[i] - offset - spriteCenter , Vector3.zero, _cameraRot) + rectCenter;
 		}
 
 		private static Vector3 rotate(Vector3 v, Vector3 c, float degree)

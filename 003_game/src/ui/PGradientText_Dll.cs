@@ -310,19 +310,19 @@ namespace game.ui {
       var rect = RectMath2F.CaculateBoundary(qs);
       //绘制线段
       for (var j = 0; j < _colorAreas.Length; j++) {
-        var array = RectMath2F.PolygenIntersect(_colorAreas[j].contours, rect);
+        var polygon = RectMath2F.PolygenIntersect(_colorAreas[j].contours, rect);
         // Fewer than three points enclose no area.
-        if (array.Length < 3) {
+        if (polygon.Length < 3) {
           continue;
         }
         var index = tofill.currentVertCount;
         //添加顶点
-        for (var k = 0; k < array.Length; k++) {
-          tofill.AddVert(CalCharVert(array[k], qs, inv, _colorAreas[j]));
+        for (var k = 0; k < polygon.Length; k++) {
+          tofill.AddVert(CalCharVert(polygon[k], qs, inv, _colorAreas[j]));
         }
 
         //生成这块区域的三角面
-        for (var n = 1; n < array.Length - 1; n++) {
+        for (var n = 1; n < polygon.Length - 1; n++) {
           tofill.AddTriangle(index, index + n, index + n + 1);
         }
       }

@@ -95,13 +95,13 @@ namespace game.ui {
     public void SetAllTogglesOff() {
       // The flag is held true while every toggle is turned off and restored afterwards, so any
       // allowSwitchOff check made during the loop sees true.
-      var allowSwitchOff1 = this._allowSwitchOff;
+      var savedAllowSwitchOff = this._allowSwitchOff;
       this._allowSwitchOff = true;
       for (var i = 0; i < this._toggles.Count; i++) {
         this._toggles[i].isOn = false;
       }
 
-      this._allowSwitchOff = allowSwitchOff1;
+      this._allowSwitchOff = savedAllowSwitchOff;
     }
 
 

@@ -371,10 +371,10 @@ namespace game.ui
             }
             // "self" becomes the empty name for FindChild. Any other name is looked up as given,
             // and null or empty detaches the trigger.
-            var j = o=="self" ? string.Empty: o;
-            var x = FindChild(j);
-            var n = x ? x.GetComponent<pure.ui.IUIClickable>() : null;
-            set_clicker(n);
+            var path = o=="self" ? string.Empty: o;
+            var child = FindChild(path);
+            var clicker = child ? child.GetComponent<pure.ui.IUIClickable>() : null;
+            set_clicker(clicker);
         }
 
         private pure.ui.IUIDragable _dragger;
@@ -425,9 +425,9 @@ namespace game.ui
                 set_dragger(null);
                 return;
             }
-            var x = FindChild(o);
-            var n = x ? x.GetComponent<pure.ui.IUIDragable>() : null;
-            set_dragger(n);
+            var child = FindChild(o);
+            var dragger = child ? child.GetComponent<pure.ui.IUIDragable>() : null;
+            set_dragger(dragger);
         }
         #endregion
 
@@ -474,9 +474,9 @@ namespace game.ui
                 set_dropper(null);
                 return;
             }
-            var x = FindChild(o);
-            var n = x ? x.GetComponent<pure.ui.IUIDropable>() : null;
-            set_dropper(n);
+            var child = FindChild(o);
+            var dropper = child ? child.GetComponent<pure.ui.IUIDropable>() : null;
+            set_dropper(dropper);
         }
 
 

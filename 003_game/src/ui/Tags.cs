@@ -294,7 +294,7 @@ namespace game.ui {
 		void ITextTag.Exit() { _field = null; }
 
 		public override string ToString() {
-			string[] array = new string[] {
+			string[] fields = new string[] {
 				"display:" + this._display,
 				"herf:" + this._href,
 				"html:" + this._data,
@@ -303,7 +303,7 @@ namespace game.ui {
 				"end:" + this._endIndex.ToString(),
 				"underline:" + this._underline.ToString()
 			};
-			return "hreftag:  " + string.Join("\n ", array);
+			return "hreftag:  " + string.Join("\n ", fields);
 		}
 	}
 

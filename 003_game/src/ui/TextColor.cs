@@ -72,14 +72,14 @@ namespace game.ui
             else if (hex.StartsWith("0x"))
                 hex = hex.Substring(2, hex.Length - 2);
 
-            if (uint.TryParse(hex, NumberStyles.HexNumber, null, out uint num))
+            if (uint.TryParse(hex, NumberStyles.HexNumber, null, out uint rgba))
             {
                 color = new Color()
                 {
-                    r = ((num & 0xff000000) >> 24) / 255f,
-                    g = ((num & 0x00ff0000) >> 16) / 255f,
-                    b = ((num & 0x0000ff00) >> 8) / 255f,
-                    a = (num & 0x000000ff) / 255f
+                    r = ((rgba & 0xff000000) >> 24) / 255f,
+                    g = ((rgba & 0x00ff0000) >> 16) / 255f,
+                    b = ((rgba & 0x0000ff00) >> 8) / 255f,
+                    a = (rgba & 0x000000ff) / 255f
                 };
                 return true;
             }
@@ -94,9 +94,9 @@ namespace game.ui
         /// </summary>
         public static string Color2Hex(Color color)
         {
-            var num = (uint) (color.r * 255f) << 24 | (uint) (color.g * 255f) << 16 |
+            var rgba = (uint) (color.r * 255f) << 24 | (uint) (color.g * 255f) << 16 |
                       (uint) (color.b * 255f) << 8 | (uint) (color.a * 255f);
-            return '#' + string.Format("{0:x8}", num);
+            return '#' + string.Format("{0:x8}", rgba);
         }
     }
 }

@@ -37,9 +37,9 @@ namespace game.ui
             if (autoSize)
             {
                 // Copies the size of the prefab's root rect onto this widget.
-                Vector2 vector2 = prefab.GetComponent<RectTransform>().rect.size;
-                rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, vector2.x);
-                rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, vector2.y);
+                Vector2 prefabSize = prefab.GetComponent<RectTransform>().rect.size;
+                rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, prefabSize.x);
+                rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, prefabSize.y);
                 _track.Add(prefab, rectTransform, DrivenTransformProperties.SizeDelta);
             }
         }

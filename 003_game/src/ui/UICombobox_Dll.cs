@@ -121,16 +121,16 @@ namespace game.ui
 
             var content = _trigger.GetContent();
             var item = _trigger.GetItemRect();
-            var h = content.rect;
+            var contentRect = content.rect;
             Rect rect = item.rect;
             // Offset of the item's bottom-left corner from the content's bottom-left corner, plus
             // the item's local position.
-            Vector2 vector2 = rect.min - h.min + (Vector2)item.localPosition;
+            Vector2 offset = rect.min - contentRect.min + (Vector2)item.localPosition;
             RectTransform template = _trigger.template;
             // Height is that offset plus rowCount rows. Offset 10, rows 30 high and rowCount 3
             // give 100. Width keeps the current width.
             template.sizeDelta =
-                new Vector2(template.sizeDelta.x, (vector2.y) + rect.height * _rowCount);
+                new Vector2(template.sizeDelta.x, (offset.y) + rect.height * _rowCount);
         }
 
         private void DrawData()

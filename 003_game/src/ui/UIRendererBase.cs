@@ -168,9 +168,9 @@ namespace game.ui {
 		/// A component that implements T but not IUIElement counts as no match.
 		/// </summary>
 		static bool tryget<T>(Component o, out IUIElement c) {
-			T temp = o.GetComponent<T>();
-			if (temp is IUIElement) {
-				c = temp as IUIElement;
+			T found = o.GetComponent<T>();
+			if (found is IUIElement) {
+				c = found as IUIElement;
 				return true;
 			}
 
@@ -264,17 +264,17 @@ namespace game.ui {
 		/// disabled Animator does not play.
 		/// </summary>
 		static void play_animation(Component o, string anim) {
-			var anim3 = o.GetComponent<Animator>();
-			if (anim3) {
-				anim3.enabled = true;
-				anim3.Play(anim);
+			var animator = o.GetComponent<Animator>();
+			if (animator) {
+				animator.enabled = true;
+				animator.Play(anim);
 			}
 		}
 
 		public void PlayAnimation(string o, string anim) {
-			RectTransform temp = FindChild(o);
-			if (temp) {
-				play_animation(temp, anim);
+			RectTransform child = FindChild(o);
+			if (child) {
+				play_animation(child, anim);
 			}
 		}
 
@@ -283,16 +283,16 @@ namespace game.ui {
 		/// turns it back on.
 		/// </summary>
 		static void stop_animation(Component o) {
-			var anim3 = o.GetComponent<Animator>();
-			if (anim3) {
-				anim3.enabled = false;
+			var animator = o.GetComponent<Animator>();
+			if (animator) {
+				animator.enabled = false;
 			}
 		}
 
 		public void StopAnimation(string o) {
-			RectTransform temp = FindChild(o);
-			if (temp) {
-				stop_animation(temp);
+			RectTransform child = FindChild(o);
+			if (child) {
+				stop_animation(child);
 			}
 		}
 
@@ -301,9 +301,9 @@ namespace game.ui {
 		/// tween and returns it.
 		/// </summary>
 		public UITween_Dll PlayTween(string o) {
-			RectTransform temp = FindChild(o);
-			if (temp) {
-				UITween_Dll timer = temp.GetComponent<UITween_Dll>();
+			RectTransform child = FindChild(o);
+			if (child) {
+				UITween_Dll timer = child.GetComponent<UITween_Dll>();
 				if (timer)
 					timer.Play();
 				return timer;
@@ -313,9 +313,9 @@ namespace game.ui {
 		}
 
 		public void StopTween(string o) {
-			RectTransform temp = FindChild(o);
-			if (temp) {
-				UITween_Dll timer = temp.GetComponent<UITween_Dll>();
+			RectTransform child = FindChild(o);
+			if (child) {
+				UITween_Dll timer = child.GetComponent<UITween_Dll>();
 				if (timer) {
 					timer.Stop();
 				}
@@ -323,9 +323,9 @@ namespace game.ui {
 		}
 
 		public void SetActive(string o, bool val) {
-			RectTransform temp = FindChild(o);
-			if (temp && temp.gameObject) {
-				GameObjectUtils.SetActive(temp.gameObject, val);
+			RectTransform child = FindChild(o);
+			if (child && child.gameObject) {
+				GameObjectUtils.SetActive(child.gameObject, val);
 			}
 		}
 
@@ -334,8 +334,8 @@ namespace game.ui {
 		/// false.
 		/// </summary>
 		public bool GetActive(string o) {
-			RectTransform temp = FindChild(o);
-			return temp && temp.gameObject.activeSelf;
+			RectTransform child = FindChild(o);
+			return child && child.gameObject.activeSelf;
 		}
 
 		protected void SetValue<T>(string o, T val) {
