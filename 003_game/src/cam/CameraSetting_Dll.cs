@@ -315,13 +315,13 @@ namespace game.cam
                 {
                     pos = pos.normalized * mag;
                 }
-                var ff = head + pos;
+                var cameraPos = head + pos;
 
                 // If the nav scene finds no valid camera position, the camera does not move on
                 // this call.
-                if (!fps_limit_position(t, ref ff, head))
+                if (!fps_limit_position(t, ref cameraPos, head))
                     return;
-                transform.position = ff;
+                transform.position = cameraPos;
                 transform.LookAt(head);
             }
 
@@ -357,11 +357,11 @@ namespace game.cam
                 {
                     pos = pos.normalized * mag;
                 }
-                var ff = head + pos;
+                var cameraPos = head + pos;
 
-                if (!fps_limit_position(t, ref ff, head))
+                if (!fps_limit_position(t, ref cameraPos, head))
                     return;
-                transform.position = ff;
+                transform.position = cameraPos;
                 transform.LookAt(head);
             }
 
@@ -392,23 +392,23 @@ namespace game.cam
                 // Keeps the camera's current direction from the target, rescaled to _backward.x,
                 // then adds the stored height.
                 var pos = transform.position - t.position;
-                var poy = pos.ToVec2().ToVec3().normalized * _backward.x;
-                poy.y += _backward.y;
+                var offset = pos.ToVec2().ToVec3().normalized * _backward.x;
+                offset.y += _backward.y;
                 var mag = data.tpsMaxDistance;
-                if (poy.magnitude > mag)
+                if (offset.magnitude > mag)
                 {
-                    poy = poy.normalized * mag;
+                    offset = offset.normalized * mag;
                 }
-                var ff = head + poy;
-                if (!fps_limit_position(t, ref ff, head))
+                var cameraPos = head + offset;
+                if (!fps_limit_position(t, ref cameraPos, head))
                     return;
                 if (tween)
                 {
                     // The Lerp runs after the limit check, so it blends the old position toward a
                     // checked goal.
-                    ff = Vector3.Lerp(transform.position, ff, data.elaticity);
+                    cameraPos = Vector3.Lerp(transform.position, cameraPos, data.elaticity);
                 }
-                transform.position = ff;
+                transform.position = cameraPos;
                 transform.LookAt(head);
             }
 

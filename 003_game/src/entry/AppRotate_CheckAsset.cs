@@ -112,13 +112,13 @@ namespace game.entry
         private static void parse_table(cache_unit cache)
         {
             var type = cache.type;
-            AssetSheet s0 = cache.current.Sheet(type);
-            AssetSheet s1 = cache.next.Sheet(type);
+            AssetSheet currentSheet = cache.current.Sheet(type);
+            AssetSheet nextSheet = cache.next.Sheet(type);
 
             // cntDone counts file assets only, so a sheet holding other entries never reaches its
             // size.
-            cache.cntTotal = s1.size;
-            foreach (Asset asset in s1)
+            cache.cntTotal = nextSheet.size;
+            foreach (Asset asset in nextSheet)
             {
                 if (!(asset is IFileAsset next))
                 {
@@ -132,7 +132,7 @@ namespace game.entry
                 var fileOk = fileInfo.Exists && fileInfo.Length == next.fileSize;
 
                 // 原资产?
-                var origin = s0.SelectOne<IFileAsset>(next.id);
+                var origin = currentSheet.SelectOne<IFileAsset>(next.id);
 
                 // skip
                 if (cache.ignore(next, origin, fileOk))

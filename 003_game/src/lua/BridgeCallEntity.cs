@@ -425,11 +425,11 @@ namespace game.lua
 
             // The controller is read before the attack is added and is used only to raise the
             // trigger.
-            var rpx = target.runtimeController;
+            var controller = target.runtimeController;
             // The attack is queued before the trigger is raised, because the trigger is a bare
             // constant and carries no attack of its own.
             target.attackCollection.Add(info);
-            rpx.GetParam().SetTrigger(AIMachineParameter.TRIGGER_AUTOSKILL);
+            controller.GetParam().SetTrigger(AIMachineParameter.TRIGGER_AUTOSKILL);
         }
 
         [pure.lua.LuaNameSpace]
@@ -562,11 +562,11 @@ namespace game.lua
         {
             var target = id_to_entity<ISceneObject>(id);
             if (target == null) return null;
-            var pxc = target as IModelEntity;
+            var model = target as IModelEntity;
             // Model entities carry dialog data as an attachment. Other scene objects are searched
             // among child components.
-            var dialog = pxc != null
-                ? pxc.GetAttach<NpcDialogData_Dll>()
+            var dialog = model != null
+                ? model.GetAttach<NpcDialogData_Dll>()
                 : target.GetComponentInChildren<NpcDialogData_Dll>();
             return dialog == null ? null : dialog.GetData();
         }

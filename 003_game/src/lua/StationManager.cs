@@ -131,16 +131,16 @@ namespace game.lua
             // the smallest squared distance to the entity. For example, candidates at squared
             // distances 25 and 9 give the second one. Results can differ between calls because the
             // points are random.
-            foreach (var i in stationList)
+            foreach (var station in stationList)
             {
-                if (HasStationRecord(i.stationId))
+                if (HasStationRecord(station.stationId))
                 {
                     res = true;
-                    var tp = i.random_position();
-                    var tmp = (tp - target).sqrMagnitude;
-                    if (tmp < dist)
+                    var tp = station.random_position();
+                    var sqrDist = (tp - target).sqrMagnitude;
+                    if (sqrDist < dist)
                     {
-                        dist = tmp;
+                        dist = sqrDist;
                         pos = tp;
                     }
                 }
@@ -153,10 +153,10 @@ namespace game.lua
         static NpcFuncStation_Dll find(int id)
         {
             // A linear scan that returns the first station with this id in set enumeration order.
-            foreach (var i in stationList)
+            foreach (var station in stationList)
             {
-                if (i.stationId == id)
-                    return i;
+                if (station.stationId == id)
+                    return station;
             }
 
             return null;

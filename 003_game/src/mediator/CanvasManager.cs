@@ -65,24 +65,24 @@ namespace game.mediator {
         /// </summary>
         public static void UpdateLayer(Layer blocker) {
             if (groups == null) return;
-            var flag = blocker == null;
+            var enable = blocker == null;
             for (int i = 0, c = groups.Length; i < c; i++) {
                 var group = groups[i];
                 // The scene group is never toggled.
                 if (group.isSceneUI) continue;
                 for (int k = 0, size = group.numChildren; k < size; k++) {
                     var child = group.GetChildAt(k);
-                    if (child == blocker) flag = true;
+                    if (child == blocker) enable = true;
                     // A missing child is logged and left in its previous state.
                     if (child == null) {
                         pure.utils.debug.GlobalLogger.Error($"{k} at {group.name} lost");
                         continue;
                     }
-                    child.enabled = flag;
+                    child.enabled = enable;
                 }
 
                 // A group takes the state of its last child.
-                group.enabled = flag;
+                group.enabled = enable;
             }
         }
 

@@ -546,7 +546,7 @@ namespace game.mediator
 
         private IEnumerator hide_process(object obj)
         {
-            do_hide_0(obj);
+            do_hide_before_fade(obj);
             if (can_fade_out() && contains_fade(UIAnimation_Dll.Mode.Hide))
             {
                 fading = true;
@@ -559,18 +559,18 @@ namespace game.mediator
             // Un-culling here means a view that was paused and then hidden is parked with its
             // renderers drawable again.
             stop_cull();
-            do_hide_1(obj);
+            do_hide_after_fade(obj);
             _fading = null;
         }
 
-        private void do_hide_0(object obj)
+        private void do_hide_before_fade(object obj)
         {
             comp_on_hide(obj, ShowHidePhase.BeforeFade);
             _status = MediatorStatus.UnActive;
             invoke_event(MediatorEventType.OnHide);
         }
 
-        private void do_hide_1(object obj)
+        private void do_hide_after_fade(object obj)
         {
             comp_on_hide(obj, ShowHidePhase.AfterFade);
             // If a component's AfterFade callback has already brought the mediator back to Active,
@@ -1036,17 +1036,17 @@ namespace game.mediator
             }
         }
 
-        private string _me;
+        private string _path;
 
         public override string ToString()
         {
             // Cached on first use as a dotted path from the top parent, for example "Bag.Items".
-            if (string.IsNullOrEmpty(_me))
+            if (string.IsNullOrEmpty(_path))
             {
-                _me = parent != null ? parent?.ToString() + "." + name : name;
+                _path = parent != null ? parent?.ToString() + "." + name : name;
             }
 
-            return _me;
+            return _path;
         }
 
         protected MediatorCore()

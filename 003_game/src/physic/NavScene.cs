@@ -575,10 +575,10 @@ namespace game.physic
             {
                 PhysicTransfer.to_agents(entityList[i], ref agent_stream[i], translate, ref world_to_local);
             }
-            int num = entityList.Count;
-            for(int i = num;i < cnt; i++)
+            int entityCount = entityList.Count;
+            for(int i = entityCount;i < cnt; i++)
             {
-                PhysicTransfer.to_wall(walls[i - num], ref agent_stream[i]);
+                PhysicTransfer.to_wall(walls[i - entityCount], ref agent_stream[i]);
             }
             for (int i = 0; i < bullet_cnt; i++)
             {
@@ -635,22 +635,22 @@ namespace game.physic
                             // Layout: an int path count, then one block per path with jumpId,
                             // type, srcLayer, dstLayer, a point count and that many points.
                             var stream = new UnSafeByteReaderStruct(bptr, 0, cap);
-                            var cnt2 = stream.ReadInt();
-                            path = new NavCppPath[cnt2];
-                            for (int i = 0; i < cnt2; i++)
+                            var pathCount = stream.ReadInt();
+                            path = new NavCppPath[pathCount];
+                            for (int i = 0; i < pathCount; i++)
                             {
-                                var stream2 = stream.ReadStruct();
+                                var pathStream = stream.ReadStruct();
                                 var cpp_path = new NavCppPath();
-                                cpp_path.jumpId = stream2.ReadInt();
-                                cpp_path.type = stream2.ReadInt();
-                                cpp_path.srcLayer = stream2.ReadShort();
-                                cpp_path.dstLayer = stream2.ReadShort();
-                                var node_cnt = stream2.ReadInt();
+                                cpp_path.jumpId = pathStream.ReadInt();
+                                cpp_path.type = pathStream.ReadInt();
+                                cpp_path.srcLayer = pathStream.ReadShort();
+                                cpp_path.dstLayer = pathStream.ReadShort();
+                                var node_cnt = pathStream.ReadInt();
                                 cpp_path.paths = new PathPoint[node_cnt];
                                 for (int z = 0; z < node_cnt; z++)
                                 {
                                     PathPoint pp = new PathPoint();
-                                    pp.Read(ref stream2);
+                                    pp.Read(ref pathStream);
                                     cpp_path.paths[z] = pp;
                                 }
                                 path[i] = cpp_path;

@@ -836,9 +836,9 @@ namespace game.physic
             using(new Locker(this))
             {
                 if (_ptr == IntPtr.Zero) return 0;
-                tile_info val = get_info();
+                tile_info info = get_info();
                 // The index is row-major, r * col + c. With 10 columns, r 2 and c 3 give 23.
-                int i = r * val.col + c;
+                int i = r * info.col + c;
 
                 return NavDll.tile_rolecount(_ptr, i);
             }
@@ -854,8 +854,8 @@ namespace game.physic
             using(new Locker(this))
             {
                 if (_ptr == IntPtr.Zero) return;
-                tile_info val = get_info();
-                int index = r * val.col + c;
+                tile_info info = get_info();
+                int index = r * info.col + c;
                 fixed (byte* buf = bmap.buffer)
                 {
                     long* buffer = (long*) buf;
@@ -864,8 +864,8 @@ namespace game.physic
                         return;
                     for (int i = 0; i < size; i += 1)
                     {
-                        var val2 = EntityManager.Find<pure.stateMachine.IEntity>(buffer[i]);
-                        if (val2 is T x)
+                        var found = EntityManager.Find<pure.stateMachine.IEntity>(buffer[i]);
+                        if (found is T x)
                             to.Add(x);
                     }
                 }

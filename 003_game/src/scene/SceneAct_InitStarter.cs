@@ -68,7 +68,7 @@ namespace game.scene
 			var list = new List<IAwaker>();
 			var total = 0;
 			// total counts pooled prefabs plus awakers before any work starts, so each batch
-			// reports s as a fraction of the whole.
+			// reports done as a fraction of the whole.
 			if (is_valid(scene, SceneStartContent.Pooling))
 			{
 				total += starter!.pooling.Length;
@@ -91,8 +91,8 @@ namespace game.scene
 				
 			}
 			total += list.Count;
-			var s = 0;
-			var c = 0;
+			var done = 0;
+			var sinceYield = 0;
 			if (is_valid(scene, SceneStartContent.Pooling))
 			{
 				var step = initPoolStep;
@@ -100,7 +100,7 @@ namespace game.scene
 				for (var i = 0; i < pooling.Length; i++)
 				{
 					var go = pooling[i];
-					s++;
+					done++;
 					if (go)
 					{
 						// Clamped to 1..3 copies. For example, poolSize 0 gives 1 and poolSize 8
@@ -112,18 +112,18 @@ namespace game.scene
 					{
 						GlobalLogger.Error($"{starter.name} pooling list lost at {i}");
 					}
-					// c++ > step yields after step+2 items; step 3 yields every 5. c carries over
+					// sinceYield++ > step yields after step+2 items; step 3 yields every 5. sinceYield carries over
 					// into the awaker loop.
-					if (c++ > step)
+					if (sinceYield++ > step)
 					{
-						c = 0;
-						slot.progress = s / (float)total;
+						sinceYield = 0;
+						slot.progress = done / (float)total;
 						ld.Update();
 						yield return null;
 					}
 				}
 			}
-			slot.progress = total > 0 ? s / (float)total : 1;
+			slot.progress = total > 0 ? done / (float)total : 1;
 			ld.Update();
 			if (requireHost)
 			{
@@ -145,7 +145,7 @@ namespace game.scene
 				// The camera is moved to the follow target once both exist.
 				SceneCenter.camCtrl.MoveTo(SceneCenter.followTarget);
 			}
-			var step1 = initNpcStep;
+			var npcStep = initNpcStep;
 			for (var i = 0; i < list.Count; i++)
 			{
 				var awake = list[i];
@@ -157,13 +157,13 @@ namespace game.scene
 				{
 					awake.OnSceneStart();
 				}
-				s++;
+				done++;
 				// Same batching rule as pooling but with initNpcStep. Null entries are logged yet
-				// still counted in s.
-				if (c++ > step1)
+				// still counted in done.
+				if (sinceYield++ > npcStep)
 				{
-					c = 0;
-					slot.progress = s / (float)total;
+					sinceYield = 0;
+					slot.progress = done / (float)total;
 					ld.Update();
 					yield return null;
 				}

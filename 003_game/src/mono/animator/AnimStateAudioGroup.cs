@@ -185,14 +185,14 @@ namespace game.mono.animator
             {
                 return animGo.GetComponent<AudioSource>();
             }
-            using (var v1 = new RecycleListVO<AudioSource>())
+            using (var sourceScope = new RecycleListVO<AudioSource>())
             {
-                var v1s = v1.list;
-                animGo.GetComponentsInChildren(v1s);
+                var sources = sourceScope.list;
+                animGo.GetComponentsInChildren(sources);
                 AudioSource target = null;
-                for (var i = 0; i < v1s.Count; i++)
+                for (var i = 0; i < sources.Count; i++)
                 {
-                    var su = v1s[i];
+                    var su = sources[i];
                     // Temporary sources are skipped, so a named lookup cannot pick one.
                     if (su.name == TEMP_SOURCE)
                         continue;

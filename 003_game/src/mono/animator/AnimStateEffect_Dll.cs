@@ -23,18 +23,18 @@ namespace game.mono.animator
             _running = true;
             if (attachToBody)
             {
-                using (var v1 = new RecycleListVO<FbxBone_Dll>())
+                using (var boneScope = new RecycleListVO<FbxBone_Dll>())
                 {
-                    var v1s = v1.list;
+                    var bones = boneScope.list;
                     // The pooled list is returned at the end of the using block. Only the matching
                     // bone is kept.
-                    animator.GetComponentsInChildren(v1s);
-                    for (var i = 0; i < v1s.Count; i++)
+                    animator.GetComponentsInChildren(bones);
+                    for (var i = 0; i < bones.Count; i++)
                     {
                         // Matches the first bone whose GameObject name equals boneName.
-                        if (v1s[i].name == boneName)
+                        if (bones[i].name == boneName)
                         {
-                            _bone = v1s[i];
+                            _bone = bones[i];
                             break;
                         }
                     }

@@ -50,7 +50,7 @@ namespace game.mono.area
         private bool _inCam;
         private Bounds _box;
         private bool _boxOk;
-        private Vector2[] _vector2S;
+        private Vector2[] _contours2D;
 
         /// <summary>
         /// Computed on first use and then kept, so contours changed afterwards are not picked up.
@@ -113,12 +113,12 @@ namespace game.mono.area
         {
             // Cheap rect rejection before the per-triangle test.
             if (!bounds.Contains(p.ToVec2())) return false;
-            if (_vector2S == null)
+            if (_contours2D == null)
             {
-                _vector2S = new Vector2[contours.Length];
-                for (var i = 0; i < _vector2S.Length; i++)
+                _contours2D = new Vector2[contours.Length];
+                for (var i = 0; i < _contours2D.Length; i++)
                 {
-                    _vector2S[i] = contours[i].ToVec2();
+                    _contours2D[i] = contours[i].ToVec2();
                 }
             }
             for (var i = 0; i < triangles.Length; i++)
@@ -279,19 +279,19 @@ namespace game.mono.area
 
         public Vector3[] Expend(float width)
         {
-            using (var v1 = new RecycleListVO<Vector3>())
-            using (var v2 = new RecycleListVO<Vector3>())
+            using (var contourScope = new RecycleListVO<Vector3>())
+            using (var expandedScope = new RecycleListVO<Vector3>())
             {
-                var v1s = v1.list;
-                var v2s = v2.list;
+                var contour = contourScope.list;
+                var expanded = expandedScope.list;
                 for (var i = 0; i < contours.Length; i++)
                 {
-                    v1s.Add(contours[i].ToVec());
+                    contour.Add(contours[i].ToVec());
                 }
-                PolygenUtils.Expend(v1s, v2s, width);
+                PolygenUtils.Expend(contour, expanded, width);
                 // ToArray copies the result out before the pooled lists are returned at the end of
                 // the using block.
-                return v2s.ToArray();
+                return expanded.ToArray();
             }
         }
     }

@@ -127,8 +127,8 @@ namespace game.mono.avatar
         private void pack(IRectPack pack, IList<Material> materials)
         {
             var size = materials.Count;
-            using var using_var_1 = new RecycleListVO<int>();
-            var       properties  = using_var_1.list;
+            using var propertiesScope = new RecycleListVO<int>();
+            var       properties  = propertiesScope.list;
             for (var i = 0; i < materials.Count; i++)
             {
                 collect_info(i, materials[i], properties);

@@ -205,8 +205,8 @@ namespace game.mono.avatar
         private unsafe void batch()
         {
             
-            using var using_var_1 = new RecycleListVO<Material>();
-            var       mats        = using_var_1.list;
+            using var matsScope = new RecycleListVO<Material>();
+            var       mats        = matsScope.list;
             // A single unit is used directly, without copying its mesh or material.
             if (s_units.Count == 1)
             {

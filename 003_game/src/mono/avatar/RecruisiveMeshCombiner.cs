@@ -30,11 +30,11 @@ namespace game.mono.avatar
         {
             // Puts the main-bone part first, so its materials lead the material list.
             AvatarInfo_Dll.Sort(avatars);
-            using var u1 = new RecycleListVO<AvatarCombineInfo>();
-            using var u2 = new RecycleListVO<Mesh>();
-            using var u3 = new RecycleListVO<Material>();
-            var       infos      = u1.list;
-            var       materials  = u3.list;
+            using var infosScope = new RecycleListVO<AvatarCombineInfo>();
+            using var meshesScope = new RecycleListVO<Mesh>();
+            using var materialsScope = new RecycleListVO<Material>();
+            var       infos      = infosScope.list;
+            var       materials  = materialsScope.list;
             foreach (var t in avatars)
             {
                 if (!t.avatar) continue;
@@ -70,11 +70,11 @@ namespace game.mono.avatar
             }
 
             if (materials.Count == 0) return;
-            var meshes       = u2.list;
+            var meshes       = meshesScope.list;
             foreach (var mat in materials)
             {
-                using var u = new RecycleListVO<CombineInstance>();
-                var ins     = u.list;
+                using var instancesScope = new RecycleListVO<CombineInstance>();
+                var ins     = instancesScope.list;
                 foreach (var info in infos)
                 {
                     var avatar = info.avatar;

@@ -171,8 +171,8 @@ namespace game.mono.data
           break;
         // Falls back to assignOrient when the dropper can no longer be found.
         case DropRotateMode.Thrower:
-          var en2 = EntityManager.Find<IModelEntity>(source.dropper);
-          orient = en2 != null ? en2.orientation : assignOrient;
+          var dropper = EntityManager.Find<IModelEntity>(source.dropper);
+          orient = dropper != null ? dropper.orientation : assignOrient;
           break;
         default:
           throw new ArgumentOutOfRangeException();

@@ -178,9 +178,9 @@ namespace game.mono.mono
             public override bool UpdateNow(double now, IModelEntity host)
             {
                 // Shown only while the host is within the style's range of the region.
-                var flag = this._style.range.InRange(host.position, entity.position);
-                active = flag;
-                return flag;
+                var inRange = this._style.range.InRange(host.position, entity.position);
+                active = inRange;
+                return inRange;
             }
         }
 

@@ -149,12 +149,12 @@ namespace game.mono.mono
             // Moves the entity to a random spot in the entrance's range and turns it to the
             // entrance's Y rotation, but only when the id matches. A matching call removes all
             // delayEnter listeners.
-            void mf(long a, Teleport_Dll c)
+            void move_if_match(long id, Teleport_Dll entrance)
             {
-                if (a == entranceId)
+                if (id == entranceId)
                 {
-                    en.MoveTo(c.RandomPosition());
-                    en.orientation = c.transform.eulerAngles.y;
+                    en.MoveTo(entrance.RandomPosition());
+                    en.orientation = entrance.transform.eulerAngles.y;
                     delayEnter.RemoveAllListeners();
                 }
             }
@@ -162,11 +162,11 @@ namespace game.mono.mono
 
             if (tryfind_entrance(entranceId, out var tele))
             {
-                mf(entranceId, tele);
+                move_if_match(entranceId, tele);
                 return;
             }
 
-            delayEnter.AddListener(mf);
+            delayEnter.AddListener(move_if_match);
         }
 
         [ComponentGUID]

@@ -101,9 +101,9 @@ namespace game.mono.data.npc
             
             public override bool UpdateNow(double now, IModelEntity host)
             {
-                var flag = _style.range.InRange(host.position ,  entity.position);
-                active = flag;
-                return flag;
+                var inRange = _style.range.InRange(host.position ,  entity.position);
+                active = inRange;
+                return inRange;
             }
         }
         
