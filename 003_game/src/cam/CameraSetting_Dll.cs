@@ -111,17 +111,16 @@ namespace game.cam
                 }
                 // The scene distance ratio is clamped to 0.5..5. A ratio of 3 puts the camera
                 // three times data.backward from the look point.
-                var distanceRatio = SceneCenter.cameraDistanceRatio;
-                var val1 = distanceRatio;
-                if (val1 < 0.5f)
+                var ratio = SceneCenter.cameraDistanceRatio;
+                if (ratio < 0.5f)
                 {
-                    val1 = 0.5f;
+                    ratio = 0.5f;
                 }
-                else if (val1 > 5.0f)
+                else if (ratio > 5.0f)
                 {
-                    val1 = 5.0f;
+                    ratio = 5.0f;
                 }
-                var backoffset = _data.backward * val1;
+                var backoffset = _data.backward * ratio;
                 var pos = smoothLook + backoffset;
                 _transform.position = pos;
                 _transform.LookAt(smoothLook);
@@ -129,11 +128,11 @@ namespace game.cam
 
                 // The far plane grows with the ratio but never drops below data.farClipPlane: a
                 // ratio of 0.5 keeps it at 1x, a ratio of 2 doubles it.
-                if (val1 < 1)
+                if (ratio < 1)
                 {
-                    val1 = 1;
+                    ratio = 1;
                 }
-                var farClipPlane = _data.farClipPlane * val1;
+                var farClipPlane = _data.farClipPlane * ratio;
                 // The clip plane is written only on a real change, not every frame.
                 if (Mathf.Abs(farClipPlane - _cam.farClipPlane) > 0.001f)
                 {
@@ -158,8 +157,7 @@ namespace game.cam
             public void MoveTo(Vector3 pos)
             {
                 _lookat = pos + _data.offset;
-                var ety = _lookat + _data.backward;
-                _transform.position = ety;
+                _transform.position = _lookat + _data.backward;
             }
         }
 
@@ -220,8 +218,7 @@ namespace game.cam
                     return;
                 }
                 var yaw = e.orientation;
-                var qdat = Quaternion.Euler(new Vector3(_pitch, yaw, 0));
-                transform.rotation = qdat;
+                transform.rotation = Quaternion.Euler(new Vector3(_pitch, yaw, 0));
                 transform.position = e.position + data.fpsOffset.Rotate(yaw);
             }
 
@@ -385,8 +382,7 @@ namespace game.cam
                     var backward = new Vector2(-data.backward.z, data.backward.y);
                     // restoreElaticity is the Lerp fraction per moving call: 0.1 closes a tenth of
                     // the gap each time.
-                    var er = Vector2.Lerp(_backward, backward, data.restoreElaticity);
-                    _backward = er;
+                    _backward = Vector2.Lerp(_backward, backward, data.restoreElaticity);
                 }
 
                 // Keeps the camera's current direction from the target, rescaled to _backward.x,

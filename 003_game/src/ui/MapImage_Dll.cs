@@ -131,13 +131,12 @@ namespace game.ui
 				var height = size.y - padding.y - padding.w;
 				
 				var spriteCenter = new Vector3(width * 0.5f, height * 0.5f);
-				var position = _offset;
 				var rectCenter = GetPixelAdjustedRect().center;
 				// Inverse of the mesh placement: undo the rect centre, turn back by -_cameraRot,
 				// then add the sprite centre and the scroll offset.
 				var mapPoint = rotate(screen - rectCenter, Vector2.zero, -_cameraRot) + (Vector2) spriteCenter;
 
-				mapPoint += position;
+				mapPoint += _offset;
 
 				screen = mapPoint;
 			}

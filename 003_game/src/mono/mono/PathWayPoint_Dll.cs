@@ -130,8 +130,7 @@ namespace game.mono.mono
             {
                 // With segment 100 this gives 101 samples at t = 0, 0.01, ... 1.0, so both ends
                 // are included.
-                var pp = interpolator.Interpolate(((float)i / segment));
-                path[i] = pp;
+                path[i] = interpolator.Interpolate(((float)i / segment));
             }
             return path;
         }
