@@ -162,7 +162,7 @@ namespace game.entry {
                     while(!isDone) {
                         // The bar gives no real progress. It cycles over five seconds, so 7.2 s
                         // elapsed shows 2.2 of 5.
-                        var value = Mathf.Repeat((Time.unscaledTime-start),5);
+                        var value = Mathf.Repeat((Time.unscaledTime-start),duration);
                         bar.SetProgress(value,duration);
                         yield return null;
                     }

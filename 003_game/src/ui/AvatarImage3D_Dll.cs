@@ -143,7 +143,7 @@ namespace game.ui
             if(!this._root)
                 this._root=new GameObject{name="__AVATAR_ROOT_$" + name + "__",hideFlags = HideFlags.DontSave|HideFlags.NotEditable};
             this._root.transform.SetParent(canvas.space);
-            this._root.layer = 5;//UILayer
+            this._root.layer = pure.physic.LayerType.UI;
             this._root.transform.localPosition = Vector3.zero;
             this._root.transform.localRotation = Quaternion.Euler(0, this.orientation, 0);
             

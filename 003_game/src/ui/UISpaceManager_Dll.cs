@@ -65,7 +65,7 @@ namespace game.ui
                 // Draws after the canvas camera, sees only layer 23 and clears depth only, so the
                 // 3D content lands over the UI already drawn.
                 _renderCamera.depth = _canvasCamera.depth + 1;
-                _renderCamera.cullingMask = 1 << 23;
+                _renderCamera.cullingMask = 1 << pure.physic.LayerType.UISpace;
                 _renderCamera.clearFlags = CameraClearFlags.Depth;
             }
 
@@ -74,7 +74,7 @@ namespace game.ui
                 var aboveGo = new GameObject("Above UI Camera");
                 _aboveCamera = aboveGo.AddComponent<Camera>();
                 // Layer 24 only, with a depth-only clear, parented under the alternative space.
-                _aboveCamera.cullingMask = 1 << 24;
+                _aboveCamera.cullingMask = 1 << pure.physic.LayerType.UIAboveSpace;
                 _aboveCamera.clearFlags = CameraClearFlags.Depth;
                 aboveGo.transform.SetParent(_alternativeSpace, true);
             }

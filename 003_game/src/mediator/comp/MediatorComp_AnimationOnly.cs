@@ -39,7 +39,7 @@ namespace game.mediator.comp
     public override void OnShow(object obj, object position, ShowHidePhase phase)
     {
       if (phase != showPhase) { return; }
-      CoroutineTask.StartCoroutine(_anim, play_animation(), (LifeMode)1);
+      CoroutineTask.StartCoroutine(_anim, play_animation(), LifeMode.SceneLife);
     }
 
     private IEnumerator play_animation()

@@ -118,8 +118,8 @@ namespace game.mediator.comp
     /// <param name="phase"></param>
     public override void OnHide(object obj, ShowHidePhase phase)
     {
-      // Acts only on hide phase 0, whatever hidePhase is set to.
-      if (phase != 0) { return; }
+      // Acts only on the BeforeFade phase, whatever hidePhase is set to.
+      if (phase != ShowHidePhase.BeforeFade) { return; }
       // Zero after an outside-touch close, so the exception timing check in other panels does not
       // match.
       _manual_close_time = _manual_close ? Time.unscaledTime : 0;
