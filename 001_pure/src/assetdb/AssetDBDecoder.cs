@@ -44,10 +44,10 @@ namespace pure.assetdb
 		{
 
 			var sign = stream.ReadUint();
-			if (sign == 2874143930u)
+			if (sign == AssetDB.MAGIC_CODE)
 			{
 				var ver = stream.ReadInt();
-				if (ver == 3)
+				if (ver == AssetDBDecoderV3.VERSION)
 				{
 					var dec = new AssetDBDecoderV3(_db, _types);
 					dec.Decode(stream);

@@ -107,7 +107,7 @@ namespace pure.assetdb
 
             // Anything that is not this catalog format is rejected before any field is trusted.
             uint magic = source.ReadUint();
-            if (magic != 2874143930u)
+            if (magic != AssetDB.MAGIC_CODE)
             {
                 throw new Exception(string.Format("{0} is bad", magic));
             }

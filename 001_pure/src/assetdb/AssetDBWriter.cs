@@ -46,7 +46,7 @@ namespace pure.assetdb
                     dataWriter.Reserve(_db.bufferSize.strings);
                 }
 
-                finalWriter.WriteUint(2874143930u);
+                finalWriter.WriteUint(AssetDB.MAGIC_CODE);
                 finalWriter.WriteInt(AssetDBDecoderV3.VERSION);
                 finalWriter.WriteLong(_db.versionCode);
 

@@ -420,7 +420,7 @@ namespace pure.utils.task
             {
                 s_pool = memory.GameObjectUtils.longLiveObject.AddComponent<MonoThreadTaskArray>();
 
-                s_pool.Work(7);
+                s_pool.Work(THREAD_COUNT);
 
                 isRunning = true;
             }
