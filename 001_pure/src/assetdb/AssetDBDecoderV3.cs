@@ -124,24 +124,24 @@ namespace pure.assetdb
             AssetReadContext ctx = new AssetReadContext();
             read_context(ctx, source);
 
-            IByteReader tr = ctx.datas;
-            while (tr.byteAvailable > 0)
+            IByteReader sheets = ctx.datas;
+            while (sheets.byteAvailable > 0)
             {
                 // Every sheet is framed as a child, so a sheet the filter rejects is skipped whole
                 // without parsing its assets.
-                IByteReader tc = tr.ReadChild(); /* asset sheet */
-                AssetType type = (AssetType) tc.ReadInt();
+                IByteReader sheet = sheets.ReadChild(); /* asset sheet */
+                AssetType type = (AssetType) sheet.ReadInt();
                 if (ok_read(type))
                 {
                     // The count only reserves capacity; the loop below reads assets until the
                     // sheet block is empty.
-                    int count = tc.ReadInt();
+                    int count = sheet.ReadInt();
                     _db.Sheet(type).Reserve(count);
-                    while (tc.byteAvailable > 0)
+                    while (sheet.byteAvailable > 0)
                     {
                         // Each asset is its own child, so an asset of an unknown type is skipped
                         // without desyncing the stream.
-                        IByteReader child = tc.ReadChild();
+                        IByteReader child = sheet.ReadChild();
                         AssetType    assetType = (AssetType) child.ReadInt();
                         ctx.ba = child;
                         // Null for types the factory does not know; those assets are dropped.

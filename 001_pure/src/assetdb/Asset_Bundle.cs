@@ -159,10 +159,10 @@ namespace pure.assetdb
                 return;
             }
 
-            var lambers = new Asset_Bundle[dependencies.Length];
+            var resolved = new Asset_Bundle[dependencies.Length];
             var sheet = db.Sheet(AssetType.Bundle);
-            var itr = 0;
-            for (int i = 0; i < lambers.Length; i++)
+            var resolvedCount = 0;
+            for (int i = 0; i < resolved.Length; i++)
             {
                 var implicitBundle = sheet.SelectOne<Asset_Bundle>(dependencies[i]);
                 if (implicitBundle == null)
@@ -175,22 +175,22 @@ namespace pure.assetdb
                 }
                 else
                 {
-                    lambers[itr++] = implicitBundle;
+                    resolved[resolvedCount++] = implicitBundle;
                 }
             }
 
-            if (itr == 0)
+            if (resolvedCount == 0)
             {
-                lambers = ZeroBuffer<Asset_Bundle>.Buffer;
+                resolved = ZeroBuffer<Asset_Bundle>.Buffer;
             }
-            else if (lambers.Length != itr)
+            else if (resolved.Length != resolvedCount)
             {
-                var trim = new Asset_Bundle[itr];
-                System.Array.Copy(lambers, trim, itr);
-                lambers = trim;
+                var trim = new Asset_Bundle[resolvedCount];
+                System.Array.Copy(resolved, trim, resolvedCount);
+                resolved = trim;
             }
 
-            _depends = lambers;
+            _depends = resolved;
         }
 
         /// <summary>

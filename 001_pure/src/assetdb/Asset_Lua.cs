@@ -62,19 +62,19 @@ namespace pure.assetdb
 				var offset = strRaw.ReadInt();
 				var size = strRaw.ReadInt();
 				var fullsize = strRaw.ReadInt();
-				FilePage s = new FilePage
+				FilePage page = new FilePage
 				{
 					offset = offset,
 					size = size,
 					fullsize = fullsize,
 				};
-				_pages.Add(hash_value, s);
+				_pages.Add(hash_value, page);
 			}
 			// The pack file is itself a Lua sheet entry. Its hash is appended to form the cached
 			// name, e.g. "lua.bytes" gives "lua.bytes.<hash>".
-			var lp = db.Sheet(AssetType.Lua);
-			var la = lp.SelectOne<Asset_Lua>(_packfile);
-			_bunker = string.Format("{0}.{1}",_packfile,la.hashCode);
+			var luaSheet = db.Sheet(AssetType.Lua);
+			var packAsset = luaSheet.SelectOne<Asset_Lua>(_packfile);
+			_bunker = string.Format("{0}.{1}",_packfile,packAsset.hashCode);
 		}
 
 		/// <summary>
@@ -96,9 +96,9 @@ namespace pure.assetdb
 			var bs = ByteArrayTools.UnZip(req.asset);
 			ParseBytes(bs);
             
-			var lp = db.Sheet(AssetType.Lua);
-			var la = lp.SelectOne<Asset_Lua>(_packfile);
-			req = Req_Bytes.From(la);
+			var luaSheet = db.Sheet(AssetType.Lua);
+			var packAsset = luaSheet.SelectOne<Asset_Lua>(_packfile);
+			req = Req_Bytes.From(packAsset);
 			req = AssetDB.loader.Load(req, true);
 			while (!req.isDone)
 				yield return null;

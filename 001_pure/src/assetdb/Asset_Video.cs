@@ -63,22 +63,22 @@ namespace pure.assetdb
 		private string play_url()
 		{
 			if (!string.IsNullOrEmpty(_playuri)) return _playuri;
-			var r = pure.utils.fileTools.FileTools.streamAssetAssetsPath;
-			var p = pure.utils.fileTools.FileTools.persistentCachePath;
+			var streamingRoot = pure.utils.fileTools.FileTools.streamAssetAssetsPath;
+			var persistentRoot = pure.utils.fileTools.FileTools.persistentCachePath;
 			if (storge != AssetStorge.Stream)
 			{
-				_playuri = string.Format("{0}/{1}.{2}", p, file, hashCode);
+				_playuri = string.Format("{0}/{1}.{2}", persistentRoot, file, hashCode);
 				return _playuri;
 			}
 
-			var loc = p + "/" + file;
+			var loc = persistentRoot + "/" + file;
 			if (File.Exists(loc))
 			{
 				_playuri = loc;
 				return _playuri;
 			}
 
-			if (pure.cpp.CppFileTools.CopyStreamToPersistent(r, p, file))
+			if (pure.cpp.CppFileTools.CopyStreamToPersistent(streamingRoot, persistentRoot, file))
 			{
 				_playuri = loc;
 				return _playuri;

@@ -131,13 +131,13 @@ namespace pure.assetdb
 
             while (true)
             {
-                var res = true;
+                var allDone = true;
                 for (int i = 0, count = tasks.Count; i < count; i++)
                 {
-                    if (tasks[i].isDone == false) res = false;
+                    if (tasks[i].isDone == false) allDone = false;
                 }
 
-                if (res) break;
+                if (allDone) break;
                 yield return null;
             }
 

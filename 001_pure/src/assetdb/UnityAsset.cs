@@ -239,9 +239,9 @@ namespace pure.assetdb
                     // Cleared so that a later Dispose does not cancel a finished coroutine.
                     _coroutine = null;
 
-                    var o = (T)req.asset;
+                    var loaded = (T)req.asset;
 
-                    if (!o)
+                    if (!loaded)
                     {
                         report_error();
 
@@ -249,7 +249,7 @@ namespace pure.assetdb
                     }
                     else
                     {
-                        _asset.nativeAsset = o;
+                        _asset.nativeAsset = loaded;
                     }
                 }
             }

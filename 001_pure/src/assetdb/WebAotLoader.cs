@@ -137,15 +137,15 @@ namespace pure.assetdb
             if (string.IsNullOrEmpty(prefabName)) {
                 yield break;
             }
-            PrefabLoader cr = new PrefabLoader() ;
-            var e = cr.Load(prefabName, AssetLife.SceneLife);
+            PrefabLoader loader = new PrefabLoader() ;
+            var e = loader.Load(prefabName, AssetLife.SceneLife);
             while (e.MoveNext()) {
                 yield return null;
             }
-            if (!cr.prefab) {
+            if (!loader.prefab) {
                 yield break;
             }
-            entity.go = GameObject.Instantiate(cr.prefab);
+            entity.go = GameObject.Instantiate(loader.prefab);
             if (!string.IsNullOrEmpty(entity.loaderBar.bar)) {
                 var barGo = entity.go.transform.Find(entity.loaderBar.bar);
                 entity.bar = barGo ? barGo.GetComponent<IValueField<float>>() : null;

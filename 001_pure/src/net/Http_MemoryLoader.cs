@@ -108,13 +108,13 @@ namespace pure.net
             string url = _request.url;
             try
             {
-                HttpWebRequest a = ServerTools.CreateRequest(url);
-                a.Credentials = CredentialCache.DefaultCredentials;
+                HttpWebRequest http = ServerTools.CreateRequest(url);
+                http.Credentials = CredentialCache.DefaultCredentials;
                 // This is the default content type. A JSON form body overrides it in
                 // get_post_buffer.
-                a.ContentType = "text/plain";
-                post(a);
-                response(a);
+                http.ContentType = "text/plain";
+                post(http);
+                response(http);
             }
             catch (System.Exception e)
             {
@@ -183,9 +183,9 @@ namespace pure.net
         {
             using (HttpWebResponse res = (HttpWebResponse)http.GetResponse())
             {
-                using (Stream b = res.GetResponseStream())
+                using (Stream stream = res.GetResponseStream())
                 {
-                    if (b == null)
+                    if (stream == null)
                     {
                         throw new Exception("Respsonce Stream is null");
                     }
@@ -210,14 +210,14 @@ namespace pure.net
                             return;
                         }
 
-                        int num = b.Read(buffer, 0, buffer.Length);
-                        if (num == 0)
+                        int readCount = stream.Read(buffer, 0, buffer.Length);
+                        if (readCount == 0)
                         {
                             break;
                         }
 
-                        byteLoaded += num;
-                        ms.Write(buffer, 0, num);
+                        byteLoaded += readCount;
+                        ms.Write(buffer, 0, readCount);
 
                         // The watch restarts after every read, so the 5000 ms limit applies to
                         // each gap between reads, not to the whole download.

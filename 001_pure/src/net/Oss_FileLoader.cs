@@ -119,19 +119,19 @@ namespace pure.net
         /// </summary>
         void begin()
         {
-            byte[] v = RemoteBufferPool.Obtain();
+            byte[] buffer = RemoteBufferPool.Obtain();
             for (int i = 0; i < _retry; ++i)
             {
 
                 errmsg = string.Empty;
                 errno = 0;
                 done = false;
-                download(v);
+                download(buffer);
                 if (errno == 0 || _aborted) break;
             }
             done = true;
             _progress?.Invoke(0, true);
-            RemoteBufferPool.Release(v);
+            RemoteBufferPool.Release(buffer);
         }
         /// <summary>
         /// Writes the object to path through buffer while hashing it, and leaves the outcome in
@@ -166,14 +166,14 @@ namespace pure.net
                     var client = new OssClient(_oss.endpoint, _oss.accessKeyId, _oss.accessKeySecret);
                     // The object key is read from the shared service at this moment, so a later
                     // SetName on the same service changes what a pending download fetches.
-                    string obj=_oss.objectName;
-                    var obj2 = client.GetObject(_oss.bucketName, obj);
+                    string objectKey=_oss.objectName;
+                    var ossObject = client.GetObject(_oss.bucketName, objectKey);
                     partial = true;
                     // OpenOrCreate together with the SetLength(0) below truncates whatever an
                     // earlier write left in the file.
                     using (var fs = new FileStream(file, FileMode.OpenOrCreate, FileAccess.Write))
                     {
-                        using (var stream = obj2.Content)
+                        using (var stream = ossObject.Content)
                         {
                             fs.Seek(0, SeekOrigin.Begin);
                             fs.SetLength(0);
@@ -205,7 +205,7 @@ namespace pure.net
                                 errno = -1;
 
                                 errmsg = string.Format("{0}.hash = {1}\r\n", file, vMd5) +
-                                         string.Format("{0}.hash={1}", obj, this.hash);
+                                         string.Format("{0}.hash={1}", objectKey, this.hash);
                                 return ;
 
                             }
@@ -250,12 +250,12 @@ namespace pure.net
         bool _done;
 
         readonly Request _request;
-        readonly Oss_Service _obj;
+        readonly Oss_Service _oss;
 
         public Oss_MemoryLoader(Request req, Oss_Service oss)
         {
             _request = req;
-            _obj = oss;
+            _oss = oss;
             // byteLoaded and byteTotal have no setters, so progress stays at 0 of 1 for the whole
             // life of the loader.
             byteTotal = 1;
@@ -304,8 +304,8 @@ namespace pure.net
         {
             try
             {
-                var client = new OssClient(_obj.endpoint,_obj.accessKeyId, _obj.accessKeySecret);
-                var obj=client.GetObject(_obj.bucketName, _obj.objectName);
+                var client = new OssClient(_oss.endpoint,_oss.accessKeyId, _oss.accessKeySecret);
+                var obj=client.GetObject(_oss.bucketName, _oss.objectName);
                 using (var ms = new MemoryStream())
                 {
                     using (var stream = obj.Content)
@@ -324,10 +324,10 @@ namespace pure.net
                         ms.Seek(0, SeekOrigin.Begin);
                          // Copies the collected bytes into an array of exactly the right size; a
                          // short read is raised as an exception and caught below.
-                         var err=ms.Read(data, 0, data.Length);
-                         if (err != ms.Length)
+                         var bytesCopied=ms.Read(data, 0, data.Length);
+                         if (bytesCopied != ms.Length)
                          {
-                             throw new Exception($"mem want:{ms.Length}, get:{err}");
+                             throw new Exception($"mem want:{ms.Length}, get:{bytesCopied}");
                          }
                         ms.Dispose();
                     }

@@ -66,10 +66,10 @@ namespace pure.net
 			uri = uri.Substring(begin, uri.Length - begin);
 		}
 
-		int a = uri.IndexOf('?');
-		if (a > 0)
+		int queryStart = uri.IndexOf('?');
+		if (queryStart > 0)
 		{
-			uri = uri.Substring(0, a);//过滤掉请求参数
+			uri = uri.Substring(0, queryStart);//过滤掉请求参数
 		}
 
 		return uri;

@@ -22,10 +22,10 @@ namespace pure.net
             {
                 if (s_buff_pool != null)
                 {
-                    var v = s_buff_pool.Count;
+                    var count = s_buff_pool.Count;
                     s_buff_pool.Clear();
                     s_buff_pool = null;
-                    return v;
+                    return count;
                 }
             }
             return 0;

@@ -99,10 +99,10 @@ namespace pure.ticker
         /// </summary>
         public bool Contains(T item)
         {
-            var num = _queue.Count;
+            var count = _queue.Count;
             if (item == null)
             {
-                for (var i = 0; i < num; i++)
+                for (var i = 0; i < count; i++)
                 {
                     if (_queue[i] == null)
                     {
@@ -115,7 +115,7 @@ namespace pure.ticker
             else
             {
                 var comparer = equalitor ?? System.Collections.Generic.EqualityComparer<T>.Default;
-                for (var i = 0; i < num; i++)
+                for (var i = 0; i < count; i++)
                 {
                     if (comparer.Equals(_queue[i], item))
                     {
@@ -133,10 +133,10 @@ namespace pure.ticker
         /// </summary>
         public T Find(T item)
         {
-            var num = _queue.Count;
+            var count = _queue.Count;
             if (item == null)
             {
-                for (var i = 0; i < num; i++)
+                for (var i = 0; i < count; i++)
                 {
                     if (_queue[i] == null)
                     {
@@ -149,7 +149,7 @@ namespace pure.ticker
             else
             {
                 var comparer = equalitor ?? System.Collections.Generic.EqualityComparer<T>.Default;
-                for (var i = 0; i < num; i++)
+                for (var i = 0; i < count; i++)
                 {
                     if (comparer.Equals(_queue[i], item))
                     {

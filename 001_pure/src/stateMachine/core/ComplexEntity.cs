@@ -111,10 +111,10 @@ namespace pure.stateMachine.core
         public bool Detach(int at)
         {
             if (isDisposed) return false;
-            var val = _auxiliaries.Remove(at);
-            if (val != null)
+            var removed = _auxiliaries.Remove(at);
+            if (removed != null)
             {
-                val.Exit();
+                removed.Exit();
                 return true;
             }
             return false;

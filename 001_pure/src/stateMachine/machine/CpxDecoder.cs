@@ -27,25 +27,25 @@ namespace pure.stateMachine.machine
                 var provider = reader.ReadChild();
                 while (provider.byteAvailable > 0)
                 {
-                    var spd = provider.ReadChild();
-                    var mc = new CpxController();
+                    var controllerBytes = provider.ReadChild();
+                    var controller = new CpxController();
                     try
                     {
-                        mc.ReadByte(spd, stringpool);
+                        controller.ReadByte(controllerBytes, stringpool);
                     }
                     catch (Exception e)
                     {
                         // Wraps the error with the controller's id as far as it was read.
-                        throw new Exception(string.Format("{0} parse error", mc.id), e);
+                        throw new Exception(string.Format("{0} parse error", controller.id), e);
                     }
 
                     // A duplicate id rejects the whole group.
-                    if (r.ContainsKey(mc.id))
+                    if (r.ContainsKey(controller.id))
                     {
-                        throw new Exception(string.Format("{0} is conflict", mc.id));
+                        throw new Exception(string.Format("{0} is conflict", controller.id));
                     }
 
-                    r.Add(mc.id, mc);
+                    r.Add(controller.id, controller);
                 }
             }
             return r;
@@ -64,9 +64,9 @@ namespace pure.stateMachine.machine
                 }
                 // Here the second block is one controller, not a list of child blocks.
                 var provider = reader.ReadChild();
-                var mc = new CpxController();
-                mc.ReadByte(provider, stringpool);
-                return mc;
+                var controller = new CpxController();
+                controller.ReadByte(provider, stringpool);
+                return controller;
             }
         }
     }

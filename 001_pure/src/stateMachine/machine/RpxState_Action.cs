@@ -134,13 +134,13 @@ namespace pure.stateMachine.machine
                 st = CompStatus.RUNING;
                 this._input.now = now;
                 this._output.priority = 0;
-                for (int recN = 0; recN <= 21; recN++)
+                for (int pass = 0; pass <= 21; pass++)
                 {
-                    var ss = update_tree();
+                    var treeStatus = update_tree();
                     // The entity is cleared when the state exits during an action update; nothing
                     // more may touch this state then.
                     if (this.entity == null) return;
-                    if (ss == BehaviorStatus.Running)
+                    if (treeStatus == BehaviorStatus.Running)
                     {
                         st = CompStatus.RUNING;
                         return;

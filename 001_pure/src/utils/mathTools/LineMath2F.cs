@@ -26,12 +26,12 @@ namespace pure.utils.mathTools
             // very large f1 and f2. Collinear overlapping segments return false.
             if (!denominator.Equals(0)) //平行或重合
             {
-                float num = VectorMath.Cross(d - c, a - c);
-                float num2 = VectorMath.Cross(b - a, a - c);
+                float numerator1 = VectorMath.Cross(d - c, a - c);
+                float numerator2 = VectorMath.Cross(b - a, a - c);
                 // f1 is the position along a→b and f2 along c→d. A hit needs both in [0,1],
                 // endpoints included; f1 = 0.5 puts the point at the middle of a–b.
-                float f1 = num / denominator;
-                float f2 = num2 / denominator;
+                float f1 = numerator1 / denominator;
+                float f2 = numerator2 / denominator;
                 if (f1 >= 0 && f1 <= 1 && f2 >= 0 && f2 <= 1)
                 {
                     intersection = a + (b - a) * f1;
@@ -59,10 +59,10 @@ namespace pure.utils.mathTools
             // Same test as the overload above, without building the point.
             if (!denominator.Equals(0)) //平行或重合
             {
-                float num = VectorMath.Cross(d - c, a - c);
-                float num2 = VectorMath.Cross(b - a, a - c);
-                float f1 = num / denominator;
-                float f2 = num2 / denominator;
+                float numerator1 = VectorMath.Cross(d - c, a - c);
+                float numerator2 = VectorMath.Cross(b - a, a - c);
+                float f1 = numerator1 / denominator;
+                float f2 = numerator2 / denominator;
                 if (f1 >= 0 && f1 <= 1 && f2 >= 0 && f2 <= 1)
                     return true;
             }
@@ -108,8 +108,8 @@ namespace pure.utils.mathTools
             // f1 is not range-checked here, so the point may lie on either segment's extension.
             if (!denominator.Equals(0)) //平行或重合
             {
-                float num = VectorMath.Cross(d - c, a - c);
-                float f1 = num / denominator;
+                float numerator1 = VectorMath.Cross(d - c, a - c);
+                float f1 = numerator1 / denominator;
                 intersection = a + (b - a) * f1;
                 return true;
             }

@@ -118,18 +118,18 @@ namespace pure.utils.tween
                 
             if (rect && rect != null)
             {
-                var v2 = rect.anchoredPosition;
+                var anchored = rect.anchoredPosition;
                 if (mode == TweenTargetMode.To)
                 {
-                    tween.SetStartValue(v2).SetEndValue(this.vector);
+                    tween.SetStartValue(anchored).SetEndValue(this.vector);
                 }
                 else
                 {
-                    tween.SetStartValue(this.vector).SetEndValue(v2);
+                    tween.SetStartValue(this.vector).SetEndValue(anchored);
                 }
 
                 // Cached so that completion can put the element back.
-                this._cacheVector = v2;
+                this._cacheVector = anchored;
             }
             else
             {

@@ -132,10 +132,10 @@ namespace dl.UI
                 var eulerAngles = _container.localEulerAngles;
                 eulerAngles.z += offsetAngle;
                 _container.localEulerAngles = eulerAngles;
-                var v = offsetAngle / Time.unscaledDeltaTime;
+                var velocity = offsetAngle / Time.unscaledDeltaTime;
                 // Velocity is smoothed instead of replaced so one jittery frame doesn't decide the
                 // spin after release.
-                _rotateVelocity = Mathf.Lerp(_rotateVelocity, v, Time.unscaledDeltaTime * 10);
+                _rotateVelocity = Mathf.Lerp(_rotateVelocity, velocity, Time.unscaledDeltaTime * 10);
             }
         }
 

@@ -259,10 +259,10 @@ namespace mono.boss
                 var go = GameObjectPool.Get(st.prefab, LifeMode.SceneLife);
                 transform = go.GetComponent<RectTransform>();
                 transform.SetParent(con.transform, false);
-                var tt = transform.GetComponentInChildren<PText_Dll>();
-                if (tt)
+                var label = transform.GetComponentInChildren<PText_Dll>();
+                if (label)
                 {
-                    tt.text = name;
+                    label.text = name;
                 }
                 // _intVal is still 0 at this point; the generator sets the real value right after
                 // construction.
@@ -440,8 +440,8 @@ namespace mono.boss
             for (var i = 0; i < group.Length; i++)
             {
                 var bit = (1 << (i + 1));
-                bool o = (bit & mask) == 0;
-                set_map_icon(in group[i], o);
+                bool alive = (bit & mask) == 0;
+                set_map_icon(in group[i], alive);
             }
         }
     }

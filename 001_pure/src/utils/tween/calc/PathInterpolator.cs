@@ -176,13 +176,13 @@ namespace pure.utils.tween.calc
         var v2 = _waypoints[Range(i + 1, n)];
         var v3 = _waypoints[Range(i + 2, n)];
 
-        var temp = calmullrom(v0, v1, v2, v3, .0f);
+        var prev = calmullrom(v0, v1, v2, v3, .0f);
         // Estimates the curve length from 20 chords. At j = 0 the chord has zero length.
         for (int j = 0; j <= 20; j++)
         {
           Vector3 pos = calmullrom(v0, v1, v2, v3, j / 20.0f);
-          _weights[i] += (Vector3.Distance(pos, temp));
-          temp = pos;
+          _weights[i] += (Vector3.Distance(pos, prev));
+          prev = pos;
         }
         sum += _weights[i];
       }
