@@ -132,7 +132,7 @@ namespace pure.ui
 
         void fill_fwd(VertexHelper vh, int idx, Vector2 start)
         {
-            var its = 0;
+            var steps = 0;
             const float HALF = 1 / 2f;
             // Vertices come in pairs offset by half the thickness on each side of the path; pair k
             // occupies indices 2k and 2k+1.
@@ -152,7 +152,7 @@ namespace pure.ui
             {
                 // Caps the walk at 100 steps, so a zero-length edge, which never reduces remain,
                 // cannot loop forever.
-                if (++its > 100) break;
+                if (++steps > 100) break;
                 var to = get_corner(idx + 1);
                 var d = Vector2.Distance(from, to);
 
@@ -160,11 +160,11 @@ namespace pure.ui
                 // joined to the previous pair with two triangles.
                 if (d > remain)
                 {
-                    var ss = from + (to - from).normalized * remain;
+                    var tailEnd = from + (to - from).normalized * remain;
                     next = to - from;
                     normal = VectorMath.GetPerp(next.normalized);
-                    p1 = ss + normal * half;
-                    p2 = ss - normal * half;
+                    p1 = tailEnd + normal * half;
+                    p2 = tailEnd - normal * half;
 
                     var v = vh.currentVertCount / 2 - 1;
                     vh.AddVert(p1, color, get_uv(1, 1));
@@ -182,12 +182,12 @@ namespace pure.ui
                 else
                 {
                     var next0 = get_corner(idx + 2);
-                    var dir = (next0 - to).normalized;
-                    var perp = (to - from).normalized;
+                    var outgoing = (next0 - to).normalized;
+                    var incoming = (to - from).normalized;
                     // At a corner the offset follows the sum of the incoming and outgoing
                     // directions and is scaled by about the square root of 2, so the band keeps
                     // its width around a right-angle turn.
-                    normal = VectorMath.GetPerp(dir + perp);
+                    normal = VectorMath.GetPerp(outgoing + incoming);
                     p1 = to + normal.normalized * -1.414f * half;
                     p2 = to - normal.normalized * -1.414f * half;
 

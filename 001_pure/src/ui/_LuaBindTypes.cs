@@ -302,13 +302,13 @@ namespace pure.ui
                 }
                 if (hit)
                 {
-                    foreach (var val in _droplist)
+                    foreach (var target in _droplist)
                     {
                         // The hit must be the target's own GameObject; a hit on one of its
                         // children does not match. A target that refuses the data is reported as
                         // no target, so a target that stops accepting mid-drag gets DropOut.
-                        if (val.gameObject == hit)
-                            return val.CanDropTo(data) ? val : null;
+                        if (target.gameObject == hit)
+                            return target.CanDropTo(data) ? target : null;
                     }
                 }
                 return null;

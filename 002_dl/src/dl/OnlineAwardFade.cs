@@ -12,9 +12,9 @@ namespace dl
         /// </summary>
         private void OnDisable()
         {
-            foreach (var gameObject in list)
+            foreach (var entry in list)
             {
-                gameObject.GetComponent<Animation>().Play("fade");
+                entry.GetComponent<Animation>().Play("fade");
             }
             Debug.Log("on disable");
         }
@@ -24,13 +24,13 @@ namespace dl
         /// </summary>
         private void OnTriggerEnter2D(Collider2D col)
         {
-            foreach (var gameObject in list)
+            foreach (var entry in list)
             {
-                if (gameObject.name != col.gameObject.name)
+                if (entry.name != col.gameObject.name)
                 {
                     continue;
                 }
-                gameObject.GetComponent<Animation>().Play("fade");
+                entry.GetComponent<Animation>().Play("fade");
             }
         }
     }

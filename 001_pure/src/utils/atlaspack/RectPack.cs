@@ -93,7 +93,7 @@ namespace pure.utils.atlaspack {
         /// </summary>
         public unsafe bool Pack(TextureArea* images, int size) {
             using (var a = new RecycleListVO<IntRect>()) {
-                var fromer = a.list;
+                var newFreeAreas = a.list;
                 bool result = false;
                 for (var index = 0; index < size; index++) {
                     if (images[index].status == TextureArea.Status.Done) {
@@ -108,11 +108,11 @@ namespace pure.utils.atlaspack {
                     if (freeidx >= 0) {
                         var freeArea = _freeArea[freeidx];
                         IntRect addTarget = new IntRect(freeArea.x, freeArea.y, width, height);
-                        make_freearea(addTarget, fromer);
+                        make_freearea(addTarget, newFreeAreas);
                         // New pieces are appended only after the split loop has finished, so they
                         // are never split again against the same target.
-                        _freeArea.AddRange(fromer);
-                        fromer.Clear();
+                        _freeArea.AddRange(newFreeAreas);
+                        newFreeAreas.Clear();
                         if (addTarget.xMax > _packedWidth) {
                             _packedWidth = addTarget.xMax;
                         }
@@ -148,7 +148,7 @@ namespace pure.utils.atlaspack {
         /// </summary>
         public int Pack(IList<TextureArea> images) {
             using (var a = new RecycleListVO<IntRect>()) {
-                var fromer = a.list;
+                var newFreeAreas = a.list;
                 int result = 0;
                 for (var index = 0; index < images.Count; index++) {
                     var it = images[index];
@@ -158,9 +158,9 @@ namespace pure.utils.atlaspack {
                     if (freeidx >= 0) {
                         var freeArea = _freeArea[freeidx];
                         IntRect addTarget = new IntRect(freeArea.x, freeArea.y, width, height);
-                        make_freearea(addTarget, fromer);
-                        _freeArea.AddRange(fromer);
-                        fromer.Clear();
+                        make_freearea(addTarget, newFreeAreas);
+                        _freeArea.AddRange(newFreeAreas);
+                        newFreeAreas.Clear();
                         if (addTarget.xMax > _packedWidth) {
                             _packedWidth = addTarget.xMax;
                         }
@@ -225,36 +225,36 @@ namespace pure.utils.atlaspack {
         /// area, so the strips overlap one another.
         /// </summary>
         private static void gen_divide_auto(IntRect divider, IntRect area, ICollection<IntRect> result) {
-            int maked = 0;
+            int pieceCount = 0;
             int delta_x = area.xMax - divider.xMax;
             if (delta_x > 0) {
                 IntRect dt = new IntRect(divider.xMax, area.y, delta_x, area.height);
                 result.Add(dt);
-                maked++;
+                pieceCount++;
             }
 
             delta_x = divider.x - area.x;
             if (delta_x > 0) {
                 IntRect dt = new IntRect(area.x, area.y, delta_x, area.height);
                 result.Add(dt);
-                maked++;
+                pieceCount++;
             }
 
             int delta_y = area.yMax - divider.yMax; //底部存在空间
             if (delta_y > 0) {
                 var dt = new IntRect(area.x, divider.yMax, area.width, delta_y);
                 result.Add(dt);
-                maked++;
+                pieceCount++;
             }
 
             delta_y = divider.y - area.y;
             if (delta_y > 0) {
                 var dt = new IntRect(area.x, area.y, area.width, delta_y);
                 result.Add(dt);
-                maked++;
+                pieceCount++;
             }
 
-            if (maked == 0) {
+            if (pieceCount == 0) {
                 if (divider.width < area.width || divider.height < area.height) {
                     result.Add(area);
                 }
@@ -267,21 +267,21 @@ namespace pure.utils.atlaspack {
         /// </summary>
         private static void gen_divide_xfirst(IntRect divider, IntRect area, ICollection<IntRect> result) {
             int delta_x = area.xMax - divider.xMax;
-            int maked = 0; //切割出来的区域的个数
+            int pieceCount = 0; //切割出来的区域的个数
             if (delta_x > 0) {
                 IntRect dt = new IntRect(divider.xMax, area.y, delta_x, area.height);
                 result.Add(dt);
-                maked++;
+                pieceCount++;
             }
 
             int delta_y = area.yMax - divider.yMax;
             if (delta_y > 0) {
                 var dt = new IntRect(area.x, divider.yMax, divider.width, delta_y);
                 result.Add(dt);
-                maked++;
+                pieceCount++;
             }
 
-            if (maked == 0) {
+            if (pieceCount == 0) {
                 if (divider.width < area.width || divider.height < area.height) {
                     result.Add(area);
                 }
@@ -293,22 +293,22 @@ namespace pure.utils.atlaspack {
         /// below it (full area width).
         /// </summary>
         private static void gen_divide_yfirst(IntRect divider, IntRect area, ICollection<IntRect> result) {
-            int maked = 0; //切割出来的区域的个数
+            int pieceCount = 0; //切割出来的区域的个数
             int delta_x = area.xMax - divider.xMax;
             if (delta_x > 0) {
                 IntRect dt = new IntRect(divider.xMax, divider.y, delta_x, divider.height);
                 result.Add(dt);
-                maked++;
+                pieceCount++;
             }
 
             int delta_y = area.yMax - divider.yMax;
             if (delta_y > 0) {
                 var dt = new IntRect(area.x, divider.yMax, area.width, delta_y);
                 result.Add(dt);
-                maked++;
+                pieceCount++;
             }
 
-            if (maked == 0) {
+            if (pieceCount == 0) {
                 if (divider.width < area.width || divider.height < area.height) {
                     result.Add(area);
                 }
@@ -340,8 +340,8 @@ namespace pure.utils.atlaspack {
         /// than wide, staying inside the texture.
         /// </summary>
         private int get_freeindex(int w, int h) {
-            var margin = _outSideBound;
-            int freeed = -1;
+            var best = _outSideBound;
+            int bestIndex = -1;
             int rw = w + _padding, rh = h + _padding;
             int count = _freeArea.Count;
             for (int loop = 0; loop < count; loop++) {
@@ -350,8 +350,8 @@ namespace pure.utils.atlaspack {
                 // it only need the raw size. For example, with padding 2, a 30x30 request needs
                 // 32x32 inside the extent but 30x30 outside it.
                 if (freeArea.x < _packedWidth || freeArea.y < _packHeight) {
-                    if (freeArea.x < margin.x && rw <= freeArea.width && rh <= freeArea.height) {
-                        freeed = loop;
+                    if (freeArea.x < best.x && rw <= freeArea.width && rh <= freeArea.height) {
+                        bestIndex = loop;
                         if (rw == freeArea.width && freeArea.width <= freeArea.height &&
                             (!(freeArea.xMax > _width))
                             || rh == freeArea.height && freeArea.height <= freeArea.width &&
@@ -360,12 +360,12 @@ namespace pure.utils.atlaspack {
                             break;
                         }
 
-                        margin = freeArea;
+                        best = freeArea;
                     }
                 }
                 else {
-                    if (freeArea.x < margin.x && w <= freeArea.width && h <= freeArea.height) {
-                        freeed = loop;
+                    if (freeArea.x < best.x && w <= freeArea.width && h <= freeArea.height) {
+                        bestIndex = loop;
                         if (w == freeArea.width && freeArea.width <= freeArea.height && (!(freeArea.xMax > _width))
                             || h == freeArea.height && freeArea.height <= freeArea.width &&
                             (!(freeArea.yMax > _height))
@@ -373,12 +373,12 @@ namespace pure.utils.atlaspack {
                             break;
                         }
 
-                        margin = freeArea;
+                        best = freeArea;
                     }
                 }
             }
 
-            return freeed;
+            return bestIndex;
         }
 
         // 移动目标到队列的最后面，如果目标id不在队列后面，将队列尾巴的移动到目标位置

@@ -144,23 +144,23 @@ namespace dl.UI
 
         private void make()
         {
-            var forEsortPath = dl.server.BridgeFieldEscort.instance;
+            var escort = dl.server.BridgeFieldEscort.instance;
             // With no escort bridge, the route is cleared. With no cart, the previous dots are
             // kept.
-            if (!forEsortPath)
+            if (!escort)
             {
                 _vertics = null;
                 SetVerticesDirty();
                 return;
             }
 
-            _cart = forEsortPath.myCart;
+            _cart = escort.myCart;
             if (_cart == null) return;
             using (RecycleListVO<Vector3> recycle3DList = default)
             {
                 var points = recycle3DList.list;
                 // Waypoints of every path point are joined in order into one polyline.
-                foreach (var waypoint in forEsortPath.points)
+                foreach (var waypoint in escort.points)
                 foreach (var waypoint3D in waypoint.GetWaypoint3D(true))
                     points.Add(waypoint3D);
           
@@ -217,21 +217,21 @@ namespace dl.UI
         {
             // Each dot is a square grown from a zero-size rect at its point by dotSize, with UVs
             // mapped into the sprite's outer UV rect.
-            var size2F = RectMath2F.Extend(new Rect(v.x, v.y, 0, 0), dotSize, dotSize);
+            var dotRect = RectMath2F.Extend(new Rect(v.x, v.y, 0, 0), dotSize, dotSize);
             var outerOuv = DataUtility.GetOuterUV(sprite);
             var rect = new Rect(outerOuv.x, outerOuv.y, (outerOuv.z - outerOuv.x), outerOuv.w - outerOuv.y);
-            v = size2F.position; 
+            v = dotRect.position; 
             var verts = VectorMath.verts;
             var vertex = VectorMath.vertex;
-            verts[0] = new Vector3(size2F.x, size2F.y);
-            verts[1] = new Vector3(size2F.x, size2F.yMax);
-            verts[2] = new Vector3(size2F.xMax, size2F.yMax);
-            verts[3] = new Vector3(size2F.xMax, size2F.y);
+            verts[0] = new Vector3(dotRect.x, dotRect.y);
+            verts[1] = new Vector3(dotRect.x, dotRect.yMax);
+            verts[2] = new Vector3(dotRect.xMax, dotRect.yMax);
+            verts[3] = new Vector3(dotRect.xMax, dotRect.y);
             for (var i = 0; i < 4; i++)
             {
                 var vertPos = verts[i];
                 vertex[i].position = vertPos;
-                vertex[i].uv0 = GraphicTools.TransferUV(vertPos,size2F, rect);
+                vertex[i].uv0 = GraphicTools.TransferUV(vertPos,dotRect, rect);
                 vertex[i].color = color;
             }
 

@@ -106,28 +106,28 @@ namespace dl.UI
 
             move = true;
             Vector3 init = transform.position;
-            float tragetpos_x = targetPos.x - init.x;
-            float tragetpos_y = targetPos.y - init.y;
+            float offsetX = targetPos.x - init.x;
+            float offsetY = targetPos.y - init.y;
 
-            float time_star = 0;
+            float elapsed = 0;
             // An empty curve skips the movement, but the events still fire and the object is still
             // hidden.
             if (_animationCurve.length != 0)
             {
                 var endtime = _animationCurve.keys[_animationCurve.length - 1].time;
-                while (time_star <= endtime)
+                while (elapsed <= endtime)
                 {
                     // The offset is the curve value times the distance. For example, start x 100,
                     // target x 300 and curve value 0.5 give x 200. The element lands on the target
                     // only if the curve ends at 1.
-                    var x = tragetpos_x * _animationCurve.Evaluate(time_star);
-                    var y = tragetpos_y * _animationCurve.Evaluate(time_star);
+                    var x = offsetX * _animationCurve.Evaluate(elapsed);
+                    var y = offsetY * _animationCurve.Evaluate(elapsed);
                     // Z is kept from the current position, so only X and Y follow the curve.
                     transform.position = new Vector3(init.x + x, init.y + y, transform.position.z);
                     yield return new WaitForFixedUpdate();
                     // Time advances by the frame delta after each fixed-update wait. The loop
                     // includes the last key time, so the final step may sample slightly past it.
-                    time_star += Time.deltaTime;
+                    elapsed += Time.deltaTime;
                 }
             }
             yield return 0;
@@ -177,8 +177,8 @@ namespace dl.UI
         {
             // Throws if val is not a Transform. Only the position at this moment is stored, so
             // later movement of that transform is not followed.
-            var v = (Transform)val;
-            targetPos = v.position;
+            var target = (Transform)val;
+            targetPos = target.position;
         }
 
         /// <summary>
