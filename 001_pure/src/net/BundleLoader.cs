@@ -88,7 +88,6 @@ namespace pure.net
         private load_error _err;
         IEnumerator try_load()
         {
-            load_error err;
             {
                 IEnumerator ene = load_remote();
                 while (ene.MoveNext())
@@ -98,8 +97,7 @@ namespace pure.net
                 
                 // A failed download skips the local open, so _err stays kRemoteFail and
                 // force_remote leaves the cache alone.
-                err = _err;
-                if (err != load_error.OK)
+                if (_err != load_error.OK)
                 {
                     yield break;
                 }
