@@ -190,8 +190,8 @@ namespace pure.net
                         throw new Exception("Respsonce Stream is null");
                     }
 
-                    // A response without Content-Length reports -1. Setting Capacity to -1 then
-                    // throws, so the download ends as an error.
+                    // A response without Content-Length reports -1; it is read to the end of the
+                    // stream and its length is known after that.
                     byteTotal = res.ContentLength;
                     _contentType = res.ContentType;
                     byteLoaded = 0;
@@ -199,10 +199,10 @@ namespace pure.net
                     byte[] buffer = new byte[4096];
                     System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
                     MemoryStream ms = new MemoryStream();
-                    ms.Capacity = (int)byteTotal;
+                    if (byteTotal >= 0) ms.Capacity = (int)byteTotal;
                     // Stops at the declared length. A stream that ends early is caught by the
                     // length check below.
-                    while (byteLoaded < byteTotal)
+                    while (byteTotal < 0 || byteLoaded < byteTotal)
                     {
                         if (_cancel)
                         {
@@ -230,6 +230,7 @@ namespace pure.net
                         watch.Start();
                     }
 
+                    if (byteTotal < 0) byteTotal = byteLoaded;
                     if (byteLoaded != byteTotal)
                     {
                         throw new Exception(string.Format("want:{0}, got:{1}", byteTotal, byteLoaded));
