@@ -19,6 +19,7 @@ namespace pure.ui
         [SerializeField]
         Shader _default, _etc1;
         Sprite _sprite;
+        Material _material;
 
         /// <summary>
         /// Shader.Find runs only when no shader was serialized.
@@ -44,12 +45,17 @@ namespace pure.ui
         }
 
         /// <summary>
-        /// Edits baseMaterial in place, and returns null until OnEnable has found the image.
+        /// Edits a copy of the first baseMaterial, which may be shared by other graphics, and
+        /// returns null until OnEnable has found the image.
         /// </summary>
         public Material GetModifiedMaterial(Material baseMaterial)
         {
             if (_image == null)
                 return null;
+
+            if (!_material)
+                _material = new Material(baseMaterial);
+            baseMaterial = _material;
 
             baseMaterial.SetInt(ShaderProperty.Source, (int)src);
             baseMaterial.SetInt(ShaderProperty.Dest, (int)dest);
