@@ -444,7 +444,7 @@ namespace pure.utils.tween
 
         public virtual IEnumerator WaitForCompletion()
         {
-            if (state != TweenState.STOPPED)
+            while (state != TweenState.STOPPED)
             {
                 yield return false;
             }
