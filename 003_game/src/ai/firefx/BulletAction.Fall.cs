@@ -21,7 +21,7 @@ namespace game.ai.firefx
             var ctx    = GetContext<Context>(input);
             var bullet = input.bullet;
             bullet.orientMode = this.orientMode;
-            var org    = ctx.position;
+            var org    = bullet.position;
             var des    = bullet.destinty;
             ctx.position  = org;
             ctx.dir       = des - org;

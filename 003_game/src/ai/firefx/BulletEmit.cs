@@ -70,7 +70,6 @@ namespace game.ai.firefx
             if (time.Equals(0))
             {
                 do_emit(ctx, input, output);
-                ctx.status = CompStatus.COMPLETE;
                 return;
             }
             ctx.prevTime = input.now;
@@ -144,7 +143,7 @@ namespace game.ai.firefx
             ctx.end = direction + ctx.start;
             // Restarts the timer so duration is counted from the emit, not from the start of the
             // wait.
-            ctx.prevTime = -1;
+            ctx.prevTime = input.now;
             ctx.passTime = 0;
             emit_now(ctx, input, output);
             // A duration of exactly zero finishes on the emit itself.
@@ -255,7 +254,7 @@ namespace game.ai.firefx
             // passTime.
             float distance = useMaxDistance ? maxDistance : direction.magnitude;
             direction = direction.normalized;
-            ctx.end = old_pos + direction * distance;
+            ctx.end = ctx.start + direction * distance;
             ctx.duration = distance / speed;
             UpdateRotate(direction, bullet);
             ctx.status = CompStatus.RUNING;
