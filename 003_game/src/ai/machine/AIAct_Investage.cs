@@ -62,6 +62,7 @@ namespace game.ai.machine
                }
 
                 status = CompStatus.RUNING;
+                move_next();
             }
 
             internal void Tick(double now)
@@ -81,14 +82,14 @@ namespace game.ai.machine
                     }
 
                     // Spotting the wanted target overrides the search even in the middle of a
-                    // walk. The node hands over an attack task and switches the mode to the task's
-                    // type.
+                    // walk. The node hands over an attack task and switches the mode to the attack
+                    // task's type.
                     if (_npc.sight.InSight(_model, _task.wanted, SightWork.CanSee))
                     {
                         var task = new NpcTask_Attack { target = _task.wanted };
 
                         _npc.nextTask = task;
-                        _model.mode = _task.type;
+                        _model.mode = task.type;
                         status = CompStatus.COMPLETE;
                     }
                 }

@@ -115,7 +115,7 @@ namespace game.ai.machine
 
                 // run_task acts only when status is already Success, that is when no reply tree
                 // was started. While a reply tree plays, status stays Running and this call does
-                // nothing.
+                // nothing; movenext runs the task when that tree ends.
                 run_task();
             }
 
@@ -143,6 +143,7 @@ namespace game.ai.machine
                 }
 
                 status = CompStatus.COMPLETE;
+                run_task();
             }
 
             private void dispose_tree()

@@ -1,7 +1,6 @@
 /*
- * Puts the entity's operation into manual mode on start and again on every update, yet every
- * update returns Failure, so the node keeps asserting manual control while its parent sees it fail
- * each tick.
+ * Puts the entity's operation into manual mode on start and again on every update, and stays
+ * Running, so the node keeps asserting manual control until its state is left.
  */
 using game.ai.entity;
 using pure.behavior;
@@ -24,7 +23,7 @@ namespace game.ai.machine
         {
             var model = input.GetEntity<IModelEntity>();
             model.operation.StartManual();
-            return BehaviorStatus.Failure;
+            return GetContext<RpxZero>(input).status.Get();
         }
     }
 }
