@@ -82,6 +82,8 @@ public class ClickTests
 
     static void Leave(IModelEntity host)
     {
+        // Placed NPCs leave the scene's aoi too, or they would stand in later tests' way.
+        s_placed.ForEach(o => o.GetComponent<mono.data.NpcInstance>().entity?.Dispose());
         s_placed.ForEach(Object.DestroyImmediate);
         s_placed.Clear();
         SceneCenter.followTarget = null;

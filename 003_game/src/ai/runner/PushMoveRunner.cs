@@ -285,10 +285,11 @@ namespace game.ai.runner
                     // off points from pos toward the other entity and its length is the overlap
                     // depth. The mover steps back against it and the other steps along it.
                     off   = off.normalized * (diss - mag);
-                    // The other's level is lowered by 5 and floored at 0. The mover takes the
-                    // share level1 / (level1 + p2), e.g. levels 10 and 9 give p2 = 4 and a mover
-                    // share of 10/14 ≈ 0.71. Equal values split the overlap in half, which also
-                    // avoids dividing by zero when both are 0.
+                    // The other's level is lowered by 5 and floored at 0. Each side takes the
+                    // other's share of the levels, so the mover steps back by p2 / (level1 + p2),
+                    // e.g. levels 10 and 9 give p2 = 4 and a mover share of 4/14 ≈ 0.29. Equal
+                    // values split the overlap in half, which also avoids dividing by zero when
+                    // both are 0.
                     float p2 = en.physic.collideLevel - 5f;
                     if (p2 < 0)
                     {
@@ -304,8 +305,8 @@ namespace game.ai.runner
                     else
                     {
                         float total = level1 + p2;
-                        per1 = level1 / total;
-                        per2 = p2 / total;
+                        per1 = p2 / total;
+                        per2 = level1 / total;
                     }
 
                     pos                     -= VectorMath.ToVec3(off * per1);
