@@ -105,9 +105,9 @@ namespace game.ai.scenetree
                 runner.targetPos = output.fxTarget.position;
                 runner.presetTarget = output.fxTarget;
             } else {
-                // Forward is rotated by orient degrees around Y and scaled by distance: orient 90
-                // with distance 3 gives about (3,0,0), and no host position is added here.
-                runner.targetPos = Quaternion.Euler(new Vector3(0, orient, 0)) * Vector3.forward * distance;
+                // Forward is rotated by orient degrees around Y and scaled by distance, around the
+                // host: orient 90 with distance 3 gives about (3,0,0) from the host's position.
+                runner.targetPos = host.position + Quaternion.Euler(new Vector3(0, orient, 0)) * Vector3.forward * distance;
             }
             ctx.runner = runner;
             ctx.status = CompStatus.RUNING;

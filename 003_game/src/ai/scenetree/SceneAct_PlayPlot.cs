@@ -31,9 +31,8 @@ namespace game.ai.scenetree
         protected override BehaviorStatus OnUpdate(SceneInput input, SceneOutput output)
         {
             var ctx = GetContext<Context>(input);
-            // Success is set only while the context is still Runing and the plot object still
-            // exists; in every other case the status is left as it is.
-            if (ctx.status == CompStatus.RUNING && ctx.plot && !ctx.plot.Done()) {
+            // Success is set once the plot is done or its object is gone.
+            if (ctx.status == CompStatus.RUNING && (!ctx.plot || ctx.plot.Done())) {
                 ctx.status = CompStatus.COMPLETE;
             }
             return ctx.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Running;

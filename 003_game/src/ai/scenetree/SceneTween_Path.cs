@@ -58,13 +58,14 @@ namespace game.ai.scenetree
 
                 if (entity == null) return;
                 IPhysicScene sce = entity.navScene;
+                var local = pos;
                 if (sce != null && sce.dynamic)
                 {
                     // On a dynamic nav scene the world point is converted to that scene's local
-                    // space before moving.
-                    pos = sce.worldToLocal.MultiplyPoint(pos);
+                    // space before moving; the step and heading stay in world space.
+                    local = sce.worldToLocal.MultiplyPoint(pos);
                 }
-                entity.MoveTo(pos);
+                entity.MoveTo(local);
 
                 // The heading comes from the horizontal part of this step only.
                 var dir = pos - previous;

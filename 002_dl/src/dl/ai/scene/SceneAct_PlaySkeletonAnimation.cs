@@ -155,13 +155,13 @@ namespace dl.ai.scene
 
         private void try_play_animation(GameObject o)
         {
-            _sg = _sg ?? o.GetComponent<SkeletonGraphic>();
+            _sg = o.GetComponent<SkeletonGraphic>();
             if (!_sg)
             {
                 return;
             }
-            // Removing the handler before adding it keeps a single subscription when the cached
-            // SkeletonGraphic is reused across runs.
+            // Removing the handler before adding it keeps a single subscription when a pooled
+            // instance comes back on a later run.
             _sg.AnimationState.Complete -= animationCompelete;
             _sg.AnimationState.Complete += animationCompelete;
             _sg.AnimationState.SetAnimation(0, animName, true);
