@@ -17,13 +17,13 @@ namespace game.ai.auxliliary
         public Aux_QuickMove(QuickMoveAction act, LuaFunction callback) : base(act.root)
         {
             if(callback != null) { _callBack = callback.Cast<Action<bool>>(); }
-            // Only this constructor registers the scene locker.
             SceneManager.AddLocker(this);
         }
 
         public Aux_QuickMove(QuickMoveAction act, Action<bool> callback) : base(act.root)
         {
             _callBack = callback;
+            SceneManager.AddLocker(this);
         }
         protected override void OnActComplete()
         {
