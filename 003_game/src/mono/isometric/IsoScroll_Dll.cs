@@ -109,6 +109,7 @@ namespace game.mono.isometric
         private void read_assetbundle(string url)
         {
             _asset = AssetDB.instance.SelectOne<Asset_Texture>(AssetType.Texture, url);
+            _texture = _asset?.Read(AssetLife.RemoveImmediatorly).asset as Texture2D;
         }
 
         /// <summary>

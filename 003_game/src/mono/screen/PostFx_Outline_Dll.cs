@@ -72,6 +72,9 @@ namespace game.mono.screen {
       if (!_outlineMaterial || _cmd == null)
         return;
 
+      // OnRenderImage only runs while the component is enabled. Enabling comes before the
+      // command is recorded, because OnEnable replaces _rt.
+      enabled = true;
       if (!_rt)
         make_texture();
 
@@ -95,9 +98,6 @@ namespace game.mono.screen {
         for (var i = 0; i < id.submesh; i++)
           _cmd.DrawRenderer(id.renderer, _outlineMaterial, i);
       }
-
-      // OnRenderImage only runs while the component is enabled.
-      enabled = true;
     }
 
     public void StopRender(GameObject o) {
