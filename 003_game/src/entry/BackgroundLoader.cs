@@ -92,7 +92,7 @@ namespace game.entry {
         }
         
         void on_asset_load(Req_AssetFile req,LoadResult st) {
-            // Cancelled requests are not counted and stay in _download, so a later Start retries
+            // Failed requests are not counted and stay in _download, so a later Start retries
             // them.
             if(st == LoadResult.Error) return;
             _cntLoaded++;
