@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading;
 using pure.assetdb;
 using pure.net;
+using pure.utils.task;
 using Xunit;
 
 [Collection("engine")]
@@ -99,5 +100,18 @@ public class NetTests : IDisposable
         Assert.True(SpinWait.SpinUntil(() => loader.done, 10000));
         Assert.Equal(-1, remote.errno);
         Assert.False(System.IO.File.Exists(path));
+    }
+
+    [Fact]
+    public void Memory_download_without_content_length_reads_the_body_to_the_end()
+    {
+        Engine.Start();
+        var req = new Req_String { url = _root + "chunked.bin" };
+        var loader = new Http_MemoryLoader(req);
+        CoroutineTask.StartCoroutine(loader.Start());
+        Assert.True(Engine.FramesUntil(() => req.isDone || loader.error));
+        Assert.False(loader.error);
+        Assert.Equal("chunked body", req.asset);
+        Assert.Equal(12, loader.byteTotal);
     }
 }

@@ -182,6 +182,24 @@ public class TickingTests
         Assert.Equal(10f, last);
     }
 
+    // Engine coroutines run a yielded enumerator to its end before resuming the caller.
+    class Host : MonoBehaviour { }
+
+    [Fact]
+    public void Coroutine_waiting_for_a_tween_resumes_only_after_it_completed()
+    {
+        Engine.Start();
+        bool done = false, resumed = false, doneAtResume = false;
+        var tween = TweenLite<float>.Obtain().SetEndValue(10).SetDuration(0.05f).OnComplete(t => done = true).Play();
+        IEnumerator wait() { yield return tween.WaitForCompletion(); resumed = true; doneAtResume = done; }
+        var host = new GameObject("waiter").AddComponent<Host>();
+        host.StartCoroutine(wait());
+        var ended = Engine.FramesUntil(() => resumed);
+        Object.DestroyImmediate(host.gameObject);
+        Assert.True(ended);
+        Assert.True(doneAtResume);
+    }
+
     [Fact]
     public void Ui_shake_jitters_the_element_from_the_next_frames_and_ends_at_its_start()
     {

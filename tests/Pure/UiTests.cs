@@ -156,4 +156,22 @@ public class UiTests
         Object.DestroyImmediate(root);
         Assert.Equal(4 * 4, count);
     }
+
+    [Fact]
+    public void Blend_mode_renders_with_its_own_material_and_leaves_the_shared_one_as_it_was()
+    {
+        Engine.Start();
+        var shared = new Material(Shader.Find("UI/Default"));
+        var go = new GameObject("blend", typeof(RectTransform));
+        var img = go.AddComponent<mono.ui.PPolyImage>();
+        img.material = shared;
+        var blend = go.AddComponent<mono.ui.PImageBlendMode>();
+        blend.renderQueue = 3100;
+        var rendered = img.materialForRendering;
+        Assert.NotSame(shared, rendered);
+        Assert.Equal(3100, rendered.renderQueue);
+        Assert.Equal(2000, shared.renderQueue);
+        Assert.Equal("UI/Default", shared.shader.name);
+        Object.DestroyImmediate(go);
+    }
 }
