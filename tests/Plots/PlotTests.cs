@@ -225,6 +225,47 @@ public class PlotTests
         input.now = 10.4;
         fall.Update(input, output);
         Assert.Equal(2f, bullet.position.z, 3);
+
+        var away = new ClientBullet { timeScale = new pure.utils.timeScale.TimeScale(1, 1), destinty = new Vector3(0, 0, 5) };
+        away.MoveTo(new Vector3(0, 0, 1));
+        var awayInput = new BulletInput { bullet = away, workData = new pure.behavior.BtWorkData(1), now = 10 };
+        fall.Update(awayInput, output);
+        awayInput.now = 10.4;
+        fall.Update(awayInput, output);
+        Assert.Equal(3f, away.position.z, 3);
+    }
+
+    [Fact]
+    public void Backward_flying_bullet_flies_from_its_destination_back_to_where_it_was()
+    {
+        Ready();
+        var bullet = new ClientBullet { timeScale = new pure.utils.timeScale.TimeScale(1, 1), destinty = new Vector3(0, 0, 5) };
+        bullet.MoveTo(new Vector3(0, 0, 2));
+        var input = new BulletInput { bullet = bullet, workData = new pure.behavior.BtWorkData(1), now = 10 };
+        var fly = new BulletAct_Fly { speed = 5, direction = BulletFlyDirection.Backward };
+        var output = new BulletOutput();
+        fly.Update(input, output);
+        input.now = 11;
+        fly.Update(input, output);
+        Assert.Equal(2f, bullet.position.z, 3);
+    }
+
+    [Fact]
+    public void Emitter_without_wait_keeps_its_effect_running_for_its_duration()
+    {
+        Ready();
+        var host = Hero(6111);
+        var tb = new TreeBytes();
+        var root = pure.database.tree.Bin2Tree.Read<FireFxRoot>(tb.Tree(tb.Node(typeof(FireFxRoot), new object[0],
+            tb.Node(typeof(BulletEmitter_Normal), new object[] { "time", 0f, "duration", 1f, "numParticle", 0 }))), "emit_hold");
+        var runner = new FxFireRunner(host, root);
+        runner.Tick(20);
+        runner.Tick(20.5);
+        var runningMidway = !runner.Done;
+        runner.Tick(21.5);
+        EntityManager.Remove(host);
+        Assert.True(runningMidway);
+        Assert.True(runner.Done);
     }
 
     [Fact]
