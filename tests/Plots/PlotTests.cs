@@ -25,7 +25,7 @@ public class PlotTests
 {
     static double s_now = 1000;
 
-    static void Ready()
+    internal static void Ready()
     {
         Engine.Start();
         LuaManager.Init();
@@ -34,7 +34,7 @@ public class PlotTests
         SceneManager.ready = true;
     }
 
-    static CharacterEntity Hero(long id)
+    internal static CharacterEntity Hero(long id)
     {
         var e = new CharacterEntity { id = id };
         EntityManager.Add(e);
@@ -43,7 +43,7 @@ public class PlotTests
     }
 
     // A plot whose tree runs the given node, then sets the followed hero to Walk.
-    static mono.scene.Plot Plot(int id, Func<TreeBytes, pure.refactor.serialize.ByteWriter> first)
+    internal static mono.scene.Plot Plot(int id, Func<TreeBytes, pure.refactor.serialize.ByteWriter> first)
     {
         var tb = new TreeBytes();
         var data = tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
@@ -60,7 +60,7 @@ public class PlotTests
         return plot;
     }
 
-    static bool Frames(Func<bool> done)
+    internal static bool Frames(Func<bool> done)
     {
         return Engine.FramesUntil(() =>
         {
