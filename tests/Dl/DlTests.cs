@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using dl.ai.scene;
 using dl.entity.impl;
@@ -187,5 +188,44 @@ public class DlTests
         Assert.Equal(0f, floats["Music"]);
         Assert.Equal(20f, floats["Sound"]);
         Assert.Null(SoloAudioMixer.Instance);
+    }
+
+    [Fact]
+    public void Skeleton_animation_node_shared_by_two_playing_plots_plays_on_the_instance_each_one_shows()
+    {
+        World.Ready();
+        UiWorld.Ready();
+        UiWorld.Prefab("Assets/Res/UI/SkelStage.prefab", "SkelStageView", typeof(mono.ui.PPanel));
+        var stage = UiWorld.Open("SkelStage", game.mediator.enums.MediatorType.Free, "Base", "");
+        UiWorld.Prefab("Assets/Res/UI/Skel_Dancer.prefab", "Skel_Dancer", typeof(Spine.Unity.SkeletonGraphic));
+        var tb = new TreeBytes();
+        var acts = new GameObject("skel acts").AddComponent<mono.data.SceneActData>();
+        TreeBytes.Serialize(acts, tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
+            tb.Node(typeof(SceneAct_PlaySkeletonAnimation), new object[] { "prefab", "Assets/Res/UI/Skel_Dancer.prefab", "panel", "SkelStage", "duration", 1e7f, "loopTime", 1000000, "animName", "dance" }))));
+        // Two plots on one act data run the same node, each with its own instance.
+        var hero = Entity(9701, EntityType.Player);
+        var plots = new[] { 97, 98 }.Select(id =>
+        {
+            var go = new GameObject("plot");
+            go.SetActive(false);
+            var plot = go.AddComponent<mono.scene.Plot>();
+            (plot.plotId, plot.action) = (id, acts);
+            go.SetActive(true);
+            return plot;
+        }).ToArray();
+        Spine.Unity.SkeletonGraphic[] Shown() => stage.transform.GetComponentsInChildren<Spine.Unity.SkeletonGraphic>();
+        plots[0].Play(hero);
+        Frames(() => Shown().Length == 1);
+        var first = Shown()[0];
+        plots[1].Play(hero);
+        Frames(() => Shown().Length == 2);
+        string played = null;
+        Shown().Single(s => s != first).AnimationState.Complete += e => played = e.AnimationName;
+        Frames(() => played != null);
+        foreach (var p in plots) Object.DestroyImmediate(p.gameObject);
+        Object.DestroyImmediate(acts.gameObject);
+        EntityManager.Remove(hero);
+        game.mediator.PanelManager.Close("SkelStage");
+        Assert.Equal("dance", played);
     }
 }

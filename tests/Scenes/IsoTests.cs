@@ -152,4 +152,31 @@ public class IsoTests
         SceneCenter.followTarget = null;
         Assert.True(drawn);
     }
+
+    [Fact]
+    public void Iso_scroll_started_under_its_canvas_draws_with_its_segment_texture()
+    {
+        UiWorld.Ready();
+        var setting = Camera();
+        var sprite = ScriptableObject.CreateInstance<SegmentSprite>();
+        sprite.width = sprite.height = 512;
+        sprite.textures = new[] { "iso/scroll/0.png" };
+        var tex = new Texture2D(512, 512, TextureFormat.ARGB32, false) { name = "iso/scroll/0.png" };
+        AssetDB.instance.Add(AssetType.Texture, new Asset_Texture { file = "iso/scroll/0.png", bundleName = "ui/views.ab" });
+        AssetBundle.AddContent("iso/scroll/0.png", tex);
+        var canvas = new GameObject("canvas");
+        canvas.SetActive(false);
+        var scrollGo = new GameObject("scroll", typeof(MeshFilter), typeof(MeshRenderer));
+        scrollGo.transform.SetParent(canvas.transform, false);
+        var scroll = scrollGo.AddComponent<IsoScroll>();
+        scroll.texture = sprite;
+        scroll.material = new Material(Shader.Find("iso"));
+        canvas.AddComponent<IsoCanvas>().setting = setting;
+        canvas.SetActive(true);
+        canvas.GetComponent<IsoCanvas>().OnSceneStart();
+        var shown = scrollGo.GetComponent<MeshRenderer>().material.mainTexture;
+        Object.DestroyImmediate(canvas);
+        Object.DestroyImmediate(setting.gameObject);
+        Assert.Same(tex, shown);
+    }
 }
