@@ -123,8 +123,8 @@ public class SceneActTests
         AssetDB.SetInstance(db);
         var hero = PlotTests.Hero(6204);
         hero.MoveTo(new Vector3(10, 0, 10));
-        // With no distance the aim point is the host's own place, so looking at it keeps the heading.
-        var plot = PlotTests.Plot(625, t => t.Node(typeof(SceneAct_PlayFx), new object[] { "fx", "look" }));
+        // Aimed 3 units away at heading 90: the fx looks along +x from the host.
+        var plot = PlotTests.Plot(625, t => t.Node(typeof(SceneAct_PlayFx), new object[] { "fx", "look", "distanceRange", new Vector2(3, 3), "orientRange", new Vector2(90, 90) }));
         plot.Play(hero);
         var done = PlotTests.Frames(() => plot.Done());
         AssetDB.SetInstance(prev);
@@ -132,6 +132,6 @@ public class SceneActTests
         Object.DestroyImmediate(plot.gameObject);
         Assert.True(done);
         Assert.Equal(ActionMode.Walk, hero.mode);
-        Assert.Equal(0f, hero.orientation);
+        Assert.Equal(90f, hero.orientation, 3);
     }
 }

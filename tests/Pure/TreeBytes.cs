@@ -25,7 +25,7 @@ sealed class TreeBytes
         return w;
     }
 
-    // fields: name followed by a value writer; values are int (or enum), float, bool or string.
+    // fields: name followed by a value writer; values are int (or enum), float, bool, Vector2 or string.
     public ByteWriter Node(Type t, object[] fields, params ByteWriter[] children)
     {
         return Child(w =>
@@ -42,6 +42,7 @@ sealed class TreeBytes
                         if (v is string s) b.WriteInt(S(s));
                         else if (v is float x) b.WriteFloat(x);
                         else if (v is bool o) b.WriteByte((byte)(o ? 1 : 0));
+                        else if (v is UnityEngine.Vector2 p) { b.WriteFloat(p.x); b.WriteFloat(p.y); }
                         else b.WriteInt(Convert.ToInt32(v));
                     }));
                 }
