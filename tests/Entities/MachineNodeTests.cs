@@ -117,4 +117,22 @@ public class MachineNodeTests
         World.Leave();
         Assert.Equal(ActionMode.Run, npc.mode);
     }
+
+    [Fact]
+    public void Keep_manual_stays_running_and_puts_the_entity_back_to_manual_on_every_update()
+    {
+        World.Ready();
+        var cpx = CpxDecoder.DecodeSingle(OnceMachine(new List<string> { "npc", "Any", "A", "B" }, Act(typeof(ClientAct_KeepManual), f => { })));
+        var npc = new CharacterEntity { id = 9441 };
+        npc.runtimeController.ChangeSource(cpx);
+        EntityManager.Add(npc);
+        npc.Initialize();
+        EntityManager.Update(1);
+        EntityManager.Update(2);
+        npc.opMode = game.ai.client.OperateMode.Auto;
+        EntityManager.Update(3);
+        EntityManager.Remove(npc);
+        World.Leave();
+        Assert.Equal(game.ai.client.OperateMode.Manual, npc.opMode);
+    }
 }

@@ -111,4 +111,38 @@ public class MoveTests
         // The dasher stops where its padded radius meets the nearer entity (x 3 - 1.25), not in it.
         Assert.InRange(x, 1.7f, 1.8f);
     }
+
+    [Fact]
+    public void Push_mover_of_the_higher_collide_level_shoves_an_overlapping_character_further_than_it_gives_way()
+    {
+        World.Ready();
+        CharacterEntity Body(long id, float x)
+        {
+            var e = new CharacterEntity { id = id, navLayer = 0, speed = 1 };
+            e.Attach(new Aux_Host());
+            e.Attach(new Aux_Physic { collideLevel = 10 });
+            e.MoveTo(new Vector3(x, 0, 12));
+            EntityManager.Add(e);
+            e.Initialize();
+            e.radius = 0.5f;
+            e.physicStatus = (PhysicStatus)PhysicMode.UseCollide;
+            return e;
+        }
+        var mover = Body(9448, 12);
+        var other = Body(9449, 12.5f);
+        EntityManager.Update(1);
+        var runner = new PushMoveRunner().SetEntity(mover, 1).SetUpdateOrient(false)
+            .SetGetDestinyCallBack((IModelEntity e, out Vector3 dst) => { dst = new Vector3(20, 0, 12); return true; });
+        runner.Enter();
+        runner.Update(1);
+        runner.Update(1.01);
+        runner.Exit();
+        var gaveWay = 12 - mover.position.x;
+        var shoved = other.position.x - 12.5f;
+        foreach (var e in new[] { mover, other }) { EntityManager.Remove(e); e.Dispose(); }
+        // The step of 0.01 leaves an overlap of 0.51 with the other (level 10, counted as 5 against the mover's 10):
+        // the other takes 10/15 of it and the mover 5/15, less its step.
+        Assert.Equal(0.34, shoved, 3);
+        Assert.Equal(0.16, gaveWay, 3);
+    }
 }

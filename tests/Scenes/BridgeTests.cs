@@ -159,4 +159,28 @@ public class BridgeTests
         AssetDB.SetInstance(before);
         Assert.Equal(new object[] { "Assets/Res/Npc/Troll.prefab", "Assets/Res/Npc/Ogre.prefab", "" }, paths);
     }
+
+    [Fact]
+    public void Quick_move_with_a_callback_holds_the_plot_lock_until_its_act_completes()
+    {
+        World.Ready();
+        var go = new GameObject("quick");
+        var tb = new TreeBytes();
+        var acts = go.AddComponent<mono.data.SceneActData>();
+        TreeBytes.Serialize(acts, tb.Tree(tb.Node(typeof(game.ai.scenetree.SceneActRoot), new object[0],
+            tb.Node(typeof(game.ai.scenetree.SceneAct_SetNavLayer), new object[] { "layer", 5 }))));
+        var hero = Hero(9341);
+        var lockers = game.scene.SceneManager.GetLockerCount();
+        bool? done = null;
+        hero.Attach(new game.ai.auxliliary.Aux_QuickMove(new game.mono.data.QuickMoveAction { source = acts }, ok => done = ok));
+        var held = (game.scene.SceneManager.GetLockerCount() - lockers, game.scene.SceneManager.specialMode);
+        // The act's preloader ticks on the main thread.
+        for (var now = 1; now < 4; now++) { EntityManager.mainThread.Execute(now); EntityManager.Update(now); }
+        var released = game.scene.SceneManager.GetLockerCount() - lockers;
+        EntityManager.Remove(hero);
+        Object.DestroyImmediate(go);
+        Assert.Equal((1, game.scene.SceneSpecialMode.Plot), held);
+        Assert.True(done);
+        Assert.Equal(0, released);
+    }
 }
