@@ -149,6 +149,18 @@ public class PlotTests
         EntityManager.Remove(npc);
     }
 
+    internal static AssetDB UseTree(string name, byte[] file)
+    {
+        var tree = new Asset_Tree { file = $"tree/{name}.bytes", storge = AssetStorge.Persist, fileSize = file.Length, hashCode = HashCode.Parse(FileHash.ComputeMD5(file)) };
+        FileTools.WriteFile($"{FileTools.persistentCachePath}/tree/{name}.bytes.{tree.hashCode}", ByteArrayTools.Zip(file, 0, file.Length));
+        tree.Read();
+        var db = new AssetDB();
+        db.Add(AssetType.Tree, tree);
+        var prev = AssetDB.instance;
+        AssetDB.SetInstance(db);
+        return prev;
+    }
+
     [Fact]
     public void Skill_played_from_lua_emits_a_bullet_whose_hit_table_reaches_lua()
     {
@@ -161,13 +173,7 @@ public class PlotTests
                 tb.Node(typeof(FirefxComposite_Sequence), new object[0],
                     tb.Node(typeof(BulletAct_Collide), new object[] { "radius", 2f, "mode", (int)Relation.Enemy, "maxCount", 1 }),
                     tb.Node(typeof(FireFxHit_IterTargets), new object[0])))));
-        var tree = new Asset_Tree { file = "tree/fx.bytes", storge = AssetStorge.Persist, fileSize = file.Length, hashCode = HashCode.Parse(FileHash.ComputeMD5(file)) };
-        FileTools.WriteFile($"{FileTools.persistentCachePath}/tree/fx.bytes.{tree.hashCode}", ByteArrayTools.Zip(file, 0, file.Length));
-        tree.Read();
-        var db = new AssetDB();
-        db.Add(AssetType.Tree, tree);
-        var prev = AssetDB.instance;
-        AssetDB.SetInstance(db);
+        var prev = UseTree("fx", file);
         var host = Hero(6104);
         host.Attach(new Aux_RelationNpc());
         host.Attach(new Aux_ServerData());

@@ -114,13 +114,7 @@ public class SceneActTests
         var tb = new TreeBytes();
         var file = tb.Package("look", tb.Node(typeof(FireFxRoot), new object[0],
             tb.Node(typeof(FireFxAct_LookAt), new object[] { "mode", (int)FxLookMode.TargetPos })));
-        var tree = new Asset_Tree { file = "tree/look.bytes", storge = AssetStorge.Persist, fileSize = file.Length, hashCode = HashCode.Parse(FileHash.ComputeMD5(file)) };
-        FileTools.WriteFile($"{FileTools.persistentCachePath}/tree/look.bytes.{tree.hashCode}", ByteArrayTools.Zip(file, 0, file.Length));
-        tree.Read();
-        var db = new AssetDB();
-        db.Add(AssetType.Tree, tree);
-        var prev = AssetDB.instance;
-        AssetDB.SetInstance(db);
+        var prev = PlotTests.UseTree("look", file);
         var hero = PlotTests.Hero(6204);
         hero.MoveTo(new Vector3(10, 0, 10));
         // Aimed 3 units away at heading 90: the fx looks along +x from the host.

@@ -161,8 +161,7 @@ namespace game.ai.scenetree
                         throw new ArgumentOutOfRangeException();
                 }
             }
-            return context.status == CompStatus.RUNING || context.status == CompStatus.WAIT ? BehaviorStatus.Running : 
-                   context.status == CompStatus.COMPLETE ? BehaviorStatus.Success : BehaviorStatus.Failure;
+            return context.status.Get();
         }
 
         /// <summary>
