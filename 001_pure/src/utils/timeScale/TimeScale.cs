@@ -137,17 +137,14 @@ namespace pure.utils.timeScale
     /// </summary>
     void cache(double now, long frame)
     {
-      lock(_root)
+      if(_frame == frame) return;
+      _frame = frame;
+      _scale = TimeScale.one;
+      for(var i = _list.Count - 1; i >= 0; --i)
       {
-        if(_frame == frame) return;
-        _frame = frame;
-        _scale = TimeScale.one;
-        for(var i = _list.Count - 1; i >= 0; --i)
-        {
-          var data = _list[i];
-          if(now >= data.duetime) _list.RemoveAt(i);
-          else _scale = TimeScale.Min(_scale, data.scale);
-        }
+        var data = _list[i];
+        if(now >= data.duetime) _list.RemoveAt(i);
+        else _scale = TimeScale.Min(_scale, data.scale);
       }
     }
 

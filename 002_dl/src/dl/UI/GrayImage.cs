@@ -34,13 +34,13 @@ namespace dl.UI
             // Until SetValue has run once, the base material passes through unchanged.
             if (m_image == null)
                 return baseMaterial;
-            // The copy keeps the base material's properties and takes only the shader from
-            // grayMaterial.
             if (m_grey != null)
                 Destroy(m_grey);
             m_grey = null;
             if (GetValue())
                 return baseMaterial;
+            // The copy keeps the base material's properties and takes only the shader from
+            // grayMaterial.
             var grey = new Material(baseMaterial);
             grey.shader = grayMaterial.shader;
             m_grey = grey;

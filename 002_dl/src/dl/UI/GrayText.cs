@@ -33,10 +33,10 @@ namespace dl.UI
             // Until SetValue has run once, the base material passes through unchanged.
             if (m_pTextDll == null)
                 return baseMaterial;
-            // The copy keeps the base material's properties and takes only the shader from
-            // grayMaterial.
             if (m_greyMaterial != null)
                 Destroy(m_greyMaterial);
+            // The copy keeps the base material's properties and takes only the shader from
+            // grayMaterial.
             var grey = new Material(baseMaterial);
             m_greyMaterial = grey;
             grey.shader = grayMaterial.shader;
