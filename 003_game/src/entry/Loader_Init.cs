@@ -135,10 +135,15 @@ namespace game.entry {
                 throw new Exception("ConfigData lost, file: "+file);
             }
             // Parsing runs on a worker thread. isDone is set from there and polled here each
-            // frame.
+            // frame; a parse that throws ends the task as an error.
             ThreadSystem.Run(()=> {
-                cgf.Init();
-                cgf.protoVer.Init();
+                try {
+                    cgf.Init();
+                    cgf.protoVer.Init();
+                } catch(Exception e) {
+                    errmsg = e.Message;
+                    error = true;
+                }
                 isDone = true;
                 
             });
@@ -172,18 +177,24 @@ namespace game.entry {
             }
         }
         void run() {
-            var script = LuaManager.Require<LuaTable>("DataInitor");
-            if(script == null) {
-                throw new Exception("DataInitor.lua lost");
+            try {
+                var script = LuaManager.Require<LuaTable>("DataInitor");
+                if(script == null) {
+                    throw new Exception("DataInitor.lua lost");
+                }
+                LuaFunction fun;
+                if(!script.TryGet("init", out fun)) {
+                    throw new Exception("DataInitor.init lost");
+                }
+                fun.Action();
+                // The data is flagged ready only after init returns without throwing.
+                DataManager.dataReady = true;
+                script.Dispose();
+            } catch(Exception e) {
+                // A missing script or a failed init ends the task as an error.
+                errmsg = e.Message;
+                error = true;
             }
-            LuaFunction fun;
-            if(!script.TryGet("init", out fun)) {
-                throw new Exception("DataInitor.init lost");
-            }
-            fun.Action();
-            // The data is flagged ready only after init returns without throwing.
-            DataManager.dataReady = true;
-            script.Dispose();
             isDone = true;
         }
     }
