@@ -136,10 +136,14 @@ public class BridgeTests
         Assert.True(boss.visible && placed.x >= 10 && placed.z >= 10 && placed.x + placed.z <= 22, placed.ToString());
         Assert.Equal(ActionMode.Idle, boss.mode);
         lua.DoString("CS.game.lua.WorldBossRemover_Template(51):Execute()");
+        // The remover aborted the creator before it ticked, so the npc can be made again.
+        var remade = lua.DoString("return CS.game.lua.WorldBossCreator_Template(51):Start()")[0];
+        lua.DoString("CS.game.lua.WorldBossRemover_Template(51):Execute()");
         if (boss != null) EntityManager.Remove(boss);
         Object.DestroyImmediate(go);
         Object.DestroyImmediate(area);
         Assert.Equal(new object[] { 9331L, -1L, -1L }, ids);
+        Assert.Equal(9331L, remade);
         Assert.False(boss.visible);
         Assert.Equal(ActionMode.InActivate, boss.mode);
     }

@@ -70,12 +70,13 @@ namespace game.lua
 
 
         /// <summary>
-        /// Leaves the main-thread ticker before exiting the tree, so no later Tick reaches an
-        /// exited tree.
+        /// Leaves the main-thread ticker and the boss map before exiting the tree, so no later Tick
+        /// reaches an exited tree and a later Start for the npc can run.
         /// </summary>
         public void Abort()
         {
             EntityManager.mainThread.Remove(this);
+            bossMap.Remove(_npcId);
             _tree?.Exit();
         }
 
