@@ -290,6 +290,43 @@ public class MonoTests
         Assert.Equal(new[] { true }, seen);
     }
 
+    [Fact]
+    public void Plant_group_left_without_gpu_instancing_merges_every_plant_into_its_own_mesh_once_seen()
+    {
+        World.Ready();
+        var cam = new GameObject("cam").AddComponent<Camera>();
+        cam.transform.position = new Vector3(2, 10, 2);
+        cam.transform.rotation = Quaternion.Euler(90, 0, 0);
+        SceneCenter.mainCamera = cam;
+        var leaf = new GameObject("leaf");
+        var mesh = new Mesh();
+        mesh.vertices = new[] { Vector3.zero, Vector3.up, Vector3.right };
+        mesh.triangles = new[] { 0, 1, 2 };
+        leaf.AddComponent<MeshFilter>().sharedMesh = mesh;
+        var place = new GameObject("place");
+        place.AddComponent<SceneTicker>();
+        var go = new GameObject("plants");
+        go.SetActive(false);
+        go.transform.SetParent(place.transform, false);
+        var filter = go.AddComponent<MeshFilter>();
+        go.AddComponent<MeshRenderer>();
+        var plants = go.AddComponent<mono.plant.PlantGroup>();
+        var t = typeof(game.mono.plant.PlantGroup_Dll);
+        const BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+        t.GetField("_samples", field).SetValue(plants, new[] { new game.mono.plant.PlantGroup_Dll.Sample { prefab = leaf } });
+        t.GetField("_material", field).SetValue(plants, new Material(Shader.Find("Pure/VertLit/PlantGroup")));
+        t.GetField("_area", field).SetValue(plants, Area(go, 0, 0));
+        go.SetActive(true);
+        var built = Engine.FramesUntil(() => filter.sharedMesh);
+        var count = filter.sharedMesh ? filter.sharedMesh.vertexCount : 0;
+        Object.DestroyImmediate(place);
+        Object.DestroyImmediate(leaf);
+        Object.DestroyImmediate(cam.gameObject);
+        SceneCenter.mainCamera = null;
+        Assert.True(built);
+        Assert.Equal(10 * 3, count);
+    }
+
     static EventArea Area(GameObject go, float x, float z)
     {
         var area = go.AddComponent<EventArea>();

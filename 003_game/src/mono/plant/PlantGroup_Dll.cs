@@ -139,7 +139,7 @@ namespace game.mono.plant
             // its area enters view. Without an area the bounds are zero and Tick does nothing.
             _bounds = _area ? RectMath2F.Extend(_area.bounds, expend, expend) : Rect.zero;
 
-            _using_gpu = check_gpuinstancing_capability();
+            _using_gpu = gpuInstancing && check_gpuinstancing_capability();
             // Any earlier renderer object is disposed before a new one is made, so enabling again
             // never leaves two objects holding materials and meshes.
             release_vo();
