@@ -124,10 +124,10 @@ namespace game.ai.auxliliary {
             if ((curr - _moveBegin).sqrMagnitude < _retryThreshold.Sqr()) {
                 return false;
             }
-            // Only the end marker is up when the path was shorter than two spacings: no new
-            // search. No markers at all: search at once.
+            // Only the end marker is up when the path was shorter than two spacings: the sector
+            // test needs two markers, so search again. No markers at all: search at once.
             if (_marks.Count == 1) {
-                return false;
+                return true;
             }
             if (0 == _marks.Count) {
                 return true;
