@@ -41,7 +41,7 @@ public class NetTests : IDisposable
                     ctx.Response.Close();
                     continue;
                 }
-                var ok = ctx.Request.Url.AbsolutePath == "/cfg.json";
+                var ok = ctx.Request.Url.AbsolutePath.EndsWith("/cfg.json");
                 ctx.Response.StatusCode = ok ? 200 : 404;
                 var body = Encoding.UTF8.GetBytes(ok ? "{\"name\":\"pure\",\"n\":3}" : "none");
                 ctx.Response.ContentType = "application/json; charset=utf-8";
@@ -113,5 +113,20 @@ public class NetTests : IDisposable
         Assert.False(loader.error);
         Assert.Equal("chunked body", req.asset);
         Assert.Equal(12, loader.byteTotal);
+    }
+
+    [Fact]
+    public void Oss_memory_download_disposed_while_it_reads_ends_as_an_error_without_completing()
+    {
+        Engine.Start();
+        var oss = (IStorageService)new Oss_Setting { endpoint = _root, bucketName = "bucket", accessKeyId = "id", accessKeySecret = "secret" }.GetService();
+        var req = new Req_String { url = "cfg.json" };
+        var loader = oss.SetName("cfg.json").GetLoader(req);
+        CoroutineTask.StartCoroutine(loader.Start());
+        // The server holds its reply for a moment after the request arrives.
+        Assert.True(Engine.FramesUntil(() => _hits == 1));
+        ((IDisposable)loader).Dispose();
+        Assert.True(Engine.FramesUntil(() => loader.error));
+        Assert.False(req.isDone);
     }
 }

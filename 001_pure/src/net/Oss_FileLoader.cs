@@ -314,9 +314,13 @@ namespace pure.net
                         int readCount;
                         while ((readCount = stream.Read(buffer, 0, 4096)) != 0)
                         {
-                            // Cancelling leaves data null and error false; the finally block still
-                            // sets _done, so Start ends.
-                            if (_cancel) return ;
+                            // Cancelling counts as an error, so Start signals nothing; the finally
+                            // block still sets _done, so Start ends.
+                            if (_cancel)
+                            {
+                                error = true;
+                                return ;
+                            }
                             ms.Write(buffer, 0, readCount);
                         }
 
