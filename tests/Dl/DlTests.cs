@@ -190,21 +190,20 @@ public class DlTests
         Assert.Null(SoloAudioMixer.Instance);
     }
 
-    [Fact]
-    public void Skeleton_animation_node_shared_by_two_playing_plots_plays_on_the_instance_each_one_shows()
+    // Two plots on one act data whose tree plays the skeleton node (given duration and loopTime)
+    // on panel SkelStage.
+    static mono.scene.Plot[] SkelPlots(float duration, int loopTime, out game.mediator.GameMediator stage)
     {
         World.Ready();
         UiWorld.Ready();
         UiWorld.Prefab("Assets/Res/UI/SkelStage.prefab", "SkelStageView", typeof(mono.ui.PPanel));
-        var stage = UiWorld.Open("SkelStage", game.mediator.enums.MediatorType.Free, "Base", "");
+        stage = UiWorld.Open("SkelStage", game.mediator.enums.MediatorType.Free, "Base", "");
         UiWorld.Prefab("Assets/Res/UI/Skel_Dancer.prefab", "Skel_Dancer", typeof(Spine.Unity.SkeletonGraphic));
         var tb = new TreeBytes();
         var acts = new GameObject("skel acts").AddComponent<mono.data.SceneActData>();
-        TreeBytes.Serialize(acts, tb.Tree(tb.Node(typeof(SceneActRoot), new object[0],
-            tb.Node(typeof(SceneAct_PlaySkeletonAnimation), new object[] { "prefab", "Assets/Res/UI/Skel_Dancer.prefab", "panel", "SkelStage", "duration", 1e7f, "loopTime", 1000000, "animName", "dance" }))));
-        // Two plots on one act data run the same node, each with its own instance.
-        var hero = Entity(9701, EntityType.Player);
-        var plots = new[] { 97, 98 }.Select(id =>
+        TreeBytes.Serialize(acts, tb.Tree(tb.Node(typeof(SceneActRoot), new object[0], tb.Node(typeof(SceneComposite_Sequence), new object[0],
+            tb.Node(typeof(SceneAct_PlaySkeletonAnimation), new object[] { "prefab", "Assets/Res/UI/Skel_Dancer.prefab", "panel", "SkelStage", "duration", duration, "loopTime", loopTime, "animName", "dance" })))));
+        return new[] { 97, 98 }.Select(id =>
         {
             var go = new GameObject("plot");
             go.SetActive(false);
@@ -213,6 +212,22 @@ public class DlTests
             go.SetActive(true);
             return plot;
         }).ToArray();
+    }
+
+    static void DropSkelPlots(mono.scene.Plot[] plots, CharacterEntity hero)
+    {
+        Object.DestroyImmediate(plots[0].action.gameObject);
+        foreach (var p in plots) Object.DestroyImmediate(p.gameObject);
+        EntityManager.Remove(hero);
+        game.mediator.PanelManager.Close("SkelStage");
+    }
+
+    [Fact]
+    public void Skeleton_animation_node_shared_by_two_playing_plots_plays_on_the_instance_each_one_shows()
+    {
+        // Two plots on one act data run the same node, each with its own instance.
+        var plots = SkelPlots(1e7f, 1000000, out var stage);
+        var hero = Entity(9701, EntityType.Player);
         Spine.Unity.SkeletonGraphic[] Shown() => stage.transform.GetComponentsInChildren<Spine.Unity.SkeletonGraphic>();
         plots[0].Play(hero);
         Frames(() => Shown().Length == 1);
@@ -222,10 +237,19 @@ public class DlTests
         string played = null;
         Shown().Single(s => s != first).AnimationState.Complete += e => played = e.AnimationName;
         Frames(() => played != null);
-        foreach (var p in plots) Object.DestroyImmediate(p.gameObject);
-        Object.DestroyImmediate(acts.gameObject);
-        EntityManager.Remove(hero);
-        game.mediator.PanelManager.Close("SkelStage");
+        DropSkelPlots(plots, hero);
         Assert.Equal("dance", played);
+    }
+
+    [Fact]
+    public void Skeleton_animation_node_shared_by_two_plots_ends_each_one_after_its_own_loops()
+    {
+        // With no duration each run ends after its own instance has looped twice.
+        var plots = SkelPlots(0f, 2, out _);
+        var hero = Entity(9702, EntityType.Player);
+        foreach (var p in plots) p.Play(hero);
+        var done = Frames(() => plots.All(p => p.Done()));
+        DropSkelPlots(plots, hero);
+        Assert.True(done);
     }
 }

@@ -4,7 +4,7 @@
  * coroutine, which OnUpdate advances on each update while the node is running. The coroutine loads
  * the prefab, waits for the panel's mediator to become active, parents a pooled instance under it
  * and starts the animation. When duration is zero or less, completion comes from the Spine
- * Complete callback instead, which counts loops in node fields shared by every run.
+ * Complete callback instead, which counts loops in the run's context.
  */
 namespace dl.ai.scene
 {
@@ -28,14 +28,24 @@ namespace dl.ai.scene
             internal MediatorCore mediator;
             internal System.Collections.IEnumerator process;
             internal GameObject instance;
+            internal SkeletonGraphic sg;
+            internal AnimationState.TrackEntryDelegate complete;
+            internal int loopCount;
 
             /// <summary>
-            /// Hides the opened panel and returns the instance to the pool. Clean calls it, so both
-            /// are released however the run ended.
+            /// Hides the opened panel, drops the run's Complete handler and loop count and returns the
+            /// instance to the pool. Clean calls it, so all are released however the run ended.
             /// </summary>
             private void clear()
             {
                 process = null;
+                loopCount = 0;
+                if (sg)
+                {
+                    sg.AnimationState.Complete -= complete;
+                    sg = null;
+                }
+
                 if (mediator != null)
                 {
                     mediator.Hide(null);
@@ -62,13 +72,9 @@ namespace dl.ai.scene
         public int loopTime;
         public string animName;
 
-        private SkeletonGraphic _sg;
-        private Context context;
-        private int _loopTime;
-
         protected override void OnStart(SceneInput input, SceneOutput output)
         {
-            context = GetContext<Context>(input);
+            var context = GetContext<Context>(input);
             context.status = CompStatus.RUNING;
             // An empty panel name falls back to "EmptyPanel_Main".
             string fixPanel = string.IsNullOrEmpty(panel) ? "EmptyPanel_Main" : panel;
@@ -108,7 +114,7 @@ namespace dl.ai.scene
             // is relative to the panel.
             ctx.instance.transform.SetParent(ctx.mediator.transform, false);
             GameObjectUtils.SetActive(ctx.instance, true);
-            try_play_animation(ctx.instance);
+            try_play_animation(ctx);
             // Example: with duration 3, the run ends about 3 s after playback starts, and track 0
             // is cleared with no mix.
             if (duration > 0)
@@ -118,7 +124,7 @@ namespace dl.ai.scene
                 {
                     yield return null;
                 }
-                _sg.AnimationState.SetEmptyAnimation(0, 0);
+                ctx.sg.AnimationState.SetEmptyAnimation(0, 0);
                 ctx.status = CompStatus.COMPLETE;
             }
         }
@@ -139,32 +145,30 @@ namespace dl.ai.scene
 
         /// <summary>
         /// Fires at the end of every loop because the animation is set to loop. Example: with
-        /// loopTime 2, the run ends on the second completion and the counter resets for the next
-        /// run.
+        /// loopTime 2, the run ends on the second completion of its own instance.
         /// </summary>
-        private void animationCompelete(TrackEntry track)
+        private void animationCompelete(Context ctx, TrackEntry track)
         {
-            _loopTime++;
-            if (_loopTime >= loopTime)
+            ctx.loopCount++;
+            if (ctx.loopCount >= loopTime)
             {
-                _loopTime = 0;
-                _sg.AnimationState.SetEmptyAnimation(track.TrackIndex, track.MixDuration);
-                context.status = CompStatus.COMPLETE;
+                ctx.sg.AnimationState.SetEmptyAnimation(track.TrackIndex, track.MixDuration);
+                ctx.status = CompStatus.COMPLETE;
             }  
         }
 
-        private void try_play_animation(GameObject o)
+        private void try_play_animation(Context ctx)
         {
-            _sg = o.GetComponent<SkeletonGraphic>();
-            if (!_sg)
+            ctx.sg = ctx.instance.GetComponent<SkeletonGraphic>();
+            if (!ctx.sg)
             {
                 return;
             }
-            // Removing the handler before adding it keeps a single subscription when a pooled
-            // instance comes back on a later run.
-            _sg.AnimationState.Complete -= animationCompelete;
-            _sg.AnimationState.Complete += animationCompelete;
-            _sg.AnimationState.SetAnimation(0, animName, true);
+            // The handler is bound to this run and clear removes it, so a pooled instance that
+            // comes back on a later run reports only to that run.
+            ctx.complete = track => animationCompelete(ctx, track);
+            ctx.sg.AnimationState.Complete += ctx.complete;
+            ctx.sg.AnimationState.SetAnimation(0, animName, true);
         }
     }
 }
