@@ -150,9 +150,13 @@ public class ClickTests
             Input.mousePosition = SceneCenter.mainCamera.WorldToScreenPoint(at);
             return UiWorld.Frames(() => EntityManager.entityUnderMouse == e, 500);
         }
+        var told = new List<IModelEntity>();
+        System.Action<IModelEntity> listen = told.Add;
+        EntityManager.AddListener(listen);
         var picked = Under(ally.position, ally);
         var outlined = shown.material.GetColor(pure.utils.material.ShaderProperty.MouseColor);
         var left = Under(new Vector3(5, 0, 5), null);
+        EntityManager.RemoveListener(listen);
         var black = shown.material.GetColor(pure.utils.material.ShaderProperty.MouseColor);
         LuaManager.luaState.DoString("CS.game.lua.BridgeCallEntity.SetDetectMode(1)");
         var allyPickedByAllEnemy = Under(ally.position, ally);
@@ -165,6 +169,7 @@ public class ClickTests
         Assert.True(picked);
         Assert.Equal(Color.green, outlined);
         Assert.True(left);
+        Assert.Equal(new[] { ally, null }, told);
         Assert.Equal(Color.black, black);
         Assert.False(allyPickedByAllEnemy);
         Assert.True(enemyPicked);

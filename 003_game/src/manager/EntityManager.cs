@@ -194,8 +194,9 @@ namespace game.manager {
 		private static IModelEntity s_undermouse;
 
 		/// <summary>
-		/// Changing the value sends Terminal to the old entity and then Begin to the new one.
-		/// Setting the same value does nothing, and setting null only ends the old one.
+		/// Changing the value sends Out to the old entity and then Over to the new one, and then
+		/// tells the listeners added through AddListener. Setting the same value does nothing, and
+		/// setting null only ends the old one.
 		/// </summary>
 		public static IModelEntity entityUnderMouse {
 			get => s_undermouse;
@@ -211,6 +212,7 @@ namespace game.manager {
 				if (s_undermouse != null) {
 					s_undermouse.mouseEvent.Invoke(TouchEventType.Over);
 				}
+				onUnderMouseChanged.Invoke(s_undermouse);
 			}
 		}
 
