@@ -93,4 +93,17 @@ public class ListInputTests
         Assert.Equal(200, ((RectTransform)pane.transform).sizeDelta.y);
         Object.DestroyImmediate(root);
     }
+
+    [Fact]
+    public void Card_layout_without_a_data_pane_takes_a_drag_without_throwing()
+    {
+        UiWorld.Ready();
+        var go = new GameObject("Cards", typeof(RectTransform));
+        var card = go.AddComponent<mono.ui.GridLayoutCard>();
+        var left = UnityEngine.EventSystems.PointerEventData.InputButton.Left;
+        card.OnBeginDrag(new UnityEngine.EventSystems.PointerEventData(null) { button = left, position = Vector2.zero, delta = new Vector2(5, 0) });
+        card.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { button = left, position = new Vector2(50, 0) });
+        card.OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null) { button = left });
+        Object.DestroyImmediate(go);
+    }
 }

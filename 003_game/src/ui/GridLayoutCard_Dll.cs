@@ -92,7 +92,7 @@ namespace game.ui
 
             if (_comparer == null)
                 _comparer = new CompareMethod();
-            // When the pane is not a UICore, this is null and LateUpdate does nothing.
+            // When the pane is not a UICore, this is null and LateUpdate and OnDrag do nothing.
             _scrollTarget = pane as UICore;
 
             prepare_test_data();
@@ -159,7 +159,7 @@ namespace game.ui
             Vector2 localCursor;
             if (!_dragging || eventData.button != PointerEventData.InputButton.Left)
                 return;
-            if (!this.isActiveAndEnabled) return;
+            if (!this.isActiveAndEnabled || !_scrollTarget) return;
             if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(_rect, eventData.position, eventData.pressEventCamera, out localCursor)) return;
             var p = _contentStartPoint + localCursor - _pointStartLocalCursor;
 
