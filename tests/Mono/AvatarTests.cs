@@ -51,4 +51,60 @@ public class AvatarTests
         Assert.NotEqual(uv[0], uv[3]);
         Assert.True(uv[0].x < 1 && uv[3].x < 1);
     }
+
+    // A bundle read that takes one frame, as a real read from disk does.
+    class OneFrameBundle : pure.net.ILoadRunner
+    {
+        public pure.net.Req_AssetBundle req;
+        public System.Collections.IEnumerator Start() { yield return null; req.OnComplete(AssetBundle.LoadFromFile(req.url)); }
+        public bool error => false;
+        public bool fatal => true;
+        public long byteLoaded => 0;
+        public long byteTotal => 0;
+        public void Dispose() { }
+    }
+
+    [Fact]
+    public void Avatar_image_given_a_new_part_while_a_part_loads_builds_again_without_error()
+    {
+        UiWorld.Ready();
+        var body = new GameObject("body");
+        body.transform.SetParent(UiWorld.templates.transform, false);
+        new GameObject("smr").AddComponent<SkinnedMeshRenderer>().transform.SetParent(body.transform, false);
+        AssetDB.instance.Add(AssetType.Prefab, new Asset_Prefab { file = "Assets/Res/Avatar/body9710.prefab", bundleName = "ui/views.ab", guid = new HashCode(97, 9710) });
+        AssetBundle.AddContent("Assets/Res/Avatar/body9710.prefab", body);
+        var main = new RenderSlot { display = (int)RenderDisplay.DisplayMain, prefab = new HashCode(97, 9710) };
+        var (a, b) = (Part(9711, Mat(64), 0.5f), Part(9712, Mat(64), 0.5f));
+        (a.display, b.display) = ((int)RenderDisplay.DisplayAux, (int)RenderDisplay.DisplayAux);
+        var bundle = new Asset_Bundle { file = "ui/part9711.ab", storge = AssetStorge.Stream };
+        AssetDB.instance.Add(AssetType.Bundle, bundle);
+        System.IO.File.WriteAllBytes(bundle.fileURL, new byte[] { 1 });
+        ((Asset_Prefab)AssetDB.instance.SelectOne(AssetType.Prefab, "Assets/Res/Avatar/part9711.prefab")).bundleName = bundle.file;
+        var env = UiWorld.Child(UiWorld.templates, "space_avatar");
+        UiWorld.Child(env, "camera", typeof(Camera));
+        var panel = new GameObject("avatar_panel", typeof(RectTransform));
+        panel.SetActive(false);
+        var canvas = panel.AddComponent<mono.ui.Canvas3D>();
+        (canvas.enviorment, canvas.material) = (env, new Material((Shader)null));
+        canvas.image = UiWorld.Child(panel, "image", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+        var image = UiWorld.Child(panel, "avatar", typeof(mono.ui.AvatarImage3D)).GetComponent<mono.ui.AvatarImage3D>();
+        image.parts = new[] { new game.ui.AvatarImage3D_Dll.AvatarPart { name = "body", type = RendererType.Complex } };
+        panel.SetActive(true);
+        var factory = pure.net.Req_AssetBundle.runnerFactory;
+        pure.net.Req_AssetBundle.runnerFactory = r => new OneFrameBundle { req = r };
+        try
+        {
+            // The body loads at once; part a waits a frame for its bundle, and b comes in meanwhile.
+            image.ChangeRenderer(new[] { main, a });
+            Assert.True(Engine.FramesUntil(() => image.rootTransform.childCount > 0));
+            image.ChangeRenderer(new[] { main, a, b });
+            var smr = image.rootTransform.GetComponentInChildren<SkinnedMeshRenderer>();
+            Assert.True(Engine.FramesUntil(() => smr.sharedMesh && smr.sharedMesh.vertexCount == 6));
+        }
+        finally
+        {
+            pure.net.Req_AssetBundle.runnerFactory = factory;
+            Object.DestroyImmediate(panel);
+        }
+    }
 }

@@ -284,14 +284,15 @@ namespace game.ui
 
         internal override void Render()
         {
-            if (_process != null && !_process.MoveNext())
-            {
-                _process = null;
-            }
-            // Any pending variant or reload starts a new build and drops the one in progress.
+            // Any pending variant or reload starts a new build and drops the one in progress
+            // before it is resumed, as that one may be enumerating parts that have since changed.
             if (_invalidate.Contains(InvalidateType.Style) || _invalidate.Contains(InvalidateType.Prefab))
             {
                 _process = buildprocess();
+            }
+            if (_process != null && !_process.MoveNext())
+            {
+                _process = null;
             }
             if (_process != null) { return; }
             if (_animator)
