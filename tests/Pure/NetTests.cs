@@ -41,6 +41,14 @@ public class NetTests : IDisposable
                     ctx.Response.Close();
                     continue;
                 }
+                if (ctx.Request.Url.AbsolutePath == "/echo")
+                {
+                    // Answers with the content type and body it was sent.
+                    var echo = Encoding.UTF8.GetBytes(ctx.Request.ContentType + "|" + new System.IO.StreamReader(ctx.Request.InputStream).ReadToEnd());
+                    ctx.Response.OutputStream.Write(echo, 0, echo.Length);
+                    ctx.Response.Close();
+                    continue;
+                }
                 var ok = ctx.Request.Url.AbsolutePath.EndsWith("/cfg.json");
                 ctx.Response.StatusCode = ok ? 200 : 404;
                 var body = Encoding.UTF8.GetBytes(ok ? "{\"name\":\"pure\",\"n\":3}" : "none");
@@ -113,6 +121,18 @@ public class NetTests : IDisposable
         Assert.False(loader.error);
         Assert.Equal("chunked body", req.asset);
         Assert.Equal(12, loader.byteTotal);
+    }
+
+    [Fact]
+    public void Web_post_of_a_json_form_reaches_the_server_as_json()
+    {
+        Engine.Start();
+        var form = new pure.utils.json.JsonObject();
+        form["cmd"] = "a b&c";
+        var req = new Req_String { url = _root + "echo", method = HttpMethod.Post, formType = FormType.Json, form = form };
+        CoroutineTask.StartCoroutine(new Web_MemoryLoader(req).Start());
+        Assert.True(Engine.FramesUntil(() => req.isDone));
+        Assert.Equal("application/json|" + form.ToString(), req.asset);
     }
 
     [Fact]

@@ -100,7 +100,8 @@ namespace pure.net
                     }
 
                     string buf = o.ToString();
-                    return UnityWebRequest.Post(uri, buf);
+                    // Sent as it is, with its JSON content type, not escaped as form data.
+                    return UnityWebRequest.Post(uri, buf, "application/json");
                 default:
                     throw new Exception(_req.url + " has no post data");
             }

@@ -56,6 +56,11 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer(), m_body = Encoding.UTF8.GetBytes(postData), m_contentType = "application/x-www-form-urlencoded" };
         }
 
+        public static UnityWebRequest Post(string uri, string postData, string contentType)
+        {
+            return new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer(), m_body = Encoding.UTF8.GetBytes(postData), m_contentType = contentType };
+        }
+
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             return new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer(), m_body = formData.data, m_contentType = "application/x-www-form-urlencoded" };
