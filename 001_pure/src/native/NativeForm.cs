@@ -48,7 +48,7 @@ namespace pure.native
             _form = d.ToJson();
             method = (string)_form["method"];
             _call = call;
-            // A callback makes this a Lua form; without one it is Cs.
+            // A callback makes this a Get form, answered to Lua; without one it is a Call.
             formType = _call != null ? NativeFormType.Get : NativeFormType.Call;
         }
 

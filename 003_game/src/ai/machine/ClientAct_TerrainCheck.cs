@@ -19,8 +19,8 @@ namespace game.ai.machine
             var em = input.GetEntity<IModelEntity>();
             var ctx = GetContext<RpxZero>(input);
             var v = (em.terrain & mode) != 0;
-            // If any bit of mode is set in terrain and value is true, the node halts; with value
-            // false the same terrain gives Failure.
+            // If any bit of mode is set in terrain and value is true, the node succeeds; with
+            // value false the same terrain gives Failure.
             ctx.status = v == value ? CompStatus.COMPLETE : CompStatus.FAILURE;
         }
 
