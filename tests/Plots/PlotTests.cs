@@ -219,41 +219,44 @@ public class PlotTests
         Assert.True(applied, seen.ToString());
     }
 
+    // A bullet at the given place, headed for (0, 0, 5), with its input at time 10.
+    static BulletInput Bullet(Vector3 at)
+    {
+        var bullet = new ClientBullet { timeScale = new pure.utils.timeScale.TimeScale(1, 1), destinty = new Vector3(0, 0, 5) };
+        bullet.MoveTo(at);
+        return new BulletInput { bullet = bullet, workData = new pure.behavior.BtWorkData(1), now = 10 };
+    }
+
     [Fact]
     public void Falling_bullet_moves_toward_its_destination()
     {
         Ready();
-        var bullet = new ClientBullet { timeScale = new pure.utils.timeScale.TimeScale(1, 1), destinty = new Vector3(0, 0, 5) };
-        var input = new BulletInput { bullet = bullet, workData = new pure.behavior.BtWorkData(1), now = 10 };
+        var input = Bullet(Vector3.zero);
         var fall = new BulletAct_Fall { speed = 5 };
         var output = new BulletOutput();
         fall.Update(input, output);
         input.now = 10.4;
         fall.Update(input, output);
-        Assert.Equal(2f, bullet.position.z, 3);
+        Assert.Equal(2f, input.bullet.position.z, 3);
 
-        var away = new ClientBullet { timeScale = new pure.utils.timeScale.TimeScale(1, 1), destinty = new Vector3(0, 0, 5) };
-        away.MoveTo(new Vector3(0, 0, 1));
-        var awayInput = new BulletInput { bullet = away, workData = new pure.behavior.BtWorkData(1), now = 10 };
+        var awayInput = Bullet(new Vector3(0, 0, 1));
         fall.Update(awayInput, output);
         awayInput.now = 10.4;
         fall.Update(awayInput, output);
-        Assert.Equal(3f, away.position.z, 3);
+        Assert.Equal(3f, awayInput.bullet.position.z, 3);
     }
 
     [Fact]
     public void Backward_flying_bullet_flies_from_its_destination_back_to_where_it_was()
     {
         Ready();
-        var bullet = new ClientBullet { timeScale = new pure.utils.timeScale.TimeScale(1, 1), destinty = new Vector3(0, 0, 5) };
-        bullet.MoveTo(new Vector3(0, 0, 2));
-        var input = new BulletInput { bullet = bullet, workData = new pure.behavior.BtWorkData(1), now = 10 };
+        var input = Bullet(new Vector3(0, 0, 2));
         var fly = new BulletAct_Fly { speed = 5, direction = BulletFlyDirection.Backward };
         var output = new BulletOutput();
         fly.Update(input, output);
         input.now = 11;
         fly.Update(input, output);
-        Assert.Equal(2f, bullet.position.z, 3);
+        Assert.Equal(2f, input.bullet.position.z, 3);
     }
 
     [Fact]

@@ -53,7 +53,7 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Post(string uri, string postData)
         {
-            return new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer(), m_body = Encoding.UTF8.GetBytes(postData), m_contentType = "application/x-www-form-urlencoded" };
+            return Post(uri, postData, "application/x-www-form-urlencoded");
         }
 
         public static UnityWebRequest Post(string uri, string postData, string contentType)
